@@ -1,0 +1,13 @@
+using System;
+using System.Windows.Threading;
+
+namespace ASMS2.UI
+{
+    public static class Extensions45
+    {
+        public static void Invoke(this Dispatcher d, Action action)
+        {
+            d.Invoke(action, System.Array.Empty<object>());
+        }
+    }
+}
