@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Collections.ObjectModel;
+using Product = ASMS2.BO.Product;
 
 namespace ASMS2.UI
 {

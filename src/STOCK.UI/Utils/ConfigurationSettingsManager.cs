@@ -3,7 +3,6 @@ using ASMS2.BO.EF;
 using ASMS2.ClientSVC;
 using ASMS2.Common;
 using ASMS2.DAL;
-using ASMS2.DAL.EF;
 using DevExpress.Xpf.Grid;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,12 @@
+namespace ASMS2.BO.EF
+{
+    public enum AuditEntryType
+    {
+        ExportToFile
+    }
+
+    public enum AuditEventSource
+    {
+        UserAction
+    }
+}

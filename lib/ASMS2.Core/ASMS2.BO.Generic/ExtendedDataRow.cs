@@ -1,0 +1,15 @@
+using System;
+using System.Data;
+
+namespace ASMS2.BO.Generic
+{
+    public class ExtendedDataRow : DataRow
+    {
+        protected internal ExtendedDataRow(DataRowBuilder builder) : base(builder)
+        {
+        }
+
+        /// <summary>The row's Id column; 0 for a row that has none yet.</summary>
+        public int Id => Table.Columns.Contains("Id") && !IsNull("Id") ? Convert.ToInt32(this["Id"]) : 0;
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+
+namespace ASMS2.BO.Generic
+{
+    /// <summary>
+    /// A one-row table bound to a BindingRow: a change on either side is carried to the other.
+    /// It lives in an ExtendedDataSet that also holds the rows it references.
+    /// </summary>
+    public class ExtendedDataTable : DataTable
+    {
+        private BindingRow mBoundRow;
+
+        public ExtendedDataTable() : this("", new ExtendedDataSet())
+        {
+        }
+
+        internal ExtendedDataTable(string tableName, ExtendedDataSet dataSet) : base(tableName)
+        {
+            dataSet.Tables.Add(this);
+        }
+
+        public new ExtendedDataSet DataSet => (ExtendedDataSet)base.DataSet;
+
+        internal BindingRow BoundRow => mBoundRow;
+
+        public void SetBoundRow(BindingRow row)
+        {
+            if (mBoundRow != null)
+            {
+                mBoundRow.PropertyChanged -= BoundRow_PropertyChanged;
+                ColumnChanged -= Table_ColumnChanged;
+            }
+            Clear();
+            Columns.Clear();
+            mBoundRow = row;
+            if (row == null)
+            {
+                return;
+            }
+            AddColumns(this, row);
+            row.AddToTable(this);
+            AcceptChanges();
+            row.PropertyChanged += BoundRow_PropertyChanged;
+            ColumnChanged += Table_ColumnChanged;
+        }
+
+        public bool IsBoundRow(BindingRow row)
+        {
+            return row != null && ReferenceEquals(row, mBoundRow);
+        }
+
+        /// <summary>The columns of the bound row's properties that reference another property set.</summary>
+        public IEnumerable<ForeignKeyColumn> GetForeignKeyColumns()
+        {
+            return (mBoundRow?.Properties ?? new List<Property>())
+                .Where(x => x.IsPropertySet && Columns.Contains(x.DBColumnName))
+                .Select(x => new ForeignKeyColumn(Columns[x.DBColumnName], DataSet.Tables[x.DBColumnName] as ExtendedDataTable))
+                .ToList();
+        }
+
+        public ExtendedDataRow GetRow(int id)
+        {
+            return Rows.Cast<ExtendedDataRow>().FirstOrDefault(x => x.Id == id);
+        }
+
+        /// <summary>Adds a column for each property of the row, of the property's type, and for each other value.</summary>
+        internal static void AddColumns(DataTable table, BindingRow row)
+        {
+            var types = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+            foreach (Property property in row.Properties ?? new List<Property>())
+            {
+                types[property.DBColumnName] = property.NetType;
+            }
+            foreach (string key in row.Keys.Where(x => !types.ContainsKey(x)))
+            {
+                object value = row[key];
+                types[key] = value == null || value is DBNull ? typeof(object) : value.GetType();
+            }
+            foreach (KeyValuePair<string, Type> column in types)
+            {
+                table.Columns.Add(new ExtendedDataColumn(column.Key, Nullable.GetUnderlyingType(column.Value) ?? column.Value));
+            }
+        }
+
+        protected override Type GetRowType()
+        {
+            return typeof(ExtendedDataRow);
+        }
+
+        protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
+        {
+            return new ExtendedDataRow(builder);
+        }
+
+        private void Table_ColumnChanged(object sender, DataColumnChangeEventArgs e)
+        {
+            object value = e.Row[e.Column];
+            mBoundRow[e.Column.ColumnName] = value is DBNull ? null : value;
+        }
+
+        private void BoundRow_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (!Columns.Contains(e.PropertyName))
+            {
+                return;
+            }
+            object value = mBoundRow[e.PropertyName] ?? DBNull.Value;
+            if (!Equals(Rows[0][e.PropertyName], value))
+            {
+                Rows[0][e.PropertyName] = value;
+            }
+        }
+    }
+}

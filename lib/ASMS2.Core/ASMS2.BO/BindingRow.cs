@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using ASMS2.Common;
+
+namespace ASMS2.BO
+{
+    /// <summary>
+    /// An editable data row: column name (case-insensitive) to value. Setting a value raises
+    /// PropertyChanged with the column name; CancelEdit brings back the values of BeginEdit.
+    /// </summary>
+    public class BindingRow : INotifyPropertyChanged, IEditableObject
+    {
+        private Dictionary<string, object> mValues;
+        private Dictionary<string, object> mBackup;
+
+        public BindingRow() : this(new Dictionary<string, object>())
+        {
+        }
+
+        public BindingRow(IDictionary<string, object> values)
+        {
+            mValues = new Dictionary<string, object>(values, StringComparer.OrdinalIgnoreCase);
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>The properties of the row's property set, when known.</summary>
+        public List<Property> Properties { get; set; }
+
+        public bool IsEditing => mBackup != null;
+
+        public IEnumerable<string> Keys => mValues.Keys;
+
+        /// <summary>The value of a column; null for a column the row does not hold.</summary>
+        public object this[string key]
+        {
+            get
+            {
+                return mValues.TryGetValue(key, out object value) ? value : null;
+            }
+            set
+            {
+                if (mValues.TryGetValue(key, out object old) && Equals(old, value))
+                {
+                    return;
+                }
+                mValues[key] = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(key));
+            }
+        }
+
+        public bool ContainsKey(string key)
+        {
+            return mValues.ContainsKey(key);
+        }
+
+        public int GetIntOrZero(string key)
+        {
+            object value = this[key];
+            if (value == null || value is DBNull)
+            {
+                return 0;
+            }
+            if (value is string text)
+            {
+                return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int number) ? number : 0;
+            }
+            return Convert.ToInt32(value, CultureInfo.InvariantCulture);
+        }
+
+        public void BeginEdit()
+        {
+            if (mBackup == null)
+            {
+                mBackup = new Dictionary<string, object>(mValues, StringComparer.OrdinalIgnoreCase);
+            }
+        }
+
+        public void EndEdit()
+        {
+            mBackup = null;
+        }
+
+        public void CancelEdit()
+        {
+            if (mBackup == null)
+            {
+                return;
+            }
+            Dictionary<string, object> edited = mValues;
+            mValues = mBackup;
+            mBackup = null;
+            foreach (string key in edited.Keys.Union(mValues.Keys, StringComparer.OrdinalIgnoreCase).ToList())
+            {
+                if (!edited.TryGetValue(key, out object value) || !mValues.TryGetValue(key, out object restored) || !Equals(value, restored))
+                {
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(key));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Brings each property's value to the property's type; with addMissing, adds the properties
+        /// the row lacks, empty. False when a value does not fit its property's type.
+        /// </summary>
+        public bool Validate(bool addMissing)
+        {
+            bool valid = true;
+            foreach (Property property in Properties ?? new List<Property>())
+            {
+                if (!mValues.TryGetValue(property.DBColumnName, out object value))
+                {
+                    if (addMissing)
+                    {
+                        mValues[property.DBColumnName] = null;
+                    }
+                    continue;
+                }
+                Type type = Nullable.GetUnderlyingType(property.NetType) ?? property.NetType;
+                if (value == null || value is DBNull || type.IsInstanceOfType(value))
+                {
+                    continue;
+                }
+                try
+                {
+                    mValues[property.DBColumnName] = Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+                }
+                catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+                {
+                    Logger.Error(ex);
+                    valid = false;
+                }
+            }
+            return valid;
+        }
+
+        public Dictionary<string, object> ToDictionary()
+        {
+            return new Dictionary<string, object>(mValues, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>Adds the row to a table, filling the table's columns that the row holds.</summary>
+        public void AddToTable(DataTable table)
+        {
+            DataRow row = table.NewRow();
+            foreach (DataColumn column in table.Columns)
+            {
+                if (mValues.TryGetValue(column.ColumnName, out object value))
+                {
+                    row[column] = value ?? DBNull.Value;
+                }
+            }
+            table.Rows.Add(row);
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Data;
+using Sydevan.Data.Business;
+
+namespace ASMS2.BO
+{
+    /// <summary>
+    /// A label of a product type: the report ReportId printed on Printer for the products of the type
+    /// that meet Condition (DataTable filter syntax; empty: every product). Position orders a type's labels.
+    /// </summary>
+    [Table("LabelSetting")]
+    public class LabelSetting : BusinessEntity
+    {
+        public int ProductTypeId { get; set; }
+        public int Position { get; set; }
+        public string Name { get; set; }
+        public int ReportId { get; set; }
+        public string Printer { get; set; }
+        public string Condition { get; set; }
+
+        public bool Matches(BindingRow row)
+        {
+            if (string.IsNullOrWhiteSpace(Condition))
+            {
+                return true;
+            }
+            var table = new DataTable();
+            foreach (KeyValuePair<string, object> value in row.ToDictionary())
+            {
+                Type type = value.Value == null || value.Value is DBNull ? typeof(string) : value.Value.GetType();
+                table.Columns.Add(value.Key, type);
+            }
+            row.AddToTable(table);
+            return table.Select(Condition).Length > 0;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace ASMS2.BO
+{
+    /// <summary>A product row; its TypeId column is its product type.</summary>
+    public class Product : ASMS2BusinessObject
+    {
+        public Product(BindingRow row) : base(row)
+        {
+        }
+
+        public int ProductTypeId => BindingRow.GetIntOrZero("TypeId");
+    }
+}

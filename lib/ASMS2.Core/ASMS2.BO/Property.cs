@@ -1,0 +1,47 @@
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
+using Sydevan.Data.Business;
+
+namespace ASMS2.BO
+{
+    /// <summary>
+    /// A stored property of a property set: one column of the set's table.
+    /// A property that references another property set holds that set's row id.
+    /// </summary>
+    [Table("Property")]
+    public class Property : BusinessEntity
+    {
+        public int PropertySetId { get; set; }
+        public string Name { get; set; }
+        public string DBColumnName { get; set; }
+
+        /// <summary>Name of the column's .NET type, e.g. System.Int32.</summary>
+        public string TypeName { get; set; }
+
+        public int SeqNb { get; set; }
+        public bool IsLookup { get; set; }
+        public int? ReferencedPropertySetId { get; set; }
+        public string DefaultValueExpression { get; set; }
+
+        [NotMapped]
+        public Type NetType => IsPropertySet ? typeof(int) : Type.GetType(TypeName ?? "") ?? typeof(string);
+
+        [NotMapped]
+        public bool IsPropertySet => ReferencedPropertySetId.HasValue;
+
+        [NotMapped]
+        public bool HasDefaultValue => !string.IsNullOrWhiteSpace(DefaultValueExpression);
+
+        [NotMapped]
+        public PropertySet ParentPropertySet => PropertySets.Get(PropertySetId);
+
+        [NotMapped]
+        public PropertySet ReferencedPropertySet =>
+            ReferencedPropertySetId.HasValue ? PropertySets.Get(ReferencedPropertySetId.Value) : null;
+
+        public string GetDisplayName()
+        {
+            return Name;
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Sydevan.Asms2;
+
+namespace ASMS2.BO
+{
+    /// <summary>
+    /// The client's view of a property set: its table, its own properties and the set it extends.
+    /// </summary>
+    public class PropertySet
+    {
+        private readonly PropertySetTable mTable;
+
+        public PropertySet(PropertySetTable table, IEnumerable<Property> properties, PropertySet parentPropertySet)
+        {
+            mTable = table;
+            Properties = properties.ToList();
+            ParentPropertySet = parentPropertySet;
+        }
+
+        public int Id => mTable?.Id ?? 0;
+
+        public string Name => mTable?.Name;
+
+        public List<Property> Properties { get; }
+
+        /// <summary>The set this one extends, or null for a root set.</summary>
+        public PropertySet ParentPropertySet { get; }
+
+        public bool IsProductType => mTable?.Type == PropertySetTable.propertySetType.Product;
+
+        /// <summary>
+        /// The base's properties (merged with its own base) followed by this set's own; an own property
+        /// with the name of a base one takes its place.
+        /// </summary>
+        public PropertySet MergedWithBase
+        {
+            get
+            {
+                if (ParentPropertySet == null)
+                {
+                    return this;
+                }
+                List<Property> merged = ParentPropertySet.MergedWithBase.Properties.ToList();
+                foreach (Property property in Properties)
+                {
+                    int index = merged.FindIndex(x => string.Equals(x.Name, property.Name, StringComparison.OrdinalIgnoreCase));
+                    if (index >= 0)
+                    {
+                        merged[index] = property;
+                    }
+                    else
+                    {
+                        merged.Add(property);
+                    }
+                }
+                return new PropertySet(mTable, merged, null);
+            }
+        }
+
+        /// <summary>Gives a property without a column name the column PS{set id}_{name}.</summary>
+        public void CheckDbColumnNames()
+        {
+            foreach (Property property in Properties.Where(x => string.IsNullOrWhiteSpace(x.DBColumnName)))
+            {
+                property.DBColumnName = "PS" + property.PropertySetId + "_" + Regex.Replace(property.Name, @"\W", "_");
+            }
+        }
+
+        public DataTable AsDataTable()
+        {
+            var table = new DataTable(Name);
+            foreach (Property property in Properties)
+            {
+                table.Columns.Add(property.DBColumnName, Nullable.GetUnderlyingType(property.NetType) ?? property.NetType);
+            }
+            return table;
+        }
+    }
+}

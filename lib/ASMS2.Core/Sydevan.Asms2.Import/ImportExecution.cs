@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using ASMS2.Common;
+using Sydevan.Asms2.ImportExport;
+using Sydevan.Data.Business;
+
+namespace Sydevan.Asms2.Import
+{
+    /// <summary>
+    /// Runs an import profile: reads the source file (or the parameters) and previews each row as an
+    /// entity of the profile's type, built from the prototype's values when there is one.
+    /// </summary>
+    public class ImportExecution
+    {
+        private ImportExportProfile mProfile;
+
+        /// <summary>When set, only the profiles whose entity type starts with it are offered.</summary>
+        [Browsable(false)]
+        public string EntityTypePrefix { get; set; }
+
+        public int? ImportProfileId
+        {
+            get => Profile?.Id;
+            set => Profile = value.HasValue ? ImportExportProfile.Load(value.Value) : null;
+        }
+
+        public IQueryable<ImportExportProfile> ImportProfiles
+        {
+            get
+            {
+                string prefix = EntityTypePrefix;
+                return Asms2DbContext.GetThreadContext().Set<ImportExportProfile>()
+                    .Where(x => x.Type == "I" && !x.IsDisabled && (prefix == null || x.EntityType.StartsWith(prefix)))
+                    .OrderBy(x => x.Name);
+            }
+        }
+
+        [Browsable(false)]
+        public ImportExportProfile Profile
+        {
+            get => mProfile;
+            set
+            {
+                mProfile = value;
+                Parameters = value == null ? null : new ImportParameters(value);
+            }
+        }
+
+        public ImportParameters Parameters { get; private set; }
+
+        public ImportResults Preview()
+        {
+            Type type = Profile.GetEntityType();
+            DataTable source = Parameters.HasSourceFile() ? ImportExportFile.Read(Parameters.SourceFile, Profile.Format) : Parameters.ToTable();
+            var prototype = Parameters.PrototypeId.HasValue
+                ? (BusinessEntity)Asms2DbContext.GetThreadContext().Set(type).Find(Parameters.PrototypeId.Value)
+                : null;
+            var columns = source.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList();
+            var mappings = Profile.GetMappings(ImportExportProfile.GetValueProperties(type).Select(p => p.Name).Where(columns.Contains)).ToList();
+            return new ImportResults(source.Rows.Cast<DataRow>().Select(r => ToRow(r, type, prototype, mappings)).ToList());
+        }
+
+        private static ImportRow ToRow(DataRow source, Type type, BusinessEntity prototype, List<ImportExportMapping> mappings)
+        {
+            var row = new ImportRow { Entity = (BusinessEntity)Activator.CreateInstance(type) };
+            if (prototype != null)
+            {
+                foreach (PropertyInfo property in ImportExportProfile.GetValueProperties(type).Where(p => p.Name != nameof(BusinessEntity.Id)))
+                {
+                    property.SetValue(row.Entity, property.GetValue(prototype));
+                }
+            }
+            foreach (ImportExportMapping mapping in mappings)
+            {
+                try
+                {
+                    object value = source[mapping.Expression];
+                    if (value != DBNull.Value)
+                    {
+                        PropertyInfo property = type.GetProperty(mapping.Property)
+                            ?? throw new InvalidOperationException($"{type.Name} has no property {mapping.Property}");
+                        property.SetValue(row.Entity, ToPropertyValue(value, property.PropertyType));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex);
+                    row.ErrorMessage = $"{mapping.Expression}: {ex.Message}";
+                    break;
+                }
+            }
+            return row;
+        }
+
+        private static object ToPropertyValue(object value, Type propertyType)
+        {
+            Type type = Nullable.GetUnderlyingType(propertyType) ?? propertyType;
+            if (type.IsEnum)
+            {
+                return value is string text ? Enum.Parse(type, text, true) : Enum.ToObject(type, value);
+            }
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+    }
+}

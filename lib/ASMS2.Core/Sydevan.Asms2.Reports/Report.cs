@@ -1,0 +1,18 @@
+using System.ComponentModel.DataAnnotations.Schema;
+using Sydevan.Data.Business;
+
+namespace Sydevan.Asms2.Reports
+{
+    /// <summary>
+    /// A report of a property set's data, printed on Printer (empty: the default printer); ReportSource
+    /// names the property of the set's entity whose rows the report shows, when it shows related rows.
+    /// </summary>
+    [Table("Report")]
+    public class Report : BusinessEntity
+    {
+        public string Name { get; set; }
+        public string Printer { get; set; }
+        public int? PropSetId { get; set; }
+        public string ReportSource { get; set; }
+    }
+}

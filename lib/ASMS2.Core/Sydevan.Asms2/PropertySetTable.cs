@@ -1,0 +1,40 @@
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
+using Sydevan.Data.Business;
+using Sydevan.Data.Cache;
+
+namespace Sydevan.Asms2
+{
+    /// <summary>
+    /// A stored property set: a user-defined entity type whose properties are the columns of its table.
+    /// A set with a parent extends it (a product type extends the product root, and so on).
+    /// </summary>
+    [Table("PropertySet")]
+    public class PropertySetTable : BusinessEntity
+    {
+        public enum propertySetType
+        {
+            Entity,
+            Product,
+            Location
+        }
+
+        public string Name { get; set; }
+        public int? ParentId { get; set; }
+        public propertySetType Type { get; set; }
+
+        /// <summary>Expression over the set's columns that gives a row its name.</summary>
+        public string NameFormula { get; set; }
+
+        /// <summary>The entity class of the set's rows: the one named after its root set, whose table holds them.</summary>
+        public Type GetEntityType()
+        {
+            PropertySetTable root = this;
+            while (root.ParentId.HasValue)
+            {
+                root = CacheFactory.Get<PropertySetTable>(root.ParentId.Value);
+            }
+            return typeof(PropertySetTable).Assembly.GetType(typeof(PropertySetTable).Namespace + "." + root.Name, true, true);
+        }
+    }
+}

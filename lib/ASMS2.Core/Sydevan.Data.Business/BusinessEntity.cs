@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Linq;
+using Sydevan.Data.Dynamic;
+
+namespace Sydevan.Data.Business
+{
+    /// <summary>
+    /// Base of every entity of the data layer: it knows the context it came from and saves itself.
+    /// </summary>
+    public abstract class BusinessEntity
+    {
+        [Key]
+        public int Id { get; set; }
+
+        [NotMapped]
+        public DynamicDbContext DbContext { get; set; }
+
+        /// <summary>Saves through its context; a detached entity is added when new, else attached as modified.</summary>
+        public virtual int Save()
+        {
+            DynamicDbContext context = DbContext ?? DynamicDbContext.GetCurrent();
+            DbContext = context;
+            DbEntityEntry entry = context.Entry(this);
+            if (entry.State == EntityState.Detached)
+            {
+                entry.State = Id == 0 ? EntityState.Added : EntityState.Modified;
+            }
+            return context.SaveChanges();
+        }
+
+        public T GetValue<T>(string name)
+        {
+            var property = GetType().GetProperty(name);
+            if (property == null)
+            {
+                throw new ArgumentException($"{GetType().Name} has no property {name}", nameof(name));
+            }
+            object value = property.GetValue(this, null);
+            if (value == null)
+            {
+                return default(T);
+            }
+            if (value is T typed)
+            {
+                return typed;
+            }
+            Type target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            return (T)Convert.ChangeType(value, target);
+        }
+
+        public IDictionary<string, object> ToDictionary()
+        {
+            return Context.GetRules(GetType())
+                .GetDefinedProperties()
+                .Where(p => !typeof(BusinessEntity).IsAssignableFrom(p.PropertyType))
+                .ToDictionary(p => p.Name, p => p.GetValue(this, null));
+        }
+    }
+}

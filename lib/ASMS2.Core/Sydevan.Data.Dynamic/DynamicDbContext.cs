@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.SqlServer;
+using System.Data.SqlClient;
+using System.Linq;
+using Sydevan.Data.Business;
+using Sydevan.Data.Cache;
+
+namespace Sydevan.Data.Dynamic
+{
+    /// <summary>
+    /// Registers the SQL Server provider in code: EF6 on .NET reads no machine.config.
+    /// </summary>
+    public class DynamicDbConfiguration : DbConfiguration
+    {
+        public DynamicDbConfiguration()
+        {
+            SetProviderFactory("System.Data.SqlClient", SqlClientFactory.Instance);
+            SetProviderServices(SqlProviderServices.ProviderInvariantName, SqlProviderServices.Instance);
+            SetDefaultConnectionFactory(new SqlConnectionFactory());
+        }
+    }
+
+    /// <summary>
+    /// On the first use of a context for a connection: a missing database is created from the model
+    /// once AskCreateNewDatabase agrees.
+    /// </summary>
+    public class CreateDatabaseIfAsked<TContext> : IDatabaseInitializer<TContext> where TContext : DbContext
+    {
+        public void InitializeDatabase(TContext context)
+        {
+            if (!context.Database.Exists())
+            {
+                DynamicDbContext.CreateMissingDatabase(context.Database.Connection.ConnectionString, () => context.Database.Create());
+            }
+        }
+    }
+
+    [DbConfigurationType(typeof(DynamicDbConfiguration))]
+    public abstract class DynamicDbContext : DbContext
+    {
+        /// <summary>Asked with the connection string before a missing database is created.</summary>
+        public static Func<string, bool> AskCreateNewDatabase { get; set; }
+
+        /// <summary>Told the connection string once a new database has been created.</summary>
+        public static Action<string> ShowMessageCreatedNewDatabase { get; set; }
+
+        /// <summary>Gives the current thread's context to entities that have none.</summary>
+        public static Func<DynamicDbContext> CurrentContextProvider { get; set; }
+
+        protected DynamicDbContext(string connectionString) : base(new SqlConnection(connectionString), true)
+        {
+            Configuration.ProxyCreationEnabled = false;
+            ((IObjectContextAdapter)this).ObjectContext.ObjectMaterialized += OnObjectMaterialized;
+        }
+
+        public static DynamicDbContext GetCurrent()
+        {
+            if (CurrentContextProvider == null)
+            {
+                throw new InvalidOperationException("No data context is available on this thread");
+            }
+            return CurrentContextProvider();
+        }
+
+        public T Create<T>(bool addToContext = true) where T : BusinessEntity, new()
+        {
+            T entity = new T { DbContext = this };
+            if (addToContext)
+            {
+                Set<T>().Add(entity);
+            }
+            return entity;
+        }
+
+        /// <summary>Saves, then drops the cached rows of every entity type that changed.</summary>
+        public override int SaveChanges()
+        {
+            List<Type> changed = ChangeTracker.Entries()
+                .Where(e => e.State != EntityState.Unchanged)
+                .Select(e => ObjectContext.GetObjectType(e.Entity.GetType()))
+                .Distinct()
+                .ToList();
+            int count = base.SaveChanges();
+            changed.ForEach(CacheFactory.Invalidate);
+            return count;
+        }
+
+        /// <summary>The tables of the model that exist in the database.</summary>
+        public IList<EntitySet> GetDatabaseTables()
+        {
+            var existing = new HashSet<string>(
+                Database.SqlQuery<string>("SELECT SCHEMA_NAME(schema_id) + '.' + name FROM sys.tables").ToList(),
+                StringComparer.OrdinalIgnoreCase);
+            return ((IObjectContextAdapter)this).ObjectContext.MetadataWorkspace
+                .GetItems<EntityContainer>(DataSpace.SSpace)
+                .SelectMany(c => c.EntitySets)
+                .Where(s => existing.Contains(s.Schema + "." + s.Table))
+                .ToList();
+        }
+
+        /// <summary>A T-SQL name: each part in brackets, joined by dots.</summary>
+        public static string QuoteName(params string[] parts)
+        {
+            return string.Join(".", parts.Select(p => "[" + p.Replace("]", "]]") + "]"));
+        }
+
+        internal static void CreateMissingDatabase(string connectionString, Action create)
+        {
+            if (AskCreateNewDatabase == null || !AskCreateNewDatabase(connectionString))
+            {
+                string database = new SqlConnectionStringBuilder(connectionString).InitialCatalog;
+                throw new InvalidOperationException($"The database '{database}' does not exist and was not created");
+            }
+            create();
+            ShowMessageCreatedNewDatabase?.Invoke(connectionString);
+        }
+
+        private void OnObjectMaterialized(object sender, ObjectMaterializedEventArgs e)
+        {
+            if (e.Entity is BusinessEntity entity)
+            {
+                entity.DbContext = this;
+            }
+        }
+    }
+}

@@ -1,0 +1,118 @@
+// Stand-in for DevExpress (DevExpress.Xpf.Docking): a layout manager holding one layout group, groups that lay
+// their items out in a row or a column, and panels with a caption.
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Documents;
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/docking", "DevExpress.Xpf.Docking")]
+
+namespace DevExpress.Xpf.Docking
+{
+    public class DockLayoutManager : ContentControl
+    {
+    }
+
+    public class LayoutGroup : System.Windows.Controls.Grid
+    {
+        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register(
+            nameof(Orientation), typeof(Orientation), typeof(LayoutGroup),
+            new PropertyMetadata(Orientation.Horizontal, (d, e) => ((LayoutGroup)d).PlaceItems()));
+
+        public Orientation Orientation
+        {
+            get => (Orientation)GetValue(OrientationProperty);
+            set => SetValue(OrientationProperty, value);
+        }
+
+        protected override void OnVisualChildrenChanged(DependencyObject visualAdded, DependencyObject visualRemoved)
+        {
+            base.OnVisualChildrenChanged(visualAdded, visualRemoved);
+            PlaceItems();
+        }
+
+        internal void PlaceItems()
+        {
+            RowDefinitions.Clear();
+            ColumnDefinitions.Clear();
+            int index = 0;
+            foreach (UIElement item in Children)
+            {
+                if (Orientation == Orientation.Horizontal)
+                {
+                    ColumnDefinitions.Add(new ColumnDefinition());
+                    SetRow(item, 0);
+                    SetColumn(item, index);
+                }
+                else
+                {
+                    GridLength height = item is LayoutPanel panel ? panel.ItemHeight : new GridLength(1, GridUnitType.Star);
+                    RowDefinitions.Add(new RowDefinition { Height = height });
+                    SetRow(item, index);
+                    SetColumn(item, 0);
+                }
+                index++;
+            }
+        }
+    }
+
+    public class LayoutPanel : ContentControl
+    {
+        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register(
+            nameof(Caption), typeof(object), typeof(LayoutPanel));
+
+        public static readonly DependencyProperty ShowCaptionProperty = DependencyProperty.Register(
+            nameof(ShowCaption), typeof(bool), typeof(LayoutPanel), new PropertyMetadata(true));
+
+        public static readonly DependencyProperty ItemHeightProperty = DependencyProperty.Register(
+            nameof(ItemHeight), typeof(GridLength), typeof(LayoutPanel),
+            new PropertyMetadata(new GridLength(1, GridUnitType.Star),
+                (d, e) => (((LayoutPanel)d).Parent as LayoutGroup)?.PlaceItems()));
+
+        private static readonly ControlTemplate mTemplate = CreateTemplate();
+
+        public LayoutPanel()
+        {
+            Template = mTemplate;
+        }
+
+        public object Caption
+        {
+            get => GetValue(CaptionProperty);
+            set => SetValue(CaptionProperty, value);
+        }
+
+        public bool ShowCaption
+        {
+            get => (bool)GetValue(ShowCaptionProperty);
+            set => SetValue(ShowCaptionProperty, value);
+        }
+
+        public GridLength ItemHeight
+        {
+            get => (GridLength)GetValue(ItemHeightProperty);
+            set => SetValue(ItemHeightProperty, value);
+        }
+
+        private static ControlTemplate CreateTemplate()
+        {
+            var caption = new FrameworkElementFactory(typeof(ContentPresenter));
+            caption.SetValue(DockPanel.DockProperty, Dock.Top);
+            caption.SetValue(MarginProperty, new Thickness(4, 2, 4, 2));
+            caption.SetValue(TextElement.FontWeightProperty, FontWeights.Bold);
+            caption.SetBinding(ContentPresenter.ContentProperty,
+                new Binding(nameof(Caption)) { RelativeSource = RelativeSource.TemplatedParent });
+            caption.SetBinding(VisibilityProperty, new Binding(nameof(ShowCaption))
+            {
+                RelativeSource = RelativeSource.TemplatedParent,
+                Converter = new BooleanToVisibilityConverter()
+            });
+
+            var root = new FrameworkElementFactory(typeof(DockPanel));
+            root.AppendChild(caption);
+            root.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            return new ControlTemplate(typeof(LayoutPanel)) { VisualTree = root };
+        }
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for DevExpress (DevExpress.Xpf.Grid): a grid on WPF's own DataGrid, its table view, and the look-up editor.
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using DevExpress.Xpf.Editors;
+
+[assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/grid", "DevExpress.Xpf.Grid")]
+[assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/grid", "DevExpress.Xpf.Grid.LookUp")]
+
+namespace DevExpress.Xpf.Grid
+{
+    public class GridControl : DataGrid
+    {
+        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register(
+            nameof(View), typeof(TableView), typeof(GridControl));
+
+        public TableView View
+        {
+            get => (TableView)GetValue(ViewProperty);
+            set => SetValue(ViewProperty, value);
+        }
+    }
+
+    public class TableView : FrameworkContentElement
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Grid.LookUp
+{
+    public class LookUpEdit : BaseEdit
+    {
+    }
+}

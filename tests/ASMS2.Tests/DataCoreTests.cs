@@ -1,0 +1,128 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using ASMS2.BL;
+using Sydevan.Asms2.Settings;
+using Sydevan.Data.Business;
+using Sydevan.Data.Dynamic;
+using Xunit;
+
+namespace ASMS2.Tests
+{
+    public class DataCoreTests
+    {
+        private const string ConnectionString = "Data Source=dbhost;Initial Catalog=Stock;Integrated Security=True";
+
+        [Fact]
+        public void UserSettingsOverrideApplicationWideOnesOfSameTypeAndName()
+        {
+            ConfigurationSetting[] rows =
+            {
+                new ConfigurationSetting { UserId = null, SettingType = "Grid", SettingName = "products", Settings = "app" },
+                new ConfigurationSetting { UserId = "bob", SettingType = "Grid", SettingName = "products", Settings = "bob" },
+                new ConfigurationSetting { UserId = "", SettingType = "PropSetUI", SettingName = "7", Settings = "True" },
+                new ConfigurationSetting { UserId = "ann", SettingType = "Grid", SettingName = "locations", Settings = "ann" }
+            };
+
+            var settings = ConfigurationSettings.ForUser(rows, "bob");
+
+            Assert.Equal(new[] { "bob", "True" }, settings.Select(x => x.Settings));
+            Assert.True(settings[0].IsGridSetting);
+            Assert.False(settings[0].IsPropertySetSetting);
+            Assert.True(settings[1].IsPropertySetSetting);
+            Assert.False(settings[1].IsGridSetting);
+        }
+
+        [Fact]
+        public void MarkingGridSettingSetsItsType()
+        {
+            var setting = new ASMS2.BO.ConfigurationSetting { IsGridSetting = true, SettingName = "products" };
+
+            Assert.Equal("Grid", setting.SettingType);
+            setting.IsGridSetting = false;
+            Assert.Null(setting.SettingType);
+        }
+
+        [Fact]
+        public void RefusedDatabaseCreationFailsWithoutCreating()
+        {
+            bool created = false;
+            string shown = null;
+            DynamicDbContext.AskCreateNewDatabase = x => false;
+            DynamicDbContext.ShowMessageCreatedNewDatabase = x => shown = x;
+            try
+            {
+                var ex = Assert.Throws<InvalidOperationException>(() => DynamicDbContext.CreateMissingDatabase(ConnectionString, () => created = true));
+                Assert.Contains("'Stock'", ex.Message);
+                Assert.False(created);
+                Assert.Null(shown);
+            }
+            finally
+            {
+                DynamicDbContext.AskCreateNewDatabase = null;
+                DynamicDbContext.ShowMessageCreatedNewDatabase = null;
+            }
+        }
+
+        [Fact]
+        public void AcceptedDatabaseCreationCreatesThenTells()
+        {
+            string asked = null;
+            string shown = null;
+            bool createdBeforeShown = false;
+            DynamicDbContext.AskCreateNewDatabase = x => { asked = x; return true; };
+            DynamicDbContext.ShowMessageCreatedNewDatabase = x => shown = x;
+            try
+            {
+                DynamicDbContext.CreateMissingDatabase(ConnectionString, () => createdBeforeShown = shown == null);
+                Assert.Equal(ConnectionString, asked);
+                Assert.Equal(ConnectionString, shown);
+                Assert.True(createdBeforeShown);
+            }
+            finally
+            {
+                DynamicDbContext.AskCreateNewDatabase = null;
+                DynamicDbContext.ShowMessageCreatedNewDatabase = null;
+            }
+        }
+
+        [Fact]
+        public void EqIgnoresCaseAndAcceptsNull()
+        {
+            Assert.True("Container".Eq("CONTAINER"));
+            Assert.True(((string)null).Eq(null));
+            Assert.False(((string)null).Eq(""));
+            Assert.True("en".EqualsNoCase("EN"));
+        }
+
+        [Fact]
+        public void ToStringInvariantIgnoresTheCurrentCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("1.5", 1.5m.ToStringInvariant());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void DataTableColumnTypeOfNullableIsItsUnderlyingType()
+        {
+            Assert.Equal(typeof(int), typeof(int?).GetValueType());
+            Assert.Equal(typeof(string), typeof(string).GetValueType());
+        }
+
+        [Fact]
+        public void DefinedPropertiesAreTheStoredOnes()
+        {
+            var names = Context.GetRules(typeof(ConfigurationSetting)).GetDefinedProperties().Select(p => p.Name).OrderBy(x => x, StringComparer.Ordinal);
+
+            Assert.Equal(new[] { "Id", "SettingFormat", "SettingName", "SettingType", "Settings", "UserId" }, names);
+        }
+    }
+}
