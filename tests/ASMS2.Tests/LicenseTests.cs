@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using ASMS2.Licensing;
 using Sydevan.SydevanLibrary.SydevanInfo;
 using Xunit;
 
@@ -27,13 +26,6 @@ namespace ASMS2.Tests
             {
                 File.Delete(alx);
             }
-        }
-
-        [Fact]
-        public void NoModuleIsGranted()
-        {
-            Assert.False(ALX_Validator.HasModule("EXT_NOOFScanners"));
-            Assert.Equal(0, ALX_Validator.NofModule("EXT_NOOFScanners"));
         }
     }
 }

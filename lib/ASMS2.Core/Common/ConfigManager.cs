@@ -8,9 +8,7 @@ namespace ASMS2.Common
     /// </summary>
     public static class ConfigManager
     {
-        public static string ConnectionStringASMS2 =>
-            ConfigurationManager.ConnectionStrings["ASMS2"]?.ConnectionString
-            ?? @"Data Source=localhost;Initial Catalog=ASMS2;Integrated Security=True";
+        public static string ConnectionStringASMS2 => ConfigurationManager.ConnectionStrings["ASMS2"]?.ConnectionString;
 
         public static string UserName => Setting("UserName") ?? Environment.UserName;
 
@@ -22,13 +20,13 @@ namespace ASMS2.Common
 
         public static string AskProductLicense => Setting("AskProductLicense");
 
-        public static int RestServicesPort => Int("RestServicesPort") ?? 8080;
+        public static int RestServicesPort => Int("RestServicesPort").GetValueOrDefault();
 
-        public static int DbCleanupDaysBefore => Int("DbCleanupDaysBefore") ?? 30;
+        public static int DbCleanupDaysBefore => Int("DbCleanupDaysBefore").GetValueOrDefault();
 
         public static int? ReceptionProfileId => Int("ReceptionProfileId");
 
-        public static string Setting(string name)
+        private static string Setting(string name)
         {
             string value = ConfigurationManager.AppSettings[name];
             return string.IsNullOrWhiteSpace(value) ? null : value;
