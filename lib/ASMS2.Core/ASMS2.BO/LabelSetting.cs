@@ -1,7 +1,6 @@
-using System;
-using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data;
+using ASMS2.BO.Generic;
 using Sydevan.Data.Business;
 
 namespace ASMS2.BO
@@ -27,11 +26,7 @@ namespace ASMS2.BO
                 return true;
             }
             var table = new DataTable();
-            foreach (KeyValuePair<string, object> value in row.ToDictionary())
-            {
-                Type type = value.Value == null || value.Value is DBNull ? typeof(string) : value.Value.GetType();
-                table.Columns.Add(value.Key, type);
-            }
+            ExtendedDataTable.AddColumns(table, row);
             row.AddToTable(table);
             return table.Select(Condition).Length > 0;
         }
