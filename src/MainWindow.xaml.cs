@@ -1,5 +1,8 @@
 using System;
 using System.Windows;
+using DevExpress.Mvvm.POCO;
+using Sydevan.Asms2;
+using Sydevan.Asms2.Settings;
 
 namespace ASMS2.UI
 {
@@ -8,13 +11,25 @@ namespace ASMS2.UI
         public MainWindow()
         {
             InitializeComponent();
+            HistoryEditor.ItemsSource = History.historyList;
+            LayoutGroupConfigurations.editor = HistoryEditor;
         }
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            ApplicationManager.Initialize(this);
-            ReloadLanguages();
-            ConnectBarcodeReaders();
+            try
+            {
+                ApplicationManager.Initialize(this);
+                ReloadLanguages();
+                HistoryEditor.Visibility = ConfigurationSetting.DisplayHistory ? Visibility.Visible : Visibility.Collapsed;
+                ConnectBarcodeReaders();
+            }
+            catch (Exception ex)
+            {
+                ApplicationManager.MainWindow = this;
+                DataContext ??= ViewModelSource.Create<MyViewModel>();
+                ApplicationManager.ManageException(ex);
+            }
         }
 
         private void MainWindow_Closed(object sender, EventArgs e)

@@ -1,10 +1,15 @@
-// Stand-in for DevExpress (DevExpress.Xpf.Docking): a layout manager holding one layout group, groups that lay
-// their items out in a row or a column, and panels with a caption.
+// Stand-in for DevExpress (DevExpress.Xpf.Docking): a layout manager holding one layout group, that saves and
+// restores the heights of its named panels, groups that lay their items out in a row or a column, and panels
+// with a caption.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Markup;
+using System.Xml.Linq;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/docking", "DevExpress.Xpf.Docking")]
 
@@ -12,6 +17,43 @@ namespace DevExpress.Xpf.Docking
 {
     public class DockLayoutManager : ContentControl
     {
+        private static readonly GridLengthConverter mLengthConverter = new GridLengthConverter();
+
+        public void SaveLayoutToStream(Stream stream)
+        {
+            new XElement("Layout", Panels().Select(p => new XElement("Panel",
+                new XAttribute("Name", p.Name),
+                new XAttribute("ItemHeight", mLengthConverter.ConvertToInvariantString(p.ItemHeight))))).Save(stream);
+        }
+
+        public void RestoreLayoutFromStream(Stream stream)
+        {
+            Dictionary<string, LayoutPanel> panels = Panels().ToDictionary(p => p.Name);
+            foreach (XElement saved in XElement.Load(stream).Elements("Panel"))
+            {
+                if (panels.TryGetValue((string)saved.Attribute("Name"), out LayoutPanel panel))
+                {
+                    panel.ItemHeight = (GridLength)mLengthConverter.ConvertFromInvariantString((string)saved.Attribute("ItemHeight"));
+                }
+            }
+        }
+
+        private IEnumerable<LayoutPanel> Panels()
+        {
+            return Descendants(this).OfType<LayoutPanel>().Where(p => !string.IsNullOrEmpty(p.Name));
+        }
+
+        private static IEnumerable<DependencyObject> Descendants(DependencyObject parent)
+        {
+            foreach (DependencyObject child in LogicalTreeHelper.GetChildren(parent).OfType<DependencyObject>())
+            {
+                yield return child;
+                foreach (DependencyObject descendant in Descendants(child))
+                {
+                    yield return descendant;
+                }
+            }
+        }
     }
 
     public class LayoutGroup : System.Windows.Controls.Grid

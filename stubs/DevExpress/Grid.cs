@@ -1,4 +1,5 @@
-// Stand-in for DevExpress (DevExpress.Xpf.Grid): a grid on WPF's own DataGrid, its table view, and the look-up editor.
+// Stand-in for DevExpress (DevExpress.Xpf.Grid): a grid on WPF's own DataGrid, its table view, and the look-up
+// editor, a combo box editor over its items.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -28,7 +29,7 @@ namespace DevExpress.Xpf.Grid
 
 namespace DevExpress.Xpf.Grid.LookUp
 {
-    public class LookUpEdit : BaseEdit
+    public class LookUpEdit : ComboBoxEdit
     {
     }
 }

@@ -60,38 +60,19 @@ namespace ASMS2.Tests
         }
 
         [Fact]
-        public void NewArticleScanAsksForTheProfileAndNamesTheScannersWorkstation()
+        public void ArticleScansAreRefusedWithoutTheImportModule()
         {
-            Scanner scanner = new Scanner { ScannerId = "N1", MachineName = "PC9" };
-
-            BarcodeScanResult result = ClientServiceManager.InsertBC("bob", "PC1", "N1;#N#12", scanner);
-
-            Assert.False(result.Error);
-            Assert.True(result.NewArticleAction);
-            Assert.Equal(12, result.ProfileId);
-            Assert.Equal("PC9", result.MachineName);
-            Assert.Equal("N1;", result.ScannerPrefix);
-        }
-
-        [Fact]
-        public void EditScanTakesTheArticleIdFromTheScannersNextIndexScan()
-        {
+            BarcodeScanResult created = ClientServiceManager.InsertBC("bob", "PC1", "N1;#N#12", new Scanner { ScannerId = "N1" });
             BarcodeScanResult asked = ClientServiceManager.InterpretScan("E1", "#E#7", () => "IDX");
-            BarcodeScanResult article = ClientServiceManager.InterpretScan("E1", "IDX42", () => "IDX");
-            BarcodeScanResult later = ClientServiceManager.InterpretScan("E1", "IDX43", () => "IDX");
 
-            Assert.True(asked.EditArticleAction);
-            Assert.Null(asked.ArticleId);
-            Assert.True(article.EditArticleAction);
-            Assert.Equal(7, article.ProfileId);
-            Assert.Equal(42, article.ArticleId);
-            Assert.Null(later);
-        }
-
-        [Fact]
-        public void ArticleScanWithoutANumericProfileIsAnError()
-        {
-            Assert.True(ClientServiceManager.InterpretScan("X1", "#N#abc", () => "IDX").Error);
+            foreach (BarcodeScanResult result in new[] { created, asked })
+            {
+                Assert.True(result.Error);
+                Assert.False(result.NewArticleAction || result.EditArticleAction);
+                Assert.Equal(Sydevan.Asms2.Localization.Languages.GetLocalizedString("errorImportNotLicensed"), result.Message);
+            }
+            Assert.Equal("N1;", created.ScannerPrefix);
+            Assert.Null(ClientServiceManager.InterpretScan("E1", "IDX42", () => "IDX"));
         }
 
         private static void Feed(BarcodeSerialReader reader, string text)

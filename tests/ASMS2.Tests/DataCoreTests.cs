@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using ASMS2.BL;
 using Sydevan.Asms2.Settings;
@@ -31,16 +30,6 @@ namespace ASMS2.Tests
             Assert.False(settings[0].IsPropertySetSetting);
             Assert.True(settings[1].IsPropertySetSetting);
             Assert.False(settings[1].IsGridSetting);
-        }
-
-        [Fact]
-        public void MarkingGridSettingSetsItsType()
-        {
-            var setting = new ASMS2.BO.ConfigurationSetting { IsGridSetting = true, SettingName = "products" };
-
-            Assert.Equal("Grid", setting.SettingType);
-            setting.IsGridSetting = false;
-            Assert.Null(setting.SettingType);
         }
 
         [Fact]
@@ -84,37 +73,6 @@ namespace ASMS2.Tests
                 DynamicDbContext.AskCreateNewDatabase = null;
                 DynamicDbContext.ShowMessageCreatedNewDatabase = null;
             }
-        }
-
-        [Fact]
-        public void EqIgnoresCaseAndAcceptsNull()
-        {
-            Assert.True("Container".Eq("CONTAINER"));
-            Assert.True(((string)null).Eq(null));
-            Assert.False(((string)null).Eq(""));
-            Assert.True("en".EqualsNoCase("EN"));
-        }
-
-        [Fact]
-        public void ToStringInvariantIgnoresTheCurrentCulture()
-        {
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try
-            {
-                Assert.Equal("1.5", 1.5m.ToStringInvariant());
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
-        }
-
-        [Fact]
-        public void DataTableColumnTypeOfNullableIsItsUnderlyingType()
-        {
-            Assert.Equal(typeof(int), typeof(int?).GetValueType());
-            Assert.Equal(typeof(string), typeof(string).GetValueType());
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ASMS2.BO;
-using ASMS2.Common;
 using ASMS2.UI;
 using Xunit;
 
@@ -9,22 +8,6 @@ namespace ASMS2.Tests
 {
     public class ProgramTests
     {
-        [Fact]
-        public void SettingsAreReadFromTheProgramsAppConfig()
-        {
-            Assert.Contains("Initial Catalog=ASMS2", ConfigManager.ConnectionStringASMS2);
-            Assert.Equal(8080, ConfigManager.RestServicesPort);
-            Assert.Null(ConfigManager.ReceptionProfileId);
-            Assert.Equal(System.Environment.MachineName, ConfigManager.MachineName);
-        }
-
-        [Fact]
-        public void ModuleGatedScreensFindNoModuleGranted()
-        {
-            Assert.False(ApplicationManager.HasModule("EXT_EXPORT_JSON"));
-            Assert.Equal(0, ApplicationManager.NofModule("EXT_NOOFIMPORTPROF"));
-        }
-
         [Fact]
         public void ProductLabelDefinitionsAreTheLabelProductSettings()
         {

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using ASMS2.BL;
 using ASMS2.BL.BarcodeASMS;
 using ASMS2.Common;
+using ASMS2.Licensing;
 using Sydevan.Asms2;
 using Sydevan.Asms2.Localization;
 
@@ -19,9 +20,9 @@ namespace ASMS2.ClientSVC
         /// <summary>
         /// Handles a scan "scannerId;payload" (the scanner id may be missing). "#N#profileId" asks for a
         /// new article with that import profile; "#E#profileId" asks to edit the article whose id comes,
-        /// after the "BcrIndex" prefix, in the scanner's next scan. Anything else is recorded in the BC
-        /// table. A scanner of another workstation than <paramref name="machine"/> (this one when empty)
-        /// names it in MachineName.
+        /// after the "BcrIndex" prefix, in the scanner's next scan; both only where the import module is
+        /// licensed. Anything else is recorded in the BC table. A scanner of another workstation than
+        /// <paramref name="machine"/> (this one when empty) names it in MachineName.
         /// </summary>
         public static BarcodeScanResult InsertBC(string userName, string machine, string data, Scanner scanner)
         {
@@ -66,6 +67,10 @@ namespace ASMS2.ClientSVC
             bool hadEdit = mPendingEdits.TryRemove(scannerId, out int editProfileId);
             if (isNew || isEdit)
             {
+                if (ALX_Validator.NofModule("EXT_NOOFIMPORTPROF") <= 0)
+                {
+                    return Answer(true, Languages.GetLocalizedString("errorImportNotLicensed"));
+                }
                 if (!int.TryParse(payload.Substring(NewArticleCode.Length), out int profileId))
                 {
                     return Answer(true, Languages.GetLocalizedString("errorInvalidProfile") + ": " + payload);
