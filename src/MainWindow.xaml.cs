@@ -12,6 +12,7 @@ namespace ASMS2.UI
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            Sydevan.Asms2.Rest.Configuration.ProcessBarcode = scan => ProcessBarcodeData(null, scan);
             ApplicationManager.Initialize(this);
             ReloadLanguages();
             ConnectBarcodeReaders();

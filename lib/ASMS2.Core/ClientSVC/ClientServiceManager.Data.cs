@@ -10,10 +10,11 @@ namespace ASMS2.ClientSVC
 {
     public static partial class ClientServiceManager
     {
-        /// <summary>Checks that the database was made from this data model, then regenerates its views.</summary>
+        /// <summary>Readies the database (a missing one is created once the user agrees), checks that it was made from this data model, then regenerates its views.</summary>
         public static void ValidateDatabaseModel()
         {
             Asms2DbContext context = Asms2DbContext.GetThreadContext();
+            context.Database.Initialize(false);
             if (!context.Database.CompatibleWithModel(false))
             {
                 throw new InvalidOperationException($"The database '{context.Database.Connection.Database}' does not match the data model of this program");

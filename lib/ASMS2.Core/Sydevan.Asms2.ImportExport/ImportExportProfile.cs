@@ -41,6 +41,7 @@ namespace Sydevan.Asms2.ImportExport
         public string Filter { get; set; }
         public bool PrintLabels { get; set; }
         public bool IsDisabled { get; set; }
+        public bool CreateServiceEndpoint { get; set; }
 
         [ForeignKey(nameof(ImportExportMapping.ProfileId))]
         public virtual ICollection<ImportExportMapping> Mappings { get; set; }

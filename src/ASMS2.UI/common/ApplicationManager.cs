@@ -5,6 +5,7 @@ using ASMS2.Licensing;
 using Sydevan.SydevanLibrary.SydevanInfo;
 using Sydevan.Asms2;
 using Sydevan.Asms2.Localization;
+using Sydevan.Asms2.Rest;
 using Sydevan.Asms2.Settings;
 using Sydevan.Data.Dynamic;
 using Sydevan.UI;

@@ -1,0 +1,57 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using ASMS2.BL;
+using Sydevan.Asms2.Rest;
+using Xunit;
+
+namespace ASMS2.Tests
+{
+    public class RestTests
+    {
+        private static readonly string Address = StartServices();
+        private readonly HttpClient mClient = new HttpClient(new HttpClientHandler { UseProxy = false });
+
+        private static string StartServices()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Configuration.Start(port);
+            Configuration.Start(port);
+            return $"http://localhost:{port}";
+        }
+
+        [Fact]
+        public async Task ForwardedScanIsProcessedAndAnsweredWithItsMessage()
+        {
+            string received = null;
+            Configuration.ProcessBarcode = scan =>
+            {
+                received = scan;
+                return new BarcodeScanResult { Message = "Article " + scan };
+            };
+
+            string answer = await mClient.GetStringAsync($"{Address}/barcode?scan={Uri.EscapeDataString("#E#7 é+1")}");
+
+            Assert.Equal("#E#7 é+1", received);
+            Assert.Equal("Article #E#7 é+1", answer);
+        }
+
+        [Fact]
+        public async Task UnknownRouteOrFileIsNotFoundAndAnUnprocessedScanIsAnError()
+        {
+            Configuration.ProcessBarcode = scan => null;
+
+            Assert.Equal(HttpStatusCode.NotFound, (await mClient.GetAsync($"{Address}/nothing")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await mClient.GetAsync($"{Address}/html/Locations.html")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await mClient.GetAsync($"{Address}/html/..%2FASMS2.Core.dll")).StatusCode);
+            HttpResponseMessage unprocessed = await mClient.GetAsync($"{Address}/barcode?scan=1");
+            Assert.Equal(HttpStatusCode.InternalServerError, unprocessed.StatusCode);
+            Assert.Equal("The scan was not processed", await unprocessed.Content.ReadAsStringAsync());
+        }
+    }
+}
