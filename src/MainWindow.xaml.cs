@@ -17,6 +17,7 @@ namespace ASMS2.UI
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            Sydevan.Asms2.Rest.Configuration.ProcessBarcode = scan => ProcessBarcodeData(null, scan);
             try
             {
                 ApplicationManager.Initialize(this);
