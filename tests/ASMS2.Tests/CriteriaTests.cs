@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
-using Sydevan.Asms2.Settings;
+using System.Reflection;
+using DevExpress.Data.Filtering;
 using Sydevan.Data;
 using Xunit;
 
@@ -8,49 +9,88 @@ namespace ASMS2.Tests
 {
     public class CriteriaTests
     {
-        private static readonly ConfigurationSetting[] mRows =
+        public class Item
         {
-            new ConfigurationSetting { Id = 1, SettingType = "UserParam", SettingFormat = "Text", UserId = "bob" },
-            new ConfigurationSetting { Id = 2, SettingType = "UserParam", SettingFormat = "XML", UserId = "bob" },
-            new ConfigurationSetting { Id = 3, SettingType = "UserParam", SettingFormat = "Text", UserId = "o'neil" },
-            new ConfigurationSetting { Id = 4, SettingType = "AppParam", SettingFormat = "Text", UserId = null },
-            new ConfigurationSetting { Id = 5, SettingType = "AppParam", SettingFormat = "Text", UserId = "" }
+            public int Id { get; set; }
+            public string Name { get; set; }
+            public int? Qty { get; set; }
+            public DayOfWeek Day { get; set; }
+            public bool IsNew { get; set; }
+            public Item Parent { get; set; }
+        }
+
+        private class IsEven : ICustomFunctionOperator
+        {
+            public string Name => "IsEven";
+
+            public object Evaluate(params object[] operands) => (int)operands[0] % 2 == 0;
+
+            public Type ResultType(params Type[] operands) => typeof(bool);
+        }
+
+        private static readonly Item mNew = new Item { IsNew = true };
+
+        private static readonly Item[] mRows =
+        {
+            new Item { Id = 1, Name = "bolt", Qty = 5, Day = DayOfWeek.Monday, Parent = mNew },
+            new Item { Id = 2, Name = "nut", Qty = null, Day = DayOfWeek.Tuesday, Parent = new Item() },
+            new Item { Id = 3, Name = "o'neil bolt", Qty = 12, Day = DayOfWeek.Friday, Parent = mNew },
+            new Item { Id = 4, Name = null, Qty = 0, Day = DayOfWeek.Monday, Parent = new Item() }
         };
+
+        static CriteriaTests()
+        {
+            CriteriaOperator.RegisterCustomFunction(new IsEven());
+        }
 
         private static int[] Ids(string criteria)
         {
-            return CriteriaFilter.Apply(mRows.AsQueryable(), criteria).Cast<ConfigurationSetting>().Select(x => x.Id).ToArray();
+            return CriteriaFilter.Apply(mRows.AsQueryable(), criteria).Cast<Item>().Select(x => x.Id).ToArray();
+        }
+
+        private static object Get(object row, string path)
+        {
+            return path.Split('.').Aggregate(row, (x, name) =>
+                x?.GetType().GetProperty(name, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance).GetValue(x));
+        }
+
+        [Theory]
+        [InlineData("Qty <> 5", new[] { 2, 3, 4 })]
+        [InlineData("Qty > 4 And qty <= 12", new[] { 1, 3 })]
+        [InlineData("Qty < 5 Or Qty >= 12", new[] { 3, 4 })]
+        [InlineData("Name >= 'nut'", new[] { 2, 3 })]
+        [InlineData("Not Name Like '%bolt'", new[] { 2, 4 })]
+        [InlineData("Name Like 'bo%' Or Name Like '%ne%' Or Name Like 'n_t'", new[] { 1, 2, 3 })]
+        [InlineData("Name = 'o''neil bolt'", new[] { 3 })]
+        [InlineData("Id In (1, 4) And Day = 'Monday'", new[] { 1, 4 })]
+        [InlineData("Qty = ?", new[] { 2 })]
+        [InlineData("Name Is Null Or Qty Is Not Null And Day = 'Friday'", new[] { 3, 4 })]
+        [InlineData("(Id = 1 Or Id = 2) And Parent.IsNew = True", new[] { 1 })]
+        [InlineData("iseven(Id) = True", new[] { 2, 4 })]
+        [InlineData("False", new int[0])]
+        public void CriteriaSelectsRowsInQueriesAndInMemory(string criteria, int[] expected)
+        {
+            Assert.Equal(expected, Ids(criteria));
+            CriteriaOperator parsed = CriteriaOperator.Parse(criteria);
+            Assert.Equal(expected, mRows.Where(row => true.Equals(parsed.Evaluate(path => Get(row, path)))).Select(x => x.Id));
         }
 
         [Fact]
-        public void ClausesJoinedByAndMustAllMatch()
+        public void CriteriaPrintsAsTextAndTSql()
         {
-            Assert.Equal(new[] { 1 }, Ids("SettingType = 'UserParam' And SettingFormat = 'Text' And UserId = 'bob'"));
+            CriteriaOperator criteria = CriteriaOperator.Parse("Name Like 'o''%' And Not (Id In (1, 2) Or Qty Is Null) Or XP.Row.IsNew = True");
+            Assert.Equal("([Name] Like 'o''%' And Not ([Id] In (1, 2) Or [Qty] Is Null)) Or [XP.Row.IsNew] = True", criteria.ToString());
+            Assert.Equal(criteria.ToString(), CriteriaOperator.Parse(criteria.ToString()).ToString());
+            Assert.Equal("(([Name] LIKE N'o''%' AND NOT (([Id] IN (1, 2) OR [Qty] IS NULL))) OR [XP].[Row].[IsNew] = 1)",
+                CriteriaToWhereClauseHelper.GetMsSqlWhere(criteria));
         }
 
         [Fact]
-        public void DoubledQuoteInValueIsOneQuote()
+        public void BadCriteriaIsAnError()
         {
-            Assert.Equal(new[] { 3 }, Ids("UserId = 'o''neil'"));
-        }
-
-        [Fact]
-        public void ParameterWithoutValueMatchesNull()
-        {
-            Assert.Equal(new[] { 4 }, Ids("SettingType = 'AppParam' And SettingFormat = 'Text' And UserId = ?"));
-        }
-
-        [Fact]
-        public void UnknownFieldIsAnError()
-        {
-            ArgumentException ex = Assert.Throws<ArgumentException>(() => Ids("Owner = 'bob'"));
-            Assert.Contains("Owner", ex.Message);
-        }
-
-        [Fact]
-        public void OtherSyntaxIsAnError()
-        {
-            Assert.Throws<FormatException>(() => Ids("UserId = 'bob' Or UserId = ?"));
+            Assert.Contains("position 10", Assert.Throws<FormatException>(() => Ids("Qty = 5 Or)")).Message);
+            Assert.Contains("Owner", Assert.Throws<ArgumentException>(() => Ids("Owner = 'bob'")).Message);
+            Assert.Contains("Twice", Assert.Throws<ArgumentException>(() => Ids("Twice(Id) = 2")).Message);
         }
     }
 }
