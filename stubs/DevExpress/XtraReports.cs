@@ -1,27 +1,49 @@
-// Stand-in for DevExpress (DevExpress.XtraReports.UI): a report holds its data source; its document is the table of
-// the data rows, and the preview is a WPF window listing them.
+// Stand-in for DevExpress (DevExpress.XtraReports.UI): a report holds its data source and its bands of labels; its
+// document has one page per data row, each band's labels in turn, and the preview is a WPF window listing the pages.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
 namespace DevExpress.XtraReports.UI
 {
+    /// <summary>A band of a report: the labels it prints for each data row.</summary>
+    public class Band
+    {
+        public List<XRLabel> Controls { get; set; } = new List<XRLabel>();
+    }
+
+    /// <summary>A label: its text followed by the value of the data field it is bound to, if any.</summary>
+    public class XRLabel
+    {
+        public string Text { get; set; }
+        public string Field { get; set; }
+    }
+
     public class XtraReport
     {
-        private DataTable mDocument;
+        private List<string> mDocument;
 
         public event EventHandler SaveComponents;
 
         public object DataSource { get; set; }
 
+        public List<Band> Bands { get; set; } = new List<Band>();
+
         public void CreateDocument(bool buildPagesInBackground)
         {
-            mDocument = ToTable(DataSource);
+            DataTable table = ToTable(DataSource);
+            mDocument = table.Rows.Cast<DataRow>()
+                .Select(row => string.Join(Environment.NewLine, Bands.SelectMany(b => b.Controls).Select(label => label.Text
+                    + (!string.IsNullOrEmpty(label.Field) && table.Columns.Contains(label.Field)
+                        ? Convert.ToString(row[label.Field], CultureInfo.CurrentCulture)
+                        : ""))))
+                .ToList();
         }
 
         public void ShowPreviewDialog()
@@ -36,7 +58,7 @@ namespace DevExpress.XtraReports.UI
                 Width = 800,
                 Height = 600,
                 WindowStartupLocation = WindowStartupLocation.CenterScreen,
-                Content = new DataGrid { ItemsSource = mDocument.DefaultView, IsReadOnly = true }
+                Content = new ListBox { ItemsSource = mDocument }
             };
             window.ShowDialog();
         }

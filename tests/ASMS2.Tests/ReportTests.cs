@@ -10,9 +10,13 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using ASMS2.BO;
+using DevExpress.XtraReports.UI;
 using Newtonsoft.Json;
+using Sydevan.Asms2.Reports;
 using Sydevan.Reports.DataSource;
+using Sydevan.Reports.Forms;
 using Sydevan.Reports.Printer;
+using Sydevan.Reports.Serialization;
 using Sydevan.Reports.Utils;
 using Xunit;
 
@@ -165,6 +169,60 @@ namespace ASMS2.Tests
                 Assert.Equal("12", ReportDataSource.FromJSON(UtilHelper.Decrypt(request.DataSource)).Parameters.UniqueLayoutId);
                 Assert.Equal(serviceId, await print);
             }
+        }
+
+        private class Order
+        {
+            public List<string> Lines { get; } = new List<string> { "a", "b" };
+
+            public IQueryable<int> Quantities()
+            {
+                return new[] { 3, 4 }.AsQueryable();
+            }
+        }
+
+        [Fact]
+        public void BindingRowReadsAsADictionaryOfItsValues()
+        {
+            IDictionary<string, object> row = new BindingRow(new Dictionary<string, object> { ["Name"] = "Bolt", ["Quantity"] = 12 });
+
+            Assert.Equal("Bolt", row["name"]);
+            Assert.True(row.TryGetValue("QUANTITY", out object quantity));
+            Assert.Equal(12, quantity);
+            Assert.False(row.TryGetValue("Colour", out _));
+            Assert.Null(row["Colour"]);
+            Assert.Equal(new[] { "Name", "Quantity" }, row.Keys);
+            Assert.Equal(2, row.Count);
+            Assert.Equal(12, row.ToDictionary(x => x.Key, x => x.Value)["Quantity"]);
+        }
+
+        [Fact]
+        public void SavedLayoutIsReadBackIntoANewReportAndAnEmptyOneListsEachField()
+        {
+            var report = new BaseSydevanReport(NewDataSource());
+            report.Bands.Add(new Band { Controls = { new XRLabel { Text = "Article " }, new XRLabel { Text = "kg ", Field = "Weight" } } });
+
+            var copy = new BaseSydevanReport(NewDataSource());
+            BaseReportSerializer.ReadLayout(copy, BaseReportSerializer.WriteLayout(report));
+            var empty = new BaseSydevanReport(NewDataSource());
+            BaseReportSerializer.ReadLayout(empty, "");
+
+            XRLabel[] labels = Assert.Single(copy.Bands).Controls.ToArray();
+            Assert.Equal(new[] { ("Article ", (string)null), ("kg ", "Weight") }, labels.Select(x => (x.Text, x.Field)));
+            Assert.Equal(new[] { ("Id: ", "Id"), ("Name: ", "Name"), ("Weight: ", "Weight") },
+                Assert.Single(empty.Bands).Controls.Select(x => (x.Text, x.Field)));
+        }
+
+        [Fact]
+        public void ReportSourceNamesAPropertyOrMethodOfTheEntity()
+        {
+            var order = new Order();
+
+            Assert.Equal(typeof(string), new Report { ReportSource = "lines" }.GetSourceType(typeof(Order)));
+            Assert.Equal(new[] { "a", "b" }, new Report { ReportSource = "Lines" }.GetSourceRows(order).Cast<string>());
+            Assert.Equal(typeof(int), new Report { ReportSource = "Quantities" }.GetSourceType(typeof(Order)));
+            Assert.Equal(new[] { 3, 4 }, new Report { ReportSource = "Quantities" }.GetSourceRows(order).Cast<int>());
+            Assert.Throws<InvalidOperationException>(() => new Report { ReportSource = "Invoices" }.GetSourceRows(order));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -11,8 +12,9 @@ namespace ASMS2.BO
     /// <summary>
     /// An editable data row: column name (case-insensitive) to value. Setting a value raises
     /// PropertyChanged with the column name; CancelEdit brings back the values of BeginEdit.
+    /// As a dictionary it holds the row's values; reading a column it lacks gives null.
     /// </summary>
-    public class BindingRow : INotifyPropertyChanged, IEditableObject
+    public class BindingRow : INotifyPropertyChanged, IEditableObject, IDictionary<string, object>
     {
         private Dictionary<string, object> mValues;
         private Dictionary<string, object> mBackup;
@@ -56,6 +58,68 @@ namespace ASMS2.BO
         public bool ContainsKey(string key)
         {
             return mValues.ContainsKey(key);
+        }
+
+        public bool TryGetValue(string key, out object value)
+        {
+            return mValues.TryGetValue(key, out value);
+        }
+
+        public int Count => mValues.Count;
+
+        ICollection<string> IDictionary<string, object>.Keys => mValues.Keys;
+
+        ICollection<object> IDictionary<string, object>.Values => mValues.Values;
+
+        bool ICollection<KeyValuePair<string, object>>.IsReadOnly => false;
+
+        void IDictionary<string, object>.Add(string key, object value)
+        {
+            if (mValues.ContainsKey(key))
+            {
+                throw new ArgumentException("The row already holds " + key, nameof(key));
+            }
+            this[key] = value;
+        }
+
+        void ICollection<KeyValuePair<string, object>>.Add(KeyValuePair<string, object> item)
+        {
+            ((IDictionary<string, object>)this).Add(item.Key, item.Value);
+        }
+
+        bool IDictionary<string, object>.Remove(string key)
+        {
+            return mValues.Remove(key);
+        }
+
+        bool ICollection<KeyValuePair<string, object>>.Remove(KeyValuePair<string, object> item)
+        {
+            return ((ICollection<KeyValuePair<string, object>>)mValues).Remove(item);
+        }
+
+        void ICollection<KeyValuePair<string, object>>.Clear()
+        {
+            mValues.Clear();
+        }
+
+        bool ICollection<KeyValuePair<string, object>>.Contains(KeyValuePair<string, object> item)
+        {
+            return ((ICollection<KeyValuePair<string, object>>)mValues).Contains(item);
+        }
+
+        void ICollection<KeyValuePair<string, object>>.CopyTo(KeyValuePair<string, object>[] array, int arrayIndex)
+        {
+            ((ICollection<KeyValuePair<string, object>>)mValues).CopyTo(array, arrayIndex);
+        }
+
+        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
+        {
+            return mValues.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
 
         public int GetIntOrZero(string key)

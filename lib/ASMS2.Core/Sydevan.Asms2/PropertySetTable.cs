@@ -26,9 +26,13 @@ namespace Sydevan.Asms2
         /// <summary>Expression over the set's columns that gives a row its name.</summary>
         public string NameFormula { get; set; }
 
-        /// <summary>The entity class of the set's rows: the one named after its root set, whose table holds them.</summary>
+        /// <summary>The entity class of the set's rows: Product for a product type, else the one named after its root set.</summary>
         public Type GetEntityType()
         {
+            if (Type == propertySetType.Product)
+            {
+                return typeof(Product);
+            }
             PropertySetTable root = this;
             while (root.ParentId.HasValue)
             {

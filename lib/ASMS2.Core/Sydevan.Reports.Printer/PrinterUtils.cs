@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Drawing.Printing;
@@ -8,6 +9,8 @@ using System.Linq;
 using System.Runtime.Versioning;
 using ASMS2.Common;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Sydevan.Asms2;
 using Sydevan.Reports.DataSource;
 using Sydevan.Reports.Utils;
 
@@ -15,8 +18,8 @@ namespace Sydevan.Reports.Printer
 {
     /// <summary>
     /// The in-process printer: a request is written to the spool folder and printed in the background,
-    /// one page per data row, each page listing the row's fields (the report layout renderer is not
-    /// rebuilt); the response is written beside it and PrintingDone is raised with the request id.
+    /// one page per data row, each page the labels of the report's stored layout (a label's text, then the
+    /// value of its field); the response is written beside it and PrintingDone is raised with the request id.
     /// </summary>
     public static class PrinterUtils
     {
@@ -101,18 +104,34 @@ namespace Sydevan.Reports.Printer
                 {
                     throw new InvalidOperationException("Printer not found: " + parameters.PrinterName);
                 }
+                List<(string Text, string Field)> labels = ReadLayout(parameters.UniqueLayoutId, table);
                 int index = 0;
                 document.PrintPage += (sender, e) =>
                 {
                     DataRow row = table.Rows[index++];
-                    string text = string.Join(Environment.NewLine, table.Columns.Cast<DataColumn>()
-                        .Select(x => x.ColumnName + ": " + Convert.ToString(row[x], CultureInfo.CurrentCulture)));
+                    string text = string.Join(Environment.NewLine, labels.Select(x => x.Text
+                        + (!string.IsNullOrEmpty(x.Field) && table.Columns.Contains(x.Field)
+                            ? Convert.ToString(row[x.Field], CultureInfo.CurrentCulture)
+                            : "")));
                     e.Graphics.DrawString(text, font, Brushes.Black, e.MarginBounds);
                     e.HasMorePages = index < table.Rows.Count;
                 };
                 document.Print();
                 return table.Rows.Count;
             }
+        }
+
+        /// <summary>The labels of the report's stored layout, band after band; without one, each field as "name: value".</summary>
+        private static List<(string Text, string Field)> ReadLayout(string uniqueLayoutId, DataTable table)
+        {
+            string layout;
+            using (var context = new Asms2DbContext(DataAccess.ASMS2.ConnectionString))
+            {
+                layout = context.ReportLayouts.Where(x => x.UniqueLayoutId == uniqueLayoutId).Select(x => x.Layout).FirstOrDefault();
+            }
+            return string.IsNullOrEmpty(layout)
+                ? table.Columns.Cast<DataColumn>().Select(x => (x.ColumnName + ": ", x.ColumnName)).ToList()
+                : JArray.Parse(layout).SelectTokens("[*].Controls[*]").Select(x => ((string)x["Text"], (string)x["Field"])).ToList();
         }
 
         private static string RequestFile(Guid requestId)

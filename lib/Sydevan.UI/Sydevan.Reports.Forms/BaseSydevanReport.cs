@@ -1,3 +1,4 @@
+using System;
 using DevExpress.XtraReports.UI;
 using Sydevan.Reports.DataSource;
 
@@ -13,5 +14,11 @@ namespace Sydevan.Reports.Forms
         }
 
         public ReportDataSource SydevanDataSource { get; }
+
+        /// <summary>Raises SaveComponents: the designer's save.</summary>
+        internal void SaveDesign()
+        {
+            OnSaveComponents(EventArgs.Empty);
+        }
     }
 }

@@ -111,9 +111,7 @@ namespace ASMS2.UI.Reports
             Type reportDataSourceType = propTable.GetEntityType();
             if (!string.IsNullOrWhiteSpace(rdo.rep.ReportSource))
             {
-                object tmpref = Activator.CreateInstance(reportDataSourceType);
-                PropertyInfo extendedprop = tmpref.GetType().GetCachedProperty(rdo.rep.ReportSource) as PropertyInfo;
-                var type = ((IQueryable)extendedprop.GetValue(tmpref, null)).ElementType;
+                var type = rdo.rep.GetSourceType(reportDataSourceType);
 
                 reportDataSourceType = type;
             }
@@ -157,7 +155,7 @@ namespace ASMS2.UI.Reports
                 foreach (var entity in entities)
                 {
                     this.TypeId = rdo.rep.PropSetId.Value;
-                    var resultset = entity.GetType().GetCachedProperty(rdo.rep.ReportSource).GetValue(entity, null) as IQueryable;
+                    var resultset = rdo.rep.GetSourceRows(entity);
                     var type = resultset.ElementType;
                     if (DataSource == null)
                     {
