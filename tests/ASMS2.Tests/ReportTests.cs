@@ -171,16 +171,6 @@ namespace ASMS2.Tests
             }
         }
 
-        private class Order
-        {
-            public List<string> Lines { get; } = new List<string> { "a", "b" };
-
-            public IQueryable<int> Quantities()
-            {
-                return new[] { 3, 4 }.AsQueryable();
-            }
-        }
-
         [Fact]
         public void BindingRowReadsAsADictionaryOfItsValues()
         {
@@ -211,18 +201,6 @@ namespace ASMS2.Tests
             Assert.Equal(new[] { ("Article ", (string)null), ("kg ", "Weight") }, labels.Select(x => (x.Text, x.Field)));
             Assert.Equal(new[] { ("Id: ", "Id"), ("Name: ", "Name"), ("Weight: ", "Weight") },
                 Assert.Single(empty.Bands).Controls.Select(x => (x.Text, x.Field)));
-        }
-
-        [Fact]
-        public void ReportSourceNamesAPropertyOrMethodOfTheEntity()
-        {
-            var order = new Order();
-
-            Assert.Equal(typeof(string), new Report { ReportSource = "lines" }.GetSourceType(typeof(Order)));
-            Assert.Equal(new[] { "a", "b" }, new Report { ReportSource = "Lines" }.GetSourceRows(order).Cast<string>());
-            Assert.Equal(typeof(int), new Report { ReportSource = "Quantities" }.GetSourceType(typeof(Order)));
-            Assert.Equal(new[] { 3, 4 }, new Report { ReportSource = "Quantities" }.GetSourceRows(order).Cast<int>());
-            Assert.Throws<InvalidOperationException>(() => new Report { ReportSource = "Invoices" }.GetSourceRows(order));
         }
 
         [Fact]

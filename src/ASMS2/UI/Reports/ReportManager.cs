@@ -111,7 +111,9 @@ namespace ASMS2.UI.Reports
             Type reportDataSourceType = propTable.GetEntityType();
             if (!string.IsNullOrWhiteSpace(rdo.rep.ReportSource))
             {
-                var type = rdo.rep.GetSourceType(reportDataSourceType);
+                object tmpref = Activator.CreateInstance(reportDataSourceType);
+                PropertyInfo extendedprop = tmpref.GetType().GetCachedProperty(rdo.rep.ReportSource) as PropertyInfo;
+                var type = ((IQueryable)extendedprop.GetValue(tmpref, null)).ElementType;
 
                 reportDataSourceType = type;
             }
@@ -155,7 +157,7 @@ namespace ASMS2.UI.Reports
                 foreach (var entity in entities)
                 {
                     this.TypeId = rdo.rep.PropSetId.Value;
-                    var resultset = rdo.rep.GetSourceRows(entity);
+                    var resultset = entity.GetType().GetCachedProperty(rdo.rep.ReportSource).GetValue(entity, null) as IQueryable;
                     var type = resultset.ElementType;
                     if (DataSource == null)
                     {
