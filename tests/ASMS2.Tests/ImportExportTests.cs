@@ -1,12 +1,18 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using ASMS2.BO;
+using ASMS2.DAL;
+using Sydevan.Asms2;
 using Sydevan.Asms2.Export;
 using Sydevan.Asms2.Import;
 using Sydevan.Asms2.ImportExport;
 using Sydevan.Asms2.Reception;
 using Sydevan.UI.Modal;
 using Xunit;
+using Product = Sydevan.Asms2.Product;
 
 namespace ASMS2.Tests
 {
@@ -97,6 +103,38 @@ namespace ASMS2.Tests
             var reception = Assert.IsType<ReceptionEntity>(row.Entity);
             Assert.False(execution.Parameters.HasSourceFile());
             Assert.Equal((3, 8, 20, "PO-7"), (reception.LocationId, reception.ProductId, reception.Quantity, reception.PurchaseOrder));
+        }
+
+        [Fact]
+        public void AProductProfileImportsTheColumnsOfItsProductTypeIntoAProductOfThatType()
+        {
+            static Property Prop(int setId, string name, string type) => new Property { PropertySetId = setId, Name = name, DBColumnName = name, TypeName = type };
+            var root = new PropertySet(new PropertySetTable { Id = 1, Name = "Product" }, new[] { Prop(1, "Name", "System.String"), Prop(1, "Weight", "System.Decimal") }, null);
+            var bolt = new PropertySet(new PropertySetTable { Id = 5, ParentId = 1, Name = "Bolt" }, new[] { Prop(5, "PS5_Thread", "System.String") }, root);
+            var profile = new ImportExportProfile { Type = "I", EntityType = typeof(Product).FullName + "[5]", Format = FileFormat.None };
+
+            DataTable source = new ImportParameters(profile, bolt).ToTable();
+            var product = (Product)profile.CreateEntity();
+            product.Values["PS5_Thread"] = "M8";
+
+            Assert.Equal(new[] { "Name", "TypeId", "Weight", "PS5_Thread" }, source.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(typeof(decimal), source.Columns["Weight"].DataType);
+            Assert.Equal(5, product.TypeId);
+            Assert.Equal("M8", product.ToDictionary()["PS5_Thread"]);
+        }
+
+        [Fact]
+        public void TheAuditPayloadOfAnExecutionLeavesOutTheContextOfItsEntities()
+        {
+            var context = (Asms2DbContext)RuntimeHelpers.GetUninitializedObject(typeof(Asms2DbContext));
+            var execution = new ExportExecution { Profile = Profile(FileFormat.Csv, ("Quantity", "Qty")), FileName = "stock.csv" };
+            execution.Profile.DbContext = context;
+            execution.Profile.Mappings.Single().DbContext = context;
+
+            string payload = DAL_Audit.ToPayload(execution);
+
+            Assert.Contains("\"Expression\":\"Qty\"", payload);
+            Assert.DoesNotContain(nameof(Asms2DbContext.ConfigurationSettings), payload);
         }
 
         [Fact]

@@ -33,9 +33,15 @@ namespace ASMS2.DAL
                 item.EventSource = eventSource;
                 item.TableName = entity.GetType().GetCustomAttribute<TableAttribute>()?.Name ?? entity.GetType().Name;
                 item.PrimaryKey = businessEntity?.Id.ToString();
-                item.Payload = JsonConvert.SerializeObject(businessEntity != null ? businessEntity.ToDictionary() : entity, mPayloadSettings);
+                item.Payload = ToPayload(entity);
                 context.SaveChanges();
             }
+        }
+
+        /// <summary>The object's data as JSON: an entity's values, else the object's public properties.</summary>
+        internal static string ToPayload(object entity)
+        {
+            return JsonConvert.SerializeObject(entity is BusinessEntity businessEntity ? businessEntity.ToDictionary() : entity, mPayloadSettings);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using ASMS2.BO;
 using ASMS2.Common;
 using Sydevan.Asms2.ImportExport;
 using Sydevan.Data.Business;
@@ -13,7 +14,7 @@ namespace Sydevan.Asms2.Import
 {
     /// <summary>
     /// Runs an import profile: reads the source file (or the parameters) and previews each row as an
-    /// entity of the profile's type, built from the prototype's values when there is one.
+    /// entity of the profile's type: a new one, or the prototype when there is one (the import edits it).
     /// </summary>
     public class ImportExecution
     {
@@ -47,7 +48,8 @@ namespace Sydevan.Asms2.Import
             set
             {
                 mProfile = value;
-                Parameters = value == null ? null : new ImportParameters(value);
+                int? propertySetId = value?.GetPropertySetId();
+                Parameters = value == null ? null : new ImportParameters(value, propertySetId.HasValue ? PropertySets.Get(propertySetId.Value) : null);
             }
         }
 
@@ -61,30 +63,37 @@ namespace Sydevan.Asms2.Import
                 ? (BusinessEntity)Asms2DbContext.GetThreadContext().Set(type).Find(Parameters.PrototypeId.Value)
                 : null;
             var columns = source.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList();
-            var mappings = Profile.GetMappings(ImportExportProfile.GetValueProperties(type).Select(p => p.Name).Where(columns.Contains)).ToList();
-            return new ImportResults(source.Rows.Cast<DataRow>().Select(r => ToRow(r, type, prototype, mappings)).ToList());
+            var names = ImportExportProfile.GetValueProperties(type).Select(p => p.Name)
+                .Union(Parameters.ToTable().Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            var mappings = Profile.GetMappings(names.Where(columns.Contains)).ToList();
+            return new ImportResults(source.Rows.Cast<DataRow>().Select(r => ToRow(r, prototype ?? Profile.CreateEntity(), mappings)).ToList());
         }
 
-        private static ImportRow ToRow(DataRow source, Type type, BusinessEntity prototype, List<ImportExportMapping> mappings)
+        private static ImportRow ToRow(DataRow source, BusinessEntity entity, List<ImportExportMapping> mappings)
         {
-            var row = new ImportRow { Entity = (BusinessEntity)Activator.CreateInstance(type) };
-            if (prototype != null)
-            {
-                foreach (PropertyInfo property in ImportExportProfile.GetValueProperties(type).Where(p => p.Name != nameof(BusinessEntity.Id)))
-                {
-                    property.SetValue(row.Entity, property.GetValue(prototype));
-                }
-            }
+            var row = new ImportRow { Entity = entity };
+            Type type = entity.GetType();
             foreach (ImportExportMapping mapping in mappings)
             {
                 try
                 {
                     object value = source[mapping.Expression];
-                    if (value != DBNull.Value)
+                    if (value == DBNull.Value)
                     {
-                        PropertyInfo property = type.GetProperty(mapping.Property)
-                            ?? throw new InvalidOperationException($"{type.Name} has no property {mapping.Property}");
-                        property.SetValue(row.Entity, ToPropertyValue(value, property.PropertyType));
+                        continue;
+                    }
+                    PropertyInfo property = type.GetProperty(mapping.Property);
+                    if (property != null)
+                    {
+                        property.SetValue(entity, ToPropertyValue(value, property.PropertyType));
+                    }
+                    else if (entity is Product product)
+                    {
+                        product.Values[mapping.Property] = value;
+                    }
+                    else
+                    {
+                        throw new InvalidOperationException($"{type.Name} has no property {mapping.Property}");
                     }
                 }
                 catch (Exception ex)

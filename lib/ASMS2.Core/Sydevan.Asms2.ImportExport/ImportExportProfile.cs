@@ -58,6 +58,24 @@ namespace Sydevan.Asms2.ImportExport
                 ?? throw new InvalidOperationException($"Profile {Name}: unknown entity type {EntityType}");
         }
 
+        /// <summary>The id of the property set in brackets after the type name, if any.</summary>
+        public int? GetPropertySetId()
+        {
+            string[] parts = EntityType.Split('[', ']');
+            return parts.Length > 1 && int.TryParse(parts[1], out int id) ? id : (int?)null;
+        }
+
+        /// <summary>A new entity of the profile's type; a product is of the profile's property set.</summary>
+        public BusinessEntity CreateEntity()
+        {
+            var entity = (BusinessEntity)Activator.CreateInstance(GetEntityType());
+            if (entity is Product product && GetPropertySetId() is int typeId)
+            {
+                product.TypeId = typeId;
+            }
+            return entity;
+        }
+
         /// <summary>The profile's mappings in their order, else one mapping per name.</summary>
         public IEnumerable<ImportExportMapping> GetMappings(IEnumerable<string> defaultNames)
         {

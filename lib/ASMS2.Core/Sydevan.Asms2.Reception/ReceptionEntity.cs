@@ -1,5 +1,9 @@
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Data.Entity;
+using System.Linq;
 using Sydevan.Data.Business;
+using Sydevan.Data.Dynamic;
+using Stock = Sydevan.Asms2.ItemLocation.ItemLocation;
 
 namespace Sydevan.Asms2.Reception
 {
@@ -13,5 +17,32 @@ namespace Sydevan.Asms2.Reception
         public int LocationId { get; set; }
         public int Quantity { get; set; }
         public string PurchaseOrder { get; set; }
+
+        /// <summary>Saves a new reception together with its quantity added to the stock of its product at its location.</summary>
+        public override int Save()
+        {
+            if (Id != 0)
+            {
+                return base.Save();
+            }
+            DynamicDbContext context = DbContext ?? DynamicDbContext.GetCurrent();
+            Stock stock = context.Set<Stock>().FirstOrDefault(x => x.LocationId == LocationId && x.ProductId == ProductId);
+            if (stock == null)
+            {
+                stock = context.Create<Stock>();
+                stock.LocationId = LocationId;
+                stock.ProductId = ProductId;
+            }
+            stock.Quantity += Quantity;
+            try
+            {
+                return base.Save();
+            }
+            catch
+            {
+                context.Entry(stock).State = EntityState.Detached;
+                throw;
+            }
+        }
     }
 }

@@ -9,5 +9,6 @@ namespace Sydevan.Asms2
         public DbSet<ImportExportProfile> ImportExportProfiles { get; set; }
         public DbSet<ImportExportMapping> ImportExportMappings { get; set; }
         public DbSet<ReceptionEntity> Receptions { get; set; }
+        public DbSet<ItemLocation.ItemLocation> ItemLocations { get; set; }
     }
 }

@@ -5,6 +5,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
+using Newtonsoft.Json;
 using Sydevan.Data.Dynamic;
 
 namespace Sydevan.Data.Business
@@ -18,6 +19,7 @@ namespace Sydevan.Data.Business
         public int Id { get; set; }
 
         [NotMapped]
+        [JsonIgnore]
         public DynamicDbContext DbContext { get; set; }
 
         /// <summary>Saves through its context; a detached entity is added when new, else attached as modified.</summary>
@@ -53,7 +55,7 @@ namespace Sydevan.Data.Business
             return (T)Convert.ChangeType(value, target);
         }
 
-        public IDictionary<string, object> ToDictionary()
+        public virtual IDictionary<string, object> ToDictionary()
         {
             return Context.GetRules(GetType())
                 .GetDefinedProperties()
