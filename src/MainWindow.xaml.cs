@@ -1,8 +1,10 @@
 using System;
 using System.Windows;
+using DevExpress.Data.Filtering;
 using DevExpress.Mvvm.POCO;
 using Sydevan.Asms2;
 using Sydevan.Asms2.Settings;
+using Sydevan.Desktop.Extensions;
 
 namespace ASMS2.UI
 {
@@ -10,6 +12,8 @@ namespace ASMS2.UI
     {
         public MainWindow()
         {
+            Array.ForEach(new ICustomFunctionOperator[] { new MapValue(), new LookupTableLabel(), new LookupTableCode(),
+                new FormatDecimal(), new FormatDate(), new StoredProcedure(), new FindAliasKey() }, CriteriaOperator.RegisterCustomFunction);
             InitializeComponent();
             HistoryEditor.ItemsSource = History.historyList;
             LayoutGroupConfigurations.editor = HistoryEditor;

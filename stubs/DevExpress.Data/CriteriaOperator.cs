@@ -44,6 +44,11 @@ namespace DevExpress.Data.Filtering
                 ? function : throw new ArgumentException($"Unknown function {name}", nameof(name));
         }
 
+        public static IEnumerable<ICustomFunctionOperator> GetCustomFunctions()
+        {
+            return mFunctions.Values;
+        }
+
         /// <summary>
         /// The value of this criteria for a row whose property values (by dotted path) come from <paramref name="getValue"/>.
         /// </summary>

@@ -1,6 +1,9 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
+using DevExpress.Data.Filtering;
 
 namespace ASMS2.BO.Generic
 {
@@ -10,17 +13,62 @@ namespace ASMS2.BO.Generic
     /// </summary>
     public class ExtendedDataSet : DataSet
     {
+        private const string Quoted = @"'(?:[^']|'')*'";
+        private const string Parenthesized = @"\((?>" + Quoted + @"|[^()']+|\((?<depth>)|\)(?<-depth>))*(?(depth)(?!))\)";
+
+        private static readonly Regex mCall = new Regex(Quoted + @"|\[[^\]]*\]|\b([A-Za-z_]\w*)\s*(" + Parenthesized + ")");
+        private static readonly Regex mOperand = new Regex("(?:" + Quoted + "|" + Parenthesized + "|[^,()'])+");
+
         /// <summary>
-        /// Evaluates a DataColumn expression (e.g. "Quantity * 2", "Code + '-' + Name") over the row's values.
+        /// Evaluates a DataColumn expression (e.g. "Quantity * 2", "Code + '-' + Name") over the row's values. A call of a
+        /// function registered with CriteriaOperator (e.g. "LookupTableLabel(ColorId)") is evaluated first, its operands
+        /// each an expression over the row, and its value takes its place.
         /// </summary>
         public static object Evaluator(string expression, BindingRow row)
         {
+            expression = CallFunctions(expression ?? "", row);
             var table = new DataTable();
             ExtendedDataTable.AddColumns(table, row);
             row.AddToTable(table);
             DataColumn result = table.Columns.Add("=", typeof(object), expression);
             object value = table.Rows[0][result];
             return value is DBNull ? null : value;
+        }
+
+        private static string CallFunctions(string expression, BindingRow row)
+        {
+            return mCall.Replace(expression, call =>
+            {
+                if (!call.Groups[1].Success)
+                {
+                    return call.Value;
+                }
+                string operands = call.Groups[2].Value.Substring(1, call.Groups[2].Length - 2);
+                ICustomFunctionOperator function = CriteriaOperator.GetCustomFunctions()
+                    .FirstOrDefault(x => x.Name.Equals(call.Groups[1].Value, StringComparison.OrdinalIgnoreCase));
+                if (function == null)
+                {
+                    return call.Groups[1].Value + "(" + CallFunctions(operands, row) + ")";
+                }
+                return Literal(function.Evaluate(mOperand.Matches(operands).Select(x => Evaluator(x.Value, row)).ToArray()));
+            });
+        }
+
+        private static string Literal(object value)
+        {
+            switch (value)
+            {
+                case null:
+                    return "Null";
+                case string text:
+                    return "'" + text.Replace("'", "''") + "'";
+                case DateTime date:
+                    return "#" + date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) + "#";
+                case bool flag:
+                    return flag ? "True" : "False";
+                default:
+                    return "(" + Convert.ToString(value, CultureInfo.InvariantCulture) + ")";
+            }
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using Sydevan.Data.Business;
 
@@ -28,6 +29,10 @@ namespace ASMS2.BO
 
         [NotMapped]
         public bool IsPropertySet => ReferencedPropertySetId.HasValue;
+
+        /// <summary>The property's label per language.</summary>
+        [NotMapped]
+        public Dictionary<string, string> UILabels { get; } = new Dictionary<string, string>();
 
         [NotMapped]
         public bool HasDefaultValue => !string.IsNullOrWhiteSpace(DefaultValueExpression);

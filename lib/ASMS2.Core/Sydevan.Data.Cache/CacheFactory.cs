@@ -26,6 +26,12 @@ namespace Sydevan.Data.Cache
             return Get<T>().FirstOrDefault(x => x.Id == id);
         }
 
+        /// <summary>The cached row of that id; cached rows are plain (the contexts make no proxies), so useProxy changes nothing.</summary>
+        public static T Get<T>(int id, bool useProxy) where T : BusinessEntity
+        {
+            return Get<T>(id);
+        }
+
         /// <summary>Drops the cached rows of the type and of the types related to it by inheritance.</summary>
         public static void Invalidate(Type type)
         {
