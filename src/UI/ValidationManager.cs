@@ -6,7 +6,6 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using DevExpress.Xpf.Core;
 using System.Windows;
-using Sydevan.STOCK.Common;
 
 namespace ASMS2.UI
 {
@@ -26,7 +25,7 @@ namespace ASMS2.UI
             Dictionary<string, object> validation = null;
             if (typeId != 0)
             {
-                validation = Validations.Where(s => (s["TypeId"] == null || s["TypeId"].Equals(typeId)) && s["PropertyId"].Equals(propertyId)).FirstOrDefault();
+                validation = Validations.Where(s => (s["TypeId"] == null || s["TypeId"].Equals(typeId)) && s["PropertyId"] != null && s["PropertyId"].Equals(propertyId)).FirstOrDefault();
             }
             if (validation == null)
             {

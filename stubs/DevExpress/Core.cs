@@ -1,5 +1,7 @@
-// Stand-in for DevExpress (DevExpress.Xpf.Core): a plain WPF window and a message box that hands on to WPF's own.
+// Stand-in for DevExpress (DevExpress.Xpf.Core): a plain WPF window, a dialog window with buttons, and a message box
+// that hands on to WPF's own.
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/core", "DevExpress.Xpf.Core")]
@@ -8,6 +10,42 @@ namespace DevExpress.Xpf.Core
 {
     public class DXWindow : Window
     {
+    }
+
+    public class DXDialog : DXWindow
+    {
+        /// <summary>Shows the content above the buttons asked, modally; the result is the button clicked, None when closed otherwise.</summary>
+        public MessageBoxResult ShowDialog(MessageBoxButton buttons)
+        {
+            MessageBoxResult result = MessageBoxResult.None;
+            var bar = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+            MessageBoxResult[] choices = buttons switch
+            {
+                MessageBoxButton.OKCancel => new[] { MessageBoxResult.OK, MessageBoxResult.Cancel },
+                MessageBoxButton.YesNo => new[] { MessageBoxResult.Yes, MessageBoxResult.No },
+                MessageBoxButton.YesNoCancel => new[] { MessageBoxResult.Yes, MessageBoxResult.No, MessageBoxResult.Cancel },
+                _ => new[] { MessageBoxResult.OK }
+            };
+            foreach (MessageBoxResult choice in choices)
+            {
+                var button = new Button { Content = choice.ToString(), MinWidth = 80, Margin = new Thickness(4) };
+                button.Click += (s, e) =>
+                {
+                    result = choice;
+                    DialogResult = choice == MessageBoxResult.OK || choice == MessageBoxResult.Yes;
+                };
+                bar.Children.Add(button);
+            }
+            object content = Content;
+            Content = null;
+            var panel = new DockPanel();
+            DockPanel.SetDock(bar, Dock.Bottom);
+            panel.Children.Add(bar);
+            panel.Children.Add(new ContentPresenter { Content = content });
+            Content = panel;
+            ShowDialog();
+            return result;
+        }
     }
 
     public static class DXMessageBox

@@ -10,7 +10,7 @@ using DevExpress.Xpf.Editors;
 
 namespace DevExpress.Xpf.Grid
 {
-    public class GridControl : DataGrid
+    public partial class GridControl : DataGrid
     {
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register(
             nameof(View), typeof(TableView), typeof(GridControl));
@@ -22,7 +22,7 @@ namespace DevExpress.Xpf.Grid
         }
     }
 
-    public class TableView : FrameworkContentElement
+    public partial class TableView : FrameworkContentElement
     {
     }
 }

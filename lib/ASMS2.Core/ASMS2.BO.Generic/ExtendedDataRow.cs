@@ -11,5 +11,11 @@ namespace ASMS2.BO.Generic
 
         /// <summary>The row's Id column; 0 for a row that has none yet.</summary>
         public int Id => Table.Columns.Contains("Id") && !IsNull("Id") ? Convert.ToInt32(this["Id"]) : 0;
+
+        /// <summary>Runs the default action that its table gives its rows, if any.</summary>
+        public void DoDefaultAction()
+        {
+            (Table as ExtendedDataTable)?.DefaultAction?.Invoke(this);
+        }
     }
 }

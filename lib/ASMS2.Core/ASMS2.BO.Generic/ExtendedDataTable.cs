@@ -27,6 +27,9 @@ namespace ASMS2.BO.Generic
 
         internal BindingRow BoundRow => mBoundRow;
 
+        /// <summary>What DoDefaultAction runs for a row of the table.</summary>
+        public Action<ExtendedDataRow> DefaultAction { get; set; }
+
         public void SetBoundRow(BindingRow row)
         {
             if (mBoundRow != null)

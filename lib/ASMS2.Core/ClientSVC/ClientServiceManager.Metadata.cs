@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Common;
 using System.Data.Entity;
 using System.Linq;
 using ASMS2.BO;
@@ -71,39 +70,12 @@ namespace ASMS2.ClientSVC
 
         private static IEnumerable<ASMS2.BO.Product> ToProducts(IEnumerable<DataRow> rows)
         {
-            return rows.Select(row => new ASMS2.BO.Product(new BindingRow(row.Table.Columns
-                .Cast<DataColumn>()
-                .ToDictionary(x => x.ColumnName, x => row.IsNull(x) ? null : row[x]))));
+            return rows.Select(row => new ASMS2.BO.Product(new BindingRow(ToDictionary(row))));
         }
 
         private static DataTable LoadProductRows(string where)
         {
-            DbConnection connection = Asms2DbContext.GetThreadContext().Database.Connection;
-            bool wasOpen = connection.State == ConnectionState.Open;
-            if (!wasOpen)
-            {
-                connection.Open();
-            }
-            try
-            {
-                using (DbCommand command = connection.CreateCommand())
-                {
-                    command.CommandText = $"SELECT * FROM {DynamicDbContext.QuoteName(Sydevan.Asms2.Product.TableName)} WHERE {where}";
-                    var table = new DataTable();
-                    using (DbDataReader reader = command.ExecuteReader())
-                    {
-                        table.Load(reader);
-                    }
-                    return table;
-                }
-            }
-            finally
-            {
-                if (!wasOpen)
-                {
-                    connection.Close();
-                }
-            }
+            return RunQuery($"SELECT * FROM {DynamicDbContext.QuoteName(Sydevan.Asms2.Product.TableName)} WHERE {where}", null);
         }
     }
 }

@@ -26,6 +26,12 @@ namespace Sydevan.Data.Cache
             return Get<T>().FirstOrDefault(x => x.Id == id);
         }
 
+        /// <summary>Keeps the rows as the type's rows, as if read, until invalidated.</summary>
+        internal static void Put<T>(IEnumerable<T> rows) where T : BusinessEntity
+        {
+            mRows[typeof(T)] = rows.ToList().AsReadOnly();
+        }
+
         /// <summary>Drops the cached rows of the type and of the types related to it by inheritance.</summary>
         public static void Invalidate(Type type)
         {

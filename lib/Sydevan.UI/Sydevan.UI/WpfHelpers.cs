@@ -1,4 +1,6 @@
 using System;
+using System.Windows;
+using System.Windows.Controls;
 using ASMS2.Common;
 
 namespace Sydevan.UI
@@ -21,6 +23,17 @@ namespace Sydevan.UI
         public static void ProcessMessage(UserMessage message)
         {
             UISuccessPresenter?.Invoke(message.Text);
+        }
+
+        /// <summary>Shows the message and a running progress bar over the grid's content.</summary>
+        public static void BeginLoading(Grid grid, string message)
+        {
+            var panel = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
+            panel.Children.Add(new TextBlock { Text = message, Margin = new Thickness(4) });
+            panel.Children.Add(new ProgressBar { IsIndeterminate = true, Width = 200, Height = 16 });
+            Grid.SetRowSpan(panel, Math.Max(1, grid.RowDefinitions.Count));
+            Grid.SetColumnSpan(panel, Math.Max(1, grid.ColumnDefinitions.Count));
+            grid.Children.Add(panel);
         }
     }
 }

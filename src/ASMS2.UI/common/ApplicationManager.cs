@@ -61,6 +61,7 @@ namespace ASMS2.UI
 
                 ConfigurationSettingManager.Initialize();
                 WorkSpace.Initialize();
+                ValidationManager.Initialize();
                 ActivateProductLicense();
 
                 Application.Current.Dispatcher.Invoke(() =>
