@@ -25,7 +25,6 @@ namespace ASMS2.Tests
                 new TranslationRow { LanguageCd = "EN", Type = "Property", FKId = 11, Description = "Not between {0} and {1}" },
                 new TranslationRow { LanguageCd = "EN", Type = "Property", FKId = 12, Description = "No location named so ({0})" },
                 new TranslationRow { LanguageCd = "NL", Type = "PropertySet", FKId = 3, Label = "Stelling", Description = "Een stelling" },
-                new TranslationRow { LanguageCd = "NL", Type = "Label", FKId = 99, Label = "Omschrijving" },
                 new TranslationRow { LanguageCd = "NL", Type = "Label", FKId = (int)TranslationLabel.Name, Label = "Naam" },
             });
         }
