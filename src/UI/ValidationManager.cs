@@ -6,7 +6,6 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using DevExpress.Xpf.Core;
 using System.Windows;
-using Sydevan.STOCK.Common;
 
 namespace ASMS2.UI
 {

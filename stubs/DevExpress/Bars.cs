@@ -1,4 +1,4 @@
-// Stand-in for DevExpress (DevExpress.Xpf.Bars): bar button items and a status bar that shows each item as a WPF button.
+// Stand-in for DevExpress (DevExpress.Xpf.Bars): bar button and sub items and a status bar that shows each item as a WPF button.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -41,6 +41,10 @@ namespace DevExpress.Xpf.Bars
         {
             ItemClick?.Invoke(this, new ItemClickEventArgs());
         }
+    }
+
+    public class BarSubItem : BarButtonItem
+    {
     }
 
     public class StatusBarControl : ItemsControl

@@ -1,7 +1,8 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Docking): a layout manager holding one layout group, that saves and
-// restores the heights of its named panels, groups that lay their items out in a row or a column, and panels
-// with a caption.
+// restores the heights of its named panels, groups that lay their items out in a row or a column, panels
+// with a caption, document panels and a document group that shows its panels as tabs.
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -156,5 +157,38 @@ namespace DevExpress.Xpf.Docking
             root.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
             return new ControlTemplate(typeof(LayoutPanel)) { VisualTree = root };
         }
+    }
+
+    public class DocumentPanel : LayoutPanel
+    {
+        public bool AllowDock { get; set; } = true;
+
+        public bool AllowFloat { get; set; } = true;
+
+        public bool AllowDrag { get; set; } = true;
+
+        public bool AllowClose { get; set; } = true;
+
+        public bool AllowMove { get; set; } = true;
+    }
+
+    public class DocumentGroup : TabControl
+    {
+        public DocumentGroup()
+        {
+            ItemsSource = Items;
+            ItemContainerStyle = new Style(typeof(TabItem))
+            {
+                Setters =
+                {
+                    new Setter(HeaderedContentControl.HeaderProperty, new Binding("Content." + nameof(LayoutPanel.Caption))
+                    {
+                        RelativeSource = RelativeSource.Self
+                    })
+                }
+            };
+        }
+
+        public new ObservableCollection<LayoutPanel> Items { get; } = new ObservableCollection<LayoutPanel>();
     }
 }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using ASMS2.BO;
 using ASMS2.Common;
+using Sydevan.Data.Cache;
 using Sydevan.Data.Dynamic;
 using ConfigurationSetting = ASMS2.BO.ConfigurationSetting;
 using ConfigurationSettingRow = Sydevan.Asms2.Settings.ConfigurationSetting;
@@ -53,6 +55,14 @@ namespace ASMS2.BL
                 row.Settings = setting.Settings;
             }
             context.SaveChanges();
+        }
+
+        /// <summary>The application-wide layout of the grid of that name; null when there is none.</summary>
+        public static GridSetting GetDefaultConfigurationSettingForGridWithName(string gridName)
+        {
+            string layout = CacheFactory.Get<ConfigurationSettingRow>()
+                .FirstOrDefault(x => x.Matches(null, ConfigurationSetting.GridType, gridName))?.Settings;
+            return string.IsNullOrEmpty(layout) ? null : new GridSetting(layout);
         }
 
         /// <summary>The user's rows, then the application-wide rows whose type and name the user has no row for.</summary>

@@ -28,7 +28,7 @@ namespace ASMS2.BO.Generic
         /// referenced rows from the bound row's key and "{key}Name" values. A name set on a referenced
         /// row is carried to the bound row's "{key}Name".
         /// </summary>
-        public void RefreshReferences(string nameFormula)
+        public void RefreshReferences(string nameFormula = null)
         {
             foreach (ExtendedDataTable table in Tables.OfType<ExtendedDataTable>().Where(x => x.BoundRow != null).ToList())
             {

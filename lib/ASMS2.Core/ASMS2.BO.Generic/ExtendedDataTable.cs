@@ -48,6 +48,26 @@ namespace ASMS2.BO.Generic
             ColumnChanged += Table_ColumnChanged;
         }
 
+        /// <summary>The columns not hidden (ColumnMapping Hidden).</summary>
+        public IEnumerable<ExtendedDataColumn> VisibleColumns => Columns.OfType<ExtendedDataColumn>().Where(x => x.ColumnMapping != MappingType.Hidden);
+
+        public bool HasNameColumn => Columns.Contains("Name");
+
+        /// <summary>The column of that name; null when there is none.</summary>
+        public ExtendedDataColumn GetColumn(string name)
+        {
+            return Columns.Contains(name) ? Columns[name] as ExtendedDataColumn : null;
+        }
+
+        /// <summary>Removes the columns of those names that the table has.</summary>
+        public void RemoveColumns(params string[] names)
+        {
+            foreach (string name in names.Where(Columns.Contains))
+            {
+                Columns.Remove(name);
+            }
+        }
+
         public bool IsBoundRow(BindingRow row)
         {
             return row != null && ReferenceEquals(row, mBoundRow);

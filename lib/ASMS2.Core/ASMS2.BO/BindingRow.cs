@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using ASMS2.ClientSVC;
 using ASMS2.Common;
 
 namespace ASMS2.BO
@@ -136,6 +137,33 @@ namespace ASMS2.BO
             return Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>Whether the value is an int, a number that converts to one, or the text of one.</summary>
+        public bool CanGetInt(string key)
+        {
+            return TryGetInt(key, out _);
+        }
+
+        public int GetInt(string key)
+        {
+            if (!TryGetInt(key, out int number))
+            {
+                throw new InvalidCastException($"The value of {key} is not an int");
+            }
+            return number;
+        }
+
+        /// <summary>The metadata of the row as a row of the given property set.</summary>
+        public PropertySet GetMetaDataFromData(int typeId)
+        {
+            return ClientServiceManager.GetMetaDataFromData(this, typeId);
+        }
+
+        /// <summary>The metadata of the row as a row of the property set its TypeId names.</summary>
+        public PropertySet GetMetaDataFromData()
+        {
+            return GetMetaDataFromData(GetIntOrZero("TypeId"));
+        }
+
         public void BeginEdit()
         {
             if (mBackup == null)
@@ -200,6 +228,31 @@ namespace ASMS2.BO
                 }
             }
             return valid;
+        }
+
+        private bool TryGetInt(string key, out int number)
+        {
+            number = 0;
+            switch (this[key])
+            {
+                case null:
+                case DBNull _:
+                    return false;
+                case string text:
+                    return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out number);
+                case IConvertible value:
+                    try
+                    {
+                        number = value.ToInt32(CultureInfo.InvariantCulture);
+                        return true;
+                    }
+                    catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+                    {
+                        return false;
+                    }
+                default:
+                    return false;
+            }
         }
 
         public Dictionary<string, object> ToDictionary()

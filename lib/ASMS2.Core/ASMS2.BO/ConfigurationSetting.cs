@@ -6,7 +6,7 @@ namespace ASMS2.BO
     /// </summary>
     public class ConfigurationSetting
     {
-        private const string GridType = "Grid";
+        internal const string GridType = "Grid";
         private const string PropertySetType = "PropSetUI";
 
         public string SettingName { get; set; }

@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Linq;
 using Sydevan.Data.Business;
+using Sydevan.Data.Cache;
 
 namespace ASMS2.BO
 {
@@ -20,6 +22,7 @@ namespace ASMS2.BO
 
         public int SeqNb { get; set; }
         public bool IsLookup { get; set; }
+        public int? LookupTableId { get; set; }
         public int? ReferencedPropertySetId { get; set; }
         public string DefaultValueExpression { get; set; }
 
@@ -39,9 +42,14 @@ namespace ASMS2.BO
         public PropertySet ReferencedPropertySet =>
             ReferencedPropertySetId.HasValue ? PropertySets.Get(ReferencedPropertySetId.Value) : null;
 
+        /// <summary>The property's label in the current language; its name when it has none.</summary>
         public string GetDisplayName()
         {
-            return Name;
+            string label = Id == 0 ? null : CacheFactory.Get<Sydevan.Asms2.Translation>()
+                .Where(x => x.LanguageCd == Translation.CURRENT_LANGUAGE && x.FKId == Id && x.Type == "Property")
+                .Select(x => x.Label)
+                .FirstOrDefault();
+            return string.IsNullOrEmpty(label) ? Name : label;
         }
     }
 }

@@ -32,6 +32,9 @@ namespace ASMS2.BO
 
         public bool IsProductType => mTable?.Type == PropertySetTable.propertySetType.Product;
 
+        /// <summary>Whether the set's rows are known by their name.</summary>
+        public bool HasName => mTable?.HasName == true;
+
         /// <summary>
         /// The base's properties (merged with its own base) followed by this set's own; an own property
         /// with the name of a base one takes its place.
@@ -68,6 +71,13 @@ namespace ASMS2.BO
             {
                 property.DBColumnName = "PS" + property.PropertySetId + "_" + Regex.Replace(property.Name, @"\W", "_");
             }
+        }
+
+        /// <summary>Removes the properties with that name or column name.</summary>
+        public void RemovePropertyByName(string name)
+        {
+            Properties.RemoveAll(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(x.DBColumnName, name, StringComparison.OrdinalIgnoreCase));
         }
 
         public DataTable AsDataTable()

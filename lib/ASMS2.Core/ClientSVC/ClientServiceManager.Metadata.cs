@@ -38,7 +38,7 @@ namespace ASMS2.ClientSVC
             }), null);
         }
 
-        public static Property GetPropertyById(int id, bool useCache)
+        public static Property GetPropertyById(int id, bool useCache = true)
         {
             if (useCache)
             {

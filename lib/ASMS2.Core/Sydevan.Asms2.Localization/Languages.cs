@@ -24,8 +24,8 @@ namespace Sydevan.Asms2.Localization
         /// </summary>
         public static string GetLocalizedString(string key, string fallback)
         {
-            return Find(Translation.CURRENT_LANGUAGE, key)
-                ?? Find(Translation.DEFAULT_LANGUAGE, key)
+            return Find(ASMS2.BO.Translation.CURRENT_LANGUAGE, key)
+                ?? Find(ASMS2.BO.Translation.DEFAULT_LANGUAGE, key)
                 ?? (string.IsNullOrEmpty(fallback) ? key : fallback);
         }
 

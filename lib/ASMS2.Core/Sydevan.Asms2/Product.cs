@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations.Schema;
-using Sydevan.Data.Business;
 
 namespace Sydevan.Asms2
 {
@@ -7,11 +6,10 @@ namespace Sydevan.Asms2
     /// A row of the product table; TypeId is its product type (a property set).
     /// </summary>
     [Table(TableName)]
-    public class Product : BusinessEntity
+    public class Product : Asms2PropertySet
     {
         internal const string TableName = "Product";
 
-        public string Name { get; set; }
         public int TypeId { get; set; }
     }
 }

@@ -26,6 +26,9 @@ namespace Sydevan.Asms2
         /// <summary>Expression over the set's columns that gives a row its name.</summary>
         public string NameFormula { get; set; }
 
+        /// <summary>Whether the set's rows are known by their name.</summary>
+        public bool? HasName { get; set; }
+
         /// <summary>The entity class of the set's rows: Product for a product type, else the one named after its root set.</summary>
         public Type GetEntityType()
         {

@@ -3,22 +3,24 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using System.Reflection;
+using Sydevan.Asms2;
 using Sydevan.Data.Business;
 using Sydevan.Data.Dynamic;
 
 namespace Sydevan.Data.Cache
 {
     /// <summary>
-    /// All rows of an entity type, read once through the current thread's context and kept until
+    /// The rows of each entity type, read through the current thread's context and kept until
     /// a context saves a row of that type. The rows are detached: Save() attaches them to the saving thread's context.
     /// </summary>
     public static class CacheFactory
     {
-        private static readonly ConcurrentDictionary<Type, object> mRows = new ConcurrentDictionary<Type, object>();
+        private static readonly ConcurrentDictionary<Type, CachedQuery> mQueries = new ConcurrentDictionary<Type, CachedQuery>();
 
         public static IReadOnlyList<T> Get<T>() where T : BusinessEntity
         {
-            return (IReadOnlyList<T>)mRows.GetOrAdd(typeof(T), _ => Load<T>());
+            return GetCache<T>().EnsureAll().Cast<T>().ToList().AsReadOnly();
         }
 
         public static T Get<T>(int id) where T : BusinessEntity
@@ -26,20 +28,66 @@ namespace Sydevan.Data.Cache
             return Get<T>().FirstOrDefault(x => x.Id == id);
         }
 
-        /// <summary>Drops the cached rows of the type and of the types related to it by inheritance.</summary>
-        public static void Invalidate(Type type)
+        /// <summary>The row of that id of the property set of that name.</summary>
+        public static T Get<T>(string propertySetName, int id) where T : BusinessEntity
         {
-            foreach (Type cached in mRows.Keys.Where(k => k.IsAssignableFrom(type) || type.IsAssignableFrom(k)))
+            CachedQuery query = GetCache(propertySetName);
+            query.EnsureIds(new[] { id });
+            return query.CurrentItems.OfType<T>().FirstOrDefault(x => x.Id == id);
+        }
+
+        public static CachedQuery GetCache<T>() where T : BusinessEntity
+        {
+            return GetCache(typeof(T));
+        }
+
+        /// <summary>The cache of the rows of the property set of that name: the rows of its entity type.</summary>
+        public static CachedQuery GetCache(string propertySetName)
+        {
+            PropertySetTable set = Get<PropertySetTable>().FirstOrDefault(x => string.Equals(x.Name, propertySetName, StringComparison.OrdinalIgnoreCase));
+            if (set == null)
             {
-                mRows.TryRemove(cached, out _);
+                throw new ArgumentException($"There is no property set {propertySetName}", nameof(propertySetName));
+            }
+            return GetCache(set.GetEntityType());
+        }
+
+        /// <summary>Reads the rows of the given ids of each property set, by the set's name, that are not cached yet.</summary>
+        public static void EnsureIds(Dictionary<string, HashSet<int>> ids)
+        {
+            foreach (KeyValuePair<string, HashSet<int>> set in ids)
+            {
+                GetCache(set.Key).EnsureIds(set.Value);
             }
         }
 
-        private static IReadOnlyList<T> Load<T>() where T : BusinessEntity
+        /// <summary>Drops the cached rows of the type and of the types related to it by inheritance.</summary>
+        public static void Invalidate(Type type)
         {
-            List<T> rows = DynamicDbContext.GetCurrent().Set<T>().AsNoTracking().ToList();
-            rows.ForEach(x => x.DbContext = null);
-            return rows.AsReadOnly();
+            foreach (KeyValuePair<Type, CachedQuery> cached in mQueries.Where(k => k.Key.IsAssignableFrom(type) || type.IsAssignableFrom(k.Key)))
+            {
+                cached.Value.Invalidate();
+            }
+        }
+
+        private static CachedQuery GetCache(Type type)
+        {
+            return mQueries.GetOrAdd(type, key => new CachedQuery((Func<int[], IEnumerable<BusinessEntity>>)typeof(CacheFactory)
+                .GetMethod(nameof(Load), BindingFlags.NonPublic | BindingFlags.Static)
+                .MakeGenericMethod(key)
+                .CreateDelegate(typeof(Func<int[], IEnumerable<BusinessEntity>>))));
+        }
+
+        private static IEnumerable<BusinessEntity> Load<T>(int[] ids) where T : BusinessEntity
+        {
+            IQueryable<T> rows = DynamicDbContext.GetCurrent().Set<T>().AsNoTracking();
+            if (ids != null)
+            {
+                rows = rows.Where(x => Enumerable.Contains(ids, x.Id));
+            }
+            List<BusinessEntity> list = rows.ToList<BusinessEntity>();
+            list.ForEach(x => x.DbContext = null);
+            return list;
         }
     }
 }

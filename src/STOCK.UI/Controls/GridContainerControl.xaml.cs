@@ -86,6 +86,7 @@ namespace ASMS2.UI.Controls
             {
                 IsEmpty = false;
                 this.Grid = content as ASMS2DataGrid;
+                this.ContentWrapper.Content = this.Grid;
                 if (baritemsearch != null) baritemsearch.IsEnabled = true;
                 if (baritemgroup != null) baritemgroup.IsEnabled = true;
             }

@@ -2,11 +2,9 @@ using DevExpress.Xpf.Grid;
 using ASMS2.BL;
 using ASMS2.BO;
 using ASMS2.DAL;
-using ASMS2.DBManager;
 using ASMS2.Common;
 using Sydevan.Asms2;
 using Sydevan.Data.Cache;
-using Sydevan.Enums;
 using Sydevan.UI;
 using System;
 using System.Collections.Generic;
@@ -15,9 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
-using DevExpress.Xpf.Grid.Native;
 using ASMS2.ClientSVC;
-using ASMS2.UI.Extensions;
 using System.Collections.Concurrent;
 
 namespace ASMS2.UI.Controls

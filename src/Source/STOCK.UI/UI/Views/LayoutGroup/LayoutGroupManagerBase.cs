@@ -6,7 +6,6 @@ using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Grid;
 
-using DevExpress.Xpf.PropertyGrid;
 
 using Sydevan.Asms2;
 using Sydevan.Asms2.DataModelling;
@@ -15,7 +14,6 @@ using Sydevan.Asms2.Localization;
 
 using ASMS2.BO;
 using System.Windows.Media;
-using DevExpress.Xpf.Grid.Hierarchy;
 using System.ComponentModel;
 
 
