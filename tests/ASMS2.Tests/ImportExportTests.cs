@@ -117,7 +117,7 @@ namespace ASMS2.Tests
             var product = (Product)profile.CreateEntity();
             product.Values["PS5_Thread"] = "M8";
 
-            Assert.Equal(new[] { "Name", "TypeId", "Weight", "PS5_Thread" }, source.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { "TypeId", "Name", "Weight", "PS5_Thread" }, source.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(typeof(decimal), source.Columns["Weight"].DataType);
             Assert.Equal(5, product.TypeId);
             Assert.Equal("M8", product.ToDictionary()["PS5_Thread"]);

@@ -21,11 +21,11 @@ namespace ASMS2.Tests
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             CacheFactory.Put(new[]
             {
-                new TranslationRow { LanguageCd = "EN", Type = "Property", FKId = 10, Description = "Not one of {0}" },
-                new TranslationRow { LanguageCd = "EN", Type = "Property", FKId = 11, Description = "Not between {0} and {1}" },
-                new TranslationRow { LanguageCd = "EN", Type = "Property", FKId = 12, Description = "No location named so ({0})" },
-                new TranslationRow { LanguageCd = "NL", Type = "PropertySet", FKId = 3, Label = "Stelling", Description = "Een stelling" },
-                new TranslationRow { LanguageCd = "NL", Type = "Label", FKId = (int)TranslationLabel.Name, Label = "Naam" },
+                new TranslationRow { Id = 1, LanguageCd = "EN", Type = "Property", FKId = 10, Description = "Not one of {0}" },
+                new TranslationRow { Id = 2, LanguageCd = "EN", Type = "Property", FKId = 11, Description = "Not between {0} and {1}" },
+                new TranslationRow { Id = 3, LanguageCd = "EN", Type = "Property", FKId = 12, Description = "No location named so ({0})" },
+                new TranslationRow { Id = 4, LanguageCd = "NL", Type = "PropertySet", FKId = 3, Label = "Stelling", Description = "Een stelling" },
+                new TranslationRow { Id = 5, LanguageCd = "NL", Type = "Label", FKId = (int)TranslationLabel.Name, Label = "Naam" },
             });
         }
 

@@ -18,13 +18,12 @@ namespace Sydevan.Asms2
     /// a set it extends): read on first use, written by Save.
     /// </summary>
     [Table(TableName)]
-    public class Product : BusinessEntity
+    public class Product : Asms2PropertySet
     {
         internal const string TableName = "Product";
 
         private Dictionary<string, object> mValues;
 
-        public string Name { get; set; }
         public int TypeId { get; set; }
 
         public IDictionary<string, object> Values => mValues ?? (mValues = LoadValues());
