@@ -32,7 +32,7 @@ namespace ASMS2.BO
         }
 
         /// <summary>The tree under the root of a kind: its set whose parent is not of that kind.</summary>
-        internal static TreeNode<PropertySet> GetTree(PropertySetTable.propertySetType type)
+        internal static TreeNode<PropertySet> GetTypeTree(int type)
         {
             List<PropertySetTable> tables = CacheFactory.Get<PropertySetTable>().ToList();
             PropertySetTable root = tables

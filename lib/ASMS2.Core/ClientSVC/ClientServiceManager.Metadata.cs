@@ -12,9 +12,9 @@ namespace ASMS2.ClientSVC
 {
     public static partial class ClientServiceManager
     {
-        public static TreeNode<PropertySet> MetadataProductTypes => PropertySets.GetTree(PropertySetTable.propertySetType.Product);
+        public static TreeNode<PropertySet> MetadataProductTypes => PropertySets.GetTypeTree(PropertySetTable.propertySetType.Product);
 
-        public static TreeNode<PropertySet> MetadataLocationTypes => PropertySets.GetTree(PropertySetTable.propertySetType.Location);
+        public static TreeNode<PropertySet> MetadataLocationTypes => PropertySets.GetTypeTree(PropertySetTable.propertySetType.Location);
 
         /// <summary>The root location type.</summary>
         public static PropertySet MetadataLocationType => MetadataLocationTypes?.Data;

@@ -24,6 +24,14 @@ namespace Sydevan.Asms2.Import
         [Browsable(false)]
         public string EntityTypePrefix { get; set; }
 
+        /// <summary>When set, no profiles are offered: the execution runs the one it is given.</summary>
+        [Browsable(false)]
+        public bool ProfilesHidden { get; set; }
+
+        /// <summary>When set, the import edits the prototype with the parameters' values and reads no source file.</summary>
+        [Browsable(false)]
+        public bool PrototypeOnly { get; set; }
+
         public int? ImportProfileId
         {
             get => Profile?.Id;
@@ -34,6 +42,10 @@ namespace Sydevan.Asms2.Import
         {
             get
             {
+                if (ProfilesHidden)
+                {
+                    return null;
+                }
                 string prefix = EntityTypePrefix;
                 return Asms2DbContext.GetThreadContext().Set<ImportExportProfile>()
                     .Where(x => x.Type == "I" && !x.IsDisabled && (prefix == null || x.EntityType.StartsWith(prefix)))
@@ -55,10 +67,16 @@ namespace Sydevan.Asms2.Import
 
         public ImportParameters Parameters { get; private set; }
 
+        /// <summary>The import profiles of components.</summary>
+        public static IQueryable<ImportExportProfile> GetComponentProfiles()
+        {
+            return new ImportExecution { EntityTypePrefix = typeof(ASMS2.Component).FullName + "[" }.ImportProfiles;
+        }
+
         public ImportResults Preview()
         {
             Type type = Profile.GetEntityType();
-            DataTable source = Parameters.HasSourceFile() ? ImportExportFile.Read(Parameters.SourceFile, Profile.Format) : Parameters.ToTable();
+            DataTable source = !PrototypeOnly && Parameters.HasSourceFile() ? ImportExportFile.Read(Parameters.SourceFile, Profile.Format) : Parameters.ToTable();
             var prototype = Parameters.PrototypeId.HasValue
                 ? (BusinessEntity)Asms2DbContext.GetThreadContext().Set(type).Find(Parameters.PrototypeId.Value)
                 : null;

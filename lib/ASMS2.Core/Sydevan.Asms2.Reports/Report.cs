@@ -14,5 +14,6 @@ namespace Sydevan.Asms2.Reports
         public string Printer { get; set; }
         public int? PropSetId { get; set; }
         public string ReportSource { get; set; }
+        public bool? IsLabel { get; set; }
     }
 }

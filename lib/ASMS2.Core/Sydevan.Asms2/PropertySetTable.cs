@@ -12,16 +12,17 @@ namespace Sydevan.Asms2
     [Table("PropertySet")]
     public class PropertySetTable : BusinessEntity
     {
-        public enum propertySetType
+        /// <summary>The kinds of property set, as Type stores them.</summary>
+        public static class propertySetType
         {
-            Entity,
-            Product,
-            Location
+            public const int Entity = 0;
+            public const int Product = 1;
+            public const int Location = 2;
         }
 
         public string Name { get; set; }
         public int? ParentId { get; set; }
-        public propertySetType Type { get; set; }
+        public int Type { get; set; }
 
         /// <summary>Expression over the set's columns that gives a row its name.</summary>
         public string NameFormula { get; set; }

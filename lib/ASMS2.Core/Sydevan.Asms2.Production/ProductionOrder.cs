@@ -1,0 +1,51 @@
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Globalization;
+using System.Linq;
+
+namespace Sydevan.Asms2.Production
+{
+    /// <summary>
+    /// An order to produce the components assigned to it; StatusId holds its Status.
+    /// </summary>
+    [Table("ProductionOrder")]
+    public class ProductionOrder : Asms2PropertySet
+    {
+        public enum Status
+        {
+            INITIAL = 0,
+            COWIN_OPTIMIZED = 101
+        }
+
+        public int StatusId { get; set; }
+
+        /// <summary>Whether its components may still change: it is not optimised yet.</summary>
+        [NotMapped]
+        public bool IsInitialState => StatusId == (int)Status.INITIAL;
+
+        /// <summary>The components assigned to the order, with their quantities (the report source of its reports).</summary>
+        [NotMapped]
+        public IQueryable<AssignedComponentView> Components
+        {
+            get
+            {
+                int id = Id;
+                return AssignedComponentView.GetAssignedComponents().Where(x => x.ProductionOrderId == id);
+            }
+        }
+
+        public bool HasAssignedComponents()
+        {
+            return Components.Any();
+        }
+
+        /// <summary>Applies the rule of a changed property: an order without a name is named after the time it is made.</summary>
+        public void Notify(string propertyName)
+        {
+            if (propertyName == nameof(Name) && string.IsNullOrWhiteSpace(Name))
+            {
+                Name = "PO " + DateTime.Now.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture);
+            }
+        }
+    }
+}
