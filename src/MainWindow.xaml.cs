@@ -51,5 +51,10 @@ namespace ASMS2.UI
         {
             Screen.Content = new LayoutImportExportExec();
         }
+
+        private void OpenLookupTables(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutLookupTables();
+        }
     }
 }

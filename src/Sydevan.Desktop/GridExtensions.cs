@@ -15,7 +15,7 @@ namespace Sydevan.Desktop
 {
     public static class GridExtensions
     {
-        public static GridControl SetItemsSource(this GridControl grid, ExtendedDataTable table, int? selectedId)
+        public static GridControl SetItemsSource(this GridControl grid, ExtendedDataTable table, int? selectedId = null)
         {
             table.RemoveColumns("RowIdentity", "EditId");
             table.DataSet.RefreshReferences();

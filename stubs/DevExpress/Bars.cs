@@ -1,8 +1,10 @@
-// Stand-in for DevExpress (DevExpress.Xpf.Bars): bar button and sub items and a status bar that shows each item as a WPF button.
+// Stand-in for DevExpress (DevExpress.Xpf.Bars): bar button, edit and sub items and a status bar that shows each item as a WPF
+// button (an edit item as a label), a Far item at its right end.
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/bars", "DevExpress.Xpf.Bars")]
@@ -15,6 +17,13 @@ namespace DevExpress.Xpf.Bars
     {
     }
 
+    public enum BarItemAlignment
+    {
+        Default,
+        Near,
+        Far
+    }
+
     public class BarButtonItem : FrameworkContentElement
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register(
@@ -22,6 +31,9 @@ namespace DevExpress.Xpf.Bars
 
         public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register(
             nameof(IsVisible), typeof(bool), typeof(BarButtonItem), new PropertyMetadata(true));
+
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
+            nameof(Command), typeof(ICommand), typeof(BarButtonItem));
 
         public event ItemClickEventHandler ItemClick;
 
@@ -37,10 +49,29 @@ namespace DevExpress.Xpf.Bars
             set => SetValue(IsVisibleProperty, value);
         }
 
+        public ICommand Command
+        {
+            get => (ICommand)GetValue(CommandProperty);
+            set => SetValue(CommandProperty, value);
+        }
+
+        /// <summary>Far puts the item at the bar's right end.</summary>
+        public BarItemAlignment Alignment { get; set; }
+
+        /// <summary>Raises ItemClick, then runs the command when it can run.</summary>
         public void PerformClick()
         {
             ItemClick?.Invoke(this, new ItemClickEventArgs());
+            if (Command?.CanExecute(null) == true)
+            {
+                Command.Execute(null);
+            }
         }
+    }
+
+    /// <summary>An item that shows its content; the status bar shows it as a label.</summary>
+    public class BarEditItem : BarButtonItem
+    {
     }
 
     public class BarSubItem : BarButtonItem
@@ -51,8 +82,8 @@ namespace DevExpress.Xpf.Bars
     {
         static StatusBarControl()
         {
-            var panel = new FrameworkElementFactory(typeof(StackPanel));
-            panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            var panel = new FrameworkElementFactory(typeof(DockPanel));
+            panel.SetValue(DockPanel.LastChildFillProperty, false);
             ItemsPanelProperty.OverrideMetadata(typeof(StatusBarControl),
                 new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
         }
@@ -74,6 +105,13 @@ namespace DevExpress.Xpf.Bars
                     Converter = new BooleanToVisibilityConverter()
                 });
                 button.Click += (sender, e) => barItem.PerformClick();
+                DockPanel.SetDock(button, barItem.Alignment == BarItemAlignment.Far ? Dock.Right : Dock.Left);
+                if (barItem is BarEditItem)
+                {
+                    button.IsHitTestVisible = false;
+                    button.Background = null;
+                    button.BorderThickness = new Thickness(0);
+                }
             }
             else
             {

@@ -32,7 +32,19 @@ namespace DevExpress.Xpf.Editors
         public object NewValue { get; }
     }
 
-    public class BaseEdit : Control
+    public interface IBaseEdit
+    {
+        object EditValue { get; set; }
+    }
+
+    public enum PostMode
+    {
+        Default,
+        Immediate,
+        Delayed
+    }
+
+    public class BaseEdit : Control, IBaseEdit
     {
         public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(
             nameof(EditValue), typeof(object), typeof(BaseEdit),
@@ -267,6 +279,17 @@ namespace DevExpress.Xpf.Editors
         {
             get => mCheckBox.IsChecked;
             set => mCheckBox.IsChecked = value;
+        }
+
+        /// <summary>Whether the user cannot change the value.</summary>
+        public bool IsReadOnly
+        {
+            get => !mCheckBox.IsHitTestVisible;
+            set
+            {
+                mCheckBox.IsHitTestVisible = !value;
+                mCheckBox.Focusable = !value;
+            }
         }
 
         protected override void ShowEditValue(object value)

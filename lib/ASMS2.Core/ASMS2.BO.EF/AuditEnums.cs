@@ -2,11 +2,16 @@ namespace ASMS2.BO.EF
 {
     public enum AuditEntryType
     {
-        ExportToFile
+        ExportToFile,
+        CreateLookupTable,
+        UpdateLookupTable,
+        DeleteLookupTable,
+        SaveLookupTableItems
     }
 
     public enum AuditEventSource
     {
-        UserAction
+        UserAction,
+        LookupTableUI
     }
 }

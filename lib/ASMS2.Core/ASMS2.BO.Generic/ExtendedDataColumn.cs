@@ -5,6 +5,11 @@ namespace ASMS2.BO.Generic
 {
     public class ExtendedDataColumn : DataColumn
     {
+        /// <summary>For the copies of a table (GetChanges, Clone).</summary>
+        public ExtendedDataColumn()
+        {
+        }
+
         public ExtendedDataColumn(string columnName, Type dataType) : base(columnName, dataType)
         {
         }

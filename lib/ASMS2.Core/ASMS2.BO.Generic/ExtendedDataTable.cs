@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
+using ASMS2.Common;
 
 namespace ASMS2.BO.Generic
 {
@@ -21,11 +22,18 @@ namespace ASMS2.BO.Generic
         internal ExtendedDataTable(string tableName, ExtendedDataSet dataSet) : base(tableName)
         {
             dataSet.Tables.Add(this);
+            ColumnChanged += NameSource_ColumnChanged;
         }
 
         public new ExtendedDataSet DataSet => (ExtendedDataSet)base.DataSet;
 
         internal BindingRow BoundRow => mBoundRow;
+
+        /// <summary>
+        /// The expression over a row's values that gives its Name each time another of its values changes;
+        /// a row whose HasCustomName is true keeps its name.
+        /// </summary>
+        public string DefaultNameExpression { get; set; }
 
         /// <summary>What DoDefaultAction runs for a row of the table.</summary>
         public Action<ExtendedDataRow> DefaultAction { get; set; }
@@ -117,6 +125,24 @@ namespace ASMS2.BO.Generic
         protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
         {
             return new ExtendedDataRow(builder);
+        }
+
+        private void NameSource_ColumnChanged(object sender, DataColumnChangeEventArgs e)
+        {
+            if (string.IsNullOrWhiteSpace(DefaultNameExpression) || !Columns.Contains("Name") || e.Column.ColumnName == "Name" ||
+                (Columns.Contains("HasCustomName") && true.Equals(e.Row["HasCustomName"])))
+            {
+                return;
+            }
+            try
+            {
+                var values = Columns.Cast<DataColumn>().ToDictionary(x => x.ColumnName, x => e.Row.IsNull(x) ? null : e.Row[x]);
+                e.Row["Name"] = ExtendedDataSet.Evaluator(DefaultNameExpression, new BindingRow(values)) ?? DBNull.Value;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+            }
         }
 
         private void Table_ColumnChanged(object sender, DataColumnChangeEventArgs e)

@@ -35,6 +35,11 @@ namespace ASMS2.BO
         /// <summary>Whether the set's rows are known by their name.</summary>
         public bool HasName => mTable?.HasName == true;
 
+        /// <summary>Expression over the set's columns that gives a row its name.</summary>
+        public string NameFormula => mTable?.NameFormula;
+
+        public bool AllowUsersToDeleteValues => mTable?.AllowUsersToDeleteValues == true;
+
         /// <summary>
         /// The base's properties (merged with its own base) followed by this set's own; an own property
         /// with the name of a base one takes its place.

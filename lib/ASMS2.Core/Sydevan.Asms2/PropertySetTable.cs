@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Linq;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
 
@@ -28,6 +29,16 @@ namespace Sydevan.Asms2
 
         /// <summary>Whether the set's rows are known by their name.</summary>
         public bool? HasName { get; set; }
+
+        /// <summary>Whether users, outside the data modelling, may delete the set's rows.</summary>
+        public bool AllowUsersToDeleteValues { get; set; }
+
+        /// <summary>The set's label in the current language; its name when it has none.</summary>
+        [NotMapped]
+        public string Translation => CacheFactory.Get<Translation>()
+            .Where(x => x.LanguageCd == ASMS2.BO.Translation.CURRENT_LANGUAGE && x.FKId == Id && x.Type == "PropertySet")
+            .Select(x => x.Label)
+            .FirstOrDefault(x => !string.IsNullOrEmpty(x)) ?? Name;
 
         /// <summary>The entity class of the set's rows: Product for a product type, else the one named after its root set.</summary>
         public Type GetEntityType()

@@ -74,6 +74,11 @@ namespace Sydevan.Data.Cache
             }
         }
 
+        public static void Invalidate<T>() where T : BusinessEntity
+        {
+            Invalidate(typeof(T));
+        }
+
         /// <summary>Drops the cached rows of the type and of the types related to it by inheritance.</summary>
         public static void Invalidate(Type type)
         {

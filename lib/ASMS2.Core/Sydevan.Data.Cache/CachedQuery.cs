@@ -2,13 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Sydevan.Data.Business;
 
 namespace Sydevan.Data.Cache
 {
     /// <summary>
     /// The cached rows of one entity type, by id: all of them once EnsureAll has run, else the ones loaded so far.
-    /// A row is read at most once until Invalidate drops them; LoadItem reads one row again.
+    /// A row is read at most once until Invalidate drops them; LoadItem reads one row again. VersionChanged tells of each read.
     /// </summary>
     public class CachedQuery
     {
@@ -21,6 +22,9 @@ namespace Sydevan.Data.Cache
         {
             mLoad = load;
         }
+
+        /// <summary>Raised after rows have been read.</summary>
+        public event Action VersionChanged;
 
         /// <summary>The rows read so far, by id.</summary>
         public IList CurrentItems
@@ -39,13 +43,15 @@ namespace Sydevan.Data.Cache
         {
             lock (mRows)
             {
-                if (!mAll)
+                if (mAll)
                 {
-                    Store(mLoad(null));
-                    mAll = true;
+                    return CurrentItems;
                 }
-                return CurrentItems;
+                Store(mLoad(null));
+                mAll = true;
             }
+            VersionChanged?.Invoke();
+            return CurrentItems;
         }
 
         /// <summary>Reads the rows of the ids that are not cached yet.</summary>
@@ -54,22 +60,40 @@ namespace Sydevan.Data.Cache
             lock (mRows)
             {
                 int[] missing = mAll ? new int[0] : ids.Distinct().Where(x => !mRows.ContainsKey(x)).ToArray();
-                if (missing.Length > 0)
+                if (missing.Length == 0)
                 {
-                    Store(mLoad(missing));
+                    return;
                 }
+                Store(mLoad(missing));
             }
+            VersionChanged?.Invoke();
         }
 
         /// <summary>Reads the row again; null when it no longer exists.</summary>
         public BusinessEntity LoadItem(int id)
         {
+            BusinessEntity row;
             lock (mRows)
             {
                 mRows.Remove(id);
                 Store(mLoad(new[] { id }));
-                return mRows.TryGetValue(id, out BusinessEntity row) ? row : null;
+                mRows.TryGetValue(id, out row);
             }
+            VersionChanged?.Invoke();
+            return row;
+        }
+
+        /// <summary>Reads the row again on another thread; an empty cache reads every row first.</summary>
+        public Task<BusinessEntity> GetItemAsync(int id)
+        {
+            return Task.Run(() =>
+            {
+                if (CurrentItems.Count == 0)
+                {
+                    EnsureAll();
+                }
+                return LoadItem(id);
+            });
         }
 
         public void Invalidate()
@@ -79,6 +103,11 @@ namespace Sydevan.Data.Cache
                 mRows.Clear();
                 mAll = false;
             }
+        }
+
+        public Task InvalidateAsync()
+        {
+            return Task.Run(Invalidate);
         }
 
         private void Store(IEnumerable<BusinessEntity> rows)

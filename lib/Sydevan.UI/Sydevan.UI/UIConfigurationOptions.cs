@@ -23,7 +23,10 @@ namespace Sydevan.UI
         public enum ApplyLayoutType
         {
             /// <summary>The user's saved layout, else the application-wide one.</summary>
-            InitialLayout
+            InitialLayout,
+
+            /// <summary>As InitialLayout.</summary>
+            Default
         }
 
         /// <summary>

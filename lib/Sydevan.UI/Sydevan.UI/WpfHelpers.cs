@@ -25,6 +25,12 @@ namespace Sydevan.UI
             UISuccessPresenter?.Invoke(message.Text);
         }
 
+        /// <summary>Enables the element only where its licence module is granted.</summary>
+        public static void ApplyLicense(ContentElement element, bool hasModule)
+        {
+            element.IsEnabled = hasModule;
+        }
+
         /// <summary>Shows the message and a running progress bar over the grid's content.</summary>
         public static void BeginLoading(Grid grid, string message)
         {

@@ -18,8 +18,6 @@ using DevExpress.Xpf.Editors;
 using Sydevan.Asms2;
 using ASMS2.DAL;
 using Sydevan.SydevanLibrary.SydevanInfo;
-using Sydevan.Data.Cache.CacheFactories;
-using Sydevan.Data.Dynamic.Interfaces;
 using Sydevan.Data.Dynamic;
 using Sydevan.Desktop;
 using ASMS2.ClientSVC;

@@ -1,11 +1,9 @@
 using DevExpress.Data;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Core.Native;
-using DevExpress.Xpf.Data;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
-using DevExpress.XtraPrinting;
 using System;
 using System.Data;
 using System.Data.Common;

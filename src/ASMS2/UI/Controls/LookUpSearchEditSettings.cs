@@ -1,9 +1,5 @@
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.ExpressionEditor;
-using DevExpress.Xpf.Editors.Helpers;
-using DevExpress.Xpf.Editors.LightweightEditors;
 using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Xpf.Editors.Validation.Native;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
 using System.Windows;

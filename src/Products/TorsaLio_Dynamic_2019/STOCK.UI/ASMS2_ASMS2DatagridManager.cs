@@ -132,6 +132,10 @@ namespace ASMS2.UI.Controls
                     ? "Hide"
                     : "Show");
             };
+            var grid = GridControl;
+            var valuesItem = new DevExpress.Xpf.Bars.BarButtonItem { Content = "Edit values" };
+            tview.ColumnMenuCustomizations.Add(valuesItem);
+            valuesItem.ItemClick += (s, e) => EditColumnValues(grid);
             UIConfigurationOptions.IntializeGridOptions(GridControl);
 
             tview.ShowSearchPanelFindButton = true;
@@ -140,6 +144,21 @@ namespace ASMS2.UI.Controls
             GridControl.RefreshFilter();
             tview.FocusedRowHandle = -1;
             return GridControl;
+        }
+
+        /// <summary>Opens the values editor of the current column's lookup table or property set at the current row's value.</summary>
+        private static void EditColumnValues(ASMS2DataGrid grid)
+        {
+            var prop = grid.Metadata?.Properties.FirstOrDefault(x => x.DBColumnName == grid.CurrentColumn?.FieldName);
+            int? value = grid.GetFocusedRowCellValue(grid.CurrentColumn?.FieldName ?? "") as int?;
+            if (prop?.IsLookup == true && prop.LookupTableId.HasValue)
+            {
+                Forms.LookupTableValuesEditor.ShowDialog(prop.LookupTableId.Value, value);
+            }
+            else if (prop?.IsPropertySet == true)
+            {
+                Forms.PSValuesEditor.ShowDialog(prop.ReferencedPropertySetId.Value, value, false);
+            }
         }
 
         public ASMS2DataGrid CreateGridControl()

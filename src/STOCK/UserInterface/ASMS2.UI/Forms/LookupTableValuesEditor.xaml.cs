@@ -10,14 +10,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using ASMS2.BO;
-using ASMS2.Logging;
 using Sydevan.Asms2;
 
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 
-using DevExpress.XtraPrinting.Native;
 
 namespace ASMS2.UI.Forms
 {
@@ -91,6 +89,14 @@ namespace ASMS2.UI.Forms
             this.lookupTableId = lookupTableId;
             this.Loaded += PSValuesEditor_Loaded;
             this.DataContext = this;
+        }
+
+        public static int? ShowDialog(int lookupTableId, int? selectedId)
+        {
+            var editor = new LookupTableValuesEditor(lookupTableId, selectedId);
+            editor.Owner = ApplicationManager.MainWindow;
+            editor.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            return editor.ShowDialog() == true ? editor.grid.GetFocusedRowCellValue("Id") as int? : null;
         }
 
         private async void PSValuesEditor_Loaded(object sender, RoutedEventArgs e)
