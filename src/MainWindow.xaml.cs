@@ -51,5 +51,30 @@ namespace ASMS2.UI
         {
             Screen.Content = new LayoutImportExportExec();
         }
+
+        private void OpenCuttingMachines(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutGroups.LayoutCuttingMachines();
+        }
+
+        private void OpenProductionMachines(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutProductionMachines();
+        }
+
+        private void OpenMachines(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutGroups.LayoutMachines();
+        }
+
+        private void OpenOperators(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutGroups.LayoutOperators();
+        }
+
+        private void OpenOperationStates(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutGroups.LayoutOperationStates();
+        }
     }
 }

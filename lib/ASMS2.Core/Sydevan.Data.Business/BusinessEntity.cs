@@ -35,6 +35,22 @@ namespace Sydevan.Data.Business
             return context.SaveChanges();
         }
 
+        /// <summary>Takes the entity's present values as its stored ones: Save then writes what changes after.</summary>
+        public void SaveState()
+        {
+            DynamicDbContext context = DbContext ?? DynamicDbContext.GetCurrent();
+            DbContext = context;
+            DbEntityEntry entry = context.Entry(this);
+            if (entry.State == EntityState.Detached)
+            {
+                context.Set(GetType()).Attach(this);
+            }
+            else if (entry.State == EntityState.Modified)
+            {
+                entry.State = EntityState.Unchanged;
+            }
+        }
+
         public T GetValue<T>(string name)
         {
             var property = GetType().GetProperty(name);

@@ -83,6 +83,11 @@ namespace Sydevan.Data.Cache
             }
         }
 
+        public static void Invalidate(BusinessEntity entity)
+        {
+            Invalidate(entity.GetType());
+        }
+
         private static CachedQuery GetCache(Type type)
         {
             return mQueries.GetOrAdd(type, key => new CachedQuery((Func<int[], IEnumerable<BusinessEntity>>)typeof(CacheFactory)

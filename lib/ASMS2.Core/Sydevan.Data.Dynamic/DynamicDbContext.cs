@@ -77,6 +77,17 @@ namespace Sydevan.Data.Dynamic
             return entity;
         }
 
+        public T AddNew<T>() where T : BusinessEntity, new()
+        {
+            return Create<T>();
+        }
+
+        /// <summary>The rows of a view that this program reads and never writes.</summary>
+        public IQueryable<T> CustomView<T>() where T : BusinessEntity
+        {
+            return Set<T>().AsNoTracking();
+        }
+
         /// <summary>Saves, then drops the cached rows of every entity type that changed.</summary>
         public override int SaveChanges()
         {

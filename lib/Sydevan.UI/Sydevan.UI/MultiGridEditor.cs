@@ -14,6 +14,7 @@ using DevExpress.Xpf.Grid;
 using Sydevan.Asms2.Localization;
 using Sydevan.Data;
 using Sydevan.Data.Business;
+using Sydevan.Data.Dynamic;
 
 namespace Sydevan.UI
 {
@@ -32,6 +33,7 @@ namespace Sydevan.UI
         };
         private Func<IQueryable> mFactory;
         private string mFilter;
+        private int? mSelectedId;
 
         public MultiGridEditor()
         {
@@ -50,6 +52,14 @@ namespace Sydevan.UI
                     UIConfigurationOptions.SaveGridLayout(mGrid, GridViewLayoutsKey);
                 }
             };
+            mGrid.SelectionChanged += (sender, e) =>
+            {
+                if (e.OriginalSource == mGrid)
+                {
+                    mSelectedId = CurrentItem?.Id;
+                    SelectionChanged?.Invoke(this, CurrentItem);
+                }
+            };
             DockPanel.SetDock(mCaption, Dock.Top);
             DockPanel.SetDock(mBar, Dock.Top);
             DockPanel panel = new DockPanel();
@@ -58,6 +68,9 @@ namespace Sydevan.UI
             panel.Children.Add(mGrid);
             Content = panel;
         }
+
+        /// <summary>Raised with the chosen row (null when none) when the choice changes.</summary>
+        public event EventHandler<BusinessEntity> SelectionChanged;
 
         public Func<IQueryable> Factory
         {
@@ -94,6 +107,19 @@ namespace Sydevan.UI
         {
             get => mGrid.IsReadOnly;
             set => mGrid.IsReadOnly = value;
+        }
+
+        public BusinessEntity CurrentItem => mGrid.SelectedItem as BusinessEntity;
+
+        /// <summary>The id of the chosen row; set, it chooses that row, now or once a refresh brings it.</summary>
+        public int? SelectedId
+        {
+            get => mSelectedId;
+            set
+            {
+                mSelectedId = value;
+                mGrid.SelectedItem = mGrid.Items.OfType<BusinessEntity>().FirstOrDefault(x => x.Id == value);
+            }
         }
 
         /// <summary>Whether the grid's layout is kept as the user's setting named GridViewLayoutsKey.</summary>
@@ -137,11 +163,32 @@ namespace Sydevan.UI
             AddButton(Languages.GetLocalizedString("applyButton", "Apply"), SaveChanges);
         }
 
-        private void AddButton(string caption, Action action)
+        /// <summary>Adds to the bar a button that runs the action on the chosen row and shows the message it gives.</summary>
+        public BarButtonItem AddButton(string caption, Func<object, UserMessage> action, string glyph)
         {
             BarButtonItem item = new BarButtonItem { Content = caption };
-            item.ItemClick += (sender, e) => Run(action);
+            item.ItemClick += (sender, e) => Run(() => WpfHelpers.ProcessMessage(action(CurrentItem)));
             mBar.Items.Add(item);
+            return item;
+        }
+
+        private void AddButton(string caption, Action action)
+        {
+            AddButton(caption, x =>
+            {
+                action();
+                return null;
+            }, null);
+        }
+
+        public GridControl GetCurrentGrid()
+        {
+            return mGrid;
+        }
+
+        public void RefreshData()
+        {
+            Run(RefreshRows);
         }
 
         private static void Run(Action action)
@@ -169,15 +216,19 @@ namespace Sydevan.UI
             {
                 items.Add(row);
             }
+            int? selectedId = mSelectedId;
             mGrid.ItemsSource = items;
+            SelectedId = selectedId;
         }
 
+        /// <summary>Deletes the chosen row's entity: the row itself, or the one it is a view of in the factory's query.</summary>
         private void DeleteSelectedRow()
         {
-            if (mGrid.SelectedItem is BusinessEntity row)
+            if (CurrentItem is BusinessEntity row)
             {
-                DbContext context = row.DbContext;
-                context.Set(row.GetType()).Remove(row);
+                DbContext context = row.DbContext ?? DynamicDbContext.GetCurrent();
+                DbSet entities = context.Set(mFactory().GetSourceType());
+                entities.Remove(entities.Find(row.Id));
                 context.SaveChanges();
                 ((IList)mGrid.ItemsSource).Remove(row);
             }

@@ -20,9 +20,21 @@ namespace Sydevan.UI
             UIErrorPresenter?.Invoke(ex.Message);
         }
 
+        /// <summary>Shows the message, if any: one that starts with "w:" as a warning, without that prefix.</summary>
         public static void ProcessMessage(UserMessage message)
         {
-            UISuccessPresenter?.Invoke(message.Text);
+            if (message?.Text == null)
+            {
+                return;
+            }
+            if (message.Text.StartsWith("w:", StringComparison.Ordinal))
+            {
+                UIWarningPresenter?.Invoke(message.Text.Substring(2));
+            }
+            else
+            {
+                UISuccessPresenter?.Invoke(message.Text);
+            }
         }
 
         /// <summary>Shows the message and a running progress bar over the grid's content.</summary>

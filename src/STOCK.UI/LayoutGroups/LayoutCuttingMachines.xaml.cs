@@ -9,7 +9,6 @@ using Sydevan.Data;
 using Sydevan.Data.Dynamic;
 using Sydevan.UI;
 using Sydevan.Data.Business;
-using ASMS2.UI.Async;
 using System.Windows.Controls;
 using DevExpress.Xpf.Bars;
 using System.Linq;
@@ -57,7 +56,7 @@ namespace ASMS2.UI.LayoutGroups
                 layoutItemsGrid.GridViewLayoutsKey = "GridViews_LayoutItems";
                 layoutItemsGrid.Factory = () => Asms2DbContext.GetThreadContext().Set<ComponentItem>().CreateProjection<ComponentItemView>();
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 ApplicationManager.ManageException(ex);
             }

@@ -1,16 +1,12 @@
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.WindowsUI;
 using DevExpress.Mvvm.UI.Interactivity;
 using Sydevan.UI;
 using Sydevan.Asms2;
 using Sydevan.Asms2.Production;
-using Sydevan.Asms2.Expansion;
 using Sydevan.Data;
 using Sydevan.Data.Dynamic;
 using Sydevan.Data.Business;
-using Sydevan.Data.Filtering;
 using Sydevan.Asms2.Localization;
-using ASMS2.UI.Async;
 using System.Linq.Expressions;
 
 namespace ASMS2.UI.LayoutGroups

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.WindowsUI;
 using DevExpress.Mvvm.UI.Interactivity;
 
 namespace ASMS2.UI.LayoutGroups

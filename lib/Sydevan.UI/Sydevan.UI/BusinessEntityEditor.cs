@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using Sydevan.Data.Business;
+
+namespace Sydevan.UI
+{
+    /// <summary>
+    /// Edits the stored properties of the object in its DataContext, a label and an editor each; a property is
+    /// read-only while a read-only rule of the object's type holds. After each edit every editor shows the
+    /// object's values again, which its triggers may have changed.
+    /// </summary>
+    public class BusinessEntityEditor : UserControl
+    {
+        private readonly Grid mRows = new Grid { Margin = new Thickness(4) };
+        private readonly List<(string Property, FrameworkElement Editor, DependencyProperty Target)> mEditors = new List<(string, FrameworkElement, DependencyProperty)>();
+        private bool mIsReadOnly;
+
+        public BusinessEntityEditor()
+        {
+            mRows.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            mRows.ColumnDefinitions.Add(new ColumnDefinition());
+            Content = new ScrollViewer { Content = mRows, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+            DataContextChanged += (s, e) => Build();
+            AddHandler(Binding.SourceUpdatedEvent, new EventHandler<DataTransferEventArgs>((s, e) => ShowValues()));
+        }
+
+        public bool IsReadOnly
+        {
+            get => mIsReadOnly;
+            set
+            {
+                mIsReadOnly = value;
+                ShowValues();
+            }
+        }
+
+        private void Build()
+        {
+            mRows.Children.Clear();
+            mRows.RowDefinitions.Clear();
+            mEditors.Clear();
+            if (DataContext == null)
+            {
+                return;
+            }
+            foreach (PropertyInfo property in Context.GetRules(DataContext.GetType()).GetDefinedProperties())
+            {
+                if (property.IsDefined(typeof(KeyAttribute), true)
+                    || property.GetCustomAttribute<BrowsableAttribute>(true)?.Browsable == false
+                    || !TypeDescriptor.GetConverter(property.PropertyType).CanConvertFrom(typeof(string)))
+                {
+                    continue;
+                }
+                bool isBool = property.PropertyType == typeof(bool) || property.PropertyType == typeof(bool?);
+                FrameworkElement editor = isBool ? new CheckBox() : (FrameworkElement)new TextBox();
+                DependencyProperty target = isBool ? ToggleButton.IsCheckedProperty : TextBox.TextProperty;
+                editor.SetBinding(target, new Binding(property.Name)
+                {
+                    Mode = BindingMode.TwoWay,
+                    TargetNullValue = string.Empty,
+                    ValidatesOnExceptions = true,
+                    NotifyOnSourceUpdated = true
+                });
+                editor.Margin = new Thickness(4);
+                ToolTipService.SetShowOnDisabled(editor, true);
+                var label = new TextBlock
+                {
+                    Text = property.GetCustomAttribute<DisplayAttribute>(true)?.GetName() ?? property.Name,
+                    Margin = new Thickness(4),
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                mRows.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                Grid.SetRow(label, mRows.RowDefinitions.Count - 1);
+                Grid.SetRow(editor, mRows.RowDefinitions.Count - 1);
+                Grid.SetColumn(editor, 1);
+                mRows.Children.Add(label);
+                mRows.Children.Add(editor);
+                mEditors.Add((property.Name, editor, target));
+            }
+            ShowValues();
+        }
+
+        private void ShowValues()
+        {
+            if (DataContext == null)
+            {
+                return;
+            }
+            BusinessRules rules = Context.GetRules(DataContext.GetType());
+            foreach ((string property, FrameworkElement editor, DependencyProperty target) in mEditors)
+            {
+                BindingOperations.GetBindingExpression(editor, target)?.UpdateTarget();
+                bool readOnly = rules.IsReadOnly(DataContext, property, out string message);
+                editor.IsEnabled = !mIsReadOnly && !readOnly;
+                editor.ToolTip = readOnly ? message : null;
+            }
+        }
+    }
+}
