@@ -81,5 +81,15 @@ namespace ASMS2.UI
         {
             Screen.Content = new LayoutGroups.LayoutOperationStates();
         }
+
+        private void OpenProductionOrders(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutGroups.LayoutProductionOrders();
+        }
+
+        private void OpenProductionOrdersControl(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new Custom.ProductionOrdersControl();
+        }
     }
 }

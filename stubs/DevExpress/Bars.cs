@@ -1,8 +1,10 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Bars): bar button, edit and sub items and a status bar that shows each item as a WPF
-// button (an edit item as a label), a Far item at its right end.
+// button (an edit item as a label, a sub item as a button that opens a menu of its items), a Far item at its right end.
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
@@ -76,6 +78,7 @@ namespace DevExpress.Xpf.Bars
 
     public class BarSubItem : BarButtonItem
     {
+        public List<BarButtonItem> Items { get; } = new List<BarButtonItem>();
     }
 
     public class StatusBarControl : ItemsControl
@@ -104,7 +107,17 @@ namespace DevExpress.Xpf.Bars
                     Source = barItem,
                     Converter = new BooleanToVisibilityConverter()
                 });
-                button.Click += (sender, e) => barItem.PerformClick();
+                button.Click += (sender, e) =>
+                {
+                    if (barItem is BarSubItem subItem)
+                    {
+                        ShowMenu(button, subItem);
+                    }
+                    else
+                    {
+                        barItem.PerformClick();
+                    }
+                };
                 DockPanel.SetDock(button, barItem.Alignment == BarItemAlignment.Far ? Dock.Right : Dock.Left);
                 if (barItem is BarEditItem)
                 {
@@ -117,6 +130,18 @@ namespace DevExpress.Xpf.Bars
             {
                 base.PrepareContainerForItemOverride(element, item);
             }
+        }
+
+        private static void ShowMenu(Button button, BarSubItem subItem)
+        {
+            var menu = new ContextMenu { PlacementTarget = button, Placement = PlacementMode.Bottom };
+            foreach (BarButtonItem item in subItem.Items)
+            {
+                var menuItem = new MenuItem { Header = item.Content, IsEnabled = item.IsEnabled };
+                menuItem.Click += (sender, e) => item.PerformClick();
+                menu.Items.Add(menuItem);
+            }
+            menu.IsOpen = true;
         }
     }
 }

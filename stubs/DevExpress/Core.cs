@@ -1,5 +1,5 @@
-// Stand-in for DevExpress (DevExpress.Xpf.Core): a plain WPF window, a dialog window with buttons, and a message box
-// that hands on to WPF's own.
+// Stand-in for DevExpress (DevExpress.Xpf.Core): a plain WPF window, a dialog window with buttons, a message box
+// that hands on to WPF's own, and WPF's tab control and tab item.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -46,6 +46,14 @@ namespace DevExpress.Xpf.Core
             ShowDialog();
             return result;
         }
+    }
+
+    public class DXTabControl : TabControl
+    {
+    }
+
+    public class DXTabItem : TabItem
+    {
     }
 
     public static class DXMessageBox

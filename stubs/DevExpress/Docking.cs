@@ -20,6 +20,12 @@ namespace DevExpress.Xpf.Docking
     {
         private static readonly GridLengthConverter mLengthConverter = new GridLengthConverter();
 
+        public LayoutGroup LayoutRoot
+        {
+            get => Content as LayoutGroup;
+            set => Content = value;
+        }
+
         public void SaveLayoutToStream(Stream stream)
         {
             new XElement("Layout", Panels().Select(p => new XElement("Panel",
@@ -69,6 +75,8 @@ namespace DevExpress.Xpf.Docking
             set => SetValue(OrientationProperty, value);
         }
 
+        public UIElementCollection Items => Children;
+
         protected override void OnVisualChildrenChanged(DependencyObject visualAdded, DependencyObject visualRemoved)
         {
             base.OnVisualChildrenChanged(visualAdded, visualRemoved);
@@ -84,7 +92,8 @@ namespace DevExpress.Xpf.Docking
             {
                 if (Orientation == Orientation.Horizontal)
                 {
-                    ColumnDefinitions.Add(new ColumnDefinition());
+                    GridLength width = item is LayoutPanel panel ? panel.ItemWidth : new GridLength(1, GridUnitType.Star);
+                    ColumnDefinitions.Add(new ColumnDefinition { Width = width });
                     SetRow(item, 0);
                     SetColumn(item, index);
                 }
@@ -113,6 +122,11 @@ namespace DevExpress.Xpf.Docking
             new PropertyMetadata(new GridLength(1, GridUnitType.Star),
                 (d, e) => (((LayoutPanel)d).Parent as LayoutGroup)?.PlaceItems()));
 
+        public static readonly DependencyProperty ItemWidthProperty = DependencyProperty.Register(
+            nameof(ItemWidth), typeof(GridLength), typeof(LayoutPanel),
+            new PropertyMetadata(new GridLength(1, GridUnitType.Star),
+                (d, e) => (((LayoutPanel)d).Parent as LayoutGroup)?.PlaceItems()));
+
         private static readonly ControlTemplate mTemplate = CreateTemplate();
 
         public LayoutPanel()
@@ -137,6 +151,18 @@ namespace DevExpress.Xpf.Docking
             get => (GridLength)GetValue(ItemHeightProperty);
             set => SetValue(ItemHeightProperty, value);
         }
+
+        public GridLength ItemWidth
+        {
+            get => (GridLength)GetValue(ItemWidthProperty);
+            set => SetValue(ItemWidthProperty, value);
+        }
+
+        public bool AllowClose { get; set; } = true;
+
+        public bool AllowHide { get; set; } = true;
+
+        public bool AllowSizing { get; set; } = true;
 
         private static ControlTemplate CreateTemplate()
         {
@@ -166,8 +192,6 @@ namespace DevExpress.Xpf.Docking
         public bool AllowFloat { get; set; } = true;
 
         public bool AllowDrag { get; set; } = true;
-
-        public bool AllowClose { get; set; } = true;
 
         public bool AllowMove { get; set; } = true;
     }

@@ -202,7 +202,7 @@ namespace DevExpress.Xpf.Grid
         }
 
         /// <summary>The number of rows shown.</summary>
-        public int VisibleRowCount => Items.Cast<object>().Count(x => x != CollectionView.NewItemPlaceholder && Passes(x));
+        public int VisibleRowCount => ShownRows().Count();
 
         /// <summary>The handle of the row of the item at that index of the items source; -1 when it is not shown.</summary>
         public int GetRowHandleByListIndex(int listIndex)
@@ -224,6 +224,30 @@ namespace DevExpress.Xpf.Grid
         public object GetCellValue(int rowHandle, string fieldName)
         {
             return rowHandle >= 0 && rowHandle < Items.Count ? GetRowValue(Items[rowHandle], fieldName) : null;
+        }
+
+        public object GetRow(int rowHandle)
+        {
+            return rowHandle >= 0 && rowHandle < Items.Count ? Items[rowHandle] : null;
+        }
+
+        /// <summary>The grid shows no group rows.</summary>
+        public bool IsGroupRowHandle(int rowHandle)
+        {
+            return false;
+        }
+
+        /// <summary>The handle of the shown row at that index; -1 when there is none.</summary>
+        public int GetRowHandleByVisibleIndex(int visibleIndex)
+        {
+            object row = ShownRows().ElementAtOrDefault(visibleIndex);
+            return row == null ? -1 : Items.IndexOf(row);
+        }
+
+        /// <summary>The index of the row among the shown rows; -1 when it is not shown.</summary>
+        public int GetRowVisibleIndexByHandle(int rowHandle)
+        {
+            return ShownRows().ToList().IndexOf(GetRow(rowHandle));
         }
 
         public int[] GetSelectedRowHandles()
@@ -349,6 +373,11 @@ namespace DevExpress.Xpf.Grid
             }
             object source = row is DataRowView view ? view.Row : row;
             return source?.GetType().GetProperty(path.Substring(dataRow.Length))?.GetValue(source);
+        }
+
+        private IEnumerable<object> ShownRows()
+        {
+            return Items.Cast<object>().Where(x => x != CollectionView.NewItemPlaceholder && Passes(x));
         }
 
         private bool Passes(object row)

@@ -10,7 +10,7 @@ namespace ASMS2.Tests
 {
     public class SettingsProxyTests
     {
-        /// <summary>The pattern of the screens' settings (ProductionOrdersControlSettings), whose files are not in the build.</summary>
+        /// <summary>The pattern of the screens' settings (ProductionOrdersControlSettings), nested in WPF controls that tests cannot load.</summary>
         public abstract class ControlSettings : BusinessEntity
         {
             static ControlSettings()

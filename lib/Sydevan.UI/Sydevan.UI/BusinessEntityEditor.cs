@@ -8,11 +8,14 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using Sydevan.Data.Business;
+using Sydevan.Data.Dynamic;
+using Sydevan.Data.Metadata;
 
 namespace Sydevan.UI
 {
     /// <summary>
-    /// Edits the stored properties of the object in its DataContext, a label and an editor each; a property is
+    /// Edits the stored properties of the object in its DataContext, a label and an editor each (for a lookup
+    /// property, a choice among its rows by name, the empty one too when it accepts null); a property is
     /// read-only while a read-only rule of the object's type holds. After each edit every editor shows the
     /// object's values again, which its triggers may have changed.
     /// </summary>
@@ -59,15 +62,23 @@ namespace Sydevan.UI
                     continue;
                 }
                 bool isBool = property.PropertyType == typeof(bool) || property.PropertyType == typeof(bool?);
-                FrameworkElement editor = isBool ? new CheckBox() : (FrameworkElement)new TextBox();
-                DependencyProperty target = isBool ? ToggleButton.IsCheckedProperty : TextBox.TextProperty;
-                editor.SetBinding(target, new Binding(property.Name)
+                LookupAttribute lookup = property.GetCustomAttribute<LookupAttribute>(true);
+                FrameworkElement editor = lookup != null
+                    ? CreateLookupEditor(lookup, property.IsDefined(typeof(AcceptNullAttribute), true))
+                    : isBool ? new CheckBox() : (FrameworkElement)new TextBox();
+                DependencyProperty target = lookup != null ? Selector.SelectedValueProperty
+                    : isBool ? ToggleButton.IsCheckedProperty : TextBox.TextProperty;
+                var binding = new Binding(property.Name)
                 {
                     Mode = BindingMode.TwoWay,
-                    TargetNullValue = string.Empty,
                     ValidatesOnExceptions = true,
                     NotifyOnSourceUpdated = true
-                });
+                };
+                if (lookup == null)
+                {
+                    binding.TargetNullValue = string.Empty;
+                }
+                editor.SetBinding(target, binding);
                 editor.Margin = new Thickness(4);
                 ToolTipService.SetShowOnDisabled(editor, true);
                 var label = new TextBlock
@@ -85,6 +96,20 @@ namespace Sydevan.UI
                 mEditors.Add((property.Name, editor, target));
             }
             ShowValues();
+        }
+
+        private static ComboBox CreateLookupEditor(LookupAttribute lookup, bool acceptNull)
+        {
+            var choices = new List<KeyValuePair<int?, BusinessEntity>>();
+            if (acceptNull)
+            {
+                choices.Add(new KeyValuePair<int?, BusinessEntity>(null, null));
+            }
+            foreach (BusinessEntity row in lookup.GetRows())
+            {
+                choices.Add(new KeyValuePair<int?, BusinessEntity>(row.Id, row));
+            }
+            return new ComboBox { ItemsSource = choices, SelectedValuePath = "Key", DisplayMemberPath = "Value.Name" };
         }
 
         private void ShowValues()

@@ -7,8 +7,10 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
 using Sydevan.Asms2.Localization;
@@ -20,6 +22,7 @@ namespace Sydevan.UI
 {
     /// <summary>
     /// Edits the entity rows that Factory gives and Filter keeps, in a grid under a bar of action buttons.
+    /// With AllowDragDrop, its chosen rows can be dragged onto another editor, which takes them when it allows.
     /// </summary>
     public class MultiGridEditor : UserControl
     {
@@ -34,6 +37,8 @@ namespace Sydevan.UI
         private Func<IQueryable> mFactory;
         private string mFilter;
         private int? mSelectedId;
+        private readonly Grid mRoot = new Grid();
+        private Point? mDragStart;
 
         public MultiGridEditor()
         {
@@ -66,11 +71,46 @@ namespace Sydevan.UI
             panel.Children.Add(mCaption);
             panel.Children.Add(mBar);
             panel.Children.Add(mGrid);
-            Content = panel;
+            mRoot.Children.Add(panel);
+            Content = mRoot;
+            mGrid.PreviewMouseLeftButtonDown += (sender, e) => mDragStart =
+                AllowDragDrop && ItemsControl.ContainerFromElement(mGrid, (DependencyObject)e.OriginalSource) is DataGridRow
+                    ? e.GetPosition(mGrid)
+                    : (Point?)null;
+            mGrid.PreviewMouseMove += Grid_PreviewMouseMove;
+            mGrid.DragOver += (sender, e) =>
+            {
+                e.Effects = CanDrop(e.Data) ? DragDropEffects.Move : DragDropEffects.None;
+                e.Handled = true;
+            };
+            mGrid.Drop += (sender, e) =>
+            {
+                if (CanDrop(e.Data))
+                {
+                    HandleDrop?.Invoke((IList)e.Data.GetData(typeof(MultiGridEditor)));
+                }
+                e.Handled = true;
+            };
         }
 
         /// <summary>Raised with the chosen row (null when none) when the choice changes.</summary>
         public event EventHandler<BusinessEntity> SelectionChanged;
+
+        /// <summary>Raised with the rows dropped on the grid.</summary>
+        public event Action<IList> HandleDrop;
+
+        /// <summary>Asked whether the rows dragged over the grid may be dropped on it.</summary>
+        public event Func<IList, bool> QueryAllowDrop;
+
+        /// <summary>Raised after the delete button deleted a row.</summary>
+        public event EventHandler AfterDelete;
+
+        /// <summary>Whether the chosen rows can be dragged from the grid and rows dropped on it.</summary>
+        public bool AllowDragDrop
+        {
+            get => mGrid.AllowDrop;
+            set => mGrid.AllowDrop = value;
+        }
 
         public Func<IQueryable> Factory
         {
@@ -160,14 +200,36 @@ namespace Sydevan.UI
 
         public void AddApplyButton()
         {
-            AddButton(Languages.GetLocalizedString("applyButton", "Apply"), SaveChanges);
+            AddButton(Languages.GetLocalizedString("applyButton", "Apply"), () => Save(false));
+        }
+
+        /// <summary>Adds to the bar a sub item, which opens the menu of its items.</summary>
+        public void AddBarSubItem(BarSubItem item)
+        {
+            mBar.Items.Add(item);
         }
 
         /// <summary>Adds to the bar a button that runs the action on the chosen row and shows the message it gives.</summary>
         public BarButtonItem AddButton(string caption, Func<object, UserMessage> action, string glyph)
         {
+            return AddButton(caption, x => Task.FromResult(action(x)), glyph);
+        }
+
+        /// <summary>Adds to the bar a button that runs the action on the chosen row and shows the message it gives once it ends.</summary>
+        public BarButtonItem AddButton(string caption, Func<object, Task<UserMessage>> action, string glyph)
+        {
             BarButtonItem item = new BarButtonItem { Content = caption };
-            item.ItemClick += (sender, e) => Run(() => WpfHelpers.ProcessMessage(action(CurrentItem)));
+            item.ItemClick += async (sender, e) =>
+            {
+                try
+                {
+                    WpfHelpers.ProcessMessage(await action(CurrentItem));
+                }
+                catch (Exception ex)
+                {
+                    WpfHelpers.ProcessException(ex);
+                }
+            };
             mBar.Items.Add(item);
             return item;
         }
@@ -177,8 +239,40 @@ namespace Sydevan.UI
             AddButton(caption, x =>
             {
                 action();
-                return null;
+                return (UserMessage)null;
             }, null);
+        }
+
+        /// <summary>Writes the edits of the grid's rows through their contexts; then says so, if asked.</summary>
+        public Task Save(bool showMessage)
+        {
+            mGrid.CommitEdit(DataGridEditingUnit.Row, true);
+            foreach (DbContext context in mGrid.Items.OfType<BusinessEntity>().Select(x => x.DbContext).Distinct())
+            {
+                context.SaveChanges();
+            }
+            if (showMessage)
+            {
+                WpfHelpers.ProcessMessage(Languages.GetLocalizedString("saved", "Saved"));
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Loads the rows anew from the factory, keeping the chosen row.</summary>
+        public void Reset()
+        {
+            RefreshData();
+        }
+
+        /// <summary>Shows the message and a running progress bar over the editor until EndLoading.</summary>
+        public void BeginLoading(string message)
+        {
+            WpfHelpers.BeginLoading(mRoot, message);
+        }
+
+        public void EndLoading()
+        {
+            mRoot.Children.RemoveRange(1, mRoot.Children.Count - 1);
         }
 
         public GridControl GetCurrentGrid()
@@ -231,15 +325,26 @@ namespace Sydevan.UI
                 entities.Remove(entities.Find(row.Id));
                 context.SaveChanges();
                 ((IList)mGrid.ItemsSource).Remove(row);
+                AfterDelete?.Invoke(this, EventArgs.Empty);
             }
         }
 
-        private void SaveChanges()
+        private bool CanDrop(IDataObject data)
         {
-            mGrid.CommitEdit(DataGridEditingUnit.Row, true);
-            foreach (DbContext context in mGrid.Items.OfType<BusinessEntity>().Select(x => x.DbContext).Distinct())
+            return data.GetData(typeof(MultiGridEditor)) is IList rows && (QueryAllowDrop == null || QueryAllowDrop(rows));
+        }
+
+        private void Grid_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            if (mDragStart == null || e.LeftButton != MouseButtonState.Pressed)
             {
-                context.SaveChanges();
+                return;
+            }
+            Vector moved = e.GetPosition(mGrid) - mDragStart.Value;
+            if (Math.Abs(moved.X) >= SystemParameters.MinimumHorizontalDragDistance || Math.Abs(moved.Y) >= SystemParameters.MinimumVerticalDragDistance)
+            {
+                mDragStart = null;
+                DragDrop.DoDragDrop(mGrid, new DataObject(typeof(MultiGridEditor), mGrid.GetSelectedRows()), DragDropEffects.Move);
             }
         }
 

@@ -33,15 +33,19 @@ namespace Sydevan.UI
             set => mEditor.IsReadOnly = value;
         }
 
-        /// <summary>Adds a button that runs the action on the edited object and shows the message it gives.</summary>
-        public BarButtonItem AddButton(string caption, Func<object, UserMessage> action, string glyph)
+        /// <summary>Adds a button that runs the action on the edited object and shows the message it gives, unless told not to.</summary>
+        public BarButtonItem AddButton(string caption, Func<object, UserMessage> action, string glyph, bool showMessage = true)
         {
             var item = new BarButtonItem { Content = caption };
             item.ItemClick += (sender, e) =>
             {
                 try
                 {
-                    WpfHelpers.ProcessMessage(action(EditValue));
+                    UserMessage message = action(EditValue);
+                    if (showMessage)
+                    {
+                        WpfHelpers.ProcessMessage(message);
+                    }
                 }
                 catch (Exception ex)
                 {

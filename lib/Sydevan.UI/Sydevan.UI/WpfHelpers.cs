@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ASMS2.Common;
+using DevExpress.Xpf.Grid;
 
 namespace Sydevan.UI
 {
@@ -41,6 +44,12 @@ namespace Sydevan.UI
         public static void ApplyLicense(ContentElement element, bool hasModule)
         {
             element.IsEnabled = hasModule;
+        }
+
+        /// <summary>The rows chosen in the grid, in a list of their own.</summary>
+        public static IList GetSelectedRows(this GridControl grid)
+        {
+            return grid.SelectedItems.Cast<object>().ToList();
         }
 
         /// <summary>Shows the message and a running progress bar over the grid's content.</summary>

@@ -2,7 +2,6 @@ using Sydevan.Asms2;
 using Sydevan.Asms2.Import;
 using Sydevan.Asms2.Localization;
 using Sydevan.Asms2.Optimizer;
-using Sydevan.Asms2.Properties;
 using ASMS2.UI.Reports;
 using Sydevan.Asms2.Production;
 using Sydevan.Asms2.Reports;
