@@ -81,5 +81,15 @@ namespace ASMS2.UI
         {
             Screen.Content = new LayoutGroups.LayoutOperationStates();
         }
+
+        private void OpenDevices(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutDevices();
+        }
+
+        private void OpenAudit(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutAudit();
+        }
     }
 }

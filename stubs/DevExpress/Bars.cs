@@ -1,6 +1,7 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Bars): bar button, edit and sub items and a status bar that shows each item as a WPF
 // button (an edit item as a label), a Far item at its right end.
 using System;
+using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -87,6 +88,21 @@ namespace DevExpress.Xpf.Bars
             ItemsPanelProperty.OverrideMetadata(typeof(StatusBarControl),
                 new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
         }
+
+        public StatusBarControl()
+        {
+            Items.CollectionChanged += (sender, e) =>
+            {
+                base.Items.Clear();
+                foreach (object item in Items)
+                {
+                    base.Items.Add(item);
+                }
+            };
+        }
+
+        /// <summary>The bar's items, which it shows in their order.</summary>
+        public new ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
 
         protected override DependencyObject GetContainerForItemOverride()
         {

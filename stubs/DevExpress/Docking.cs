@@ -1,6 +1,6 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Docking): a layout manager holding one layout group, that saves and
 // restores the heights of its named panels, groups that lay their items out in a row or a column, panels
-// with a caption, document panels and a document group that shows its panels as tabs.
+// with a caption, document panels and a document group that shows its panels as tabs (the selected one active).
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -170,6 +170,9 @@ namespace DevExpress.Xpf.Docking
         public bool AllowClose { get; set; } = true;
 
         public bool AllowMove { get; set; } = true;
+
+        /// <summary>Whether it is the selected panel of its document group.</summary>
+        public bool IsActive { get; set; }
     }
 
     public class DocumentGroup : TabControl
@@ -190,5 +193,14 @@ namespace DevExpress.Xpf.Docking
         }
 
         public new ObservableCollection<LayoutPanel> Items { get; } = new ObservableCollection<LayoutPanel>();
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            foreach (DocumentPanel panel in Items.OfType<DocumentPanel>())
+            {
+                panel.IsActive = panel == SelectedItem;
+            }
+        }
     }
 }

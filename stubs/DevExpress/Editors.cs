@@ -179,6 +179,18 @@ namespace DevExpress.Xpf.Editors
             set => SetValue(AcceptsReturnProperty, value);
         }
 
+        public bool AcceptsTab
+        {
+            get => EditBox.AcceptsTab;
+            set => EditBox.AcceptsTab = value;
+        }
+
+        public bool IsReadOnly
+        {
+            get => EditBox.IsReadOnly;
+            set => EditBox.IsReadOnly = value;
+        }
+
         public TextWrapping TextWrapping
         {
             get => (TextWrapping)GetValue(TextWrappingProperty);

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace ASMS2.BO
 {
-    /// <summary>The change state of a data row, and the outcome of a table's last save.</summary>
+    /// <summary>The change state of a data row, the outcome of a table's last save, and JSON for reading.</summary>
     public static class DataUtils
     {
         /// <summary>The key of a table's extended property that holds the rows its last save inserted, updated and deleted.</summary>
@@ -45,6 +48,26 @@ namespace ASMS2.BO
             }
             lines.AddRange(table.Rows.Cast<DataRow>().Where(x => x.HasErrors).Select(x => $"Id {x.GetId()}: {x.RowError}"));
             return string.Join("\r\n", lines);
+        }
+
+        /// <summary>The JSON indented, its values written as they are; text that is not JSON stays as it is.</summary>
+        public static string FormatJson(string json)
+        {
+            if (string.IsNullOrWhiteSpace(json))
+            {
+                return json;
+            }
+            try
+            {
+                using (var reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal })
+                {
+                    return JToken.ReadFrom(reader).ToString(Formatting.Indented);
+                }
+            }
+            catch (JsonReaderException)
+            {
+                return json;
+            }
         }
     }
 }

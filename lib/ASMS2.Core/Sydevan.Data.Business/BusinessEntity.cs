@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
@@ -16,10 +17,11 @@ namespace Sydevan.Data.Business
     public abstract class BusinessEntity
     {
         [Key]
-        public int Id { get; set; }
+        public virtual int Id { get; set; }
 
         [NotMapped]
         [JsonIgnore]
+        [Browsable(false)]
         public DynamicDbContext DbContext { get; set; }
 
         /// <summary>Saves through its context; a detached entity is added when new, else attached as modified.</summary>

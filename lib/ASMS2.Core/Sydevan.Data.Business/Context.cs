@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using System.Linq.Expressions;
@@ -30,6 +31,19 @@ namespace Sydevan.Data.Business
                 entity.DbContext = DynamicDbContext.GetCurrent();
             }
             return created;
+        }
+
+        /// <summary>The object as T once its validation attributes and its own validation pass; else a ValidationException with the first error.</summary>
+        public static T Validate<T>(object entity)
+        {
+            Validator.ValidateObject(entity, new ValidationContext(entity), true);
+            return (T)entity;
+        }
+
+        /// <summary>The rows of TEntity in the current context as views, each view property from the row's property of the same name.</summary>
+        public static IQueryable<TView> CreateQuery<TEntity, TView>() where TEntity : class where TView : new()
+        {
+            return DynamicDbContext.GetCurrent().Set<TEntity>().CreateProjection<TView>();
         }
 
         /// <summary>The rules of the type; a proxy has those of the type it derives from.</summary>

@@ -33,10 +33,10 @@ namespace Sydevan.UI
             set => mEditor.IsReadOnly = value;
         }
 
-        /// <summary>Adds a button that runs the action on the edited object and shows the message it gives.</summary>
-        public BarButtonItem AddButton(string caption, Func<object, UserMessage> action, string glyph)
+        /// <summary>Adds a button (at the bar's far end when asked) that runs the action on the edited object and shows the message it gives.</summary>
+        public BarButtonItem AddButton(string caption, Func<object, UserMessage> action, string glyph, bool atFarEnd = false)
         {
-            var item = new BarButtonItem { Content = caption };
+            var item = new BarButtonItem { Content = caption, Alignment = atFarEnd ? BarItemAlignment.Far : BarItemAlignment.Default };
             item.ItemClick += (sender, e) =>
             {
                 try

@@ -8,17 +8,12 @@ using Sydevan.Asms2;
 using Sydevan.Asms2.Alarms;
 using Sydevan.Asms2.Devices;
 using Sydevan.Asms2.Localization;
-using Sydevan.Asms2.Roles;
-using Sydevan.Asms2.validation;
 using Sydevan.Data;
 using Sydevan.Data.Business;
-using Sydevan.Reports.Asms2;
 using Sydevan.UI;
-using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
-using Comp = Sydevan.Asms2.Comp;
 
 namespace ASMS2.UI
 {

@@ -7,7 +7,6 @@ using DevExpress.Data.Linq;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Layout.Core;
 using DevExpress.Xpf.LayoutControl;
 using System;
 using System.Windows;
