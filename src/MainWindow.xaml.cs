@@ -91,5 +91,15 @@ namespace ASMS2.UI
         {
             Screen.Content = new Custom.ProductionOrdersControl();
         }
+
+        private void OpenDevices(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutDevices();
+        }
+
+        private void OpenAudit(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutAudit();
+        }
     }
 }

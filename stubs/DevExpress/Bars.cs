@@ -2,6 +2,7 @@
 // button (an edit item as a label, a sub item as a button that opens a menu of its items), a Far item at its right end.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -90,6 +91,21 @@ namespace DevExpress.Xpf.Bars
             ItemsPanelProperty.OverrideMetadata(typeof(StatusBarControl),
                 new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
         }
+
+        public StatusBarControl()
+        {
+            Items.CollectionChanged += (sender, e) =>
+            {
+                base.Items.Clear();
+                foreach (object item in Items)
+                {
+                    base.Items.Add(item);
+                }
+            };
+        }
+
+        /// <summary>The bar's items, which it shows in their order.</summary>
+        public new ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
 
         protected override DependencyObject GetContainerForItemOverride()
         {
