@@ -81,5 +81,15 @@ namespace ASMS2.UI
         {
             Screen.Content = new LayoutGroups.LayoutOperationStates();
         }
+
+        private void OpenSalesOrders(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutGroups.LayoutSalesOrders();
+        }
+
+        private void OpenReservations(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutReservations();
+        }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Bars): bar button, edit and sub items and a status bar that shows each item as a WPF
 // button (an edit item as a label), a Far item at its right end.
 using System;
+using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -74,8 +75,10 @@ namespace DevExpress.Xpf.Bars
     {
     }
 
+    /// <summary>An item whose click lists its items, in a menu on the status bar.</summary>
     public class BarSubItem : BarButtonItem
     {
+        public ObservableCollection<BarButtonItem> Items { get; } = new ObservableCollection<BarButtonItem>();
     }
 
     public class StatusBarControl : ItemsControl
@@ -105,6 +108,10 @@ namespace DevExpress.Xpf.Bars
                     Converter = new BooleanToVisibilityConverter()
                 });
                 button.Click += (sender, e) => barItem.PerformClick();
+                if (barItem is BarSubItem subItem)
+                {
+                    button.Click += (sender, e) => ShowItems(button, subItem);
+                }
                 DockPanel.SetDock(button, barItem.Alignment == BarItemAlignment.Far ? Dock.Right : Dock.Left);
                 if (barItem is BarEditItem)
                 {
@@ -117,6 +124,18 @@ namespace DevExpress.Xpf.Bars
             {
                 base.PrepareContainerForItemOverride(element, item);
             }
+        }
+
+        private static void ShowItems(Button button, BarSubItem subItem)
+        {
+            var menu = new ContextMenu { PlacementTarget = button };
+            foreach (BarButtonItem item in subItem.Items)
+            {
+                var menuItem = new MenuItem { Header = item.Content };
+                menuItem.Click += (sender, e) => item.PerformClick();
+                menu.Items.Add(menuItem);
+            }
+            menu.IsOpen = true;
         }
     }
 }

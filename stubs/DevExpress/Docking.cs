@@ -69,6 +69,8 @@ namespace DevExpress.Xpf.Docking
             set => SetValue(OrientationProperty, value);
         }
 
+        public UIElementCollection Items => Children;
+
         protected override void OnVisualChildrenChanged(DependencyObject visualAdded, DependencyObject visualRemoved)
         {
             base.OnVisualChildrenChanged(visualAdded, visualRemoved);
@@ -170,6 +172,9 @@ namespace DevExpress.Xpf.Docking
         public bool AllowClose { get; set; } = true;
 
         public bool AllowMove { get; set; } = true;
+
+        /// <summary>Whether it is the chosen panel of its document group.</summary>
+        public bool IsActive { get; internal set; }
     }
 
     public class DocumentGroup : TabControl
@@ -185,6 +190,13 @@ namespace DevExpress.Xpf.Docking
                     {
                         RelativeSource = RelativeSource.Self
                     })
+                }
+            };
+            SelectionChanged += (sender, e) =>
+            {
+                foreach (DocumentPanel panel in Items.OfType<DocumentPanel>())
+                {
+                    panel.IsActive = panel == SelectedItem;
                 }
             };
         }

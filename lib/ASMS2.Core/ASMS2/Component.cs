@@ -10,5 +10,8 @@ namespace ASMS2
     public class Component : Asms2PropertySet
     {
         public int Quantity { get; set; }
+
+        /// <summary>The sales order the component is a part of.</summary>
+        public int? IdProject { get; set; }
     }
 }

@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using ASMS2.BO;
 using Sydevan.Data.Business;
@@ -55,6 +56,20 @@ namespace Sydevan.Asms2
                 transaction.Commit();
                 return count;
             }
+        }
+
+        /// <summary>The text of the value of the product's column; the default when it has none, unless the value is required.</summary>
+        public string GetValue(string name, bool required, string defaultValue)
+        {
+            if (Values.TryGetValue(name, out object value) && value != null)
+            {
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
+            }
+            if (required)
+            {
+                throw new BusinessException($"Product {Name} has no value of {name}");
+            }
+            return defaultValue;
         }
 
         public override IDictionary<string, object> ToDictionary()

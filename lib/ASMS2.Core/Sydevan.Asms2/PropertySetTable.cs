@@ -41,6 +41,12 @@ namespace Sydevan.Asms2
             .Select(x => x.Label)
             .FirstOrDefault(x => !string.IsNullOrEmpty(x)) ?? Name;
 
+        /// <summary>The property set of that kind (sales orders, reservations, …), of which there is one.</summary>
+        public static PropertySetTable GetCustomPropertySet(int type)
+        {
+            return CacheFactory.Get<PropertySetTable>().Single(x => x.Type == type);
+        }
+
         /// <summary>The entity class of the set's rows: Product for a product type, else the one named after its root set.</summary>
         public Type GetEntityType()
         {

@@ -5,6 +5,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using Sydevan.Data.Dynamic;
 
@@ -49,6 +50,19 @@ namespace Sydevan.Data.Business
             {
                 entry.State = EntityState.Unchanged;
             }
+        }
+
+        /// <summary>A new entity of the same type with this one's stored values, added to the context when saved.</summary>
+        public BusinessEntity Copy()
+        {
+            var copy = (BusinessEntity)Activator.CreateInstance(GetType());
+            foreach (PropertyInfo property in Context.GetRules(GetType()).GetDefinedProperties())
+            {
+                property.SetValue(copy, property.GetValue(this));
+            }
+            copy.Id = 0;
+            copy.DbContext = DbContext;
+            return copy;
         }
 
         public T GetValue<T>(string name)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using System.Linq.Expressions;
@@ -32,10 +34,46 @@ namespace Sydevan.Data.Business
             return created;
         }
 
+        /// <summary>The entity of that id in the current thread's context; null when there is none.</summary>
+        public static T Find<T>(int id) where T : class
+        {
+            return DynamicDbContext.GetCurrent().Find<T>(id);
+        }
+
+        /// <summary>The entities of type T in the current thread's context, as views of type TView.</summary>
+        public static IQueryable<TView> CreateQuery<T, TView>() where T : class where TView : new()
+        {
+            return DynamicDbContext.GetCurrent().Set<T>().CreateProjection<TView>();
+        }
+
+        /// <summary>The object as a T once its data annotations and its IDataErrorInfo find no error; else the errors.</summary>
+        public static T Validate<T>(object entity)
+        {
+            if (entity == null)
+            {
+                throw new BusinessException("Nothing is chosen");
+            }
+            var results = new List<ValidationResult>();
+            Validator.TryValidateObject(entity, new ValidationContext(entity), results, true);
+            string errors = string.Join(Environment.NewLine, results.Select(r => r.ErrorMessage)
+                .Append((entity as IDataErrorInfo)?.Error)
+                .Where(e => !string.IsNullOrEmpty(e)));
+            if (errors.Length > 0)
+            {
+                throw new BusinessException(errors);
+            }
+            return (T)entity;
+        }
+
         /// <summary>The rules of the type; a proxy has those of the type it derives from.</summary>
         public static BusinessRules GetRules(Type type)
         {
             return mRules.GetOrAdd(ProxyUtil.IsProxyType(type) ? type.BaseType : type, t => new BusinessRules(t));
+        }
+
+        public static BusinessRules GetRules(object entity)
+        {
+            return GetRules(entity.GetType());
         }
 
         public static BusinessRules GetRules<T>()

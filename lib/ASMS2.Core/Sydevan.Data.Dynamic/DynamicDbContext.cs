@@ -7,6 +7,7 @@ using System.Data.Entity.Infrastructure;
 using System.Data.Entity.SqlServer;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Reflection;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
 
@@ -82,10 +83,20 @@ namespace Sydevan.Data.Dynamic
             return Create<T>();
         }
 
-        /// <summary>The rows of a view that this program reads and never writes.</summary>
+        /// <summary>
+        /// The rows of a view that this program reads and never writes: those of T's static Query(context) where the program
+        /// defines the view, else those of T's table.
+        /// </summary>
         public IQueryable<T> CustomView<T>() where T : BusinessEntity
         {
-            return Set<T>().AsNoTracking();
+            MethodInfo query = typeof(T).GetMethod("Query", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(DynamicDbContext) }, null);
+            return query != null ? (IQueryable<T>)query.Invoke(null, new object[] { this }) : Set<T>().AsNoTracking();
+        }
+
+        /// <summary>The entity of that key; null when there is none.</summary>
+        public T Find<T>(object id) where T : class
+        {
+            return Set<T>().Find(id);
         }
 
         /// <summary>Saves, then drops the cached rows of every entity type that changed.</summary>

@@ -17,6 +17,12 @@ namespace Sydevan.UI
             return new UserMessage(text);
         }
 
+        /// <summary>A message shown as a warning.</summary>
+        public static UserMessage Warning(string text)
+        {
+            return new UserMessage("w:" + text);
+        }
+
         public static implicit operator UserMessage(string text)
         {
             return OK(text);

@@ -21,6 +21,8 @@ namespace Sydevan.UI
         private readonly Grid mRows = new Grid { Margin = new Thickness(4) };
         private readonly List<(string Property, FrameworkElement Editor, DependencyProperty Target)> mEditors = new List<(string, FrameworkElement, DependencyProperty)>();
         private bool mIsReadOnly;
+        private BusinessRules mRules;
+        private bool mShowErrors;
 
         public BusinessEntityEditor()
         {
@@ -29,6 +31,12 @@ namespace Sydevan.UI
             Content = new ScrollViewer { Content = mRows, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
             DataContextChanged += (s, e) => Build();
             AddHandler(Binding.SourceUpdatedEvent, new EventHandler<DataTransferEventArgs>((s, e) => ShowValues()));
+        }
+
+        /// <summary>An editor of objects with these rules; with showErrors each editor shows the error the object gives for its property.</summary>
+        public static BusinessEntityEditor CreateEditor(BusinessRules rules, bool isReadOnly, bool showErrors)
+        {
+            return new BusinessEntityEditor { mRules = rules, IsReadOnly = isReadOnly, mShowErrors = showErrors };
         }
 
         public bool IsReadOnly
@@ -50,7 +58,7 @@ namespace Sydevan.UI
             {
                 return;
             }
-            foreach (PropertyInfo property in Context.GetRules(DataContext.GetType()).GetDefinedProperties())
+            foreach (PropertyInfo property in (mRules ?? Context.GetRules(DataContext.GetType())).GetDefinedProperties())
             {
                 if (property.IsDefined(typeof(KeyAttribute), true)
                     || property.GetCustomAttribute<BrowsableAttribute>(true)?.Browsable == false
@@ -66,6 +74,7 @@ namespace Sydevan.UI
                     Mode = BindingMode.TwoWay,
                     TargetNullValue = string.Empty,
                     ValidatesOnExceptions = true,
+                    ValidatesOnDataErrors = mShowErrors,
                     NotifyOnSourceUpdated = true
                 });
                 editor.Margin = new Thickness(4);
@@ -93,7 +102,7 @@ namespace Sydevan.UI
             {
                 return;
             }
-            BusinessRules rules = Context.GetRules(DataContext.GetType());
+            BusinessRules rules = mRules ?? Context.GetRules(DataContext.GetType());
             foreach ((string property, FrameworkElement editor, DependencyProperty target) in mEditors)
             {
                 BindingOperations.GetBindingExpression(editor, target)?.UpdateTarget();

@@ -72,6 +72,9 @@ namespace Sydevan.UI
         /// <summary>Raised with the chosen row (null when none) when the choice changes.</summary>
         public event EventHandler<BusinessEntity> SelectionChanged;
 
+        /// <summary>Raised once the grid's changes are saved.</summary>
+        public event EventHandler AfterSave;
+
         public Func<IQueryable> Factory
         {
             get => mFactory;
@@ -102,6 +105,9 @@ namespace Sydevan.UI
                 mCaption.Visibility = string.IsNullOrEmpty(value) ? Visibility.Collapsed : Visibility.Visible;
             }
         }
+
+        /// <summary>The property set of the rows the editor shows.</summary>
+        public int SingleTypeId { get; set; }
 
         public bool IsReadOnly
         {
@@ -170,6 +176,11 @@ namespace Sydevan.UI
             item.ItemClick += (sender, e) => Run(() => WpfHelpers.ProcessMessage(action(CurrentItem)));
             mBar.Items.Add(item);
             return item;
+        }
+
+        public void AddBarSubItem(BarSubItem item)
+        {
+            mBar.Items.Add(item);
         }
 
         private void AddButton(string caption, Action action)
@@ -241,6 +252,7 @@ namespace Sydevan.UI
             {
                 context.SaveChanges();
             }
+            AfterSave?.Invoke(this, EventArgs.Empty);
         }
 
         private void Grid_AutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)

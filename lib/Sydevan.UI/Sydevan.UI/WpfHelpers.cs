@@ -14,8 +14,14 @@ namespace Sydevan.UI
         public static Action<string> UISuccessPresenter { get; set; }
         public static Action<string> UIWarningPresenter { get; set; }
 
+        /// <summary>Shows the error; a WarningException as a warning.</summary>
         public static void ProcessException(Exception ex)
         {
+            if (ex is Sydevan.Data.WarningException)
+            {
+                UIWarningPresenter?.Invoke(ex.Message);
+                return;
+            }
             Logger.Error(ex);
             UIErrorPresenter?.Invoke(ex.Message);
         }

@@ -16,13 +16,10 @@ using Sydevan.Data;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
 using Sydevan.Data.Dynamic;
-using Sydevan.Data.Metadata;
 using Sydevan.UI;
 using Sydevan.UI.Modal;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.PropertyGrid;
-using Sydevan.UI.PropertyGrid;
 using ASMS2.UI.Reports;
 
 namespace ASMS2.UI
@@ -306,27 +303,14 @@ namespace ASMS2.UI
                 edit.Product = reservationView2.ProductId;
                 edit.Quantity = reservationView2.Quantity - reservationView2.UsedQuantity;
             }
-            Dialog.ShowDialog("Complete Reservation", edit, x =>
+            Dialog.ShowDialog("Complete Reservation", new Controls.ProjectCompletionControl(edit), edit, x =>
             {
                 string result = ((IDataErrorInfo)x).Error;
                 if (!string.IsNullOrWhiteSpace(result))
                 {
                     throw new Exception(result);
                 }
-                if (x.RemoveStock == true)
-                {
-                    ASMS2.BL.Movements.MoveOut(x.Product, 0, x.Location, ApplicationManager.UserName, x.Quantity, x.ProjectId.ToString());
-                    result = "The reservation was completed";
-                }
-                else
-                {
-                    var r = Context.Create<CreateReservation>();
-                    r.ProjectId = x.ProjectId;
-                    r.ProductId = x.Product;
-                    r.Quantity = -x.Quantity;
-                    r.Save();
-                    result = "The reservation was deleted";
-                }
+                result = x.Complete(ApplicationManager.UserName);
                 edit.RefreshProducts();
                 edit.Product = 0;
                 edit.Location = 0;

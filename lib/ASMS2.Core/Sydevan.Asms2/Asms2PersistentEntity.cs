@@ -1,0 +1,19 @@
+using System.Data.Entity;
+using Sydevan.Data.Business;
+using Sydevan.Data.Dynamic;
+
+namespace Sydevan.Asms2
+{
+    /// <summary>
+    /// An entity stored in a table of its own, that deletes itself.
+    /// </summary>
+    public abstract class Asms2PersistentEntity : BusinessEntity
+    {
+        public virtual void Delete()
+        {
+            DynamicDbContext context = DbContext ?? DynamicDbContext.GetCurrent();
+            context.Entry(this).State = EntityState.Deleted;
+            context.SaveChanges();
+        }
+    }
+}
