@@ -101,5 +101,15 @@ namespace ASMS2.UI
         {
             Screen.Content = new LayoutAudit();
         }
+
+        private void OpenSalesOrders(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutGroups.LayoutSalesOrders();
+        }
+
+        private void OpenReservations(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutReservations();
+        }
     }
 }

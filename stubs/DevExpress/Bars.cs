@@ -77,6 +77,7 @@ namespace DevExpress.Xpf.Bars
     {
     }
 
+    /// <summary>An item whose click lists its items, in a menu on the status bar.</summary>
     public class BarSubItem : BarButtonItem
     {
         public List<BarButtonItem> Items { get; } = new List<BarButtonItem>();

@@ -214,6 +214,13 @@ namespace DevExpress.Xpf.Docking
                     })
                 }
             };
+            SelectionChanged += (sender, e) =>
+            {
+                foreach (DocumentPanel panel in Items.OfType<DocumentPanel>())
+                {
+                    panel.IsActive = panel == SelectedItem;
+                }
+            };
         }
 
         public new ObservableCollection<LayoutPanel> Items { get; } = new ObservableCollection<LayoutPanel>();

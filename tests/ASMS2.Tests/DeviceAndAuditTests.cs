@@ -17,14 +17,14 @@ namespace ASMS2.Tests
             var enkey = new EnkeyEdit { Name = "Door", DeviceId = 4 };
 
             Assert.Equal(Languages.GetLocalizedString("errorMaxAmountOfScanners"),
-                Assert.Throws<ValidationException>(() => Context.Validate<BusinessEntity>(scanner)).Message);
+                Assert.Throws<BusinessException>(() => Context.Validate<BusinessEntity>(scanner)).Message);
             Assert.Equal(Languages.GetLocalizedString("errorMaxAmountOfEnkeys"),
-                Assert.Throws<ValidationException>(() => Context.Validate<BusinessEntity>(enkey)).Message);
+                Assert.Throws<BusinessException>(() => Context.Validate<BusinessEntity>(enkey)).Message);
 
             scanner.Id = 7;
             Assert.Same(scanner, Context.Validate<BusinessEntity>(scanner));
             scanner.COMSettings = null;
-            Assert.Contains("COMSettings", Assert.Throws<ValidationException>(() => Context.Validate<BusinessEntity>(scanner)).Message);
+            Assert.Contains("COMSettings", Assert.Throws<BusinessException>(() => Context.Validate<BusinessEntity>(scanner)).Message);
         }
 
         [Fact]

@@ -111,6 +111,8 @@ namespace Sydevan.UI
             get => mGrid.AllowDrop;
             set => mGrid.AllowDrop = value;
         }
+        /// <summary>Raised once the grid's changes are saved.</summary>
+        public event EventHandler AfterSave;
 
         public Func<IQueryable> Factory
         {
@@ -142,6 +144,9 @@ namespace Sydevan.UI
                 mCaption.Visibility = string.IsNullOrEmpty(value) ? Visibility.Collapsed : Visibility.Visible;
             }
         }
+
+        /// <summary>The property set of the rows the editor shows.</summary>
+        public int SingleTypeId { get; set; }
 
         public bool IsReadOnly
         {
@@ -251,6 +256,7 @@ namespace Sydevan.UI
             {
                 context.SaveChanges();
             }
+            AfterSave?.Invoke(this, EventArgs.Empty);
             if (showMessage)
             {
                 WpfHelpers.ProcessMessage(Languages.GetLocalizedString("saved", "Saved"));
