@@ -81,5 +81,10 @@ namespace ASMS2.UI
         {
             Screen.Content = new LayoutGroups.LayoutOperationStates();
         }
+
+        private void OpenDataProfiles(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutDataProfiles();
+        }
     }
 }

@@ -80,6 +80,8 @@ namespace DevExpress.Xpf.Bars
 
     public class StatusBarControl : ItemsControl
     {
+        public string Caption { get; set; }
+
         static StatusBarControl()
         {
             var panel = new FrameworkElementFactory(typeof(DockPanel));

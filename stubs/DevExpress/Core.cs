@@ -1,5 +1,6 @@
-// Stand-in for DevExpress (DevExpress.Xpf.Core): a plain WPF window, a dialog window with buttons, and a message box
-// that hands on to WPF's own.
+// Stand-in for DevExpress (DevExpress.Xpf.Core): a plain WPF window, a dialog window with buttons, a message box
+// that hands on to WPF's own, and a tab control.
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -50,18 +51,50 @@ namespace DevExpress.Xpf.Core
 
     public static class DXMessageBox
     {
-        public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
+        /// <summary>Shows the message over the window of the owner (a window, or an element in one).</summary>
+        public static MessageBoxResult Show(DependencyObject owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
         {
-            if (owner == null)
+            Window window = owner == null ? null : Window.GetWindow(owner);
+            if (window == null)
             {
                 return MessageBox.Show(messageBoxText, caption, button, icon);
             }
-            return MessageBox.Show(owner, messageBoxText, caption, button, icon);
+            return MessageBox.Show(window, messageBoxText, caption, button, icon);
         }
 
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
         {
             return MessageBox.Show(messageBoxText, caption, button, icon);
         }
+    }
+
+    public class TabControlSelectionChangedEventArgs : EventArgs
+    {
+        public TabControlSelectionChangedEventArgs(object oldSelectedItem, object newSelectedItem)
+        {
+            OldSelectedItem = oldSelectedItem;
+            NewSelectedItem = newSelectedItem;
+        }
+
+        public object OldSelectedItem { get; }
+
+        public object NewSelectedItem { get; }
+    }
+
+    /// <summary>A tab control whose SelectionChanged is raised for its own selection only, not for that of the controls in its tabs.</summary>
+    public class DXTabControl : TabControl
+    {
+        public new event EventHandler<TabControlSelectionChangedEventArgs> SelectionChanged;
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            SelectionChanged?.Invoke(this, new TabControlSelectionChangedEventArgs(
+                e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null, e.AddedItems.Count > 0 ? e.AddedItems[0] : null));
+        }
+    }
+
+    public class DXTabItem : TabItem
+    {
     }
 }

@@ -20,6 +20,12 @@ namespace DevExpress.Xpf.Docking
     {
         private static readonly GridLengthConverter mLengthConverter = new GridLengthConverter();
 
+        public LayoutGroup LayoutRoot
+        {
+            get => Content as LayoutGroup;
+            set => Content = value;
+        }
+
         public void SaveLayoutToStream(Stream stream)
         {
             new XElement("Layout", Panels().Select(p => new XElement("Panel",
@@ -68,6 +74,8 @@ namespace DevExpress.Xpf.Docking
             get => (Orientation)GetValue(OrientationProperty);
             set => SetValue(OrientationProperty, value);
         }
+
+        public UIElementCollection Items => Children;
 
         protected override void OnVisualChildrenChanged(DependencyObject visualAdded, DependencyObject visualRemoved)
         {
@@ -138,6 +146,8 @@ namespace DevExpress.Xpf.Docking
             set => SetValue(ItemHeightProperty, value);
         }
 
+        public bool AllowClose { get; set; } = true;
+
         private static ControlTemplate CreateTemplate()
         {
             var caption = new FrameworkElementFactory(typeof(ContentPresenter));
@@ -166,8 +176,6 @@ namespace DevExpress.Xpf.Docking
         public bool AllowFloat { get; set; } = true;
 
         public bool AllowDrag { get; set; } = true;
-
-        public bool AllowClose { get; set; } = true;
 
         public bool AllowMove { get; set; } = true;
     }

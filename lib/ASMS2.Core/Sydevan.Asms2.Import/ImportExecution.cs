@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using ASMS2.BO;
 using ASMS2.Common;
+using DevExpress.Data.Filtering;
 using Sydevan.Asms2.ImportExport;
 using Sydevan.Data.Business;
 
@@ -15,6 +16,7 @@ namespace Sydevan.Asms2.Import
     /// <summary>
     /// Runs an import profile: reads the source file (or the parameters) and previews each row as an
     /// entity of the profile's type: a new one, or the prototype when there is one (the import edits it).
+    /// A profile's filter keeps the source rows that meet it.
     /// </summary>
     public class ImportExecution
     {
@@ -84,10 +86,13 @@ namespace Sydevan.Asms2.Import
             var names = ImportExportProfile.GetValueProperties(type).Select(p => p.Name)
                 .Union(Parameters.ToTable().Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             var mappings = Profile.GetMappings(names.Where(columns.Contains)).ToList();
-            return new ImportResults(source.Rows.Cast<DataRow>().Select(r => ToRow(r, prototype ?? Profile.CreateEntity(), mappings)).ToList());
+            CriteriaOperator filter = CriteriaOperator.Parse(Profile.Filter);
+            return new ImportResults(source.Rows.Cast<DataRow>()
+                .Where(r => filter is null || true.Equals(filter.Evaluate(c => r[c] == DBNull.Value ? null : r[c])))
+                .Select(r => ToRow(r, prototype ?? Profile.CreateEntity(), mappings)).ToList());
         }
 
-        private static ImportRow ToRow(DataRow source, BusinessEntity entity, List<ImportExportMapping> mappings)
+        internal static ImportRow ToRow(DataRow source, BusinessEntity entity, List<ImportExportMapping> mappings)
         {
             var row = new ImportRow { Entity = entity };
             Type type = entity.GetType();

@@ -11,8 +11,8 @@ namespace Sydevan.Asms2.Import
     /// <summary>
     /// What an import execution is run with: the source file of a file profile, else the values of the
     /// one entity to import, one per column of the profile's entity (its stored values and the
-    /// properties of its property set); the prototype, the entity that the import edits; whether to
-    /// print labels of the result, and how many.
+    /// properties of its property set), which start from the profile's parameters; the prototype, the
+    /// entity that the import edits; whether to print labels of the result, and how many.
     /// </summary>
     public class ImportParameters
     {
@@ -36,7 +36,11 @@ namespace Sydevan.Asms2.Import
                     mValues.Columns.Add(property.DBColumnName, Nullable.GetUnderlyingType(property.NetType) ?? property.NetType);
                 }
             }
-            mValues.Rows.Add(mValues.NewRow());
+            DataRow values = mValues.Rows.Add();
+            foreach (var parameter in profile.Parameters.Where(x => mValues.Columns.Contains(x.Key)))
+            {
+                values[parameter.Key] = parameter.Value;
+            }
         }
 
         public string SourceFile { get; set; }

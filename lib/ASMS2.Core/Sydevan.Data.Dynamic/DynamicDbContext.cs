@@ -82,6 +82,17 @@ namespace Sydevan.Data.Dynamic
             return Create<T>();
         }
 
+        /// <summary>The rows of the set with the entities of their collections.</summary>
+        public IQueryable<T> SetIncluding<T>() where T : class
+        {
+            IQueryable<T> rows = Set<T>();
+            foreach (var property in typeof(T).GetProperties().Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(ICollection<>)))
+            {
+                rows = rows.Include(property.Name);
+            }
+            return rows;
+        }
+
         /// <summary>The rows of a view that this program reads and never writes.</summary>
         public IQueryable<T> CustomView<T>() where T : BusinessEntity
         {

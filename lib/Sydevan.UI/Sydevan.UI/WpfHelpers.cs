@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using ASMS2.Common;
+using DevExpress.Xpf.Grid;
 
 namespace Sydevan.UI
 {
@@ -41,6 +44,27 @@ namespace Sydevan.UI
         public static void ApplyLicense(ContentElement element, bool hasModule)
         {
             element.IsEnabled = hasModule;
+        }
+
+        /// <summary>Fills the grid with the rows that load gives, read on a worker thread; the elements are disabled meanwhile.</summary>
+        public static async void LoadGrid(GridControl grid, Func<object> load, params DependencyObject[] busy)
+        {
+            foreach (DependencyObject element in busy)
+            {
+                element.SetValue(UIElement.IsEnabledProperty, false);
+            }
+            try
+            {
+                grid.ItemsSource = (IEnumerable)await Task.Run(load);
+            }
+            catch (Exception ex)
+            {
+                ProcessException(ex);
+            }
+            foreach (DependencyObject element in busy)
+            {
+                element.ClearValue(UIElement.IsEnabledProperty);
+            }
         }
 
         /// <summary>Shows the message and a running progress bar over the grid's content.</summary>

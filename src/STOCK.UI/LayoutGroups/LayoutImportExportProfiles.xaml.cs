@@ -12,20 +12,13 @@ using Sydevan.Data;
 using DevExpress.Xpf.Core;
 using System.Linq;
 using System.Data.Entity;
-using Sydevan.Asms2.Data;
 using Sydevan.UI;
 using Sydevan.UI.Modal;
 using ASMS2.Common;
 using System.Data;
 using Sydevan.SydevanLibrary.SydevanInfo;
 using System.Data.SqlClient;
-using DevExpress.Printing.Native;
 using Sydevan.Asms2;
-using Sydevan.Asms2.ImportExport.Business;
-using Sydevan.Asms2.SIF;
-using DevExpress.Charts.Native;
-using DevExpress.Xpf.Docking.Base;
-using DevExpress.Xpf.Printing;
 using Sydevan.Asms2.Localization;
 using System.Diagnostics;
 
@@ -132,7 +125,7 @@ namespace ASMS2.UI
                     object importIdObj = ImportProfiles.GetFocusedRowCellValue("Id");
                     int? importId = importIdObj as int?;
 
-                    LayoutImportExportExec.StartImportWizard(importId: importId);
+                    LayoutImportExportExec.StartImportWizard(profileId: importId);
                 };
 
                 ButtonExecuteExport.ItemClick += (s, e) =>

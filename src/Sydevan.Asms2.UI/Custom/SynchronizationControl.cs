@@ -179,7 +179,7 @@ namespace ASMS2.UI.Custom
 
             public override int Save()
             {
-                var setting = Cache.CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).FirstOrDefault();
+                var setting = Sydevan.Data.Cache.CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).FirstOrDefault();
                 using (var ctx = Asms2DbContext.CreateContext())
                 {
                     if (setting != null)
@@ -196,7 +196,7 @@ namespace ASMS2.UI.Custom
                     }
                     setting.Settings = Newtonsoft.Json.JsonConvert.SerializeObject(this);
                     ctx.SaveChanges();
-                    Cache.CacheFactory.Invalidate(setting);
+                    Sydevan.Data.Cache.CacheFactory.Invalidate(setting);
                     return 1;
                 }
             }
@@ -205,7 +205,7 @@ namespace ASMS2.UI.Custom
             {
                 get
                 {
-                    var s = Cache.CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).Select(x => x.Settings).FirstOrDefault();
+                    var s = Sydevan.Data.Cache.CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).Select(x => x.Settings).FirstOrDefault();
                     if (!String.IsNullOrWhiteSpace(s))
                         return (SynchronizationControlSettings)Newtonsoft.Json.JsonConvert.DeserializeObject(s, Context.GetRules<SynchronizationControlSettings>().ProxyType);
                     else

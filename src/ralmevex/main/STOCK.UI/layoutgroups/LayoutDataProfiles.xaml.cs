@@ -12,7 +12,6 @@ using Sydevan.UI;
 using ASMS2.Common;
 using ASMS2.UI.Custom;
 using Newtonsoft.Json;
-using STOCK.BO;
 using System;
 using System.Data;
 using System.Diagnostics;
@@ -28,7 +27,6 @@ using DevExpress.Xpf.Core;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using DevExpress.Xpf.Docking;
-using Sydevan.UI.Help;
 using Sydevan.Data.QueryModel;
 using Sydevan.SydevanLibrary.SydevanInfo;
 using Newtonsoft.Json.Linq;
@@ -136,15 +134,15 @@ namespace ASMS2.UI
         {
             if (tabs.SelectedItem == tabImport)
             {
-                LayoutImportExportExec.StartImportWizard(importExportProfileId: ImportProfiles.GetFocusedRowCellValue(nameof(SourceModel.Id)) as int?);
+                LayoutImportExportExec.StartImportWizard(profileId: ImportProfiles.GetFocusedRowCellValue(nameof(SourceModel.Id)) as int?);
             }
             else if (tabs.SelectedItem == tabExport)
             {
-                LayoutImportExportExec.StartExportWizard(exportProfileId: ExportProfiles.GetFocusedRowCellValue(nameof(SourceModel.Id)) as int?);
+                LayoutImportExportExec.StartExportWizard(profileId: ExportProfiles.GetFocusedRowCellValue(nameof(SourceModel.Id)) as int?);
             }
             else if (tabs.SelectedItem == tabDelete)
             {
-                LayoutImportExportExec.StartDeleteWizard(deleteProfileId: DeleteProfiles.GetFocusedRowCellValue(nameof(SourceModel.Id)) as int?);
+                LayoutImportExportExec.StartDeleteWizard(profileId: DeleteProfiles.GetFocusedRowCellValue(nameof(SourceModel.Id)) as int?);
             }
             else if(tabs.SelectedItem == tabSync)
             {
