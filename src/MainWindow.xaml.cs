@@ -111,5 +111,10 @@ namespace ASMS2.UI
         {
             Screen.Content = new LayoutReservations();
         }
+
+        private void OpenDataProfiles(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutDataProfiles();
+        }
     }
 }

@@ -49,7 +49,7 @@ namespace Sydevan.UI
         public void AddGrid(string caption, Func<IEnumerable> factory, string layoutKey, bool allowLayoutCustomization = false, string groupBy = null)
         {
             var grid = new GridControl { View = new TableView(), IsReadOnly = true, CanUserAddRows = false, CanUserDeleteRows = false };
-            grid.AutoGeneratingColumn += (s, e) =>
+            ((DataGrid)grid).AutoGeneratingColumn += (s, e) =>
             {
                 e.Cancel = ((PropertyDescriptor)e.PropertyDescriptor).Attributes[typeof(NotMappedAttribute)] != null;
                 e.Column = new GridColumn { FieldName = e.PropertyName, Header = e.Column.Header, SortMemberPath = e.PropertyName };
