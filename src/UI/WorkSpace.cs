@@ -8,7 +8,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Collections.ObjectModel;
-using Product = ASMS2.BO.Product;
+using Product = Sydevan.Asms2.Product;
 
 namespace ASMS2.UI
 {

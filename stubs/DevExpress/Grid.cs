@@ -956,6 +956,14 @@ namespace DevExpress.Xpf.Grid
         }
     }
 
+    /// <summary>A table view whose rows are known by a key field and hold their parent's key in the parent field.</summary>
+    public class TreeListView : TableView
+    {
+        public string KeyFieldName { get; set; }
+
+        public string ParentFieldName { get; set; }
+    }
+
     /// <summary>The commands of a table view.</summary>
     public class TableViewCommands
     {

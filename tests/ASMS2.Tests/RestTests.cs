@@ -4,7 +4,9 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using ASMS2.BL;
+using Sydevan.Asms2;
 using Sydevan.Asms2.Rest;
+using Sydevan.Data.Cache;
 using Xunit;
 
 namespace ASMS2.Tests
@@ -42,12 +44,25 @@ namespace ASMS2.Tests
         }
 
         [Fact]
+        public async Task WarehouseDiagramPageIsServedAndListsTheLocationsOfTheJsonRoute()
+        {
+            CacheFactory.Put(new[] { new Location { Id = 3, Name = "Rack A", TypeId = 5 }, new Location { Id = 4, Name = "Shelf 1", TypeId = 6, ParentId = 3 } });
+
+            string page = await mClient.GetStringAsync($"{Address}/html/Locations.html");
+            string locations = await mClient.GetStringAsync($"{Address}/locations");
+
+            Assert.Contains("fetch('/locations')", page);
+            Assert.Contains("chrome.webview.hostObjects.asms2.SelectLocation(location.Id)", page);
+            Assert.Equal("[{\"Id\":3,\"Name\":\"Rack A\",\"TypeId\":5,\"ParentId\":null},{\"Id\":4,\"Name\":\"Shelf 1\",\"TypeId\":6,\"ParentId\":3}]", locations);
+        }
+
+        [Fact]
         public async Task UnknownRouteOrFileIsNotFoundAndAnUnprocessedScanIsAnError()
         {
             Configuration.ProcessBarcode = scan => null;
 
             Assert.Equal(HttpStatusCode.NotFound, (await mClient.GetAsync($"{Address}/nothing")).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, (await mClient.GetAsync($"{Address}/html/Locations.html")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await mClient.GetAsync($"{Address}/html/Nothing.html")).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await mClient.GetAsync($"{Address}/html/..%2FASMS2.Core.dll")).StatusCode);
             HttpResponseMessage unprocessed = await mClient.GetAsync($"{Address}/barcode?scan=1");
             Assert.Equal(HttpStatusCode.InternalServerError, unprocessed.StatusCode);

@@ -1,3 +1,6 @@
+using Sydevan.Asms2;
+using Sydevan.Data.Cache;
+
 namespace ASMS2.BO
 {
     /// <summary>A product row; its TypeId column is its product type.</summary>
@@ -8,5 +11,7 @@ namespace ASMS2.BO
         }
 
         public int ProductTypeId => BindingRow.GetIntOrZero("TypeId");
+
+        public string ProductTypeName => CacheFactory.Get<PropertySetTable>(ProductTypeId)?.Translation;
     }
 }

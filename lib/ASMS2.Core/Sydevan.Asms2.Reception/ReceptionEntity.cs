@@ -1,6 +1,10 @@
+using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
 using System.Linq;
+using ASMS2.BL;
+using Sydevan.Asms2.ItemLocation;
 using Sydevan.Data.Business;
 using Sydevan.Data.Dynamic;
 using Stock = Sydevan.Asms2.ItemLocation.ItemLocation;
@@ -26,21 +30,20 @@ namespace Sydevan.Asms2.Reception
                 return base.Save();
             }
             DynamicDbContext context = DbContext ?? DynamicDbContext.GetCurrent();
-            Stock stock = context.Set<Stock>().FirstOrDefault(x => x.LocationId == LocationId && x.ProductId == ProductId);
-            if (stock == null)
-            {
-                stock = context.Create<Stock>();
-                stock.LocationId = LocationId;
-                stock.ProductId = ProductId;
-            }
-            stock.Quantity += Quantity;
+            ProductLocationMovement movement = Movements.Register(context, "I", ProductId, 0, 0, LocationId, Quantity);
+            movement.UserName = Environment.UserName;
+            movement.Reference = PurchaseOrder;
             try
             {
                 return base.Save();
             }
             catch
             {
-                context.Entry(stock).State = EntityState.Detached;
+                foreach (DbEntityEntry entry in context.ChangeTracker.Entries()
+                    .Where(x => x.Entity is Stock || x.Entity is Item || x.Entity is ProductLocationMovement).ToList())
+                {
+                    entry.State = EntityState.Detached;
+                }
                 throw;
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Entity;
 using System.IO;
 using System.Linq;
@@ -9,16 +10,18 @@ using ASMS2.BL;
 using ASMS2.BO.EF;
 using ASMS2.Common;
 using ASMS2.DAL;
+using Newtonsoft.Json;
 using Sydevan.Asms2.Delete;
 using Sydevan.Asms2.Export;
 using Sydevan.Asms2.ImportExport;
+using Sydevan.Data.Cache;
 
 namespace Sydevan.Asms2.Rest
 {
     /// <summary>
     /// The workstation's REST services: /barcode?scan= takes a scan forwarded by another workstation,
-    /// /export/{name} and /delete/{name} run a profile with CreateServiceEndpoint, /html/ serves the files
-    /// of the html folder beside the program. Each request runs on its own thread, with its own data context.
+    /// /export/{name} and /delete/{name} run a profile with CreateServiceEndpoint, /locations lists the locations as JSON
+    /// (for the warehouse diagram's page), /html/ serves the files of the html folder beside the program. Each request runs on its own thread, with its own data context.
     /// </summary>
     public static class Configuration
     {
@@ -104,6 +107,10 @@ namespace Sydevan.Asms2.Rest
                     return Export(name);
                 case "delete":
                     return Delete(name);
+                case "locations":
+                    List<LocationView> locations = CacheFactory.Get<Location>()
+                        .Select(x => new LocationView { Id = x.Id, Name = x.Name, TypeId = x.TypeId, ParentId = x.ParentId }).ToList();
+                    return (200, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(locations)));
                 case "html":
                     string root = Path.Combine(AppContext.BaseDirectory, "html") + Path.DirectorySeparatorChar;
                     string file = Path.GetFullPath(Path.Combine(root, name));

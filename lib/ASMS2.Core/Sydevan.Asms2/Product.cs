@@ -9,6 +9,7 @@ using System.Globalization;
 using System.Linq;
 using ASMS2.BO;
 using Sydevan.Data.Business;
+using Sydevan.Data.Cache;
 using Sydevan.Data.Dynamic;
 
 namespace Sydevan.Asms2
@@ -28,6 +29,10 @@ namespace Sydevan.Asms2
         public int TypeId { get; set; }
 
         public IDictionary<string, object> Values => mValues ?? (mValues = LoadValues());
+
+        /// <summary>The product type's label.</summary>
+        [NotMapped]
+        public string TypeName => CacheFactory.Get<PropertySetTable>(TypeId)?.Translation;
 
         /// <summary>Saves the product row and its values in one transaction.</summary>
         public override int Save()

@@ -67,17 +67,22 @@ namespace Sydevan.Data.Business
             return copy;
         }
 
+        /// <summary>The value of the property, or of a property of a property's value along a dotted path ("P14.P9_CanContainProducts").</summary>
         public T GetValue<T>(string name)
         {
-            var property = GetType().GetProperty(name);
-            if (property == null)
+            object value = this;
+            foreach (string part in name.Split('.'))
             {
-                throw new ArgumentException($"{GetType().Name} has no property {name}", nameof(name));
-            }
-            object value = property.GetValue(this, null);
-            if (value == null)
-            {
-                return default(T);
+                PropertyInfo property = value.GetType().GetProperty(part);
+                if (property == null)
+                {
+                    throw new ArgumentException($"{value.GetType().Name} has no property {part}", nameof(name));
+                }
+                value = property.GetValue(value, null);
+                if (value == null)
+                {
+                    return default(T);
+                }
             }
             if (value is T typed)
             {
@@ -85,6 +90,12 @@ namespace Sydevan.Data.Business
             }
             Type target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             return (T)Convert.ChangeType(value, target);
+        }
+
+        public void SetValue(string name, object value)
+        {
+            PropertyInfo property = GetType().GetProperty(name) ?? throw new ArgumentException($"{GetType().Name} has no property {name}", nameof(name));
+            property.SetValue(this, value);
         }
 
         public virtual IDictionary<string, object> ToDictionary()

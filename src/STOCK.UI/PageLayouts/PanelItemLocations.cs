@@ -17,6 +17,7 @@ using ASMS2.DAL;
 using Sydevan.Asms2.Localization;
 using ASMS2.UI.Reports;
 using DevExpress.Xpf.Bars;
+using Product = ASMS2.BO.Product;
 
 namespace ASMS2.UI
 {

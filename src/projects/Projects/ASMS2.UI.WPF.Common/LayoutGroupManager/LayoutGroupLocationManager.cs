@@ -68,6 +68,11 @@ public class LayoutGroupLocationManager : LayoutGroupManagerBase
         }
     }
 
+    public override void SelectedLocationTypeChanged(PropertySetTable locationType)
+    {
+        SelectedLocationTypeChanged(locationType, true);
+    }
+
     public override void SelectedLocationTypeChanged(PropertySetTable locationType, bool leftSide)
     {
         LayoutLocations.CreateContainerGrid(leftSide, locationType.Id);
