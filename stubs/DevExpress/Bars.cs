@@ -1,5 +1,6 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Bars): bar button, edit and sub items and a status bar that shows each item as a WPF
-// button (an edit item as a label, a sub item as a button that opens a menu of its items), a Far item at its right end.
+// button (an edit item as a label, a sub item as a button that opens a menu of its items), a Far or Right item at its
+// right end; bars, which show their items so, stacked by a bar manager.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -9,6 +10,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
+using System.Windows.Media;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/bars", "DevExpress.Xpf.Bars")]
 
@@ -16,18 +18,31 @@ namespace DevExpress.Xpf.Bars
 {
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
 
-    public class ItemClickEventArgs : EventArgs
+    public class ItemClickEventArgs : RoutedEventArgs
     {
+        public BarItem Item { get; set; }
+    }
+
+    public enum BarItemDisplayMode
+    {
+        Default,
+        Content,
+        ContentAndGlyph
     }
 
     public enum BarItemAlignment
     {
         Default,
         Near,
-        Far
+        Far,
+        Right
     }
 
-    public class BarButtonItem : FrameworkContentElement
+    public class BarItem : FrameworkContentElement
+    {
+    }
+
+    public class BarButtonItem : BarItem
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register(
             nameof(Content), typeof(object), typeof(BarButtonItem));
@@ -61,10 +76,16 @@ namespace DevExpress.Xpf.Bars
         /// <summary>Far puts the item at the bar's right end.</summary>
         public BarItemAlignment Alignment { get; set; }
 
+        public ImageSource Glyph { get; set; }
+
+        public Dock GlyphAlignment { get; set; }
+
+        public BarItemDisplayMode BarItemDisplayMode { get; set; }
+
         /// <summary>Raises ItemClick, then runs the command when it can run.</summary>
         public void PerformClick()
         {
-            ItemClick?.Invoke(this, new ItemClickEventArgs());
+            ItemClick?.Invoke(this, new ItemClickEventArgs { Item = this });
             if (Command?.CanExecute(null) == true)
             {
                 Command.Execute(null);
@@ -78,6 +99,7 @@ namespace DevExpress.Xpf.Bars
     }
 
     /// <summary>An item whose click lists its items, in a menu on the status bar.</summary>
+    [ContentProperty(nameof(Items))]
     public class BarSubItem : BarButtonItem
     {
         public List<BarButtonItem> Items { get; } = new List<BarButtonItem>();
@@ -86,6 +108,8 @@ namespace DevExpress.Xpf.Bars
     public class StatusBarControl : ItemsControl
     {
         public string Caption { get; set; }
+
+        public double BarItemHorizontalIndent { get; set; }
 
         static StatusBarControl()
         {
@@ -137,7 +161,7 @@ namespace DevExpress.Xpf.Bars
                         barItem.PerformClick();
                     }
                 };
-                DockPanel.SetDock(button, barItem.Alignment == BarItemAlignment.Far ? Dock.Right : Dock.Left);
+                DockPanel.SetDock(button, barItem.Alignment >= BarItemAlignment.Far ? Dock.Right : Dock.Left);
                 if (barItem is BarEditItem)
                 {
                     button.IsHitTestVisible = false;
@@ -162,5 +186,37 @@ namespace DevExpress.Xpf.Bars
             }
             menu.IsOpen = true;
         }
+    }
+
+    /// <summary>A bar of a bar manager; it shows its items as the status bar does.</summary>
+    public class Bar : StatusBarControl
+    {
+        public bool IsMainMenu { get; set; }
+
+        public double BarItemHorzIndent { get; set; }
+
+        public BarDockInfo DockInfo { get; set; }
+    }
+
+    public enum BarContainerType
+    {
+        Top,
+        Bottom
+    }
+
+    public class BarDockInfo
+    {
+        public BarContainerType ContainerType { get; set; }
+
+        public int Row { get; set; }
+    }
+
+    /// <summary>Stacks its bars.</summary>
+    [ContentProperty(nameof(Bars))]
+    public class BarManager : StackPanel
+    {
+        public UIElementCollection Bars => Children;
+
+        public bool CreateStandardLayout { get; set; }
     }
 }

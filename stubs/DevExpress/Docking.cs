@@ -1,6 +1,8 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Docking): a layout manager holding one layout group, that saves and
 // restores the heights of its named panels, groups that lay their items out in a row or a column, panels
-// with a caption, document panels and a document group that shows its panels as tabs (the selected one active).
+// with a caption, document panels and a document group that shows its panels as tabs (the selected one active); the
+// manager's dock controller hides a panel (collapsed) and restores it, raising the manager's events.
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -10,15 +12,59 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Markup;
+using System.Windows.Media;
 using System.Xml.Linq;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/docking", "DevExpress.Xpf.Docking")]
 
 namespace DevExpress.Xpf.Docking
 {
+    public enum ClosingBehavior
+    {
+        Default,
+        RemoveWithLastTab
+    }
+
+    public enum ClosePageButtonShowMode
+    {
+        Default,
+        InAllTabPageHeaders
+    }
+
     public class DockLayoutManager : ContentControl
     {
         private static readonly GridLengthConverter mLengthConverter = new GridLengthConverter();
+
+        public DockLayoutManager()
+        {
+            DockController = new DockController(this);
+        }
+
+        public event EventHandler<Base.DockItemExpandedEventArgs> DockItemExpanded;
+
+        public event EventHandler<Base.ItemCancelEventArgs> DockItemRestoring;
+
+        public event EventHandler<Base.ItemCancelEventArgs> DockItemActivating;
+
+        public event EventHandler<Base.DockItemCollapsedEventArgs> DockItemCollapsed;
+
+        public event EventHandler<Base.ItemEventArgs> DockItemHidden;
+
+        public DockController DockController { get; }
+
+        public ClosingBehavior ClosingBehavior { get; set; }
+
+        internal void OnHidden(BaseLayoutItem item)
+        {
+            DockItemHidden?.Invoke(this, new Base.ItemEventArgs { Item = item });
+        }
+
+        internal bool OnRestoring(BaseLayoutItem item)
+        {
+            var e = new Base.ItemCancelEventArgs { Item = item };
+            DockItemRestoring?.Invoke(this, e);
+            return !e.Cancel;
+        }
 
         public LayoutGroup LayoutRoot
         {
@@ -63,8 +109,46 @@ namespace DevExpress.Xpf.Docking
         }
     }
 
+    /// <summary>Hides a panel (collapses it) and restores it.</summary>
+    public class DockController
+    {
+        private readonly DockLayoutManager mManager;
+
+        internal DockController(DockLayoutManager manager)
+        {
+            mManager = manager;
+        }
+
+        public void Hide(BaseLayoutItem item, Dock side)
+        {
+            item.Visibility = Visibility.Collapsed;
+            mManager.OnHidden(item);
+        }
+
+        public void Restore(BaseLayoutItem item)
+        {
+            if (mManager.OnRestoring(item))
+            {
+                item.Visibility = Visibility.Visible;
+            }
+        }
+    }
+
     public class LayoutGroup : System.Windows.Controls.Grid
     {
+        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register(
+            nameof(Caption), typeof(object), typeof(LayoutGroup));
+
+        public static readonly DependencyProperty ItemHeightProperty = DependencyProperty.Register(
+            nameof(ItemHeight), typeof(GridLength), typeof(LayoutGroup),
+            new PropertyMetadata(new GridLength(1, GridUnitType.Star),
+                (d, e) => (((LayoutGroup)d).Parent as LayoutGroup)?.PlaceItems()));
+
+        public static readonly DependencyProperty ItemWidthProperty = DependencyProperty.Register(
+            nameof(ItemWidth), typeof(GridLength), typeof(LayoutGroup),
+            new PropertyMetadata(new GridLength(1, GridUnitType.Star),
+                (d, e) => (((LayoutGroup)d).Parent as LayoutGroup)?.PlaceItems()));
+
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register(
             nameof(Orientation), typeof(Orientation), typeof(LayoutGroup),
             new PropertyMetadata(Orientation.Horizontal, (d, e) => ((LayoutGroup)d).PlaceItems()));
@@ -75,7 +159,32 @@ namespace DevExpress.Xpf.Docking
             set => SetValue(OrientationProperty, value);
         }
 
+        public object Caption
+        {
+            get => GetValue(CaptionProperty);
+            set => SetValue(CaptionProperty, value);
+        }
+
+        public GridLength ItemHeight
+        {
+            get => (GridLength)GetValue(ItemHeightProperty);
+            set => SetValue(ItemHeightProperty, value);
+        }
+
+        public GridLength ItemWidth
+        {
+            get => (GridLength)GetValue(ItemWidthProperty);
+            set => SetValue(ItemWidthProperty, value);
+        }
+
+        public string MaximizeElementName { get; set; }
+
         public UIElementCollection Items => Children;
+
+        public void Add(UIElement item)
+        {
+            Children.Add(item);
+        }
 
         protected override void OnVisualChildrenChanged(DependencyObject visualAdded, DependencyObject visualRemoved)
         {
@@ -92,14 +201,16 @@ namespace DevExpress.Xpf.Docking
             {
                 if (Orientation == Orientation.Horizontal)
                 {
-                    GridLength width = item is LayoutPanel panel ? panel.ItemWidth : new GridLength(1, GridUnitType.Star);
+                    GridLength width = item is LayoutPanel panel ? panel.ItemWidth
+                        : item is LayoutGroup group ? group.ItemWidth : new GridLength(1, GridUnitType.Star);
                     ColumnDefinitions.Add(new ColumnDefinition { Width = width });
                     SetRow(item, 0);
                     SetColumn(item, index);
                 }
                 else
                 {
-                    GridLength height = item is LayoutPanel panel ? panel.ItemHeight : new GridLength(1, GridUnitType.Star);
+                    GridLength height = item is LayoutPanel panel ? panel.ItemHeight
+                        : item is LayoutGroup group ? group.ItemHeight : new GridLength(1, GridUnitType.Star);
                     RowDefinitions.Add(new RowDefinition { Height = height });
                     SetRow(item, index);
                     SetColumn(item, 0);
@@ -109,10 +220,17 @@ namespace DevExpress.Xpf.Docking
         }
     }
 
-    public class LayoutPanel : ContentControl
+    public class BaseLayoutItem : ContentControl
+    {
+    }
+
+    public class LayoutPanel : BaseLayoutItem
     {
         public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register(
             nameof(Caption), typeof(object), typeof(LayoutPanel));
+
+        public static readonly DependencyProperty CaptionImageProperty = DependencyProperty.Register(
+            nameof(CaptionImage), typeof(ImageSource), typeof(LayoutPanel));
 
         public static readonly DependencyProperty ShowCaptionProperty = DependencyProperty.Register(
             nameof(ShowCaption), typeof(bool), typeof(LayoutPanel), new PropertyMetadata(true));
@@ -140,6 +258,12 @@ namespace DevExpress.Xpf.Docking
             set => SetValue(CaptionProperty, value);
         }
 
+        public ImageSource CaptionImage
+        {
+            get => (ImageSource)GetValue(CaptionImageProperty);
+            set => SetValue(CaptionImageProperty, value);
+        }
+
         public bool ShowCaption
         {
             get => (bool)GetValue(ShowCaptionProperty);
@@ -164,6 +288,26 @@ namespace DevExpress.Xpf.Docking
 
         public bool AllowSizing { get; set; } = true;
 
+        public bool AllowDock { get; set; } = true;
+
+        public bool AllowFloat { get; set; } = true;
+
+        public bool AllowDrag { get; set; } = true;
+
+        public bool AllowMove { get; set; } = true;
+
+        public bool AllowMaximize { get; set; } = true;
+
+        public bool AllowMinimize { get; set; } = true;
+
+        public bool AllowRestore { get; set; } = true;
+
+        public bool AllowActivate { get; set; } = true;
+
+        public bool ShowCloseButton { get; set; } = true;
+
+        public bool ShowMaximizeButton { get; set; } = true;
+
         private static ControlTemplate CreateTemplate()
         {
             var caption = new FrameworkElementFactory(typeof(ContentPresenter));
@@ -187,24 +331,19 @@ namespace DevExpress.Xpf.Docking
 
     public class DocumentPanel : LayoutPanel
     {
-        public bool AllowDock { get; set; } = true;
-
-        public bool AllowFloat { get; set; } = true;
-
-        public bool AllowDrag { get; set; } = true;
-
-        public bool AllowMove { get; set; } = true;
-
         /// <summary>Whether it is the selected panel of its document group.</summary>
         public bool IsActive { get; set; }
     }
 
-    public class DocumentGroup : TabControl
+    /// <summary>A group that shows its panels as tabs.</summary>
+    public class DocumentGroup : LayoutGroup
     {
+        private readonly TabControl mTabs = new TabControl();
+
         public DocumentGroup()
         {
-            ItemsSource = Items;
-            ItemContainerStyle = new Style(typeof(TabItem))
+            mTabs.ItemsSource = Items;
+            mTabs.ItemContainerStyle = new Style(typeof(TabItem))
             {
                 Setters =
                 {
@@ -214,24 +353,69 @@ namespace DevExpress.Xpf.Docking
                     })
                 }
             };
-            SelectionChanged += (sender, e) =>
+            mTabs.SelectionChanged += (sender, e) =>
             {
+                if (e.OriginalSource != mTabs)
+                {
+                    return;
+                }
                 foreach (DocumentPanel panel in Items.OfType<DocumentPanel>())
                 {
                     panel.IsActive = panel == SelectedItem;
                 }
+                SelectedItemChanged?.Invoke(this, new Base.SelectedItemChangedEventArgs { Item = SelectedItem });
             };
+            Children.Add(mTabs);
         }
+
+        public event EventHandler<Base.SelectedItemChangedEventArgs> SelectedItemChanged;
 
         public new ObservableCollection<LayoutPanel> Items { get; } = new ObservableCollection<LayoutPanel>();
 
-        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        public LayoutPanel SelectedItem
         {
-            base.OnSelectionChanged(e);
-            foreach (DocumentPanel panel in Items.OfType<DocumentPanel>())
-            {
-                panel.IsActive = panel == SelectedItem;
-            }
+            get => mTabs.SelectedItem as LayoutPanel;
+            set => mTabs.SelectedItem = value;
         }
+
+        public bool ShowTabForSinglePage { get; set; } = true;
+
+        public ClosePageButtonShowMode ClosePageButtonShowMode { get; set; }
+
+        public void Add(LayoutPanel panel)
+        {
+            Items.Add(panel);
+            SelectedItem ??= panel;
+        }
+
+        public int GetChildrenCount()
+        {
+            return Items.Count;
+        }
+    }
+}
+
+namespace DevExpress.Xpf.Docking.Base
+{
+    public class ItemEventArgs : EventArgs
+    {
+        public BaseLayoutItem Item { get; set; }
+    }
+
+    public class ItemCancelEventArgs : ItemEventArgs
+    {
+        public bool Cancel { get; set; }
+    }
+
+    public class DockItemExpandedEventArgs : ItemEventArgs
+    {
+    }
+
+    public class DockItemCollapsedEventArgs : ItemEventArgs
+    {
+    }
+
+    public class SelectedItemChangedEventArgs : ItemEventArgs
+    {
     }
 }

@@ -36,13 +36,7 @@ namespace Sydevan.UI
             panel.Children.Add(statusBar);
             panel.Children.Add(documentGroup);
             Content = panel;
-            documentGroup.SelectionChanged += (s, e) =>
-            {
-                if (e.OriginalSource == documentGroup)
-                {
-                    DataContext = GetCurrentGrid()?.CurrentItem;
-                }
-            };
+            documentGroup.SelectedItemChanged += (s, e) => DataContext = GetCurrentGrid()?.CurrentItem;
         }
 
         /// <summary>Adds a tab with a grid of the rows the factory gives, grouped by the named property when one is given.</summary>
@@ -76,8 +70,7 @@ namespace Sydevan.UI
             };
             mFactories[grid] = factory;
             Refresh(grid);
-            documentGroup.Items.Add(new DocumentPanel { Caption = caption, Content = grid });
-            documentGroup.SelectedIndex = Math.Max(documentGroup.SelectedIndex, 0);
+            documentGroup.Add(new DocumentPanel { Caption = caption, Content = grid });
         }
 
         /// <summary>Adds to the bar a button that runs the action on the current row and shows the message it gives.</summary>

@@ -20,6 +20,12 @@ namespace Sydevan.UI
         private const string DockLayoutType = "DockLayout";
         private const string GridLayoutType = "Grid";
 
+        /// <summary>Caption of a screen's root dock group: its panels carry their own captions.</summary>
+        public static string DockManager_Caption => string.Empty;
+
+        /// <summary>Font size of a screen's header labels.</summary>
+        public static double HeaderFontSize => 16;
+
         public enum ApplyLayoutType
         {
             /// <summary>The user's saved layout, else the application-wide one.</summary>
