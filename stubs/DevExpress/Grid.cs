@@ -73,6 +73,13 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
+    public class SelectedItemChangedEventArgs : RoutedEventArgs
+    {
+        public object OldItem { get; set; }
+
+        public object NewItem { get; set; }
+    }
+
     public class AutoGeneratingColumnEventArgs : EventArgs
     {
         public AutoGeneratingColumnEventArgs(GridColumn column)
@@ -150,6 +157,8 @@ namespace DevExpress.Xpf.Grid
         public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
 
         public event EventHandler<CurrentColumnChangedEventArgs> CurrentColumnChanged;
+
+        public event EventHandler<SelectedItemChangedEventArgs> SelectedItemChanged;
 
         public event EventHandler<GridColumnDataEventArgs> CustomUnboundColumnData;
 
@@ -463,6 +472,14 @@ namespace DevExpress.Xpf.Grid
             if (mSelectionMode == MultiSelectMode.None && SelectedItem != null && SelectedItem != CurrentItem)
             {
                 CurrentItem = SelectedItem;
+            }
+            if (e.OriginalSource == this)
+            {
+                SelectedItemChanged?.Invoke(this, new SelectedItemChangedEventArgs
+                {
+                    OldItem = e.RemovedItems.Cast<object>().FirstOrDefault(),
+                    NewItem = SelectedItem
+                });
             }
         }
 

@@ -3,7 +3,6 @@ using ASMS2.ClientSVC;
 using ASMS2.Common;
 using ASMS2.UI.Controls;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Layout.Core;
 using DevExpress.Xpf.LayoutControl;
 using System;
 using System.Collections.Generic;

@@ -1,29 +1,22 @@
-using ASMS2.UI.CommandsGroup.CommonGroups;
 using DevExpress.Xpf.Bars;
 using ASMS2.Common;
-using DevExpress.Xpf.PropertyGrid;
 using DevExpress.Xpf.Editors;
 using Sydevan.Asms2;
 using Sydevan.Asms2.DataModelling;
 using Sydevan.Asms2.Reception;
 using Sydevan.Asms2.Delete;
 using Sydevan.Asms2.Export;
-using ASMS2.UI.LayoutComponents;
 using ASMS2.BO;
 using ASMS2.ClientSVC;
-using Sydevan.Asms2.Simple;
 using Sydevan.UI;
 using Sydevan.UI.Modal;
-using ASMS2.Common.UICommon;
 using ASMS2.UI.Reports;
 using ASMS2.BL;
-using ASMS2.UI.Helpers;
 using ASMS2.BO.EF;
 using ASMS2.DAL;
 using System.Windows;
 using System;
 using Sydevan.Asms2.Localization;
-using ASMS2.Common.Utils;
 
 namespace ASMS2.UI
 {

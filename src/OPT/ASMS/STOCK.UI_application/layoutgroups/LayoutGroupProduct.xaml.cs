@@ -33,6 +33,7 @@ using Sydevan.Data.Metadata;
 using DevExpress.Xpf.Docking.Base;
 using ItemClickEventArgs = DevExpress.Xpf.Bars.ItemClickEventArgs;
 using Product = ASMS2.BO.Product;
+using ConfigurationSetting = Sydevan.Asms2.Settings.ConfigurationSetting;
 
 
 namespace ASMS2.UI
