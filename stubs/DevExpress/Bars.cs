@@ -1,5 +1,5 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Bars): bar button, edit and sub items and a status bar that shows each item as a WPF
-// button (an edit item as a label, a sub item as a button that opens a menu of its items), a Far item at its right end.
+// button (an edit item as a label, with a combo box for combo box settings; a tool bar alike; a sub item as a button that opens a menu of its items), a Far item at its right end.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -9,6 +9,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
+using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.Editors.Settings;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/bars", "DevExpress.Xpf.Bars")]
 
@@ -16,7 +18,7 @@ namespace DevExpress.Xpf.Bars
 {
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
 
-    public class ItemClickEventArgs : EventArgs
+    public class ItemClickEventArgs : RoutedEventArgs
     {
     }
 
@@ -72,15 +74,40 @@ namespace DevExpress.Xpf.Bars
         }
     }
 
-    /// <summary>An item that shows its content; the status bar shows it as a label.</summary>
+    /// <summary>An item that shows its content; the status bar shows it as a label, followed by a combo box of its
+    /// settings' items when it has combo box settings.</summary>
     public class BarEditItem : BarButtonItem
     {
+        public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(
+            nameof(EditValue), typeof(object), typeof(BarEditItem),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                (d, e) => ((BarEditItem)d).EditValueChanged?.Invoke(d, new EditValueChangedEventArgs(e.OldValue, e.NewValue))));
+
+        public event EditValueChangedEventHandler EditValueChanged;
+
+        public object EditValue
+        {
+            get => GetValue(EditValueProperty);
+            set => SetValue(EditValueProperty, value);
+        }
+
+        public BaseEditSettings EditSettings { get; set; }
+
+        public double EditWidth { get; set; } = double.NaN;
     }
 
     /// <summary>An item whose click lists its items, in a menu on the status bar.</summary>
     public class BarSubItem : BarButtonItem
     {
         public List<BarButtonItem> Items { get; } = new List<BarButtonItem>();
+    }
+
+    /// <summary>A bar of items shown as the status bar shows them.</summary>
+    public class ToolBarControl : StatusBarControl
+    {
+        public bool AllowCustomizationMenu { get; set; } = true;
+
+        public bool AllowQuickCustomization { get; set; } = true;
     }
 
     public class StatusBarControl : ItemsControl
@@ -138,7 +165,20 @@ namespace DevExpress.Xpf.Bars
                     }
                 };
                 DockPanel.SetDock(button, barItem.Alignment == BarItemAlignment.Far ? Dock.Right : Dock.Left);
-                if (barItem is BarEditItem)
+                if (barItem is BarEditItem editItem && editItem.EditSettings is ComboBoxEditSettings settings)
+                {
+                    var label = new ContentPresenter { Margin = new Thickness(0, 0, 4, 0), VerticalAlignment = VerticalAlignment.Center };
+                    label.SetBinding(ContentPresenter.ContentProperty, new Binding(nameof(BarButtonItem.Content)) { Source = barItem });
+                    var combo = new ComboBox { ItemsSource = settings.Items, Width = editItem.EditWidth };
+                    combo.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(BarEditItem.EditValue)) { Source = editItem });
+                    var panel = new StackPanel { Orientation = Orientation.Horizontal };
+                    panel.Children.Add(label);
+                    panel.Children.Add(combo);
+                    button.Content = panel;
+                    button.Background = null;
+                    button.BorderThickness = new Thickness(0);
+                }
+                else if (barItem is BarEditItem)
                 {
                     button.IsHitTestVisible = false;
                     button.Background = null;

@@ -1,5 +1,5 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Core): a plain WPF window, a dialog window with buttons, a message box
-// that hands on to WPF's own, and a tab control.
+// that hands on to WPF's own, a tab control and a wait indicator.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -96,5 +96,26 @@ namespace DevExpress.Xpf.Core
 
     public class DXTabItem : TabItem
     {
+    }
+
+    /// <summary>Shows its content over what lies below it while DeferedVisibility is true.</summary>
+    public class WaitIndicator : ContentControl
+    {
+        public static readonly DependencyProperty DeferedVisibilityProperty = DependencyProperty.Register(
+            nameof(DeferedVisibility), typeof(bool), typeof(WaitIndicator),
+            new PropertyMetadata(false, (d, e) => ((WaitIndicator)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed));
+
+        public WaitIndicator()
+        {
+            Visibility = Visibility.Collapsed;
+            HorizontalContentAlignment = HorizontalAlignment.Center;
+            VerticalContentAlignment = VerticalAlignment.Center;
+        }
+
+        public bool DeferedVisibility
+        {
+            get => (bool)GetValue(DeferedVisibilityProperty);
+            set => SetValue(DeferedVisibilityProperty, value);
+        }
     }
 }

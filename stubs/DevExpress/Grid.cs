@@ -73,6 +73,10 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
+    public class SelectedItemChangedEventArgs : EventArgs
+    {
+    }
+
     public class AutoGeneratingColumnEventArgs : EventArgs
     {
         public AutoGeneratingColumnEventArgs(GridColumn column)
@@ -148,6 +152,8 @@ namespace DevExpress.Xpf.Grid
         public new event EventHandler<AutoGeneratingColumnEventArgs> AutoGeneratingColumn;
 
         public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
+
+        public event EventHandler<SelectedItemChangedEventArgs> SelectedItemChanged;
 
         public event EventHandler<CurrentColumnChangedEventArgs> CurrentColumnChanged;
 
@@ -464,6 +470,7 @@ namespace DevExpress.Xpf.Grid
             {
                 CurrentItem = SelectedItem;
             }
+            SelectedItemChanged?.Invoke(this, new SelectedItemChangedEventArgs());
         }
 
         protected override void OnBeginningEdit(DataGridBeginningEditEventArgs e)
@@ -1054,6 +1061,10 @@ namespace DevExpress.Xpf.Editors.Settings
     public class ComboBoxEditSettings : BaseEditSettings
     {
         public object ItemsSource { get; set; }
+
+        public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
+
+        public bool IsTextEditable { get; set; } = true;
 
         public string DisplayMember { get; set; }
 

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations.Schema;
-using Sydevan.Data.Business;
 
 namespace Sydevan.Asms2.Reports
 {
@@ -8,7 +7,7 @@ namespace Sydevan.Asms2.Reports
     /// names the property of the set's entity whose rows the report shows, when it shows related rows.
     /// </summary>
     [Table("Report")]
-    public class Report : BusinessEntity
+    public class Report : Asms2PersistentEntity
     {
         public string Name { get; set; }
         public string Printer { get; set; }

@@ -50,6 +50,12 @@ namespace Sydevan.Asms2.Settings
             set => Write(ConfigManager.UserName, nameof(ProductionCustomFormTitle), value);
         }
 
+        /// <summary>The printers of the user's setting (ConfigurationSettings.AvailablePrinters, one a line), a new list each time.</summary>
+        public static System.Collections.Generic.List<string> AvailablePrintersList =>
+            (ASMS2.BL.ConfigurationSettings.AvailablePrinters ?? "")
+                .Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                .ToList();
+
         /// <summary>The value of the user's parameter, else of the application-wide one; a null user reads only the latter.</summary>
         internal static string Read(string userId, string name)
         {

@@ -88,6 +88,16 @@ namespace Sydevan.Data.Cache
             }
         }
 
+        /// <summary>Drops the cached rows of the types of that name or of that plural name (Reports: Report).</summary>
+        public static void Invalidate(string name)
+        {
+            foreach (Type type in mQueries.Keys.Where(t => name.Equals(t.Name, StringComparison.OrdinalIgnoreCase)
+                || name.Equals(t.Name + "s", StringComparison.OrdinalIgnoreCase)).ToList())
+            {
+                Invalidate(type);
+            }
+        }
+
         public static void Invalidate(BusinessEntity entity)
         {
             Invalidate(entity.GetType());

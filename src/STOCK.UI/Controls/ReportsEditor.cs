@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ASMS2.Common;
 using ASMS2.UI.Reports;
 using Sydevan.Asms2;
-using Sydevan.Asms2.Documents;
 using Sydevan.Asms2.Localization;
 using Sydevan.Asms2.Reports;
 using Sydevan.Asms2.Settings;
@@ -21,7 +20,6 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using Sydevan.Reports;
 using System.Windows.Threading;
-using ASMS2.UI.Settings;
 using ASMS2.UI.LayoutGroups;
 
 namespace ASMS2.UI.Controls
