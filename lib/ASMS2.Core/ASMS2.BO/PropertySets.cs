@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sydevan.Asms2;
 using Sydevan.Data.Cache;
+using Sydevan.Data.Dynamic;
 
 namespace ASMS2.BO
 {
@@ -22,6 +24,19 @@ namespace ASMS2.BO
                 .OrderBy(x => x.SeqNb)
                 .ThenBy(x => x.Id);
             return new PropertySet(table, properties, table.ParentId.HasValue ? Get(table.ParentId.Value) : null);
+        }
+
+        /// <summary>The T-SQL that adds the property's column to the table of its set's rows.</summary>
+        internal static string AddColumnSql(PropertySetTable set, Property property)
+        {
+            Type type = Nullable.GetUnderlyingType(property.NetType) ?? property.NetType;
+            string sqlType = type == typeof(int) ? "INT"
+                : type == typeof(long) ? "BIGINT"
+                : type == typeof(decimal) || type == typeof(double) || type == typeof(float) ? "DECIMAL(18, 6)"
+                : type == typeof(bool) ? "BIT"
+                : type == typeof(DateTime) ? "DATETIME"
+                : "NVARCHAR(MAX)";
+            return $"ALTER TABLE [{set.GetEntityType().GetTableName()}] ADD [{property.DBColumnName}] {sqlType} NULL";
         }
 
         /// <summary>The set of the given id with every set that extends it, directly or not.</summary>
