@@ -156,9 +156,9 @@ namespace DevExpress.Xpf.Grid
 
         public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
 
-        public event EventHandler<CurrentColumnChangedEventArgs> CurrentColumnChanged;
-
         public event EventHandler<SelectedItemChangedEventArgs> SelectedItemChanged;
+
+        public event EventHandler<CurrentColumnChangedEventArgs> CurrentColumnChanged;
 
         public event EventHandler<GridColumnDataEventArgs> CustomUnboundColumnData;
 
@@ -1079,6 +1079,10 @@ namespace DevExpress.Xpf.Editors.Settings
     public class ComboBoxEditSettings : BaseEditSettings
     {
         public object ItemsSource { get; set; }
+
+        public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
+
+        public bool IsTextEditable { get; set; } = true;
 
         public string DisplayMember { get; set; }
 
