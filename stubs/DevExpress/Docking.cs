@@ -1,18 +1,38 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Docking): a layout manager holding one layout group, that saves and
 // restores the heights of its named panels, groups that lay their items out in a row or a column, panels
 // with a caption, document panels and a document group that shows its panels as tabs (the selected one active).
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Xml.Linq;
+using DevExpress.Xpf.Docking.Base;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/docking", "DevExpress.Xpf.Docking")]
+
+namespace DevExpress.Xpf.Docking.Base
+{
+    public class ItemEventArgs : EventArgs
+    {
+        public BaseLayoutItem Item { get; set; }
+    }
+
+    public class ItemCancelEventArgs : ItemEventArgs
+    {
+        public bool Cancel { get; set; }
+    }
+
+    public class DockItemCollapsedEventArgs : ItemEventArgs
+    {
+    }
+}
 
 namespace DevExpress.Xpf.Docking
 {
@@ -25,6 +45,12 @@ namespace DevExpress.Xpf.Docking
             get => Content as LayoutGroup;
             set => Content = value;
         }
+
+        public event EventHandler<ItemCancelEventArgs> DockItemActivating;
+
+        public event EventHandler<DockItemCollapsedEventArgs> DockItemCollapsed;
+
+        public event EventHandler<ItemEventArgs> DockItemHidden;
 
         public void SaveLayoutToStream(Stream stream)
         {
@@ -65,6 +91,9 @@ namespace DevExpress.Xpf.Docking
 
     public class LayoutGroup : System.Windows.Controls.Grid
     {
+        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register(
+            nameof(Caption), typeof(object), typeof(LayoutGroup));
+
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register(
             nameof(Orientation), typeof(Orientation), typeof(LayoutGroup),
             new PropertyMetadata(Orientation.Horizontal, (d, e) => ((LayoutGroup)d).PlaceItems()));
@@ -73,6 +102,12 @@ namespace DevExpress.Xpf.Docking
         {
             get => (Orientation)GetValue(OrientationProperty);
             set => SetValue(OrientationProperty, value);
+        }
+
+        public object Caption
+        {
+            get => GetValue(CaptionProperty);
+            set => SetValue(CaptionProperty, value);
         }
 
         public UIElementCollection Items => Children;
@@ -109,7 +144,11 @@ namespace DevExpress.Xpf.Docking
         }
     }
 
-    public class LayoutPanel : ContentControl
+    public class BaseLayoutItem : ContentControl
+    {
+    }
+
+    public class LayoutPanel : BaseLayoutItem
     {
         public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register(
             nameof(Caption), typeof(object), typeof(LayoutPanel));
@@ -199,12 +238,14 @@ namespace DevExpress.Xpf.Docking
         public bool IsActive { get; set; }
     }
 
-    public class DocumentGroup : TabControl
+    public class DocumentGroup : LayoutGroup
     {
+        private readonly TabControl mTabs = new TabControl();
+
         public DocumentGroup()
         {
-            ItemsSource = Items;
-            ItemContainerStyle = new Style(typeof(TabItem))
+            mTabs.ItemsSource = Items;
+            mTabs.ItemContainerStyle = new Style(typeof(TabItem))
             {
                 Setters =
                 {
@@ -214,24 +255,51 @@ namespace DevExpress.Xpf.Docking
                     })
                 }
             };
-            SelectionChanged += (sender, e) =>
+            mTabs.SelectionChanged += (sender, e) =>
             {
+                if (e.OriginalSource != mTabs)
+                {
+                    return;
+                }
+                e.Handled = true;
                 foreach (DocumentPanel panel in Items.OfType<DocumentPanel>())
                 {
                     panel.IsActive = panel == SelectedItem;
                 }
+                RaiseEvent(new SelectionChangedEventArgs(Selector.SelectionChangedEvent, e.RemovedItems, e.AddedItems));
             };
+            base.Items.Add(mTabs);
+        }
+
+        /// <summary>Raised when another panel is selected; its original source is the group.</summary>
+        public event SelectionChangedEventHandler SelectionChanged
+        {
+            add => AddHandler(Selector.SelectionChangedEvent, value);
+            remove => RemoveHandler(Selector.SelectionChangedEvent, value);
         }
 
         public new ObservableCollection<LayoutPanel> Items { get; } = new ObservableCollection<LayoutPanel>();
 
-        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        public object SelectedItem
         {
-            base.OnSelectionChanged(e);
-            foreach (DocumentPanel panel in Items.OfType<DocumentPanel>())
-            {
-                panel.IsActive = panel == SelectedItem;
-            }
+            get => mTabs.SelectedItem;
+            set => mTabs.SelectedItem = value;
+        }
+
+        public int SelectedIndex
+        {
+            get => mTabs.SelectedIndex;
+            set => mTabs.SelectedIndex = value;
+        }
+
+        public void Add(LayoutPanel item)
+        {
+            Items.Add(item);
+        }
+
+        public void Clear()
+        {
+            Items.Clear();
         }
     }
 }

@@ -71,7 +71,14 @@ namespace DevExpress.Xpf.Grid
 
     public class CurrentItemChangedEventArgs : EventArgs
     {
+        public GridControl Source { get; set; }
     }
+
+    public class SelectedItemChangedEventArgs : CurrentItemChangedEventArgs
+    {
+    }
+
+    public delegate void SelectedItemChangedEventHandler(object sender, SelectedItemChangedEventArgs e);
 
     public class AutoGeneratingColumnEventArgs : EventArgs
     {
@@ -148,6 +155,8 @@ namespace DevExpress.Xpf.Grid
         public new event EventHandler<AutoGeneratingColumnEventArgs> AutoGeneratingColumn;
 
         public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
+
+        public event SelectedItemChangedEventHandler SelectedItemChanged;
 
         public event EventHandler<CurrentColumnChangedEventArgs> CurrentColumnChanged;
 
@@ -448,7 +457,7 @@ namespace DevExpress.Xpf.Grid
             base.OnPropertyChanged(e);
             if (e.Property == CurrentItemProperty)
             {
-                CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs());
+                CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs { Source = this });
             }
             else if (e.Property == CurrentColumnProperty)
             {
@@ -456,7 +465,7 @@ namespace DevExpress.Xpf.Grid
             }
         }
 
-        /// <summary>In single selection the selected row is the current one.</summary>
+        /// <summary>In single selection the selected row is the current one; tells SelectedItemChanged.</summary>
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
@@ -464,6 +473,7 @@ namespace DevExpress.Xpf.Grid
             {
                 CurrentItem = SelectedItem;
             }
+            SelectedItemChanged?.Invoke(this, new SelectedItemChangedEventArgs { Source = this });
         }
 
         protected override void OnBeginningEdit(DataGridBeginningEditEventArgs e)

@@ -5,8 +5,6 @@ namespace ASMS2.UI
     using Sydevan.Asms2;
     using Sydevan.Asms2.Localization;
     using Sydevan.Data.Cache;
-    using Sydevan.Logging;
-    using Sydevan.Xpf.ChangesHistory;
     using System;
     using System.Collections.Generic;
     using System.Linq;

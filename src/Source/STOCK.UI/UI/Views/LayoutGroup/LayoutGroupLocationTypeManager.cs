@@ -8,7 +8,6 @@ using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Grid;
 
-using DevExpress.Xpf.PropertyGrid;
 
 using Sydevan.Asms2;
 using Sydevan.Asms2.DataModelling;
@@ -19,16 +18,9 @@ using ASMS2.BO;
 using ASMS2.UI;
 using ASMS2.UI.Controls;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid.Hierarchy;
-using STOCK.UI.Controls.LanguageSupport;
-using Sydevan.Asms2.Controls.DiagramControl.Shapes.ShapeData;
-using DevExpress.Xpf.Layout.Native;
-using DevExpress.Xpf.Layout.Core.Compatibility;
 
-using ASMS2.BO.Droid;
 using System.Text.Json;
 
-using STOCK;
 
 namespace ASMS2.UI
 {
