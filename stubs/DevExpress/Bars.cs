@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
+using System.Windows.Media;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/bars", "DevExpress.Xpf.Bars")]
 
@@ -18,6 +19,26 @@ namespace DevExpress.Xpf.Bars
 
     public class ItemClickEventArgs : EventArgs
     {
+        public BarItem Item { get; set; }
+    }
+
+    public enum BarItemDisplayMode
+    {
+        Default,
+        Content,
+        ContentAndGlyph
+    }
+
+    public class BarItem : FrameworkContentElement
+    {
+        public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register(
+            nameof(IsVisible), typeof(bool), typeof(BarItem), new PropertyMetadata(true));
+
+        public bool IsVisible
+        {
+            get => (bool)GetValue(IsVisibleProperty);
+            set => SetValue(IsVisibleProperty, value);
+        }
     }
 
     public enum BarItemAlignment
@@ -27,13 +48,10 @@ namespace DevExpress.Xpf.Bars
         Far
     }
 
-    public class BarButtonItem : FrameworkContentElement
+    public class BarButtonItem : BarItem
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register(
             nameof(Content), typeof(object), typeof(BarButtonItem));
-
-        public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register(
-            nameof(IsVisible), typeof(bool), typeof(BarButtonItem), new PropertyMetadata(true));
 
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
             nameof(Command), typeof(ICommand), typeof(BarButtonItem));
@@ -46,12 +64,6 @@ namespace DevExpress.Xpf.Bars
             set => SetValue(ContentProperty, value);
         }
 
-        public bool IsVisible
-        {
-            get => (bool)GetValue(IsVisibleProperty);
-            set => SetValue(IsVisibleProperty, value);
-        }
-
         public ICommand Command
         {
             get => (ICommand)GetValue(CommandProperty);
@@ -61,10 +73,16 @@ namespace DevExpress.Xpf.Bars
         /// <summary>Far puts the item at the bar's right end.</summary>
         public BarItemAlignment Alignment { get; set; }
 
+        public ImageSource Glyph { get; set; }
+
+        public BarItemDisplayMode BarItemDisplayMode { get; set; }
+
+        public Dock GlyphAlignment { get; set; }
+
         /// <summary>Raises ItemClick, then runs the command when it can run.</summary>
         public void PerformClick()
         {
-            ItemClick?.Invoke(this, new ItemClickEventArgs());
+            ItemClick?.Invoke(this, new ItemClickEventArgs { Item = this });
             if (Command?.CanExecute(null) == true)
             {
                 Command.Execute(null);
@@ -86,6 +104,8 @@ namespace DevExpress.Xpf.Bars
     public class StatusBarControl : ItemsControl
     {
         public string Caption { get; set; }
+
+        public double BarItemHorizontalIndent { get; set; }
 
         static StatusBarControl()
         {

@@ -1,14 +1,34 @@
 // Stand-in for DevExpress (DevExpress.Xpf.Core): a plain WPF window, a dialog window with buttons, a message box
-// that hands on to WPF's own, and a tab control.
+// that hands on to WPF's own, a tab control and an image helper.
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using System.Windows.Media;
+using DevExpress.Utils.Design;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/core", "DevExpress.Xpf.Core")]
 
+namespace DevExpress.Utils.Design
+{
+    public enum ImageSize
+    {
+        Size16x16,
+        Size32x32
+    }
+}
+
 namespace DevExpress.Xpf.Core
 {
+    /// <summary>DevExpress's own images, by name; no image set ships with the program, so it finds none.</summary>
+    public static class DXImageHelper
+    {
+        public static ImageSource GetImageSource(string name, ImageSize size)
+        {
+            return null;
+        }
+    }
+
     public class DXWindow : Window
     {
     }
@@ -65,6 +85,11 @@ namespace DevExpress.Xpf.Core
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
         {
             return MessageBox.Show(messageBoxText, caption, button, icon);
+        }
+
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
+        {
+            return MessageBox.Show(messageBoxText, caption, button);
         }
     }
 

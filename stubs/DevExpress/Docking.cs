@@ -226,6 +226,8 @@ namespace DevExpress.Xpf.Docking
 
     public class DocumentPanel : LayoutPanel
     {
+        public bool AllowActivate { get; set; } = true;
+
         public bool AllowDock { get; set; } = true;
 
         public bool AllowFloat { get; set; } = true;

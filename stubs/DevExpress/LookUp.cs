@@ -114,6 +114,7 @@ namespace DevExpress.Xpf.Grid.LookUp
                 }
             };
             mText.TextChanged += (sender, e) => OnTextChanged();
+            EditValueChanged += (sender, e) => SelectedIndexChanged?.Invoke(this, new RoutedEventArgs());
             DockPanel.SetDock(button, Dock.Right);
             var panel = new DockPanel();
             panel.Children.Add(button);
@@ -189,6 +190,16 @@ namespace DevExpress.Xpf.Grid.LookUp
                 ShowItems();
             }
         }
+
+        /// <summary>The item whose value is the edit value.</summary>
+        public object SelectedItem
+        {
+            get => Items().FirstOrDefault(x => Equals(ValueOf(x), EditValue));
+            set => EditValue = value == null ? null : ValueOf(value);
+        }
+
+        /// <summary>Raised when the edit value, and so the selected item, changes.</summary>
+        public event RoutedEventHandler SelectedIndexChanged;
 
         /// <summary>The popup, once it has been shown.</summary>
         public PopupBase Popup { get; private set; }

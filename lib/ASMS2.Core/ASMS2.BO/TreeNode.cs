@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -14,5 +15,20 @@ namespace ASMS2.BO
         public T Data { get; }
 
         public List<TreeNode<T>> Children { get; }
+
+        /// <summary>The first node, this one or one below it, that meets the condition; null when none does.</summary>
+        public TreeNode<T> Find(Predicate<TreeNode<T>> match)
+        {
+            return match(this) ? this : Children.Select(x => x.Find(match)).FirstOrDefault(x => x != null);
+        }
+    }
+
+    public static class TreeNodeExtensions
+    {
+        /// <summary>The ids of the node's property set and of every set below it.</summary>
+        public static List<int> GetListNodeIdOfChildren(this TreeNode<PropertySet> tree, TreeNode<PropertySet> node)
+        {
+            return new[] { node.Data.Id }.Concat(node.Children.SelectMany(x => tree.GetListNodeIdOfChildren(x))).ToList();
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using Sydevan.Data.Business;
@@ -45,6 +46,12 @@ namespace Sydevan.Asms2
         public static PropertySetTable GetCustomPropertySet(int type)
         {
             return CacheFactory.Get<PropertySetTable>().Single(x => x.Type == type);
+        }
+
+        /// <summary>The ids of the location types allowed within locations of this type.</summary>
+        public List<int> GetChildPropertySets()
+        {
+            return CacheFactory.Get<PropertySetSets>().Where(x => x.Id == Id).Select(x => x.ChildId).ToList();
         }
 
         /// <summary>The entity class of the set's rows: Product for a product type, else the one named after its root set.</summary>

@@ -14,7 +14,7 @@ namespace Sydevan.Data.Cache
     public class CachedQuery
     {
         private readonly Func<int[], IEnumerable<BusinessEntity>> mLoad;
-        private readonly SortedDictionary<int, BusinessEntity> mRows = new SortedDictionary<int, BusinessEntity>();
+        private readonly SortedDictionary<int, List<BusinessEntity>> mRows = new SortedDictionary<int, List<BusinessEntity>>();
         private bool mAll;
 
         /// <param name="load">Reads the rows of the given ids; all rows when the ids are null.</param>
@@ -26,14 +26,14 @@ namespace Sydevan.Data.Cache
         /// <summary>Raised after rows have been read.</summary>
         public event Action VersionChanged;
 
-        /// <summary>The rows read so far, by id.</summary>
+        /// <summary>The rows read so far, by id (those of a relation table can share an id).</summary>
         public IList CurrentItems
         {
             get
             {
                 lock (mRows)
                 {
-                    return mRows.Values.ToList();
+                    return mRows.Values.SelectMany(x => x).ToList();
                 }
             }
         }
@@ -77,7 +77,7 @@ namespace Sydevan.Data.Cache
             {
                 mRows.Remove(id);
                 Store(mLoad(new[] { id }));
-                mRows.TryGetValue(id, out row);
+                row = mRows.TryGetValue(id, out List<BusinessEntity> rows) ? rows[0] : null;
             }
             VersionChanged?.Invoke();
             return row;
@@ -112,9 +112,9 @@ namespace Sydevan.Data.Cache
 
         private void Store(IEnumerable<BusinessEntity> rows)
         {
-            foreach (BusinessEntity row in rows)
+            foreach (IGrouping<int, BusinessEntity> group in rows.GroupBy(x => x.Id))
             {
-                mRows[row.Id] = row;
+                mRows[group.Key] = group.ToList();
             }
         }
     }

@@ -14,6 +14,7 @@ using Sydevan.SydevanLibrary.SydevanInfo;
 using ASMS2.BO;
 using ASMS2.Common;
 using ASMS2.UI.Reports;
+using Location = Sydevan.Asms2.Location;
 
 namespace ASMS2.UI
 {
@@ -68,7 +69,7 @@ namespace ASMS2.UI
                     return "";
                 }, "Delete", false);
 
-                grids.AddButton(Languages.GetLocalizedString("deleteChosen", ""), new Func<object, Sydevan.Data.UserMessage>(x =>
+                grids.AddButton(Languages.GetLocalizedString("deleteChosen", ""), new Func<object, UserMessage>(x =>
                 {
                     var grid = grids.GetCurrentGrid();
                     var selIndex = grid.DataController.Selection.GetSelectedRows();
@@ -94,7 +95,7 @@ namespace ASMS2.UI
                     return "";
                 }), "Delete");
 
-                grids.AddButton(Languages.GetLocalizedString("refreshButton", ""), new Func<object, Sydevan.Data.UserMessage>(x =>
+                grids.AddButton(Languages.GetLocalizedString("refreshButton", ""), new Func<object, UserMessage>(x =>
                 {
                     RefreshData();
                     return "Refreshed!";

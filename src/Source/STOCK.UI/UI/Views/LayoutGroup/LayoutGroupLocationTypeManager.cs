@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Forms;
 
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.LayoutControl;
