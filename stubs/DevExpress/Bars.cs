@@ -33,6 +33,18 @@ namespace DevExpress.Xpf.Bars
         ContentAndGlyph
     }
 
+    public class BarItem : FrameworkContentElement
+    {
+        public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register(
+            nameof(IsVisible), typeof(bool), typeof(BarItem), new PropertyMetadata(true));
+
+        public bool IsVisible
+        {
+            get => (bool)GetValue(IsVisibleProperty);
+            set => SetValue(IsVisibleProperty, value);
+        }
+    }
+
     public enum BarItemAlignment
     {
         Default,
@@ -41,17 +53,10 @@ namespace DevExpress.Xpf.Bars
         Right
     }
 
-    public class BarItem : FrameworkContentElement
-    {
-    }
-
     public class BarButtonItem : BarItem
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register(
             nameof(Content), typeof(object), typeof(BarButtonItem));
-
-        public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.Register(
-            nameof(IsVisible), typeof(bool), typeof(BarButtonItem), new PropertyMetadata(true));
 
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
             nameof(Command), typeof(ICommand), typeof(BarButtonItem));
@@ -62,12 +67,6 @@ namespace DevExpress.Xpf.Bars
         {
             get => GetValue(ContentProperty);
             set => SetValue(ContentProperty, value);
-        }
-
-        public bool IsVisible
-        {
-            get => (bool)GetValue(IsVisibleProperty);
-            set => SetValue(IsVisibleProperty, value);
         }
 
         public ICommand Command

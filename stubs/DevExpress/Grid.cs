@@ -71,6 +71,7 @@ namespace DevExpress.Xpf.Grid
 
     public class CurrentItemChangedEventArgs : EventArgs
     {
+        public GridControl Source { get; set; }
     }
 
     public class SelectedItemChangedEventArgs : RoutedEventArgs
@@ -457,7 +458,7 @@ namespace DevExpress.Xpf.Grid
             base.OnPropertyChanged(e);
             if (e.Property == CurrentItemProperty)
             {
-                CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs());
+                CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs { Source = this });
             }
             else if (e.Property == CurrentColumnProperty)
             {
@@ -465,7 +466,7 @@ namespace DevExpress.Xpf.Grid
             }
         }
 
-        /// <summary>In single selection the selected row is the current one.</summary>
+        /// <summary>In single selection the selected row is the current one; tells SelectedItemChanged.</summary>
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);

@@ -13,6 +13,8 @@ namespace ASMS2.BO
 
         public int LocationId => BindingRow.GetIntOrZero("Id");
 
+        public string LocationName => BindingRow.TryGetValue("Name", out object name) ? name?.ToString() : null;
+
         public int LocationTypeId => BindingRow.GetIntOrZero("TypeId");
 
         public int? LocationParentId => BindingRow.CanGetInt("ParentId") ? BindingRow.GetInt("ParentId") : (int?)null;

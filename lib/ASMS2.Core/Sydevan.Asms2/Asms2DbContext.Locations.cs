@@ -6,5 +6,6 @@ namespace Sydevan.Asms2
     {
         public DbSet<Location> Locations { get; set; }
         public DbSet<ItemLocation.Item> Items { get; set; }
+        public DbSet<PropertySetSets> PropertySetSets { get; set; }
     }
 }

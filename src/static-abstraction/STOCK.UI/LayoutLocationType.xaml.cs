@@ -5,28 +5,16 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-using Sydevan.Asms2.ViewModel;
 using Sydevan.Asms2.Localization;
 using Sydevan.Asms2;
 using Sydevan.UI;
-using Sydevan.Asms2.Undo;
-using Sydevan.Data.Expressions;
 using Sydevan.Data.Cache;
-using Sydevan.SydevanLibrary.Controls;
-using Sydevan.SydevanLibrary.Misc;
 using Sydevan.Data.Business;
 using Sydevan.SydevanLibrary.SydevanInfo;
-using Sydevan.Asms2.Common;
-using Sydevan.SydevanLibrary.ReportsEngine;
-using Sydevan.Data.ObjectModel;
-using Sydevan.Data.Extensions;
-using Sydevan.Data.Infrastructure.Operators;
-using Sydevan.SydevanLibrary.EmailHandling;
-using Sydevan.SydevanLibrary.ExportingEngine;
-using DevExpress.Xpf.Printing;
 using ASMS2.BO;
 using ASMS2.Common;
 using ASMS2.UI.Reports;
+using Location = Sydevan.Asms2.Location;
 
 namespace ASMS2.UI
 {
@@ -81,7 +69,7 @@ namespace ASMS2.UI
                     return "";
                 }, "Delete", false);
 
-                grids.AddButton(Languages.GetLocalizedString("deleteChosen", ""), new Func<object, Sydevan.Data.UserMessage>(x =>
+                grids.AddButton(Languages.GetLocalizedString("deleteChosen", ""), new Func<object, UserMessage>(x =>
                 {
                     var grid = grids.GetCurrentGrid();
                     var selIndex = grid.DataController.Selection.GetSelectedRows();
@@ -107,7 +95,7 @@ namespace ASMS2.UI
                     return "";
                 }), "Delete");
 
-                grids.AddButton(Languages.GetLocalizedString("refreshButton", ""), new Func<object, Sydevan.Data.UserMessage>(x =>
+                grids.AddButton(Languages.GetLocalizedString("refreshButton", ""), new Func<object, UserMessage>(x =>
                 {
                     RefreshData();
                     return "Refreshed!";
