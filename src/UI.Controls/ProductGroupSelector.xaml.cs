@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Sydevan.Asms2.DataModelling;
 using Sydevan.Asms2.Localization;
-using Sydevan.Data.Engineering;
 
 namespace ASMS2.UI.Controls
 {

@@ -7,7 +7,6 @@ using DevExpress.Xpf.Grid.DragDrop;
 using Sydevan.Asms2.DataModelling;
 using Sydevan.Asms2.Localization;
 using ASMS2.Common;
-using DevExpress.Data.TreeList;
 
 namespace ASMS2.UI.Controls
 {

@@ -13,8 +13,36 @@ namespace DevExpress.Xpf.Core
     {
     }
 
+    public enum DialogButtons
+    {
+        Ok
+    }
+
     public class DXDialog : DXWindow
     {
+        private MessageBoxButton? mButtons;
+
+        public DXDialog()
+        {
+        }
+
+        public DXDialog(string title, DialogButtons buttons, bool setButtonHandlers)
+        {
+            Title = title;
+            mButtons = MessageBoxButton.OK;
+        }
+
+        /// <summary>Shows the window modally; one made with buttons shows them under its content (set on the first show).</summary>
+        public new bool? ShowDialog()
+        {
+            if (mButtons is MessageBoxButton buttons)
+            {
+                mButtons = null;
+                return ShowDialog(buttons) == MessageBoxResult.OK;
+            }
+            return base.ShowDialog();
+        }
+
         /// <summary>Shows the content above the buttons asked, modally; the result is the button clicked, None when closed otherwise.</summary>
         public MessageBoxResult ShowDialog(MessageBoxButton buttons)
         {

@@ -69,6 +69,16 @@ namespace DevExpress.Xpf.Docking
             nameof(Orientation), typeof(Orientation), typeof(LayoutGroup),
             new PropertyMetadata(Orientation.Horizontal, (d, e) => ((LayoutGroup)d).PlaceItems()));
 
+        public static readonly DependencyProperty ItemWidthProperty = DependencyProperty.Register(
+            nameof(ItemWidth), typeof(GridLength), typeof(LayoutGroup),
+            new PropertyMetadata(new GridLength(1, GridUnitType.Star), (d, e) => (((LayoutGroup)d).Parent as LayoutGroup)?.PlaceItems()));
+
+        public GridLength ItemWidth
+        {
+            get => (GridLength)GetValue(ItemWidthProperty);
+            set => SetValue(ItemWidthProperty, value);
+        }
+
         public Orientation Orientation
         {
             get => (Orientation)GetValue(OrientationProperty);
@@ -92,7 +102,8 @@ namespace DevExpress.Xpf.Docking
             {
                 if (Orientation == Orientation.Horizontal)
                 {
-                    GridLength width = item is LayoutPanel panel ? panel.ItemWidth : new GridLength(1, GridUnitType.Star);
+                    GridLength width = item is LayoutPanel panel ? panel.ItemWidth
+                        : item is LayoutGroup group ? group.ItemWidth : new GridLength(1, GridUnitType.Star);
                     ColumnDefinitions.Add(new ColumnDefinition { Width = width });
                     SetRow(item, 0);
                     SetColumn(item, index);

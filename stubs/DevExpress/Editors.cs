@@ -237,9 +237,11 @@ namespace DevExpress.Xpf.Editors
         public static readonly RoutedEvent DefaultButtonClickEvent = EventManager.RegisterRoutedEvent(
             nameof(DefaultButtonClick), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ButtonEdit));
 
+        private readonly Button mButton = new Button { Content = "...", Padding = new Thickness(6, 0, 6, 0) };
+
         public ButtonEdit()
         {
-            var button = new Button { Content = "...", Padding = new Thickness(6, 0, 6, 0) };
+            Button button = mButton;
             button.Click += (sender, e) =>
             {
                 e.Handled = true;
@@ -262,6 +264,13 @@ namespace DevExpress.Xpf.Editors
         {
             get => (bool)GetValue(IsTextEditableProperty);
             set => SetValue(IsTextEditableProperty, value);
+        }
+
+        /// <summary>Whether the editor shows its default button.</summary>
+        public bool AllowDefaultButton
+        {
+            get => mButton.Visibility == Visibility.Visible;
+            set => mButton.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 
@@ -370,6 +379,8 @@ namespace DevExpress.Xpf.Editors
 
         public object SelectedItemValue => ValueOf(mComboBox.SelectedItem);
 
+        public event RoutedEventHandler SelectedIndexChanged;
+
         // The text of the selected item; setting it selects the item shown with that text, or none.
         public string SelectedText
         {
@@ -444,6 +455,7 @@ namespace DevExpress.Xpf.Editors
 
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            SelectedIndexChanged?.Invoke(this, new RoutedEventArgs());
             if (!IsSyncing && (mComboBox.SelectedItem != null || !IsTextEditable))
             {
                 CommitEditValue(ValueOf(mComboBox.SelectedItem));

@@ -37,6 +37,13 @@ namespace ASMS2.ClientSVC
             }), null);
         }
 
+        /// <summary>The columns of the rows as properties named after them, of the type of their value in the first row (text when null).</summary>
+        public static List<Property> GetPropertiesFromData(BindingList data)
+        {
+            return data.FirstOrDefault()?.Select(x => new Property { Name = x.Key, DBColumnName = x.Key, TypeName = (x.Value?.GetType() ?? typeof(string)).FullName }).ToList()
+                ?? new List<Property>();
+        }
+
         public static Property GetPropertyById(int id, bool useCache = true)
         {
             if (useCache)

@@ -1,5 +1,7 @@
 using System.Data.Entity;
+using System.Linq;
 using ASMS2.BO;
+using Sydevan.Data.Metadata;
 
 namespace Sydevan.Asms2
 {
@@ -8,5 +10,17 @@ namespace Sydevan.Asms2
         public DbSet<PropertySetTable> PropertySetTables { get; set; }
         public DbSet<Property> Properties { get; set; }
         public DbSet<Product> Products { get; set; }
+
+        /// <summary>Saves; a saved change of a property set or a property raises the data model's version.</summary>
+        public override int SaveChanges()
+        {
+            bool modelChanged = ChangeTracker.Entries().Any(x => x.State != EntityState.Unchanged && (x.Entity is PropertySetTable || x.Entity is Property));
+            int count = base.SaveChanges();
+            if (modelChanged)
+            {
+                DbSchema.schemaVersion++;
+            }
+            return count;
+        }
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
+using System.Reflection;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
 
@@ -45,6 +47,12 @@ namespace Sydevan.Asms2
         public static PropertySetTable GetCustomPropertySet(int type)
         {
             return CacheFactory.Get<PropertySetTable>().Single(x => x.Type == type);
+        }
+
+        /// <summary>The stored properties of a product, which a product group's criteria names.</summary>
+        public static IReadOnlyList<PropertyInfo> GetProductProperties()
+        {
+            return Context.GetRules(typeof(Product)).GetDefinedProperties();
         }
 
         /// <summary>The entity class of the set's rows: Product for a product type, else the one named after its root set.</summary>

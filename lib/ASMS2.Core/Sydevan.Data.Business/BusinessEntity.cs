@@ -25,6 +25,12 @@ namespace Sydevan.Data.Business
         [Browsable(false)]
         public DynamicDbContext DbContext { get; set; }
 
+        /// <summary>What tells the row apart among the cached rows of its type: its Id, unless rows share one.</summary>
+        [NotMapped]
+        [JsonIgnore]
+        [Browsable(false)]
+        public virtual int CacheKey => Id;
+
         /// <summary>Saves through its context; a detached entity is added when new, else attached as modified.</summary>
         public virtual int Save()
         {

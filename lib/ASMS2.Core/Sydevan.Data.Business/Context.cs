@@ -34,6 +34,12 @@ namespace Sydevan.Data.Business
             return created;
         }
 
+        /// <summary>The class that the data layer stores T's rows as: T itself, whose columns beyond its own properties are values.</summary>
+        public static Type GetPersistentType<T>()
+        {
+            return typeof(T);
+        }
+
         /// <summary>The entity of that id in the current thread's context; null when there is none.</summary>
         public static T Find<T>(int id) where T : class
         {

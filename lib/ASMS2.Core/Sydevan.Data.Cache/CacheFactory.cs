@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Linq;
 using System.Reflection;
@@ -85,6 +86,15 @@ namespace Sydevan.Data.Cache
             foreach (KeyValuePair<Type, CachedQuery> cached in mQueries.Where(k => k.Key.IsAssignableFrom(type) || type.IsAssignableFrom(k.Key)))
             {
                 cached.Value.Invalidate();
+            }
+        }
+
+        /// <summary>Drops the cached rows of the entity types stored in the table of that name.</summary>
+        public static void Invalidate(string tableName)
+        {
+            foreach (Type type in mQueries.Keys.Where(x => string.Equals(x.GetCustomAttribute<TableAttribute>()?.Name ?? x.Name, tableName, StringComparison.OrdinalIgnoreCase)).ToList())
+            {
+                Invalidate(type);
             }
         }
 

@@ -114,7 +114,7 @@ namespace Sydevan.Data.Cache
         {
             foreach (BusinessEntity row in rows)
             {
-                mRows[row.Id] = row;
+                mRows[row.CacheKey] = row;
             }
         }
     }

@@ -94,6 +94,12 @@ namespace Sydevan.Data.Dynamic
             return rows;
         }
 
+        /// <summary>The rows of the set, without the entities of their collections.</summary>
+        public IQueryable<T> SetNoInclude<T>() where T : class
+        {
+            return Set<T>();
+        }
+
         /// <summary>
         /// The rows of a view that this program reads and never writes: those of T's static Query(context) where the program
         /// defines the view, else those of T's table.

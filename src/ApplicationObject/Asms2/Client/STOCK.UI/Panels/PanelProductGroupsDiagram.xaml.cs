@@ -4,7 +4,6 @@ using Sydevan.UI;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Docking;
 using Microsoft.Web.WebView2.Core;
-using STOCK.UI.Views;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
