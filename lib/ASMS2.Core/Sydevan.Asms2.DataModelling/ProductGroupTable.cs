@@ -19,6 +19,7 @@ namespace Sydevan.Asms2.DataModelling
         public string Label => Name;
 
         /// <summary>The tree row that places the group under its parent; null for the root.</summary>
+        [NotMapped]
         public ProductGroupTreeTable Parent => CacheFactory.Get<ProductGroupTreeTable>().FirstOrDefault(x => x.ChildId == Id);
 
         /// <summary>The parent group's id; 0 for the root.</summary>
