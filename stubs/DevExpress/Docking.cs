@@ -155,6 +155,12 @@ namespace DevExpress.Xpf.Docking
             nameof(Orientation), typeof(Orientation), typeof(LayoutGroup),
             new PropertyMetadata(Orientation.Horizontal, (d, e) => ((LayoutGroup)d).PlaceItems()));
 
+        public GridLength ItemWidth
+        {
+            get => (GridLength)GetValue(ItemWidthProperty);
+            set => SetValue(ItemWidthProperty, value);
+        }
+
         public Orientation Orientation
         {
             get => (Orientation)GetValue(OrientationProperty);
@@ -171,12 +177,6 @@ namespace DevExpress.Xpf.Docking
         {
             get => (GridLength)GetValue(ItemHeightProperty);
             set => SetValue(ItemHeightProperty, value);
-        }
-
-        public GridLength ItemWidth
-        {
-            get => (GridLength)GetValue(ItemWidthProperty);
-            set => SetValue(ItemWidthProperty, value);
         }
 
         public string MaximizeElementName { get; set; }

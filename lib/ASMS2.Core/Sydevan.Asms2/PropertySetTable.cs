@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
+using System.Reflection;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
 
@@ -52,6 +53,12 @@ namespace Sydevan.Asms2
         public List<int> GetChildPropertySets()
         {
             return CacheFactory.Get<PropertySetSets>().Where(x => x.Id == Id).Select(x => x.ChildId).ToList();
+        }
+
+        /// <summary>The stored properties of a product, which a product group's criteria names.</summary>
+        public static IReadOnlyList<PropertyInfo> GetProductProperties()
+        {
+            return Context.GetRules(typeof(Product)).GetDefinedProperties();
         }
 
         /// <summary>The entity class of the set's rows: Product for a product type, else the one named after its root set.</summary>

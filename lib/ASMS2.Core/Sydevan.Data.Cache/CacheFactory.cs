@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Linq;
 using System.Reflection;
@@ -88,11 +89,12 @@ namespace Sydevan.Data.Cache
             }
         }
 
-        /// <summary>Drops the cached rows of the types of that name or of that plural name (Reports: Report).</summary>
+        /// <summary>Drops the cached rows of the types of that name, of that plural name (Reports: Report) or stored in the table of that name.</summary>
         public static void Invalidate(string name)
         {
             foreach (Type type in mQueries.Keys.Where(t => name.Equals(t.Name, StringComparison.OrdinalIgnoreCase)
-                || name.Equals(t.Name + "s", StringComparison.OrdinalIgnoreCase)).ToList())
+                || name.Equals(t.Name + "s", StringComparison.OrdinalIgnoreCase)
+                || name.Equals(t.GetCustomAttribute<TableAttribute>()?.Name, StringComparison.OrdinalIgnoreCase)).ToList())
             {
                 Invalidate(type);
             }
