@@ -45,6 +45,11 @@ namespace DevExpress.Xpf.Bars
         }
     }
 
+    /// <summary>Bar items that a view adds to one of its menus.</summary>
+    public class BarManagerActionCollection : ObservableCollection<BarButtonItem>
+    {
+    }
+
     public enum BarItemAlignment
     {
         Default,

@@ -16,6 +16,12 @@ namespace DevExpress.Utils.Design
         Size16x16,
         Size32x32
     }
+
+    public enum ImageType
+    {
+        Default,
+        Colored
+    }
 }
 
 namespace DevExpress.Xpf.Core
@@ -23,7 +29,7 @@ namespace DevExpress.Xpf.Core
     /// <summary>DevExpress's own images, by name; no image set ships with the program, so it finds none.</summary>
     public static class DXImageHelper
     {
-        public static ImageSource GetImageSource(string name, ImageSize size)
+        public static ImageSource GetImageSource(string name, ImageSize size = ImageSize.Size16x16, ImageType type = ImageType.Default)
         {
             return null;
         }

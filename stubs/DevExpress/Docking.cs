@@ -394,6 +394,11 @@ namespace DevExpress.Xpf.Docking
         {
             return Items.Count;
         }
+
+        public void Clear()
+        {
+            Items.Clear();
+        }
     }
 }
 

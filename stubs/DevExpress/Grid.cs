@@ -490,7 +490,7 @@ namespace DevExpress.Xpf.Grid
             View?.RaiseShowingEditor();
         }
 
-        /// <summary>Fills the grid's own menu with the view's menu items; there is no menu when the view has none.</summary>
+        /// <summary>Fills the grid's own menu with the view's row cell menu items on a row that has them, else its column menu items; there is no menu when there are none.</summary>
         protected override void OnContextMenuOpening(ContextMenuEventArgs e)
         {
             base.OnContextMenuOpening(e);
@@ -499,13 +499,17 @@ namespace DevExpress.Xpf.Grid
                 return;
             }
             mMenu.Items.Clear();
-            if (View == null || View.ColumnMenuCustomizations.Count == 0)
+            bool onRow = ContainerFromElement(this, e.OriginalSource as DependencyObject) is DataGridRow;
+            IList<BarButtonItem> items = onRow && View?.RowCellMenuCustomizations.Count > 0
+                ? View.RowCellMenuCustomizations
+                : View?.ColumnMenuCustomizations;
+            if (items == null || items.Count == 0)
             {
                 e.Handled = true;
                 return;
             }
             View.RaiseShowGridMenu();
-            foreach (BarButtonItem item in View.ColumnMenuCustomizations)
+            foreach (BarButtonItem item in items)
             {
                 var menuItem = new MenuItem { Header = item.Content };
                 menuItem.Click += (sender, args) => item.PerformClick();
@@ -830,6 +834,9 @@ namespace DevExpress.Xpf.Grid
 
         /// <summary>The items of the grid's menu.</summary>
         public ObservableCollection<BarButtonItem> ColumnMenuCustomizations { get; } = new ObservableCollection<BarButtonItem>();
+
+        /// <summary>The items of the menu of a row's cells.</summary>
+        public BarManagerActionCollection RowCellMenuCustomizations { get; } = new BarManagerActionCollection();
 
         public ObservableCollection<FormatCondition> FormatConditions { get; } = new ObservableCollection<FormatCondition>();
 

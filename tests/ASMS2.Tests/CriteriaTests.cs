@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using DevExpress.Data.Filtering;
 using Sydevan.Data;
+using Sydevan.Data.Dynamic;
 using Xunit;
 
 namespace ASMS2.Tests
@@ -83,6 +84,17 @@ namespace ASMS2.Tests
             Assert.Equal(criteria.ToString(), CriteriaOperator.Parse(criteria.ToString()).ToString());
             Assert.Equal("(([Name] LIKE N'o''%' AND NOT (([Id] IN (1, 2) OR [Qty] IS NULL))) OR [XP].[Row].[IsNew] = 1)",
                 CriteriaToWhereClauseHelper.GetMsSqlWhere(criteria));
+        }
+
+        [Fact]
+        public void RewriteReadsRowsIntoMemoryOnlyForCallsThatRunThere()
+        {
+            IQueryable plain = mRows.AsQueryable().Where("Qty > 4");
+            Assert.Same(plain, plain.Rewrite());
+            var rows = mRows.ToList();
+            IQueryable custom = rows.AsQueryable().Where("iseven(Id) = True").Rewrite();
+            rows.Clear();
+            Assert.Equal(new[] { 2, 4 }, custom.Cast<Item>().Select(x => x.Id));
         }
 
         [Fact]

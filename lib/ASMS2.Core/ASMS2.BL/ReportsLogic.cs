@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ASMS2.BO;
 using Sydevan.Asms2;
@@ -12,22 +13,20 @@ namespace ASMS2.BL
         /// </summary>
         public static LabelSetting FindLabel(BindingRow productRow)
         {
+            return GetLabelSettings(productRow.GetIntOrZero("TypeId"), true).FirstOrDefault(x => x.Matches(productRow));
+        }
+
+        /// <summary>The labels of a property set by position; with inherited, those of its base sets follow in turn.</summary>
+        public static List<LabelSetting> GetLabelSettings(int typeId, bool inherited)
+        {
             Asms2DbContext context = Asms2DbContext.GetThreadContext();
-            for (PropertySet type = PropertySets.Get(productRow.GetIntOrZero("TypeId")); type != null; type = type.ParentPropertySet)
+            var labels = new List<LabelSetting>();
+            for (PropertySet type = PropertySets.Get(typeId); type != null; type = inherited ? type.ParentPropertySet : null)
             {
-                int typeId = type.Id;
-                LabelSetting label = context.LabelSettings
-                    .Where(x => x.ProductTypeId == typeId)
-                    .OrderBy(x => x.Position)
-                    .ThenBy(x => x.Id)
-                    .ToList()
-                    .FirstOrDefault(x => x.Matches(productRow));
-                if (label != null)
-                {
-                    return label;
-                }
+                int id = type.Id;
+                labels.AddRange(context.LabelSettings.Where(x => x.ProductTypeId == id).OrderBy(x => x.Position).ThenBy(x => x.Id));
             }
-            return null;
+            return labels;
         }
     }
 }

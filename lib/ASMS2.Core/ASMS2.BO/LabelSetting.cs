@@ -19,6 +19,9 @@ namespace ASMS2.BO
         public string Printer { get; set; }
         public string Condition { get; set; }
 
+        /// <summary>Whether it is the label printed when no other is chosen.</summary>
+        public bool Default { get; set; }
+
         public bool Matches(BindingRow row)
         {
             if (string.IsNullOrWhiteSpace(Condition))

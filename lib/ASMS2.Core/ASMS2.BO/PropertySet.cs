@@ -25,6 +25,9 @@ namespace ASMS2.BO
 
         public string Name => mTable?.Name;
 
+        /// <summary>The set's label in the current language.</summary>
+        public string Caption => mTable?.Translation;
+
         public List<Property> Properties { get; }
 
         /// <summary>The set this one extends, or null for a root set.</summary>

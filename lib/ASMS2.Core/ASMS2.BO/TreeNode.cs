@@ -25,6 +25,12 @@ namespace ASMS2.BO
 
     public static class TreeNodeExtensions
     {
+        extension(TreeNode<PropertySet> node)
+        {
+            /// <summary>The id of the node's property set.</summary>
+            public int Key => node.Data.Id;
+        }
+
         /// <summary>The ids of the node's property set and of every set below it.</summary>
         public static List<int> GetListNodeIdOfChildren(this TreeNode<PropertySet> tree, TreeNode<PropertySet> node)
         {

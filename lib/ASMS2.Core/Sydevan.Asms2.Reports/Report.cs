@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
+using Sydevan.Data.Cache;
 
 namespace Sydevan.Asms2.Reports
 {
@@ -14,5 +15,11 @@ namespace Sydevan.Asms2.Reports
         public int? PropSetId { get; set; }
         public string ReportSource { get; set; }
         public bool? IsLabel { get; set; }
+
+        /// <summary>Whether the report's property set is a location type.</summary>
+        public bool IsLocationReport()
+        {
+            return PropSetId.HasValue && CacheFactory.Get<PropertySetTable>(PropSetId.Value)?.Type == PropertySetTable.propertySetType.Location;
+        }
     }
 }

@@ -100,7 +100,7 @@ namespace Sydevan.Data.Cache
             }
         }
 
-        public static void Invalidate(BusinessEntity entity)
+        public static void Invalidate<T>(T entity) where T : BusinessEntity
         {
             Invalidate(entity.GetType());
         }

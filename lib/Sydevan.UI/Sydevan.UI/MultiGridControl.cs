@@ -104,10 +104,19 @@ namespace Sydevan.UI
         /// <summary>Adds buttons that show or hide the chosen grid's filter row, and group its rows by its current column or stop grouping.</summary>
         public void AddSearchAndGroupButtons()
         {
+            foreach (BarButtonItem item in CreateSearchAndGroupButtons(GetCurrentGrid))
+            {
+                statusBar.Items.Add(item);
+            }
+        }
+
+        /// <summary>Buttons that show or hide the grid's filter row, and group its rows by its current column or stop grouping.</summary>
+        internal static BarButtonItem[] CreateSearchAndGroupButtons(Func<GridControl> getGrid)
+        {
             var search = new BarButtonItem { Content = Languages.GetLocalizedString("search", "Search") };
             search.ItemClick += (s, e) =>
             {
-                if (GetCurrentGrid() is GridControl grid)
+                if (getGrid() is GridControl grid)
                 {
                     grid.View.ShowAutoFilterRow = !grid.View.ShowAutoFilterRow;
                 }
@@ -115,7 +124,7 @@ namespace Sydevan.UI
             var group = new BarButtonItem { Content = Languages.GetLocalizedString("groupBy", "Group") };
             group.ItemClick += (s, e) =>
             {
-                if (GetCurrentGrid() is GridControl grid)
+                if (getGrid() is GridControl grid)
                 {
                     ObservableCollection<GroupDescription> groups = grid.Items.GroupDescriptions;
                     string column = grid.CurrentColumn?.FieldName;
@@ -129,8 +138,7 @@ namespace Sydevan.UI
                     }
                 }
             };
-            statusBar.Items.Add(search);
-            statusBar.Items.Add(group);
+            return new[] { search, group };
         }
 
         public GridControl GetCurrentGrid()

@@ -217,6 +217,15 @@ namespace Sydevan.UI
             AddButton(Languages.GetLocalizedString("applyButton", "Apply"), () => Save(false));
         }
 
+        /// <summary>Adds to the bar buttons that show or hide the grid's filter row, and group its rows by its current column or stop grouping.</summary>
+        public void AddSearchAndGroupButtons()
+        {
+            foreach (BarButtonItem item in MultiGridControl.CreateSearchAndGroupButtons(() => mGrid))
+            {
+                mBar.Items.Add(item);
+            }
+        }
+
         /// <summary>Adds to the bar a sub item, which opens the menu of its items.</summary>
         public void AddBarSubItem(BarSubItem item)
         {

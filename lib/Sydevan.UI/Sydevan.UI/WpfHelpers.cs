@@ -19,7 +19,7 @@ namespace Sydevan.UI
         public static Action<string> UIWarningPresenter { get; set; }
 
         /// <summary>Shows the error; a WarningException as a warning.</summary>
-        public static void ProcessException(Exception ex)
+        public static void ProcessException(this Exception ex)
         {
             if (ex is Sydevan.Data.WarningException)
             {
@@ -48,9 +48,9 @@ namespace Sydevan.UI
         }
 
         /// <summary>Enables the element only where its licence module is granted.</summary>
-        public static void ApplyLicense(ContentElement element, bool hasModule)
+        public static void ApplyLicense(DependencyObject element, bool hasModule)
         {
-            element.IsEnabled = hasModule;
+            element.SetValue(UIElement.IsEnabledProperty, hasModule);
         }
 
         /// <summary>The rows chosen in the grid, in a list of their own.</summary>

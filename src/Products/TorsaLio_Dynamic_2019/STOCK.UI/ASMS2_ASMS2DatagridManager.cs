@@ -47,7 +47,7 @@ namespace ASMS2.UI.Controls
             return CreateGridControlWithFilters(Grid, fieldName, listFieldValues, bindingListIdName, null);
         }
 
-        public ASMS2DataGrid CreateGridControlWithFilters(ASMS2DataGrid Grid, string fieldName, List<int> listFieldValues, string bindingListIdName, string[] ColumnsToRemove)
+        public ASMS2DataGrid CreateGridControlWithFilters(ASMS2DataGrid Grid, string fieldName, List<int> listFieldValues, string bindingListIdName, params string[] ColumnsToRemove)
         {
             //Create Grid
             if (Grid == null)
