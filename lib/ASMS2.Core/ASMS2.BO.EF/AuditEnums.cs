@@ -6,12 +6,16 @@ namespace ASMS2.BO.EF
         CreateLookupTable,
         UpdateLookupTable,
         DeleteLookupTable,
-        SaveLookupTableItems
+        SaveLookupTableItems,
+        PropAdd,
+        PropEdit,
+        PropDelete
     }
 
     public enum AuditEventSource
     {
         UserAction,
-        LookupTableUI
+        LookupTableUI,
+        UI
     }
 }

@@ -12,7 +12,7 @@ namespace ASMS2.BO
     /// A property that references another property set holds that set's row id.
     /// </summary>
     [Table("Property")]
-    public class Property : BusinessEntity
+    public partial class Property : BusinessEntity
     {
         public int PropertySetId { get; set; }
         public string Name { get; set; }
@@ -28,7 +28,7 @@ namespace ASMS2.BO
         public string DefaultValueExpression { get; set; }
 
         [NotMapped]
-        public Type NetType => IsPropertySet ? typeof(int) : Type.GetType(TypeName ?? "") ?? typeof(string);
+        public Type NetType => IsPropertySet ? typeof(int) : System.Type.GetType(TypeName ?? "") ?? typeof(string);
 
         [NotMapped]
         public bool IsPropertySet => ReferencedPropertySetId.HasValue;
@@ -44,8 +44,11 @@ namespace ASMS2.BO
         public PropertySet ParentPropertySet => PropertySets.Get(PropertySetId);
 
         [NotMapped]
-        public PropertySet ReferencedPropertySet =>
-            ReferencedPropertySetId.HasValue ? PropertySets.Get(ReferencedPropertySetId.Value) : null;
+        public PropertySet ReferencedPropertySet
+        {
+            get => ReferencedPropertySetId.HasValue ? PropertySets.Get(ReferencedPropertySetId.Value) : null;
+            set => ReferencedPropertySetId = value?.Id;
+        }
 
         /// <summary>The property's label in the current language; its name when it has none.</summary>
         public string GetDisplayName()

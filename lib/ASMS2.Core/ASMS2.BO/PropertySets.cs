@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Sydevan.Asms2;
 using Sydevan.Data.Cache;
 using Sydevan.Data.Dynamic;
@@ -24,6 +26,70 @@ namespace ASMS2.BO
                 .OrderBy(x => x.SeqNb)
                 .ThenBy(x => x.Id);
             return new PropertySet(table, properties, table.ParentId.HasValue ? Get(table.ParentId.Value) : null);
+        }
+
+        /// <summary>
+        /// Saves the property of the set with its labels; a new one gets its column name and its column
+        /// in the table of the set's rows.
+        /// </summary>
+        public static bool UpdatePropertyOfPropertySet(int propertySetId, Property property)
+        {
+            bool isNew = property.Id == 0;
+            property.PropertySetId = propertySetId;
+            using (Asms2DbContext context = Asms2DbContext.CreateContext())
+            {
+                if (isNew)
+                {
+                    property.DBColumnName = "PS" + propertySetId + "_" + Regex.Replace(property.Name, @"\W", "_");
+                    context.Properties.Add(property);
+                    context.Database.ExecuteSqlCommand(AddColumnSql(CacheFactory.Get<PropertySetTable>(propertySetId), property));
+                }
+                else
+                {
+                    context.Entry(property).State = EntityState.Modified;
+                }
+                context.SaveChanges();
+            }
+            Sydevan.Asms2.Translation.SaveLabels(property.Id, "Property", property.UILabels);
+            return true;
+        }
+
+        /// <summary>Deletes the property of the set with its column, its labels and its validation rules; false when the set has no such property.</summary>
+        public static bool DeletePropertyOfPropertySet(int propertySetId, int propertyId)
+        {
+            using (Asms2DbContext context = Asms2DbContext.CreateContext())
+            {
+                Property property = context.Properties.FirstOrDefault(x => x.Id == propertyId && x.PropertySetId == propertySetId);
+                if (property == null)
+                {
+                    return false;
+                }
+                context.Database.ExecuteSqlCommand($"ALTER TABLE [{CacheFactory.Get<PropertySetTable>(propertySetId).GetEntityType().GetTableName()}] DROP COLUMN [{property.DBColumnName}]");
+                context.Properties.Remove(property);
+                context.Translations.RemoveRange(context.Translations.Where(x => x.FKId == propertyId && x.Type == "Property"));
+                context.ValidationRules.RemoveRange(context.ValidationRules.Where(x => x.PropertyId == propertyId));
+                context.SaveChanges();
+            }
+            return true;
+        }
+
+        /// <summary>Deletes the set (which must have no properties left) with its labels.</summary>
+        public static void DeletePropertySet(int id)
+        {
+            using (Asms2DbContext context = Asms2DbContext.CreateContext())
+            {
+                context.PropertySetTables.Remove(context.PropertySetTables.Single(x => x.Id == id));
+                context.Translations.RemoveRange(context.Translations.Where(x => x.FKId == id && x.Type == "PropertySet"));
+                context.SaveChanges();
+            }
+            InvalidateCachedPropertySet(id);
+        }
+
+        /// <summary>Drops the cached metadata, so that the set is built again from the database.</summary>
+        public static void InvalidateCachedPropertySet(int id)
+        {
+            CacheFactory.Invalidate<PropertySetTable>();
+            CacheFactory.Invalidate<Property>();
         }
 
         /// <summary>The T-SQL that adds the property's column to the table of its set's rows.</summary>

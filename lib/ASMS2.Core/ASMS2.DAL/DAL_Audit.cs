@@ -23,7 +23,17 @@ namespace ASMS2.DAL
         /// <summary>Records that the user did the entry's action on the object, with the object's data as payload.</summary>
         public static void InsertAuditEntry(string user, AuditEntryType entryType, AuditEventSource eventSource, object entity)
         {
-            BusinessEntity businessEntity = entity as BusinessEntity;
+            Insert(user, entryType, eventSource, (entity as BusinessEntity)?.Id.ToString(), entity);
+        }
+
+        /// <summary>Records that the user did the entry's action on the row of that id, with the object's data (if any) as payload.</summary>
+        public static void InsertAuditEntry(string user, AuditEntryType entryType, AuditEventSource eventSource, int id, object entity)
+        {
+            Insert(user, entryType, eventSource, id.ToString(), entity);
+        }
+
+        private static void Insert(string user, AuditEntryType entryType, AuditEventSource eventSource, string primaryKey, object entity)
+        {
             using (Asms2DbContext context = Asms2DbContext.CreateContext())
             {
                 AuditItem item = context.Create<AuditItem>();
@@ -31,9 +41,9 @@ namespace ASMS2.DAL
                 item.Author = user;
                 item.EntryType = entryType;
                 item.EventSource = eventSource;
-                item.TableName = entity.GetType().GetCustomAttribute<TableAttribute>()?.Name ?? entity.GetType().Name;
-                item.PrimaryKey = businessEntity?.Id.ToString();
-                item.Payload = ToPayload(entity);
+                item.TableName = entity == null ? null : entity.GetType().GetCustomAttribute<TableAttribute>()?.Name ?? entity.GetType().Name;
+                item.PrimaryKey = primaryKey;
+                item.Payload = entity == null ? null : ToPayload(entity);
                 context.SaveChanges();
             }
         }

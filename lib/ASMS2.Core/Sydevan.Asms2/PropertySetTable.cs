@@ -13,7 +13,7 @@ namespace Sydevan.Asms2
     /// A set with a parent extends it (a product type extends the product root, and so on).
     /// </summary>
     [Table("PropertySet")]
-    public class PropertySetTable : BusinessEntity
+    public partial class PropertySetTable : BusinessEntity
     {
         /// <summary>The kinds of property set, as Type stores them.</summary>
         public static class propertySetType
@@ -21,6 +21,7 @@ namespace Sydevan.Asms2
             public const int Entity = 0;
             public const int Product = 1;
             public const int Location = 2;
+            public const int Component = 6;
         }
 
         public string Name { get; set; }

@@ -105,7 +105,7 @@ namespace Sydevan.Data.Cache
             Invalidate(entity.GetType());
         }
 
-        private static CachedQuery GetCache(Type type)
+        internal static CachedQuery GetCache(Type type)
         {
             return mQueries.GetOrAdd(type, key => new CachedQuery((Func<int[], IEnumerable<BusinessEntity>>)typeof(CacheFactory)
                 .GetMethod(nameof(Load), BindingFlags.NonPublic | BindingFlags.Static)
