@@ -37,6 +37,13 @@ namespace DevExpress.Xpf.Editors
         object EditValue { get; set; }
     }
 
+    public enum EditorPlacement
+    {
+        None,
+        EditBox,
+        Popup
+    }
+
     public enum PostMode
     {
         Default,

@@ -1,6 +1,8 @@
 using ASMS2.BO;
 using ASMS2.BO.Validation;
+using ASMS2.ClientSVC;
 using Sydevan.Asms2;
+using Sydevan.Asms2.DataModelling;
 using Xunit;
 
 namespace ASMS2.Tests
@@ -42,6 +44,36 @@ namespace ASMS2.Tests
             new PropertySet(productType, new[] { property }, null).CheckDbColumnNames();
 
             Assert.Equal("ALTER TABLE [Product] ADD [PS5_Width_mm] DECIMAL(18, 6) NULL", PropertySets.AddColumnSql(productType, property));
+        }
+
+        [Fact]
+        public void StoredValidationsAndTypeReadBackIntoThePropertyEditor()
+        {
+            var edit = new PropertyEdit();
+            foreach (BaseValidator validator in new BaseValidator[]
+            {
+                new RequiredValidator(Width),
+                new RangeValidator(Width) { To = "10.5" },
+                new LengthValidator(Width) { Min = 2, Max = 3 },
+                new PatternValidator(Width) { Pattern = "A;B" },
+                new ScriptValidator(Width) { Script = "[Value] > 3" }
+            })
+            {
+                edit.LoadRule(validator.GetType().Name.Replace("Validator", ""), ClientServiceManager.RuleOf(validator));
+            }
+
+            Assert.True(edit.Required);
+            Assert.Equal((null, 10.5m), (edit.MinValue, edit.MaxValue));
+            Assert.Equal((2, 3), (edit.MinLength.Value, edit.MaxLength.Value));
+            Assert.Equal("A;B", edit.RegularExpression);
+            Assert.Equal("[Value] > 3", edit.ValidationExpression);
+
+            var property = new Property { Type = "decimal" };
+            Assert.Equal(("System.Decimal", "decimal", true), (property.TypeName, property.Type, property.IsNumeric));
+
+            edit.AddInvalidName("Width");
+            edit.Name = "width";
+            Assert.NotNull(edit.Error);
         }
     }
 }

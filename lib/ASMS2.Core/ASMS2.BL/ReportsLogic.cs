@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using ASMS2.BO;
 using Sydevan.Asms2;
+using Sydevan.Asms2.Reports;
+using Sydevan.Data.Cache;
 
 namespace ASMS2.BL
 {
@@ -28,6 +31,102 @@ namespace ASMS2.BL
                 }
             }
             return null;
+        }
+
+        /// <summary>The labels of the type by position; with inherited, those of its nearest base type that has labels when it has none.</summary>
+        public static List<LabelSetting> GetLabelSettings(int typeId, bool inherited)
+        {
+            Asms2DbContext context = Asms2DbContext.GetThreadContext();
+            for (PropertySet type = PropertySets.Get(typeId); type != null; type = inherited ? type.ParentPropertySet : null)
+            {
+                int id = type.Id;
+                List<LabelSetting> labels = context.LabelSettings.Where(x => x.ProductTypeId == id).OrderBy(x => x.Position).ThenBy(x => x.Id).ToList();
+                if (labels.Count > 0)
+                {
+                    return labels;
+                }
+            }
+            return new List<LabelSetting>();
+        }
+
+        /// <summary>A new label report of the type, placed after its labels; the type's first label is its default.</summary>
+        public static void InsertNewLabel(int typeId, string name)
+        {
+            using (Asms2DbContext context = Asms2DbContext.CreateContext())
+            {
+                var report = context.Reports.Add(new Report { Name = name, PropSetId = typeId, IsLabel = true });
+                context.SaveChanges();
+                List<LabelSetting> labels = context.LabelSettings.Where(x => x.ProductTypeId == typeId).ToList();
+                context.LabelSettings.Add(new LabelSetting
+                {
+                    ProductTypeId = typeId,
+                    LabelId = report.Id,
+                    Position = labels.Count == 0 ? 1 : labels.Max(x => x.Position) + 1,
+                    IsDefault = labels.Count == 0 ? 1 : 0
+                });
+                context.SaveChanges();
+            }
+            CacheFactory.Invalidate<Report>();
+        }
+
+        /// <summary>Sets the label's report name and printer (null: the default printer) and its condition.</summary>
+        public static bool UpdateLabelSetting(int id, string name, string printer, string condition)
+        {
+            using (Asms2DbContext context = Asms2DbContext.CreateContext())
+            {
+                LabelSetting label = context.LabelSettings.Single(x => x.Id == id);
+                Report report = context.Reports.Single(x => x.Id == label.LabelId);
+                report.Name = name;
+                report.Printer = printer;
+                label.Condition = condition;
+                context.SaveChanges();
+            }
+            CacheFactory.Invalidate<Report>();
+            return true;
+        }
+
+        public static bool MoveLabelSettingsUp(int id)
+        {
+            return SwapWithNeighbour(id, -1);
+        }
+
+        public static bool MoveLabelSettingsDown(int id)
+        {
+            return SwapWithNeighbour(id, 1);
+        }
+
+        /// <summary>Deletes the type's own labels, so that it prints those of its base type.</summary>
+        public static bool ResetLabelSettingsInheritance(int typeId)
+        {
+            using (Asms2DbContext context = Asms2DbContext.CreateContext())
+            {
+                context.LabelSettings.RemoveRange(context.LabelSettings.Where(x => x.ProductTypeId == typeId));
+                context.SaveChanges();
+            }
+            return true;
+        }
+
+        /// <summary>Swaps the label's position with the one before (-1) or after (1) it among its type's labels; false at either end.</summary>
+        private static bool SwapWithNeighbour(int id, int direction)
+        {
+            using (Asms2DbContext context = Asms2DbContext.CreateContext())
+            {
+                LabelSetting label = context.LabelSettings.Single(x => x.Id == id);
+                List<LabelSetting> labels = context.LabelSettings.Where(x => x.ProductTypeId == label.ProductTypeId).OrderBy(x => x.Position).ThenBy(x => x.Id).ToList();
+                int index = labels.IndexOf(label) + direction;
+                if (index < 0 || index >= labels.Count)
+                {
+                    return false;
+                }
+                for (int i = 0; i < labels.Count; i++)
+                {
+                    labels[i].Position = i + 1;
+                }
+                LabelSetting other = labels[index];
+                (label.Position, other.Position) = (other.Position, label.Position);
+                context.SaveChanges();
+            }
+            return true;
         }
     }
 }

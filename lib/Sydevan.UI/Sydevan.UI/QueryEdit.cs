@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.Grid.LookUp;
+
+namespace Sydevan.UI
+{
+    /// <summary>Chooses the Id of one of the rows of its data source, shown by DisplayMember.</summary>
+    public class QueryEdit : LookUpEdit
+    {
+        private QueryDataSource mDataSource;
+
+        public QueryEdit()
+        {
+            ValueMember = "Id";
+        }
+
+        public QueryDataSource DataSource
+        {
+            get => mDataSource;
+            set
+            {
+                mDataSource = value;
+                ItemsSource = value?.GetRows();
+            }
+        }
+
+        /// <summary>The columns of the popup's grid.</summary>
+        public List<string> GridColumns { get; set; }
+
+        /// <summary>The column that holds a row's parent row, when the rows form a tree.</summary>
+        public string TreeParentColumn { get; set; }
+
+        /// <summary>Where the button that clears the value stands; null: no such button.</summary>
+        public EditorPlacement? NullValueButtonPlacement { get; set; }
+    }
+}
