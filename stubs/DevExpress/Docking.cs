@@ -390,6 +390,11 @@ namespace DevExpress.Xpf.Docking
             SelectedItem ??= panel;
         }
 
+        public void Clear()
+        {
+            Items.Clear();
+        }
+
         public int GetChildrenCount()
         {
             return Items.Count;

@@ -69,12 +69,14 @@ namespace DevExpress.Xpf.Grid
         Never
     }
 
-    public class CurrentItemChangedEventArgs : EventArgs
+    public class CurrentItemChangedEventArgs : RoutedEventArgs
     {
-        public GridControl Source { get; set; }
+        public new GridControl Source { get; set; }
     }
 
-    public class SelectedItemChangedEventArgs : RoutedEventArgs
+    public delegate void SelectedItemChangedEventHandler(object sender, SelectedItemChangedEventArgs e);
+
+    public class SelectedItemChangedEventArgs : CurrentItemChangedEventArgs
     {
         public object OldItem { get; set; }
 
@@ -157,7 +159,7 @@ namespace DevExpress.Xpf.Grid
 
         public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
 
-        public event EventHandler<SelectedItemChangedEventArgs> SelectedItemChanged;
+        public event SelectedItemChangedEventHandler SelectedItemChanged;
 
         public event EventHandler<CurrentColumnChangedEventArgs> CurrentColumnChanged;
 
@@ -478,6 +480,7 @@ namespace DevExpress.Xpf.Grid
             {
                 SelectedItemChanged?.Invoke(this, new SelectedItemChangedEventArgs
                 {
+                    Source = this,
                     OldItem = e.RemovedItems.Cast<object>().FirstOrDefault(),
                     NewItem = SelectedItem
                 });

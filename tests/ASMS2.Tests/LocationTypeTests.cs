@@ -1,12 +1,23 @@
+using System;
+using System.Collections.Generic;
 using ASMS2.BO;
+using ASMS2.ClientSVC;
 using Sydevan.Asms2;
 using Sydevan.Data.Cache;
 using Xunit;
 
 namespace ASMS2.Tests
 {
-    public class LocationTypeTests
+    [Collection("Database commands")]
+    public class LocationTypeTests : IDisposable
     {
+        private readonly Func<string, object[], object> mRunCommand = ClientServiceManager.RunCommand;
+
+        public void Dispose()
+        {
+            ClientServiceManager.RunCommand = mRunCommand;
+        }
+
         private static TreeNode<PropertySet> Node(int id, params TreeNode<PropertySet>[] children)
         {
             return new TreeNode<PropertySet>(new PropertySet(new PropertySetTable { Id = id }, new Property[0], null), children);
@@ -30,6 +41,51 @@ namespace ASMS2.Tests
             Assert.Equal(new[] { 6, 7 }, tree.GetListNodeIdOfChildren(tree.Find(x => x.Data.Id == 6)));
             Assert.Equal(new[] { 1, 2, 6, 7, 8 }, tree.GetListNodeIdOfChildren(tree));
             Assert.Null(tree.Find(x => x.Data.Id == 9));
+        }
+    
+        [Fact]
+        public void ANewLocationIsInsertedWithItsTypesColumnsAndAStoredOneWritesOnlyWhatChanged()
+        {
+            CacheFactory.Put(new[]
+            {
+                new PropertySetTable { Id = 90, Name = "Location", Type = 2 },
+                new PropertySetTable { Id = 91, Name = "Shelf", Type = 2, ParentId = 90 }
+            });
+            CacheFactory.Put(new[]
+            {
+                new Property { Id = 900, PropertySetId = 90, Name = "Code", DBColumnName = "PS90_Code" },
+                new Property { Id = 910, PropertySetId = 91, Name = "Levels", DBColumnName = "PS91_Levels" }
+            });
+            var commands = new List<string>();
+            ClientServiceManager.RunCommand = (text, values) =>
+            {
+                commands.Add(text + " | " + string.Join(",", values));
+                return 7;
+            };
+
+            BindingRow created = ClientServiceManager.GetStorageTypeDefaults(91);
+            created["PS91_Levels"] = 4;
+            Assert.True(ClientServiceManager.UpdateLocation(created));
+            Assert.Equal(7, created["Id"]);
+            Assert.False(created.IsDirty);
+
+            var stored = new BindingRow(new Dictionary<string, object> { ["Id"] = 3, ["Name"] = "A1", ["PS90_Code"] = "X" });
+            Assert.False(stored.IsDirty);
+            stored["Name"] = "A2";
+            Assert.True(stored.IsDirty);
+            Assert.True(ClientServiceManager.UpdateLocation(stored));
+            ClientServiceManager.SystemUpdateLocation(stored);
+            Assert.Equal(new[]
+            {
+                "INSERT INTO [Location] ([PS90_Code], [PS91_Levels], [TypeId]) OUTPUT INSERTED.[Id] VALUES (@p0, @p1, @p2) | ,4,91",
+                "UPDATE [Location] SET [Name] = @p0 WHERE [Id] = @p1 | A2,3"
+            }, commands);
+
+            ClientServiceManager.RunCommand = (text, values) => throw new InvalidOperationException("refused");
+            stored["Name"] = "A3";
+            Assert.False(ClientServiceManager.UpdateLocation(stored));
+            Assert.True(stored.IsDirty);
+            Assert.Equal("A2", stored.InitialDictionary["Name"]);
         }
     }
 }

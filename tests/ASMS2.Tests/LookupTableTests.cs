@@ -13,6 +13,7 @@ using Xunit;
 
 namespace ASMS2.Tests
 {
+    [Collection("Database commands")]
     public class LookupTableTests : IDisposable
     {
         private readonly Func<string, object[], object> mRunCommand = ClientServiceManager.RunCommand;

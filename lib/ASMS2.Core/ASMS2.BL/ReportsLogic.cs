@@ -1,11 +1,19 @@
+using System.Collections.Generic;
 using System.Linq;
 using ASMS2.BO;
+using ASMS2.DAL;
 using Sydevan.Asms2;
 
 namespace ASMS2.BL
 {
     public static class ReportsLogic
     {
+        /// <summary>The type's labels, as DAL_LabelsReports.GetLabelSettings gives them.</summary>
+        public static List<LabelSetting> GetLabelSettings(int typeId, bool inherited)
+        {
+            return DAL_LabelsReports.GetLabelSettings(typeId, inherited);
+        }
+
         /// <summary>
         /// The label of a product: the first label (by position) of its type whose condition the
         /// product meets, else of the type's base types in turn; null when none fits.

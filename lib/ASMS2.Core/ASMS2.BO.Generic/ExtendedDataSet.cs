@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
@@ -33,6 +34,12 @@ namespace ASMS2.BO.Generic
             DataColumn result = table.Columns.Add("=", typeof(object), expression);
             object value = table.Rows[0][result];
             return value is DBNull ? null : value;
+        }
+
+        /// <summary>Evaluates the expression over the values as over a row of them.</summary>
+        public static object Evaluator(string expression, IDictionary<string, object> values)
+        {
+            return Evaluator(expression, new BindingRow(values));
         }
 
         private static string CallFunctions(string expression, BindingRow row)

@@ -13,7 +13,8 @@ namespace ASMS2.BO
     /// <summary>
     /// An editable data row: column name (case-insensitive) to value. Setting a value raises
     /// PropertyChanged with the column name; CancelEdit brings back the values of BeginEdit.
-    /// As a dictionary it holds the row's values; reading a column it lacks gives null.
+    /// As a dictionary it holds the row's values; reading a column it lacks gives null. It is dirty
+    /// while its values differ from the initial ones (as loaded, or as last saved).
     /// </summary>
     public class BindingRow : INotifyPropertyChanged, IEditableObject, IDictionary<string, object>
     {
@@ -27,6 +28,7 @@ namespace ASMS2.BO
         public BindingRow(IDictionary<string, object> values)
         {
             mValues = new Dictionary<string, object>(values, StringComparer.OrdinalIgnoreCase);
+            AcceptChanges();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -35,6 +37,15 @@ namespace ASMS2.BO
         public List<Property> Properties { get; set; }
 
         public bool IsEditing => mBackup != null;
+
+        /// <summary>The values as loaded or as last saved.</summary>
+        public Dictionary<string, object> InitialDictionary { get; private set; }
+
+        public bool IsDirty => ChangedKeys.Any();
+
+        /// <summary>The columns whose value differs from the initial one (a column the row lacked counts as null).</summary>
+        internal IEnumerable<string> ChangedKeys =>
+            mValues.Where(x => !Equals(x.Value, InitialDictionary.TryGetValue(x.Key, out object initial) ? initial : null)).Select(x => x.Key);
 
         public IEnumerable<string> Keys => mValues.Keys;
 
@@ -121,6 +132,18 @@ namespace ASMS2.BO
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
+        }
+
+        /// <summary>The value as text; null for a column the row lacks or holds empty.</summary>
+        public string GetString(string key)
+        {
+            object value = this[key];
+            return value == null || value is DBNull ? null : Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        public string GetStringOrEmpty(string key)
+        {
+            return GetString(key) ?? string.Empty;
         }
 
         public int GetIntOrZero(string key)
@@ -253,6 +276,28 @@ namespace ASMS2.BO
                 default:
                     return false;
             }
+        }
+
+        /// <summary>Takes the present values as the initial ones: the row is no longer dirty.</summary>
+        internal void AcceptChanges()
+        {
+            InitialDictionary = new Dictionary<string, object>(mValues, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>A new row with this one's values and properties, which are its initial values.</summary>
+        public BindingRow CloneAndAccept()
+        {
+            return new BindingRow(mValues) { Properties = Properties };
+        }
+
+        /// <summary>Takes the other row's values (as stored: the initial ones) over its own.</summary>
+        public void ImportRow(BindingRow row)
+        {
+            foreach (KeyValuePair<string, object> value in row)
+            {
+                this[value.Key] = value.Value;
+            }
+            AcceptChanges();
         }
 
         public Dictionary<string, object> ToDictionary()

@@ -7,7 +7,8 @@ namespace ASMS2.BO
 {
     /// <summary>
     /// A label of a product type: the report ReportId printed on Printer for the products of the type
-    /// that meet Condition (DataTable filter syntax; empty: every product). Position orders a type's labels.
+    /// that meet Condition (DataTable filter syntax; empty: every product). Position orders a type's labels;
+    /// the Default one is printed when no condition chooses another.
     /// </summary>
     [Table("LabelSetting")]
     public class LabelSetting : BusinessEntity
@@ -18,6 +19,7 @@ namespace ASMS2.BO
         public int ReportId { get; set; }
         public string Printer { get; set; }
         public string Condition { get; set; }
+        public bool Default { get; set; }
 
         public bool Matches(BindingRow row)
         {

@@ -78,6 +78,20 @@ namespace ASMS2.BO
             }
         }
 
+        /// <summary>Adds a property of that name and type (a .NET type name, or bool, int or string) to the set's properties.</summary>
+        public Property AddProperty(string name, string typeName)
+        {
+            var aliases = new Dictionary<string, Type> { ["bool"] = typeof(bool), ["int"] = typeof(int), ["string"] = typeof(string) };
+            var property = new Property
+            {
+                PropertySetId = Id,
+                Name = name,
+                TypeName = aliases.TryGetValue(typeName, out Type type) ? type.FullName : typeName
+            };
+            Properties.Add(property);
+            return property;
+        }
+
         /// <summary>Removes the properties with that name or column name.</summary>
         public void RemovePropertyByName(string name)
         {

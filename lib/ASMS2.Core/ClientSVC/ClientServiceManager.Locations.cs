@@ -1,9 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using ASMS2.BO;
+using ASMS2.Common;
 using Sydevan.Asms2;
 using Sydevan.Asms2.ItemLocation;
+using Sydevan.Data.Dynamic;
 using ItemLocation = Sydevan.Asms2.ItemLocation.ItemLocation;
 using Location = Sydevan.Asms2.Location;
 using Product = Sydevan.Asms2.Product;
@@ -63,6 +66,59 @@ namespace ASMS2.ClientSVC
         public static PropertySet GetMetaDataFromData(BindingRow row)
         {
             return row.GetMetaDataFromData();
+        }
+    
+        /// <summary>A new location of the type: its TypeId, and each property of the type (with its base's) empty, which Properties lists.</summary>
+        public static BindingRow GetStorageTypeDefaults(int locationTypeId)
+        {
+            var row = new BindingRow { Properties = PropertySets.Get(locationTypeId).MergedWithBase.Properties };
+            row.Validate(true);
+            row["TypeId"] = locationTypeId;
+            return row;
+        }
+
+        /// <summary>Deletes the row of that id from the table.</summary>
+        public static void DeleteRow(string tableName, int id)
+        {
+            RunCommand($"DELETE FROM {DynamicDbContext.QuoteName(tableName)} WHERE [Id] = @p0", new object[] { id });
+        }
+
+        /// <summary>Saves the location row as SystemUpdateLocation does; false when the database refuses it.</summary>
+        public static bool UpdateLocation(BindingRow row)
+        {
+            try
+            {
+                SystemUpdateLocation(row);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Writes the location row's changed columns (a new row, Id 0, is inserted with all its columns and gets its Id),
+        /// then takes its values as saved.
+        /// </summary>
+        public static void SystemUpdateLocation(BindingRow row)
+        {
+            string table = DynamicDbContext.QuoteName(typeof(Location).GetTableName());
+            int id = row.GetIntOrZero("Id");
+            List<string> columns = (id == 0 ? row.Keys : row.ChangedKeys).Where(x => !x.Eq("Id")).ToList();
+            object[] values = columns.Select(x => row[x]).ToArray();
+            if (id == 0)
+            {
+                row["Id"] = Convert.ToInt32(RunCommand($"INSERT INTO {table} ({string.Join(", ", columns.Select(x => DynamicDbContext.QuoteName(x)))}) " +
+                    $"OUTPUT INSERTED.[Id] VALUES ({string.Join(", ", columns.Select((x, i) => "@p" + i))})", values));
+            }
+            else if (columns.Count > 0)
+            {
+                RunCommand($"UPDATE {table} SET {string.Join(", ", columns.Select((x, i) => $"{DynamicDbContext.QuoteName(x)} = @p{i}"))} " +
+                    $"WHERE [Id] = @p{columns.Count}", values.Append(id).ToArray());
+            }
+            row.AcceptChanges();
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
+using Sydevan.Data.Dynamic;
 
 namespace Sydevan.Asms2
 {
@@ -59,6 +60,19 @@ namespace Sydevan.Asms2
         public static IReadOnlyList<PropertyInfo> GetProductProperties()
         {
             return Context.GetRules(typeof(Product)).GetDefinedProperties();
+        }
+
+        /// <summary>A new row of this set's entity class (Product, Location, …) of this type, in the current context; added to it when asked.</summary>
+        public BusinessEntity CreateEntity(bool addToContext)
+        {
+            var entity = (BusinessEntity)Activator.CreateInstance(GetEntityType());
+            entity.DbContext = DynamicDbContext.GetCurrent();
+            entity.GetType().GetProperty("TypeId")?.SetValue(entity, Id);
+            if (addToContext)
+            {
+                entity.DbContext.Set(entity.GetType()).Add(entity);
+            }
+            return entity;
         }
 
         /// <summary>The entity class of the set's rows: Product for a product type, else the one named after its root set.</summary>

@@ -5,18 +5,23 @@ using DevExpress.Xpf.Bars;
 namespace Sydevan.UI
 {
     /// <summary>
-    /// Edits the object in EditValue (its DataContext) over a bar of buttons that act on it.
+    /// Edits the object in EditValue (its DataContext) over a bar of buttons that act on it, beside which
+    /// printOptions holds the buttons that print it.
     /// </summary>
     public class ObjectEdit : UserControl
     {
         private readonly StatusBarControl mBar = new StatusBarControl();
         private readonly BusinessEntityEditor mEditor = new BusinessEntityEditor();
 
+        public readonly StatusBarControl printOptions = new StatusBarControl();
+
         public ObjectEdit()
         {
             DockPanel.SetDock(mBar, Dock.Bottom);
+            DockPanel.SetDock(printOptions, Dock.Bottom);
             var panel = new DockPanel();
             panel.Children.Add(mBar);
+            panel.Children.Add(printOptions);
             panel.Children.Add(mEditor);
             Content = panel;
         }
@@ -36,6 +41,21 @@ namespace Sydevan.UI
         /// <summary>Adds a button (at the bar's far end when asked) that runs the action on the edited object and shows the message it gives.</summary>
         public BarButtonItem AddButton(string caption, Func<object, UserMessage> action, string glyph, bool atFarEnd = false)
         {
+            BarButtonItem item = CreateButton(caption, action, atFarEnd);
+            mBar.Items.Add(item);
+            return item;
+        }
+
+        /// <summary>Adds a button to printOptions that runs the action on the edited object and shows the message it gives.</summary>
+        public BarButtonItem AddPrinterButton(string caption, Func<object, UserMessage> action, string glyph)
+        {
+            BarButtonItem item = CreateButton(caption, action, false);
+            printOptions.Items.Add(item);
+            return item;
+        }
+
+        private BarButtonItem CreateButton(string caption, Func<object, UserMessage> action, bool atFarEnd)
+        {
             var item = new BarButtonItem { Content = caption, Alignment = atFarEnd ? BarItemAlignment.Far : BarItemAlignment.Default };
             item.ItemClick += (sender, e) =>
             {
@@ -48,7 +68,6 @@ namespace Sydevan.UI
                     WpfHelpers.ProcessException(ex);
                 }
             };
-            mBar.Items.Add(item);
             return item;
         }
     }

@@ -81,7 +81,7 @@ namespace ASMS2.UI
                     {
                         WorkSpace.SelectedData = RowSelected;
                         WorkSpace.MetaDataDetail = WorkSpace.MetaData;
-                        var pnl = ASMS2.UI.Controls.RightPanelDetailsControl.CreateDetailsPanel(WorkSpace, this, false);
+                        var pnl = ASMS2.UI.Controls.RightPanelDetailsControl.CreateDetailsPanel(WorkSpace, this, false, false);
                         LayoutGroupLocationType.PanelDetails.Content = pnl;
                         LayoutGroupLocationType.PanelDetails.Caption = RowSelected["StoragePropertiesName"].ToString();
                     }
@@ -126,7 +126,7 @@ namespace ASMS2.UI
                         this.WorkSpace.Entity = WorkSpace.MetadataLocationType; 
                         this.WorkSpace.InltializeSelectedData();
 
-                        var pnlEmptyDetails = ASMS2.UI.Controls.RightPanelDetailsControl.CreateDetailsPanel(this.WorkSpace, this, isOnlyCreate: true);
+                        var pnlEmptyDetails = ASMS2.UI.Controls.RightPanelDetailsControl.CreateDetailsPanel(this.WorkSpace, this, true, true);
                         LayoutGroupLocationType.DetailsGrid.ClearAndAdd(pnlEmptyDetails);
                         LayoutGroupLocationType.PanelDetails.Caption = "Create " + locationType.Name;
                     }
