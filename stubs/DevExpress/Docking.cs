@@ -390,14 +390,14 @@ namespace DevExpress.Xpf.Docking
             SelectedItem ??= panel;
         }
 
-        public int GetChildrenCount()
-        {
-            return Items.Count;
-        }
-
         public void Clear()
         {
             Items.Clear();
+        }
+
+        public int GetChildrenCount()
+        {
+            return Items.Count;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ASMS2.BO;
+using ASMS2.DAL;
 using Sydevan.Asms2;
 using Sydevan.Asms2.Reports;
 using Sydevan.Data.Cache;
@@ -9,6 +10,12 @@ namespace ASMS2.BL
 {
     public static class ReportsLogic
     {
+        /// <summary>The type's labels, as DAL_LabelsReports.GetLabelSettings gives them.</summary>
+        public static List<LabelSetting> GetLabelSettings(int typeId, bool inherited)
+        {
+            return DAL_LabelsReports.GetLabelSettings(typeId, inherited);
+        }
+
         /// <summary>
         /// The label of a product: the first label (by position) of its type whose condition the
         /// product meets, else of the type's base types in turn; null when none fits.
@@ -16,22 +23,6 @@ namespace ASMS2.BL
         public static LabelSetting FindLabel(BindingRow productRow)
         {
             return GetLabelSettings(productRow.GetIntOrZero("TypeId"), true).FirstOrDefault(x => x.Matches(productRow));
-        }
-
-        /// <summary>The labels of the type by position; with inherited, those of its nearest base type that has labels when it has none.</summary>
-        public static List<LabelSetting> GetLabelSettings(int typeId, bool inherited)
-        {
-            Asms2DbContext context = Asms2DbContext.GetThreadContext();
-            for (PropertySet type = PropertySets.Get(typeId); type != null; type = inherited ? type.ParentPropertySet : null)
-            {
-                int id = type.Id;
-                List<LabelSetting> labels = context.LabelSettings.Where(x => x.ProductTypeId == id).OrderBy(x => x.Position).ThenBy(x => x.Id).ToList();
-                if (labels.Count > 0)
-                {
-                    return labels;
-                }
-            }
-            return new List<LabelSetting>();
         }
 
         /// <summary>A new label report of the type, placed after its labels; the type's first label is its default.</summary>
