@@ -15,6 +15,8 @@ namespace ASMS2.UI
             panel = rightPanel;
         }
 
+        internal RightPanelDetailsControl Panel => panel;
+
         internal bool? GroupEditable { get; set; }
 
         internal WorkSpace GroupWorkSpace { get; set; }

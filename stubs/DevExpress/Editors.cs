@@ -44,6 +44,41 @@ namespace DevExpress.Xpf.Editors
         Delayed
     }
 
+    /// <summary>How an editor shows: on its own, or within a grid cell (inactive: shown as its text).</summary>
+    public enum EditMode
+    {
+        Standalone,
+        InplaceActive,
+        InplaceInactive
+    }
+
+    public enum GlyphKind
+    {
+        None,
+        Edit
+    }
+
+    /// <summary>A button beside an editor's box, showing its glyph.</summary>
+    public class ButtonInfo : Button
+    {
+        private GlyphKind mGlyphKind;
+
+        public ButtonInfo()
+        {
+            Padding = new Thickness(6, 0, 6, 0);
+        }
+
+        public GlyphKind GlyphKind
+        {
+            get => mGlyphKind;
+            set
+            {
+                mGlyphKind = value;
+                Content = value == GlyphKind.Edit ? "\u270E" : null;
+            }
+        }
+    }
+
     public class BaseEdit : Control, IBaseEdit
     {
         public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(
@@ -69,6 +104,19 @@ namespace DevExpress.Xpf.Editors
         }
 
         protected override int VisualChildrenCount => mEditor == null ? 0 : 1;
+
+        /// <summary>Whether the user cannot change the value: the hosted editor takes no input.</summary>
+        public virtual bool IsReadOnly
+        {
+            get => mEditor != null && !mEditor.IsHitTestVisible;
+            set
+            {
+                mEditor.IsHitTestVisible = !value;
+                mEditor.Focusable = !value;
+            }
+        }
+
+        public EditMode EditMode { get; set; }
 
         // True while EditValue and the hosted editor are being brought in step.
         protected bool IsSyncing => mSyncing;
@@ -131,7 +179,26 @@ namespace DevExpress.Xpf.Editors
         }
     }
 
-    public class TextEdit : BaseEdit
+    public class TextEditBase : BaseEdit
+    {
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
+            nameof(Text), typeof(string), typeof(TextEditBase),
+            new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                (d, e) => ((TextEditBase)d).ShowText((string)e.NewValue)));
+
+        public string Text
+        {
+            get => (string)GetValue(TextProperty);
+            set => SetValue(TextProperty, value);
+        }
+
+        // Shows a new Text in the hosted editor.
+        protected virtual void ShowText(string text)
+        {
+        }
+    }
+
+    public class TextEdit : TextEditBase
     {
         public static readonly DependencyProperty AcceptsReturnProperty = DependencyProperty.Register(
             nameof(AcceptsReturn), typeof(bool), typeof(TextEdit));
@@ -149,18 +216,13 @@ namespace DevExpress.Xpf.Editors
             Forward(EditBox, VerticalContentAlignmentProperty, VerticalContentAlignmentProperty);
             EditBox.TextChanged += (sender, e) =>
             {
+                SetCurrentValue(TextProperty, EditBox.Text);
                 if (!IsSyncing)
                 {
                     CommitText();
                 }
             };
             SetEditor(EditBox);
-        }
-
-        public string Text
-        {
-            get => EditBox.Text;
-            set => EditBox.Text = value;
         }
 
         public Type EditValueType
@@ -185,7 +247,7 @@ namespace DevExpress.Xpf.Editors
             set => EditBox.AcceptsTab = value;
         }
 
-        public bool IsReadOnly
+        public override bool IsReadOnly
         {
             get => EditBox.IsReadOnly;
             set => EditBox.IsReadOnly = value;
@@ -202,6 +264,14 @@ namespace DevExpress.Xpf.Editors
         protected override void ShowEditValue(object value)
         {
             EditBox.Text = Convert.ToString(value, CultureInfo.CurrentCulture);
+        }
+
+        protected override void ShowText(string text)
+        {
+            if (EditBox.Text != text)
+            {
+                EditBox.Text = text ?? string.Empty;
+            }
         }
 
         // Text that does not convert to EditValueType leaves EditValue as it was.
@@ -302,17 +372,6 @@ namespace DevExpress.Xpf.Editors
             set => mCheckBox.IsChecked = value;
         }
 
-        /// <summary>Whether the user cannot change the value.</summary>
-        public bool IsReadOnly
-        {
-            get => !mCheckBox.IsHitTestVisible;
-            set
-            {
-                mCheckBox.IsHitTestVisible = !value;
-                mCheckBox.Focusable = !value;
-            }
-        }
-
         protected override void ShowEditValue(object value)
         {
             mCheckBox.IsChecked = value as bool?;
@@ -356,10 +415,39 @@ namespace DevExpress.Xpf.Editors
             Forward(mComboBox, ItemsControl.DisplayMemberPathProperty, DisplayMemberProperty);
             mComboBox.SelectionChanged += OnSelectionChanged;
             mComboBox.AddHandler(TextBoxBase.TextChangedEvent, new TextChangedEventHandler(OnTextChanged), true);
-            SetEditor(mComboBox);
+            var panel = new DockPanel();
+            Buttons = new ObservableCollection<ButtonInfo>();
+            Buttons.CollectionChanged += (sender, e) =>
+            {
+                foreach (ButtonInfo button in e.NewItems ?? new ButtonInfo[0])
+                {
+                    DockPanel.SetDock(button, Dock.Right);
+                    panel.Children.Insert(0, button);
+                }
+            };
+            panel.Children.Add(mComboBox);
+            SetEditor(panel);
         }
 
         public ObservableCollection<object> Items { get; }
+
+        /// <summary>Buttons shown beside the box.</summary>
+        public ObservableCollection<ButtonInfo> Buttons { get; }
+
+        /// <summary>Text shown for an empty value.</summary>
+        public string NullText { get; set; }
+
+        /// <summary>Where a button that clears the value shows; null for none.</summary>
+        public Dock? NullValueButtonPlacement { get; set; }
+
+        public bool AllowSpinOnMouseWheel { get; set; } = true;
+
+        public bool ShowEditorButtons { get; set; } = true;
+
+        public void ShowPopup()
+        {
+            mComboBox.IsDropDownOpen = true;
+        }
 
         public IEnumerable ItemsSource
         {

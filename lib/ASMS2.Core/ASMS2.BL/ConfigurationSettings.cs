@@ -44,13 +44,13 @@ namespace ASMS2.BL
             set => ConfigurationSettingRow.Write(ConfigManager.UserName, nameof(RemotePrinterPort), value);
         }
 
-        /// <summary>Saves each setting as the current user's row of that type and name.</summary>
+        /// <summary>Saves each setting as its user's row (the current user's when it names none) of that type and name.</summary>
         public static void SaveConfigurationSettings(List<ConfigurationSetting> settings)
         {
             DynamicDbContext context = DynamicDbContext.GetCurrent();
             foreach (ConfigurationSetting setting in settings)
             {
-                ConfigurationSettingRow row = ConfigurationSettingRow.Find(context, ConfigManager.UserName, setting.SettingType, setting.SettingName);
+                ConfigurationSettingRow row = ConfigurationSettingRow.Find(context, setting.UserName ?? ConfigManager.UserName, setting.SettingType, setting.SettingName);
                 row.SettingFormat = setting.SettingFormat;
                 row.Settings = setting.Settings;
             }

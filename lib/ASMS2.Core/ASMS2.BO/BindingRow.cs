@@ -197,9 +197,10 @@ namespace ASMS2.BO
 
         /// <summary>
         /// Brings each property's value to the property's type; with addMissing, adds the properties
-        /// the row lacks, empty. False when a value does not fit its property's type.
+        /// the row lacks, empty. Then sets each formula property the row holds to its formula's result.
+        /// False when a value does not fit its property's type or a formula fails.
         /// </summary>
-        public bool Validate(bool addMissing)
+        public bool Validate(bool addMissing = false)
         {
             bool valid = true;
             foreach (Property property in Properties ?? new List<Property>())
@@ -222,6 +223,18 @@ namespace ASMS2.BO
                     mValues[property.DBColumnName] = Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
                 }
                 catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+                {
+                    Logger.Error(ex);
+                    valid = false;
+                }
+            }
+            foreach (Property property in (Properties ?? new List<Property>()).Where(x => x.IsFormula && mValues.ContainsKey(x.DBColumnName)))
+            {
+                try
+                {
+                    this[property.DBColumnName] = Generic.ExtendedDataSet.Evaluator(property.Formula, this);
+                }
+                catch (Exception ex) when (ex is EvaluateException || ex is SyntaxErrorException || ex is InvalidCastException || ex is FormatException)
                 {
                     Logger.Error(ex);
                     valid = false;

@@ -14,6 +14,9 @@ namespace ASMS2.BO
         public string SettingFormat { get; set; }
         public string Settings { get; set; }
 
+        /// <summary>The user whose setting it is; the current user when empty.</summary>
+        public string UserName { get; set; }
+
         public bool IsGridSetting
         {
             get => SettingType == GridType;

@@ -10,6 +10,10 @@ namespace ASMS2.BO
         {
         }
 
+        public int Id => BindingRow.GetIntOrZero("Id");
+
+        public string Name => BindingRow["Name"] as string;
+
         public int ProductTypeId => BindingRow.GetIntOrZero("TypeId");
 
         public string ProductTypeName => CacheFactory.Get<PropertySetTable>(ProductTypeId)?.Translation;

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
 
@@ -27,11 +29,39 @@ namespace ASMS2.BO
         public int? ReferencedPropertySetId { get; set; }
         public string DefaultValueExpression { get; set; }
 
+        /// <summary>Expression whose result is the property's value.</summary>
+        public string Formula { get; set; }
+
+        /// <summary>Expression over the row: true hides the property's field.</summary>
+        public string HideCondition { get; set; }
+
+        /// <summary>Expression over the row: true makes the property's field read only.</summary>
+        public string ReadOnlyCondition { get; set; }
+
         [NotMapped]
         public Type NetType => IsPropertySet ? typeof(int) : Type.GetType(TypeName ?? "") ?? typeof(string);
 
         [NotMapped]
         public bool IsPropertySet => ReferencedPropertySetId.HasValue;
+
+        [NotMapped]
+        public bool IsFormula => !string.IsNullOrWhiteSpace(Formula);
+
+        [NotMapped]
+        public bool HasHideCondition => !string.IsNullOrWhiteSpace(HideCondition);
+
+        [NotMapped]
+        public bool HasReadOnlyCondition => !string.IsNullOrWhiteSpace(ReadOnlyCondition);
+
+        [NotMapped]
+        public bool IsNumeric => !IsPropertySet && System.Type.GetTypeCode(Nullable.GetUnderlyingType(NetType) ?? NetType) is >= TypeCode.SByte and <= TypeCode.Decimal;
+
+        [NotMapped]
+        public bool IsBoolean => (Nullable.GetUnderlyingType(NetType) ?? NetType) == typeof(bool);
+
+        /// <summary>The property (of a set's type) whose referenced set holds this one, when shown within it.</summary>
+        [NotMapped]
+        public Property InnerProperty { get; set; }
 
         /// <summary>The property's label per language.</summary>
         [NotMapped]
@@ -46,6 +76,19 @@ namespace ASMS2.BO
         [NotMapped]
         public PropertySet ReferencedPropertySet =>
             ReferencedPropertySetId.HasValue ? PropertySets.Get(ReferencedPropertySetId.Value) : null;
+
+        /// <summary>
+        /// Reads a column name P{id}_{name} or P{outer id}x{id}_{name} (a property of a set referenced by the outer
+        /// property); outerId is 0 for the first form. False for any other name.
+        /// </summary>
+        public static bool ExtractIdAndName(string column, out int id, out string name, out int outerId)
+        {
+            Match match = Regex.Match(column ?? "", @"^P(?:(\d+)x)?(\d+)_(.+)$", RegexOptions.IgnoreCase);
+            outerId = match.Groups[1].Success ? int.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) : 0;
+            id = match.Success ? int.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture) : 0;
+            name = match.Success ? match.Groups[3].Value : null;
+            return match.Success;
+        }
 
         /// <summary>The property's label in the current language; its name when it has none.</summary>
         public string GetDisplayName()

@@ -21,6 +21,11 @@ namespace ASMS2.BO
             ParentPropertySet = parentPropertySet;
         }
 
+        /// <summary>A set without a table, of the properties added to it.</summary>
+        public PropertySet() : this(null, Enumerable.Empty<Property>(), null)
+        {
+        }
+
         public int Id => mTable?.Id ?? 0;
 
         public string Name => mTable?.Name;
@@ -32,6 +37,8 @@ namespace ASMS2.BO
 
         public bool IsProductType => mTable?.Type == PropertySetTable.propertySetType.Product;
 
+        public bool IsLocationType => mTable?.Type == PropertySetTable.propertySetType.Location;
+
         /// <summary>Whether the set's rows are known by their name.</summary>
         public bool HasName => mTable?.HasName == true;
 
@@ -39,6 +46,11 @@ namespace ASMS2.BO
         public string NameFormula => mTable?.NameFormula;
 
         public bool AllowUsersToDeleteValues => mTable?.AllowUsersToDeleteValues == true;
+
+        /// <summary>Whether a row may hold its own values rather than one of the set's named rows.</summary>
+        public bool AllowCustomValues => mTable?.AllowCustomValues == true;
+
+        public bool AllowUsersToEditValues => mTable?.AllowUsersToEditValues == true;
 
         /// <summary>
         /// The base's properties (merged with its own base) followed by this set's own; an own property
@@ -67,6 +79,11 @@ namespace ASMS2.BO
                 }
                 return new PropertySet(mTable, merged, null);
             }
+        }
+
+        public void AddProperties(IEnumerable<Property> properties)
+        {
+            Properties.AddRange(properties);
         }
 
         /// <summary>Gives a property without a column name the column PS{set id}_{name}.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 
 namespace ASMS2.Common
 {
@@ -11,7 +12,8 @@ namespace ASMS2.Common
         private readonly string mName;
         private readonly Stopwatch mWatch = Stopwatch.StartNew();
 
-        public MonitoringScope(string name)
+        /// <summary>A scope named as given; by default after the method that opens it.</summary>
+        public MonitoringScope([CallerMemberName] string name = null)
         {
             mName = name;
             Logger.Debug($"{mName}: started");

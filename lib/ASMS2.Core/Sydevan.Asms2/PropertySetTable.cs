@@ -36,6 +36,12 @@ namespace Sydevan.Asms2
         /// <summary>Whether users, outside the data modelling, may delete the set's rows.</summary>
         public bool AllowUsersToDeleteValues { get; set; }
 
+        /// <summary>Whether a row that references the set may hold its own values instead of one of its named rows.</summary>
+        public bool AllowCustomValues { get; set; }
+
+        /// <summary>Whether users, outside the data modelling, may edit the set's rows.</summary>
+        public bool AllowUsersToEditValues { get; set; }
+
         /// <summary>The set's label in the current language; its name when it has none.</summary>
         [NotMapped]
         public string Translation => CacheFactory.Get<Translation>()
@@ -53,6 +59,12 @@ namespace Sydevan.Asms2
         public List<int> GetChildPropertySets()
         {
             return CacheFactory.Get<PropertySetSets>().Where(x => x.Id == Id).Select(x => x.ChildId).ToList();
+        }
+
+        /// <summary>The id of the root of the product types.</summary>
+        public static int ProductTypeRootId()
+        {
+            return ASMS2.BO.PropertySets.GetTypeTree(propertySetType.Product)?.Data.Id ?? 0;
         }
 
         /// <summary>The stored properties of a product, which a product group's criteria names.</summary>

@@ -29,6 +29,12 @@ namespace Sydevan.Data.Cache
             return Get<T>().FirstOrDefault(x => x.Id == id);
         }
 
+        /// <summary>The cached row of that id; null when there is no id.</summary>
+        public static T Get<T>(int? id) where T : BusinessEntity
+        {
+            return id.HasValue ? Get<T>(id.Value) : null;
+        }
+
         /// <summary>The cached row of that id; cached rows are plain (the contexts make no proxies), so useProxy changes nothing.</summary>
         public static T Get<T>(int id, bool useProxy) where T : BusinessEntity
         {

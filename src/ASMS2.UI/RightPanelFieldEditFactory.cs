@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using System.Windows.Data;
+using ASMS2.BO;
+using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.LayoutControl;
+using Sydevan.Asms2;
+using Sydevan.Data.Cache;
+
+namespace ASMS2.UI
+{
+    /// <summary>Makes the right panel's field of a property: its label beside an editor of the selected row's column, by the property's type.</summary>
+    internal class RightPanelFieldEditFactory
+    {
+        private readonly RightPanelLayoutGroup mGroup;
+
+        internal RightPanelFieldEditFactory(RightPanelLayoutGroup group)
+        {
+            mGroup = group;
+        }
+
+        /// <summary>
+        /// The field of the property over the column: a check box for a yes/no, the lookup table's items for a lookup, else a text
+        /// box of the property's type. Read only when the group is; else a change recomputes the panel's formulas and rules.
+        /// </summary>
+        internal LayoutItem CreateElement(Property property, string column)
+        {
+            BaseEdit editor = CreateEditor(property);
+            editor.Tag = property;
+            editor.SetBinding(BaseEdit.EditValueProperty, new Binding("SelectedData[" + column + "]")
+            {
+                Mode = BindingMode.TwoWay,
+                UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
+            });
+            if (mGroup.Editable)
+            {
+                editor.EditValueChanged += (sender, e) => mGroup.Panel.ComputeFormulas(editor).ComputeFormattingRules();
+            }
+            else
+            {
+                editor.IsReadOnly = true;
+                editor.EditMode = EditMode.InplaceInactive;
+            }
+            mGroup.Panel.EditControls[column] = editor;
+            return new LayoutItem
+            {
+                Label = property.GetDisplayName(),
+                Content = editor,
+                Tag = property,
+                ToolTip = TranslationManager.GetTranslationPropertyTooltip(null, property.Id)
+            };
+        }
+
+        private static BaseEdit CreateEditor(Property property)
+        {
+            if (property.IsBoolean)
+            {
+                return new CheckEdit();
+            }
+            if (property.IsLookup && property.LookupTableId.HasValue)
+            {
+                return new ComboBoxEdit
+                {
+                    ItemsSource = CacheFactory.Get<LookupTableItem>().Where(x => x.LookupTableId == property.LookupTableId.Value && !x.IsDisabled).ToList(),
+                    DisplayMember = "Name",
+                    ValueMember = "Id",
+                    IsTextEditable = false
+                };
+            }
+            return new TextEdit { EditValueType = Nullable.GetUnderlyingType(property.NetType) ?? property.NetType };
+        }
+    }
+}
