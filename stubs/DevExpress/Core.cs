@@ -16,6 +16,11 @@ namespace DevExpress.Utils.Design
         Size16x16,
         Size32x32
     }
+
+    public enum ImageType
+    {
+        Colored
+    }
 }
 
 namespace DevExpress.Xpf.Core
@@ -26,6 +31,11 @@ namespace DevExpress.Xpf.Core
         public static ImageSource GetImageSource(string name, ImageSize size)
         {
             return null;
+        }
+
+        public static ImageSource GetImageSource(string name, ImageSize size, ImageType type)
+        {
+            return GetImageSource(name, size);
         }
     }
 

@@ -286,6 +286,9 @@ namespace DevExpress.Xpf.Docking
 
         public bool AllowClose { get; set; } = true;
 
+        /// <summary>Whether the panel is hidden to the side of its window.</summary>
+        public bool AutoHidden { get; set; }
+
         public bool AllowHide { get; set; } = true;
 
         public bool AllowSizing { get; set; } = true;

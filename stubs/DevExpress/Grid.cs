@@ -27,6 +27,7 @@ using DevExpress.Data.Filtering;
 using DevExpress.Utils;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core.ConditionalFormatting;
+using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 
@@ -161,6 +162,9 @@ namespace DevExpress.Xpf.Grid
 
         public event EventHandler<CurrentColumnChangedEventArgs> CurrentColumnChanged;
 
+        /// <summary>Raised when the rows shown change with the filter or the filter row.</summary>
+        public event RoutedEventHandler FilterChanged;
+
         public event EventHandler<GridColumnDataEventArgs> CustomUnboundColumnData;
 
         public TableView View
@@ -288,6 +292,20 @@ namespace DevExpress.Xpf.Grid
             return ShownRows().ToList().IndexOf(GetRow(rowHandle));
         }
 
+        /// <summary>The selected rows; setting it selects those rows only.</summary>
+        public new IList SelectedItems
+        {
+            get => base.SelectedItems;
+            set
+            {
+                UnselectAll();
+                foreach (object row in value)
+                {
+                    base.SelectedItems.Add(row);
+                }
+            }
+        }
+
         public int[] GetSelectedRowHandles()
         {
             return SelectedItems.Cast<object>().Select(Items.IndexOf).ToArray();
@@ -393,13 +411,13 @@ namespace DevExpress.Xpf.Grid
             if (Items.CanFilter)
             {
                 Items.Filter = filter;
-                return;
             }
-            if (mRowFilter != null || filter != null)
+            else if (mRowFilter != null || filter != null)
             {
                 mRowFilter = filter;
                 Items.Refresh();
             }
+            FilterChanged?.Invoke(this, new RoutedEventArgs());
         }
 
         private static object GetPathValue(object row, string path)
@@ -490,7 +508,10 @@ namespace DevExpress.Xpf.Grid
             View?.RaiseShowingEditor();
         }
 
-        /// <summary>Fills the grid's own menu with the view's menu items; there is no menu when the view has none.</summary>
+        /// <summary>
+        /// Fills the grid's own menu with the view's menu items, and its row cell items when opened over a row; there is
+        /// no menu when there are no items.
+        /// </summary>
         protected override void OnContextMenuOpening(ContextMenuEventArgs e)
         {
             base.OnContextMenuOpening(e);
@@ -499,13 +520,16 @@ namespace DevExpress.Xpf.Grid
                 return;
             }
             mMenu.Items.Clear();
-            if (View == null || View.ColumnMenuCustomizations.Count == 0)
+            bool onRow = (e.OriginalSource as DependencyObject)?.FindElementByTypeInParents<DataGridRow>(this) != null;
+            List<BarButtonItem> items = View == null ? new List<BarButtonItem>()
+                : View.ColumnMenuCustomizations.Concat(onRow ? View.RowCellMenuCustomizations : Enumerable.Empty<BarButtonItem>()).ToList();
+            if (items.Count == 0)
             {
                 e.Handled = true;
                 return;
             }
             View.RaiseShowGridMenu();
-            foreach (BarButtonItem item in View.ColumnMenuCustomizations)
+            foreach (BarButtonItem item in items)
             {
                 var menuItem = new MenuItem { Header = item.Content };
                 menuItem.Click += (sender, args) => item.PerformClick();
@@ -830,6 +854,9 @@ namespace DevExpress.Xpf.Grid
 
         /// <summary>The items of the grid's menu.</summary>
         public ObservableCollection<BarButtonItem> ColumnMenuCustomizations { get; } = new ObservableCollection<BarButtonItem>();
+
+        /// <summary>The items the grid's menu adds when opened over a row.</summary>
+        public ObservableCollection<BarButtonItem> RowCellMenuCustomizations { get; } = new ObservableCollection<BarButtonItem>();
 
         public ObservableCollection<FormatCondition> FormatConditions { get; } = new ObservableCollection<FormatCondition>();
 

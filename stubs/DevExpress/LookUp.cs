@@ -53,6 +53,24 @@ namespace DevExpress.Xpf.Core.Native
             }
             return null;
         }
+
+        /// <summary>The nearest element of that type above the element (visual, else logical parents), stopping at stopElement; null when none.</summary>
+        public static T FindElementByTypeInParents<T>(this DependencyObject element, DependencyObject stopElement) where T : DependencyObject
+        {
+            for (DependencyObject parent = Parent(element); parent != null && parent != stopElement; parent = Parent(parent))
+            {
+                if (parent is T found)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        private static DependencyObject Parent(DependencyObject element)
+        {
+            return (element is Visual ? VisualTreeHelper.GetParent(element) : null) ?? LogicalTreeHelper.GetParent(element);
+        }
     }
 }
 

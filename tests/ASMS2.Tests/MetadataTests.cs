@@ -30,7 +30,7 @@ namespace ASMS2.Tests
             Property weight = Prop(3, "weight", "System.Decimal");
             var type = new PropertySet(new PropertySetTable { Id = 3, ParentId = 2 }, new[] { weight, Prop(3, "Size") }, parent);
 
-            List<Property> merged = type.MergedWithBase.Properties;
+            IList<Property> merged = type.MergedWithBase.Properties;
 
             Assert.Equal(new[] { "Id", "Name", "weight", "Color", "Size" }, merged.Select(x => x.Name));
             Assert.Same(weight, merged[2]);

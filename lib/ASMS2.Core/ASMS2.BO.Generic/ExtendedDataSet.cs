@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
@@ -24,6 +25,12 @@ namespace ASMS2.BO.Generic
         /// function registered with CriteriaOperator (e.g. "LookupTableLabel(ColorId)") is evaluated first, its operands
         /// each an expression over the row, and its value takes its place.
         /// </summary>
+        /// <summary>The value of the expression over the values, as over a row of them.</summary>
+        public static object Evaluator(string expression, IDictionary<string, object> values)
+        {
+            return Evaluator(expression, new BindingRow(values));
+        }
+
         public static object Evaluator(string expression, BindingRow row)
         {
             expression = CallFunctions(expression ?? "", row);

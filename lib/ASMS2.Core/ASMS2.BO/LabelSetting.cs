@@ -19,6 +19,9 @@ namespace ASMS2.BO
         public string Printer { get; set; }
         public string Condition { get; set; }
 
+        /// <summary>Whether the label is the type's one printed when no label's condition fits.</summary>
+        public bool Default { get; set; }
+
         public bool Matches(BindingRow row)
         {
             if (string.IsNullOrWhiteSpace(Condition))

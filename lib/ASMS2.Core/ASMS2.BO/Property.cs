@@ -71,6 +71,9 @@ namespace ASMS2.BO
         public bool HasDefaultValue => !string.IsNullOrWhiteSpace(DefaultValueExpression);
 
         [NotMapped]
+        public int ParentPropertySetId => PropertySetId;
+
+        [NotMapped]
         public PropertySet ParentPropertySet => PropertySets.Get(PropertySetId);
 
         [NotMapped]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -17,7 +18,7 @@ namespace ASMS2.BO
         public PropertySet(PropertySetTable table, IEnumerable<Property> properties, PropertySet parentPropertySet)
         {
             mTable = table;
-            Properties = properties.ToList();
+            Properties = new ObservableCollection<Property>(properties);
             ParentPropertySet = parentPropertySet;
         }
 
@@ -30,7 +31,7 @@ namespace ASMS2.BO
 
         public string Name => mTable?.Name;
 
-        public List<Property> Properties { get; }
+        public ObservableCollection<Property> Properties { get; }
 
         /// <summary>The set this one extends, or null for a root set.</summary>
         public PropertySet ParentPropertySet { get; }
@@ -83,7 +84,10 @@ namespace ASMS2.BO
 
         public void AddProperties(IEnumerable<Property> properties)
         {
-            Properties.AddRange(properties);
+            foreach (Property property in properties)
+            {
+                Properties.Add(property);
+            }
         }
 
         /// <summary>Gives a property without a column name the column PS{set id}_{name}.</summary>
@@ -98,8 +102,11 @@ namespace ASMS2.BO
         /// <summary>Removes the properties with that name or column name.</summary>
         public void RemovePropertyByName(string name)
         {
-            Properties.RemoveAll(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(x.DBColumnName, name, StringComparison.OrdinalIgnoreCase));
+            foreach (Property property in Properties.Where(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(x.DBColumnName, name, StringComparison.OrdinalIgnoreCase)).ToList())
+            {
+                Properties.Remove(property);
+            }
         }
 
         public DataTable AsDataTable()

@@ -19,6 +19,12 @@ namespace ASMS2.ClientSVC
         /// <summary>The root location type.</summary>
         public static PropertySet MetadataLocationType => MetadataLocationTypes?.Data;
 
+        /// <summary>The property set of the items' quantities at locations; null when the data model has none.</summary>
+        public static PropertySet MetadataItemLocationType => CacheFactory.Get<PropertySetTable>()
+            .Where(x => x.Name.Eq(typeof(Sydevan.Asms2.ItemLocation.ItemLocation).GetTableName()))
+            .Select(x => PropertySets.Get(x.Id))
+            .FirstOrDefault();
+
         /// <summary>
         /// The metadata of a data row: its type's properties merged with its base's; for a row without
         /// a type, one property per value the row holds.

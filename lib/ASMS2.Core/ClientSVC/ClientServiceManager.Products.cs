@@ -47,7 +47,7 @@ namespace ASMS2.ClientSVC
         public static BindingRow GetProductTypeDefaults(int productTypeId)
         {
             PropertySet set = PropertySets.Get(productTypeId).MergedWithBase;
-            var row = new BindingRow(new Dictionary<string, object> { ["Id"] = 0, ["TypeId"] = productTypeId }) { Properties = set.Properties };
+            var row = new BindingRow(new Dictionary<string, object> { ["Id"] = 0, ["TypeId"] = productTypeId }) { Properties = set.Properties.ToList() };
             foreach (Property property in set.Properties.Where(x => !row.ContainsKey(x.DBColumnName)))
             {
                 row[property.DBColumnName] = property.HasDefaultValue ? ExtendedDataSet.Evaluator(property.DefaultValueExpression, row) : null;

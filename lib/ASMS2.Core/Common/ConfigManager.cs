@@ -26,6 +26,9 @@ namespace ASMS2.Common
 
         public static int? ReceptionProfileId => Int("ReceptionProfileId");
 
+        /// <summary>The import profile that edits a product (creates an offcut of it).</summary>
+        public static int? EditProductProfileId => Int("EditProductProfileId");
+
         private static string Setting(string name)
         {
             string value = ConfigurationManager.AppSettings[name];

@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
+using Sydevan.Data.Cache;
 
 namespace Sydevan.Asms2.Reports
 {
@@ -14,5 +15,11 @@ namespace Sydevan.Asms2.Reports
         public int? PropSetId { get; set; }
         public string ReportSource { get; set; }
         public bool? IsLabel { get; set; }
+
+        /// <summary>Whether the report shows the data of a product type.</summary>
+        public bool IsProductReport()
+        {
+            return CacheFactory.Get<PropertySetTable>(PropSetId)?.Type == PropertySetTable.propertySetType.Product;
+        }
     }
 }

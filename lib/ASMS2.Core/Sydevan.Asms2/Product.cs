@@ -28,6 +28,10 @@ namespace Sydevan.Asms2
 
         public int TypeId { get; set; }
 
+        /// <summary>Whether the product is being edited by a user (the edit dialog sets it).</summary>
+        [NotMapped]
+        public bool RulesEnabled { get; set; }
+
         public IDictionary<string, object> Values => mValues ?? (mValues = LoadValues());
 
         /// <summary>The product type's label.</summary>

@@ -23,7 +23,7 @@ namespace Sydevan.UI
     {
         public readonly StatusBarControl statusBar = new StatusBarControl();
         public readonly DocumentGroup documentGroup = new DocumentGroup();
-        private readonly Dictionary<GridControl, Func<IEnumerable>> mFactories = new Dictionary<GridControl, Func<IEnumerable>>();
+        private readonly Dictionary<GridControl, Func<object>> mFactories = new Dictionary<GridControl, Func<object>>();
 
         /// <summary>Whether the next refresh chooses the row whose Id is lastAddedValue.</summary>
         public bool newItemAdded;
@@ -42,8 +42,8 @@ namespace Sydevan.UI
             documentGroup.SelectedItemChanged += (s, e) => DataContext = GetCurrentGrid()?.CurrentItem;
         }
 
-        /// <summary>Adds a tab with a grid of the rows the factory gives, grouped by the named property when one is given.</summary>
-        public void AddGrid(string caption, Func<IEnumerable> factory, string layoutKey = null, bool allowLayoutCustomization = false, string groupBy = null)
+        /// <summary>Adds a tab with a grid of the rows (a sequence) the factory gives, grouped by the named property when one is given.</summary>
+        public void AddGrid(string caption, Func<object> factory, string layoutKey = null, bool allowLayoutCustomization = false, string groupBy = null)
         {
             var grid = new GridControl { View = new TableView(), IsReadOnly = true, CanUserAddRows = false, CanUserDeleteRows = false };
             ((DataGrid)grid).AutoGeneratingColumn += (s, e) =>
@@ -78,7 +78,7 @@ namespace Sydevan.UI
         }
 
         /// <summary>Adds to the bar a button that runs the action on the current row and shows the message it gives.</summary>
-        public BarButtonItem AddButton(string caption, Func<object, UserMessage> action, string glyph)
+        public BarButtonItem AddButton(string caption, Func<object, UserMessage> action, string glyph = null)
         {
             var item = new BarButtonItem { Content = caption };
             item.ItemClick += (s, e) =>
@@ -165,7 +165,7 @@ namespace Sydevan.UI
             try
             {
                 object current = newItemAdded ? lastAddedValue : IdOf(grid.CurrentItem);
-                grid.ItemsSource = mFactories[grid]()?.Cast<object>().ToList();
+                grid.ItemsSource = (mFactories[grid]() as IEnumerable)?.Cast<object>().ToList();
                 object row = grid.Items.Cast<object>().FirstOrDefault(x => current != null && Equals(IdOf(x), current));
                 grid.CurrentItem = row;
                 grid.SelectedItem = row;

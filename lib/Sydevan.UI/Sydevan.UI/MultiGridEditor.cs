@@ -11,6 +11,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
@@ -80,6 +81,15 @@ namespace Sydevan.UI
                 AllowDragDrop && ItemsControl.ContainerFromElement(mGrid, (DependencyObject)e.OriginalSource) is DataGridRow
                     ? e.GetPosition(mGrid)
                     : (Point?)null;
+            RowContextMenu.CollectionChanged += (sender, e) =>
+            {
+                foreach (KeyValuePair<string, Action> entry in e.NewItems ?? new KeyValuePair<string, Action>[0])
+                {
+                    BarButtonItem item = new BarButtonItem { Content = entry.Key };
+                    item.ItemClick += (s, args) => Run(entry.Value);
+                    mGrid.View.RowCellMenuCustomizations.Add(item);
+                }
+            };
             mGrid.PreviewMouseMove += Grid_PreviewMouseMove;
             mGrid.DragOver += (sender, e) =>
             {
@@ -191,6 +201,55 @@ namespace Sydevan.UI
                 ? Languages.GetLocalizedString("hideFilterRow", "Hide Filter Row")
                 : Languages.GetLocalizedString("showFilterRow", "Show Filter Row");
             view.ColumnMenuCustomizations.Add(item);
+        }
+
+        /// <summary>The entries of the menu opened over a row: caption and action.</summary>
+        public ObservableCollection<KeyValuePair<string, Action>> RowContextMenu { get; } = new ObservableCollection<KeyValuePair<string, Action>>();
+
+        /// <summary>Adds to the bar a button that adds a copy of the chosen row, saved with the other changes.</summary>
+        public void AddCopyButton()
+        {
+            AddButton(Languages.GetLocalizedString("copyButton", "Copy"), () =>
+            {
+                if (CurrentItem != null)
+                {
+                    AddNewEntity(CurrentItem.Copy());
+                }
+            });
+        }
+
+        /// <summary>Adds a new row to the grid and to its context, saved with the other changes, and chooses it.</summary>
+        public void AddNewEntity(BusinessEntity entity)
+        {
+            entity.DbContext = entity.DbContext ?? DynamicDbContext.GetCurrent();
+            entity.DbContext.Set(entity.GetType()).Add(entity);
+            ((IList)mGrid.ItemsSource)?.Add(entity);
+            mGrid.SelectedItem = entity;
+            mGrid.ScrollIntoView(entity);
+        }
+
+        public void AddBarButtonItem(BarButtonItem item)
+        {
+            mBar.Items.Add(item);
+        }
+
+        /// <summary>Adds to the bar buttons that show or hide the grid's filter row, and group its rows by its current column or stop grouping.</summary>
+        public void AddSearchAndGroupButtons()
+        {
+            AddButton(Languages.GetLocalizedString("search", "Search"), () => mGrid.View.ShowAutoFilterRow = !mGrid.View.ShowAutoFilterRow);
+            AddButton(Languages.GetLocalizedString("groupBy", "Group"), () =>
+            {
+                ObservableCollection<GroupDescription> groups = mGrid.Items.GroupDescriptions;
+                string column = mGrid.CurrentColumn?.FieldName;
+                if (groups.Count > 0 || column == null)
+                {
+                    groups.Clear();
+                }
+                else
+                {
+                    groups.Add(new PropertyGroupDescription(column));
+                }
+            });
         }
 
         /// <summary>Adds to the bar a label with the number of rows the grid shows.</summary>
