@@ -27,6 +27,7 @@ using DevExpress.Data.Filtering;
 using DevExpress.Utils;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core.ConditionalFormatting;
+using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 
@@ -163,6 +164,9 @@ namespace DevExpress.Xpf.Grid
 
         public event EventHandler<CurrentColumnChangedEventArgs> CurrentColumnChanged;
 
+        /// <summary>Raised when the rows shown change with the filter or the filter row.</summary>
+        public event RoutedEventHandler FilterChanged;
+
         public event EventHandler<GridColumnDataEventArgs> CustomUnboundColumnData;
 
         public TableView View
@@ -290,6 +294,20 @@ namespace DevExpress.Xpf.Grid
             return ShownRows().ToList().IndexOf(GetRow(rowHandle));
         }
 
+        /// <summary>The selected rows; setting it selects those rows only.</summary>
+        public new IList SelectedItems
+        {
+            get => base.SelectedItems;
+            set
+            {
+                UnselectAll();
+                foreach (object row in value)
+                {
+                    base.SelectedItems.Add(row);
+                }
+            }
+        }
+
         public int[] GetSelectedRowHandles()
         {
             return SelectedItems.Cast<object>().Select(Items.IndexOf).ToArray();
@@ -395,13 +413,13 @@ namespace DevExpress.Xpf.Grid
             if (Items.CanFilter)
             {
                 Items.Filter = filter;
-                return;
             }
-            if (mRowFilter != null || filter != null)
+            else if (mRowFilter != null || filter != null)
             {
                 mRowFilter = filter;
                 Items.Refresh();
             }
+            FilterChanged?.Invoke(this, new RoutedEventArgs());
         }
 
         private static object GetPathValue(object row, string path)

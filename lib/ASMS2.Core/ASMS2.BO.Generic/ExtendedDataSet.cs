@@ -20,6 +20,12 @@ namespace ASMS2.BO.Generic
         private static readonly Regex mCall = new Regex(Quoted + @"|\[[^\]]*\]|\b([A-Za-z_]\w*)\s*(" + Parenthesized + ")");
         private static readonly Regex mOperand = new Regex("(?:" + Quoted + "|" + Parenthesized + "|[^,()'])+");
 
+        /// <summary>The value of the expression over the values, as over a row of them.</summary>
+        public static object Evaluator(string expression, IDictionary<string, object> values)
+        {
+            return Evaluator(expression, new BindingRow(values));
+        }
+
         /// <summary>
         /// Evaluates a DataColumn expression (e.g. "Quantity * 2", "Code + '-' + Name") over the row's values. A call of a
         /// function registered with CriteriaOperator (e.g. "LookupTableLabel(ColorId)") is evaluated first, its operands
@@ -34,12 +40,6 @@ namespace ASMS2.BO.Generic
             DataColumn result = table.Columns.Add("=", typeof(object), expression);
             object value = table.Rows[0][result];
             return value is DBNull ? null : value;
-        }
-
-        /// <summary>Evaluates the expression over the values as over a row of them.</summary>
-        public static object Evaluator(string expression, IDictionary<string, object> values)
-        {
-            return Evaluator(expression, new BindingRow(values));
         }
 
         private static string CallFunctions(string expression, BindingRow row)

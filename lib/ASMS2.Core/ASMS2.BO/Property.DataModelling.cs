@@ -29,13 +29,6 @@ namespace ASMS2.BO
             PropertySetId = propertySet.Id;
         }
 
-        /// <summary>Criteria expression that computes the value; empty for a stored value.</summary>
-        public string Formula { get; set; }
-
-        public string HideCondition { get; set; }
-
-        public string ReadOnlyCondition { get; set; }
-
         /// <summary>Folder and filter of the file chooser of a file name property.</summary>
         public string DefaultFolder { get; set; }
 
@@ -55,16 +48,6 @@ namespace ASMS2.BO
         }
 
         [NotMapped]
-        public bool IsFormula => !string.IsNullOrWhiteSpace(Formula);
-
-        [NotMapped]
-        public bool IsNumeric => !IsPropertySet && (NetType == typeof(int) || NetType == typeof(long) || NetType == typeof(decimal) || NetType == typeof(double));
-
-        [NotMapped]
         public List<BaseValidator> Validators { get; set; } = new List<BaseValidator>();
-
-        /// <summary>For a property of a referenced set, the property of this set that references it.</summary>
-        [NotMapped]
-        public Property InnerProperty { get; set; }
     }
 }

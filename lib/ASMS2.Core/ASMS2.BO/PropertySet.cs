@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -17,8 +18,13 @@ namespace ASMS2.BO
         public PropertySet(PropertySetTable table, IEnumerable<Property> properties, PropertySet parentPropertySet)
         {
             mTable = table;
-            Properties = properties.ToList();
+            Properties = new ObservableCollection<Property>(properties);
             ParentPropertySet = parentPropertySet;
+        }
+
+        /// <summary>A set without a table, of the properties added to it.</summary>
+        public PropertySet() : this(null, Enumerable.Empty<Property>(), null)
+        {
         }
 
         public int Id => mTable?.Id ?? 0;
@@ -28,12 +34,14 @@ namespace ASMS2.BO
         /// <summary>The set's label in the current language.</summary>
         public string Caption => mTable?.Translation;
 
-        public List<Property> Properties { get; }
+        public ObservableCollection<Property> Properties { get; }
 
         /// <summary>The set this one extends, or null for a root set.</summary>
         public PropertySet ParentPropertySet { get; }
 
         public bool IsProductType => mTable?.Type == PropertySetTable.propertySetType.Product;
+
+        public bool IsLocationType => mTable?.Type == PropertySetTable.propertySetType.Location;
 
         /// <summary>Whether the set's rows are known by their name.</summary>
         public bool HasName => mTable?.HasName == true;
@@ -42,6 +50,11 @@ namespace ASMS2.BO
         public string NameFormula => mTable?.NameFormula;
 
         public bool AllowUsersToDeleteValues => mTable?.AllowUsersToDeleteValues == true;
+
+        /// <summary>Whether a row may hold its own values rather than one of the set's named rows.</summary>
+        public bool AllowCustomValues => mTable?.AllowCustomValues == true;
+
+        public bool AllowUsersToEditValues => mTable?.AllowUsersToEditValues == true;
 
         /// <summary>
         /// The base's properties (merged with its own base) followed by this set's own; an own property
@@ -72,6 +85,14 @@ namespace ASMS2.BO
             }
         }
 
+        public void AddProperties(IEnumerable<Property> properties)
+        {
+            foreach (Property property in properties)
+            {
+                Properties.Add(property);
+            }
+        }
+
         /// <summary>Gives a property without a column name the column PS{set id}_{name}.</summary>
         public void CheckDbColumnNames()
         {
@@ -98,8 +119,11 @@ namespace ASMS2.BO
         /// <summary>Removes the properties with that name or column name.</summary>
         public void RemovePropertyByName(string name)
         {
-            Properties.RemoveAll(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(x.DBColumnName, name, StringComparison.OrdinalIgnoreCase));
+            foreach (Property property in Properties.Where(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(x.DBColumnName, name, StringComparison.OrdinalIgnoreCase)).ToList())
+            {
+                Properties.Remove(property);
+            }
         }
 
         public DataTable AsDataTable()

@@ -33,7 +33,7 @@ namespace ASMS2.ClientSVC
         /// <summary>The properties of a product type, its base types' among them.</summary>
         public static List<Property> GetProductTypeProperties(int productTypeId)
         {
-            return PropertySets.Get(productTypeId).MergedWithBase.Properties;
+            return PropertySets.Get(productTypeId).MergedWithBase.Properties.ToList();
         }
 
         internal static readonly string[] ValidatorRules = { "Required", "Range", "Length", "Pattern", "Script" };

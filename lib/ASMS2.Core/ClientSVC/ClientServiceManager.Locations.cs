@@ -71,16 +71,10 @@ namespace ASMS2.ClientSVC
         /// <summary>A new location of the type: its TypeId, and each property of the type (with its base's) empty, which Properties lists.</summary>
         public static BindingRow GetStorageTypeDefaults(int locationTypeId)
         {
-            var row = new BindingRow { Properties = PropertySets.Get(locationTypeId).MergedWithBase.Properties };
+            var row = new BindingRow { Properties = PropertySets.Get(locationTypeId).MergedWithBase.Properties.ToList() };
             row.Validate(true);
             row["TypeId"] = locationTypeId;
             return row;
-        }
-
-        /// <summary>Deletes the row of that id from the table.</summary>
-        public static void DeleteRow(string tableName, int id)
-        {
-            RunCommand($"DELETE FROM {DynamicDbContext.QuoteName(tableName)} WHERE [Id] = @p0", new object[] { id });
         }
 
         /// <summary>Saves the location row as SystemUpdateLocation does; false when the database refuses it.</summary>

@@ -21,5 +21,11 @@ namespace Sydevan.Asms2.Reports
         {
             return PropSetId.HasValue && CacheFactory.Get<PropertySetTable>(PropSetId.Value)?.Type == PropertySetTable.propertySetType.Location;
         }
+
+        /// <summary>Whether the report shows the data of a product type.</summary>
+        public bool IsProductReport()
+        {
+            return CacheFactory.Get<PropertySetTable>(PropSetId)?.Type == PropertySetTable.propertySetType.Product;
+        }
     }
 }

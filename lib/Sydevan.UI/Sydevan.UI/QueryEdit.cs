@@ -4,13 +4,14 @@ using DevExpress.Xpf.Grid.LookUp;
 
 namespace Sydevan.UI
 {
-    /// <summary>Chooses the Id of one of the rows of its data source, shown by DisplayMember.</summary>
+    /// <summary>Chooses the Id of one of the rows of its data source, shown by DisplayMember (Name unless told otherwise).</summary>
     public class QueryEdit : LookUpEdit
     {
         private QueryDataSource mDataSource;
 
         public QueryEdit()
         {
+            DisplayMember = "Name";
             ValueMember = "Id";
         }
 
@@ -20,7 +21,7 @@ namespace Sydevan.UI
             set
             {
                 mDataSource = value;
-                ItemsSource = value?.GetRows();
+                ItemsSource = value?.Rows;
             }
         }
 
