@@ -216,6 +216,13 @@ namespace DevExpress.Xpf.Grid
 
         public bool AutoExpandAllGroups { get; set; }
 
+        /// <summary>Shows the wait cursor over the grid while its rows load.</summary>
+        public bool ShowLoadingPanel
+        {
+            get => Cursor == Cursors.Wait;
+            set => Cursor = value ? Cursors.Wait : null;
+        }
+
         public bool ShowBorder
         {
             get => BorderThickness != new Thickness(0);

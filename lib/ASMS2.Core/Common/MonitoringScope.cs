@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace ASMS2.Common
 {
@@ -15,6 +17,12 @@ namespace ASMS2.Common
         {
             mName = name;
             Logger.Debug($"{mName}: started");
+        }
+
+        /// <summary>Named after the file and member that begin it.</summary>
+        public MonitoringScope([CallerFilePath] string file = "", [CallerMemberName] string member = "")
+            : this($"{Path.GetFileNameWithoutExtension(file)}.{member}")
+        {
         }
 
         public void Debug(string message)

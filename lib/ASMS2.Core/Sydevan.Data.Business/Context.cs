@@ -71,6 +71,11 @@ namespace Sydevan.Data.Business
             return (T)entity;
         }
 
+        public static object Validate(object entity)
+        {
+            return Validate<object>(entity);
+        }
+
         /// <summary>The rules of the type; a proxy has those of the type it derives from.</summary>
         public static BusinessRules GetRules(Type type)
         {

@@ -105,6 +105,13 @@ namespace Sydevan.Data.Cache
             }
         }
 
+        /// <summary>Drops the cached rows and reads every row again.</summary>
+        public void Reset()
+        {
+            Invalidate();
+            EnsureAll();
+        }
+
         public Task InvalidateAsync()
         {
             return Task.Run(Invalidate);

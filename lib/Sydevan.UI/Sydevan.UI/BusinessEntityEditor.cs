@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
@@ -17,7 +18,7 @@ namespace Sydevan.UI
     /// Edits the stored properties of the object in its DataContext, a label and an editor each (for a lookup
     /// property, a choice among its rows by name, the empty one too when it accepts null); a property is
     /// read-only while a read-only rule of the object's type holds. After each edit every editor shows the
-    /// object's values again, which its triggers may have changed.
+    /// object's values again, which its triggers may have changed. A list property shows its items in a grid.
     /// </summary>
     public class BusinessEntityEditor : UserControl
     {
@@ -26,6 +27,7 @@ namespace Sydevan.UI
         private bool mIsReadOnly;
         private BusinessRules mRules;
         private bool mShowErrors;
+        private Type mBuiltType;
 
         public BusinessEntityEditor()
         {
@@ -42,6 +44,12 @@ namespace Sydevan.UI
             return new BusinessEntityEditor { mRules = rules, IsReadOnly = isReadOnly, mShowErrors = showErrors };
         }
 
+        /// <summary>Whether the editors are kept when the next object is of the same type.</summary>
+        public bool CacheEditors { get; set; }
+
+        /// <summary>Whether a property named Translations is shown.</summary>
+        public bool TranslationsAllowed { get; set; } = true;
+
         public bool IsReadOnly
         {
             get => mIsReadOnly;
@@ -54,6 +62,12 @@ namespace Sydevan.UI
 
         private void Build()
         {
+            if (CacheEditors && DataContext != null && DataContext.GetType() == mBuiltType)
+            {
+                ShowValues();
+                return;
+            }
+            mBuiltType = DataContext?.GetType();
             mRows.Children.Clear();
             mRows.RowDefinitions.Clear();
             mEditors.Clear();
@@ -63,27 +77,30 @@ namespace Sydevan.UI
             }
             foreach (PropertyInfo property in (mRules ?? Context.GetRules(DataContext.GetType())).GetDefinedProperties())
             {
+                bool isList = typeof(IList).IsAssignableFrom(property.PropertyType) && !property.PropertyType.IsArray;
                 if (property.IsDefined(typeof(KeyAttribute), true)
                     || property.GetCustomAttribute<BrowsableAttribute>(true)?.Browsable == false
-                    || !TypeDescriptor.GetConverter(property.PropertyType).CanConvertFrom(typeof(string)))
+                    || (property.Name == "Translations" && !TranslationsAllowed)
+                    || (!isList && !TypeDescriptor.GetConverter(property.PropertyType).CanConvertFrom(typeof(string))))
                 {
                     continue;
                 }
                 bool isBool = property.PropertyType == typeof(bool) || property.PropertyType == typeof(bool?);
                 LookupAttribute lookup = property.GetCustomAttribute<LookupAttribute>(true);
-                FrameworkElement editor = lookup != null
-                    ? CreateLookupEditor(lookup, property.IsDefined(typeof(AcceptNullAttribute), true))
+                FrameworkElement editor = isList ? new DataGrid { CanUserAddRows = false, CanUserDeleteRows = false }
+                    : lookup != null ? CreateLookupEditor(lookup, property.IsDefined(typeof(AcceptNullAttribute), true))
                     : isBool ? new CheckBox() : (FrameworkElement)new TextBox();
-                DependencyProperty target = lookup != null ? Selector.SelectedValueProperty
+                DependencyProperty target = isList ? ItemsControl.ItemsSourceProperty
+                    : lookup != null ? Selector.SelectedValueProperty
                     : isBool ? ToggleButton.IsCheckedProperty : TextBox.TextProperty;
                 var binding = new Binding(property.Name)
                 {
-                    Mode = BindingMode.TwoWay,
+                    Mode = isList ? BindingMode.OneWay : BindingMode.TwoWay,
                     ValidatesOnExceptions = true,
                     ValidatesOnDataErrors = mShowErrors,
                     NotifyOnSourceUpdated = true
                 };
-                if (lookup == null)
+                if (lookup == null && !isList)
                 {
                     binding.TargetNullValue = string.Empty;
                 }

@@ -15,6 +15,9 @@ namespace Sydevan.UI
 
         public readonly StatusBarControl printOptions = new StatusBarControl();
 
+        /// <summary>The bar of the buttons that act on the edited object.</summary>
+        public StatusBarControl statusBar => mBar;
+
         public ObjectEdit()
         {
             DockPanel.SetDock(mBar, Dock.Bottom);
@@ -36,6 +39,20 @@ namespace Sydevan.UI
         {
             get => mEditor.IsReadOnly;
             set => mEditor.IsReadOnly = value;
+        }
+
+        /// <summary>Whether the editors built for an object are kept for the next object of the same type.</summary>
+        public bool CacheEditors
+        {
+            get => mEditor.CacheEditors;
+            set => mEditor.CacheEditors = value;
+        }
+
+        /// <summary>Whether the object's Translations are shown for editing.</summary>
+        public bool TranslationsAllowed
+        {
+            get => mEditor.TranslationsAllowed;
+            set => mEditor.TranslationsAllowed = value;
         }
 
         /// <summary>Adds a button (at the bar's far end when asked) that runs the action on the edited object and shows the message it gives.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Windows;
 using System.Windows.Data;
 
 namespace Sydevan.UI
@@ -9,6 +10,9 @@ namespace Sydevan.UI
     /// </summary>
     public static class OneWayConverters
     {
+        /// <summary>Visible when the value is not null, else collapsed.</summary>
+        public static readonly IValueConverter VisibleWhenNotNull = new OneWayConverter(x => x != null ? Visibility.Visible : Visibility.Collapsed);
+
         /// <summary>True when the value is a T.</summary>
         public static IValueConverter TrueWhenTypeIs<T>()
         {
