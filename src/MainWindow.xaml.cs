@@ -116,5 +116,10 @@ namespace ASMS2.UI
         {
             Screen.Content = new LayoutDataProfiles();
         }
+
+        private void OpenDataModelling(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutDataModeling();
+        }
     }
 }
