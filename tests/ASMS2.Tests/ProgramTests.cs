@@ -4,6 +4,8 @@ using ASMS2.BO;
 using ASMS2.UI;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ASMS2.Tests
 {
     public class ProgramTests
