@@ -10,6 +10,8 @@ namespace ASMS2.UI
 {
     public partial class MainWindow : ASMS2Window
     {
+        private readonly WorkSpace mWorkSpace = new WorkSpace();
+
         public MainWindow()
         {
             Array.ForEach(new ICustomFunctionOperator[] { new MapValue(), new LookupTableLabel(), new LookupTableCode(),
@@ -120,6 +122,31 @@ namespace ASMS2.UI
         private void OpenDataModelling(object sender, RoutedEventArgs e)
         {
             Screen.Content = new LayoutDataModeling();
+        }
+
+        private void OpenLocations(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutLocations(new LayoutGroupLocationManager(mWorkSpace));
+        }
+
+        private void OpenLocationTypes(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutGroupLocationTypeManager(new LayoutGroupLocationType()).LayoutGroupLocationType;
+        }
+
+        private void OpenLocationTypeLayout(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutLocationType();
+        }
+
+        private void OpenProducts(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutGroupProductGroupManager(mWorkSpace).LayoutGroupProduct;
+        }
+
+        private void OpenProductGroups(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = new LayoutProductGroupsModeling();
         }
     }
 }

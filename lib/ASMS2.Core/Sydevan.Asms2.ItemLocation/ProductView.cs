@@ -17,13 +17,13 @@ namespace Sydevan.Asms2.ItemLocation
             Asms2DbContext context = Asms2DbContext.GetThreadContext();
             IQueryable<ProductView> rows =
                 from product in context.Set<Product>()
-                join type in context.Set<PropertySetTable>() on product.TypeId equals type.Id
+                join type in context.Set<PropertySetTable>() on product.TypeId equals (int?)type.Id
                 where subproductTypeId == null || product.TypeId == subproductTypeId
                 select new ProductView
                 {
                     Id = product.Id,
                     Name = product.Name,
-                    TypeId = product.TypeId,
+                    TypeId = product.TypeId ?? 0,
                     TypeName = type.Name,
                     Quantity = context.Set<ItemLocation>().Where(x => x.Item.PS10_Product == product.Id).Sum(x => (int?)x.P37_Quantity) ?? 0
                 };

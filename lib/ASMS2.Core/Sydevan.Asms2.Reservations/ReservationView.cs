@@ -31,7 +31,7 @@ namespace Sydevan.Asms2.Reservations
         {
             Asms2DbContext context = Asms2DbContext.GetThreadContext();
             List<int> typeIds = context.Set<Reservation>()
-                .Join(context.Set<Product>(), r => r.ProductId, p => p.Id, (r, p) => p.TypeId)
+                .Join(context.Set<Product>(), r => r.ProductId, p => p.Id, (r, p) => (int)p.TypeId)
                 .Distinct()
                 .ToList();
             return CacheFactory.Get<PropertySetTable>().Where(x => typeIds.Contains(x.Id)).ToList();

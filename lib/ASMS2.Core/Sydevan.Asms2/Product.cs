@@ -26,7 +26,7 @@ namespace Sydevan.Asms2
 
         private Dictionary<string, object> mValues;
 
-        public int TypeId { get; set; }
+        public int? TypeId { get; set; }
 
         /// <summary>Whether the product is being edited by a user (the edit dialog sets it).</summary>
         [NotMapped]
@@ -45,7 +45,7 @@ namespace Sydevan.Asms2
             using (DbContextTransaction transaction = context.Database.BeginTransaction())
             {
                 int count = base.Save();
-                for (PropertySet set = mValues == null ? null : PropertySets.Get(TypeId); set != null; set = set.ParentPropertySet)
+                for (PropertySet set = mValues == null ? null : PropertySets.Get(TypeId.GetValueOrDefault()); set != null; set = set.ParentPropertySet)
                 {
                     List<string> columns = set.Properties.Select(p => p.DBColumnName).Where(mValues.ContainsKey).ToList();
                     if (columns.Count == 0)
@@ -107,7 +107,7 @@ namespace Sydevan.Asms2
             }
             try
             {
-                for (PropertySet set = PropertySets.Get(TypeId); set != null; set = set.ParentPropertySet)
+                for (PropertySet set = PropertySets.Get(TypeId.GetValueOrDefault()); set != null; set = set.ParentPropertySet)
                 {
                     using (DbCommand command = connection.CreateCommand())
                     {

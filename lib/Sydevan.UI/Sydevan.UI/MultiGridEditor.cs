@@ -233,6 +233,12 @@ namespace Sydevan.UI
             mBar.Items.Add(item);
         }
 
+        /// <summary>Keeps the object the editor belongs to (a screen) in its Tag.</summary>
+        public void SetParentObject(object parent)
+        {
+            Tag = parent;
+        }
+
         /// <summary>Adds to the bar a label with the number of rows the grid shows.</summary>
         public void AddRowCountLabel()
         {

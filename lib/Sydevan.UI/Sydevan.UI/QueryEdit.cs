@@ -1,11 +1,11 @@
 using System.Collections.Generic;
+using System.Windows.Input;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid.LookUp;
 
 namespace Sydevan.UI
 {
     /// <summary>Chooses the Id of one of the rows of its data source, shown by DisplayMember (Name unless told otherwise).</summary>
-    public class QueryEdit : LookUpEdit
+    public class QueryEdit : ComboBoxEdit
     {
         private QueryDataSource mDataSource;
 
@@ -25,6 +25,9 @@ namespace Sydevan.UI
             }
         }
 
+        /// <summary>Whether the Delete key clears the value.</summary>
+        public bool AllowNullInput { get; set; } = true;
+
         /// <summary>The columns of the popup's grid.</summary>
         public List<string> GridColumns { get; set; }
 
@@ -32,6 +35,16 @@ namespace Sydevan.UI
         public string TreeParentColumn { get; set; }
 
         /// <summary>Where the button that clears the value stands; null: no such button.</summary>
-        public EditorPlacement? NullValueButtonPlacement { get; set; }
+        public new EditorPlacement? NullValueButtonPlacement { get; set; }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (e.Key == Key.Delete && AllowNullInput)
+            {
+                EditValue = null;
+                e.Handled = true;
+            }
+        }
     }
 }
