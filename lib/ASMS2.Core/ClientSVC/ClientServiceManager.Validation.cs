@@ -55,12 +55,7 @@ namespace ASMS2.ClientSVC
         private static DataTable QueryDatabase(string query, object value)
         {
             DbConnection connection = Asms2DbContext.GetThreadContext().Database.Connection;
-            bool wasOpen = connection.State == ConnectionState.Open;
-            if (!wasOpen)
-            {
-                connection.Open();
-            }
-            try
+            return connection.WhileOpen(() =>
             {
                 using (DbCommand command = connection.CreateCommand())
                 {
@@ -72,21 +67,9 @@ namespace ASMS2.ClientSVC
                         parameter.Value = value;
                         command.Parameters.Add(parameter);
                     }
-                    var table = new DataTable();
-                    using (DbDataReader reader = command.ExecuteReader())
-                    {
-                        table.Load(reader);
-                    }
-                    return table;
+                    return command.ReadTable();
                 }
-            }
-            finally
-            {
-                if (!wasOpen)
-                {
-                    connection.Close();
-                }
-            }
+            });
         }
     }
 }

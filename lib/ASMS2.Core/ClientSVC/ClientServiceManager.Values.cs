@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Common;
 using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
@@ -17,7 +16,7 @@ namespace ASMS2.ClientSVC
     public static partial class ClientServiceManager
     {
         /// <summary>Runs a command on the database with the values as its parameters @p0, @p1, …; gives the first value it returns.</summary>
-        internal static Func<string, object[], object> RunCommand { get; set; } = CommandDatabase;
+        internal static Func<string, object[], object> RunCommand { get; set; } = Asms2DbContext.ExecuteScalar;
 
         /// <summary>The rows of a property set's table (at most maxRows when above 0), their columns read only when asked.</summary>
         public static ExtendedDataTable GetPropertySetValues(string propertySetName, bool readOnly, int maxRows)
@@ -138,38 +137,6 @@ namespace ASMS2.ClientSVC
             }
             table.AcceptChanges();
             return table;
-        }
-
-        private static object CommandDatabase(string text, object[] values)
-        {
-            DbConnection connection = Asms2DbContext.GetThreadContext().Database.Connection;
-            bool wasOpen = connection.State == ConnectionState.Open;
-            if (!wasOpen)
-            {
-                connection.Open();
-            }
-            try
-            {
-                using (DbCommand command = connection.CreateCommand())
-                {
-                    command.CommandText = text;
-                    for (int i = 0; i < values.Length; i++)
-                    {
-                        DbParameter parameter = command.CreateParameter();
-                        parameter.ParameterName = "@p" + i;
-                        parameter.Value = values[i] ?? DBNull.Value;
-                        command.Parameters.Add(parameter);
-                    }
-                    return command.ExecuteScalar();
-                }
-            }
-            finally
-            {
-                if (!wasOpen)
-                {
-                    connection.Close();
-                }
-            }
         }
     }
 }

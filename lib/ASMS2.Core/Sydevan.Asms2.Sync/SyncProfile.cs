@@ -131,31 +131,14 @@ namespace Sydevan.Asms2.Sync
 
         private static DataTable Read(DbConnection connection, string sql)
         {
-            bool wasOpen = connection.State == ConnectionState.Open;
-            if (!wasOpen)
-            {
-                connection.Open();
-            }
-            try
+            return connection.WhileOpen(() =>
             {
                 using (DbCommand command = connection.CreateCommand())
                 {
                     command.CommandText = sql;
-                    var table = new DataTable();
-                    using (DbDataReader reader = command.ExecuteReader())
-                    {
-                        table.Load(reader);
-                    }
-                    return table;
+                    return command.ReadTable();
                 }
-            }
-            finally
-            {
-                if (!wasOpen)
-                {
-                    connection.Close();
-                }
-            }
+            });
         }
     }
 

@@ -1,8 +1,8 @@
 using System;
-using System.Data;
 using System.Data.Common;
 using System.Data.Entity;
 using Sydevan.Asms2.Sync;
+using Sydevan.Data.Dynamic;
 
 namespace Sydevan.Asms2
 {
@@ -16,15 +16,9 @@ namespace Sydevan.Asms2
         public static object ExecuteScalar(string sql, params object[] parameters)
         {
             Database database = GetThreadContext().Database;
-            DbConnection connection = database.Connection;
-            bool wasOpen = connection.State == ConnectionState.Open;
-            if (!wasOpen)
+            return database.Connection.WhileOpen(() =>
             {
-                connection.Open();
-            }
-            try
-            {
-                using (DbCommand command = connection.CreateCommand())
+                using (DbCommand command = database.Connection.CreateCommand())
                 {
                     command.CommandText = sql;
                     command.Transaction = database.CurrentTransaction?.UnderlyingTransaction;
@@ -38,14 +32,7 @@ namespace Sydevan.Asms2
                     object value = command.ExecuteScalar();
                     return value is DBNull ? null : value;
                 }
-            }
-            finally
-            {
-                if (!wasOpen)
-                {
-                    connection.Close();
-                }
-            }
+            });
         }
     }
 }

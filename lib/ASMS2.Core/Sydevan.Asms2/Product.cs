@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Data;
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.SqlClient;
@@ -100,12 +99,7 @@ namespace Sydevan.Asms2
             }
             var mapped = new HashSet<string>(Context.GetRules(GetType()).GetDefinedProperties().Select(p => p.Name), StringComparer.OrdinalIgnoreCase);
             DbConnection connection = (DbContext ?? DynamicDbContext.GetCurrent()).Database.Connection;
-            bool wasOpen = connection.State == ConnectionState.Open;
-            if (!wasOpen)
-            {
-                connection.Open();
-            }
-            try
+            return connection.WhileOpen(() =>
             {
                 for (PropertySet set = PropertySets.Get(TypeId.GetValueOrDefault()); set != null; set = set.ParentPropertySet)
                 {
@@ -128,15 +122,8 @@ namespace Sydevan.Asms2
                         }
                     }
                 }
-            }
-            finally
-            {
-                if (!wasOpen)
-                {
-                    connection.Close();
-                }
-            }
-            return values;
+                return values;
+            });
         }
     }
 }
