@@ -535,7 +535,7 @@ namespace DevExpress.Xpf.Editors
             {
                 return item;
             }
-            return TypeDescriptor.GetProperties(item).Find(member, false)?.GetValue(item);
+            return Grid.GridControl.GetRowValue(item, member);
         }
 
         private object ValueOf(object item)

@@ -114,7 +114,7 @@ namespace DevExpress.Xpf.Grid
 
         private static object Value(TreeListNode node, string field)
         {
-            return TypeDescriptor.GetProperties(node.Content).Find(field, false)?.GetValue(node.Content);
+            return GridControl.GetRowValue(node.Content, field);
         }
     }
 }
