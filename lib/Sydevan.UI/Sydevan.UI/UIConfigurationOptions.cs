@@ -41,11 +41,7 @@ namespace Sydevan.UI
         /// </summary>
         public static void InitializeLayoutManager(this DockLayoutManager manager)
         {
-            string saved = GetSaved(DockLayoutType, manager.Name);
-            if (!string.IsNullOrEmpty(saved))
-            {
-                manager.RestoreLayoutFromStream(new MemoryStream(Encoding.UTF8.GetBytes(saved)));
-            }
+            Restore(DockLayoutType, manager.Name, manager.RestoreLayoutFromStream);
             manager.Unloaded += (s, e) => Save(DockLayoutType, manager.Name, manager.SaveLayoutToStream);
         }
 
@@ -79,11 +75,7 @@ namespace Sydevan.UI
 
         internal static void RestoreGridLayout(GridControl grid, string name)
         {
-            string saved = GetSaved(GridLayoutType, name);
-            if (!string.IsNullOrEmpty(saved))
-            {
-                grid.RestoreLayoutFromStream(new MemoryStream(Encoding.UTF8.GetBytes(saved)));
-            }
+            Restore(GridLayoutType, name, grid.RestoreLayoutFromStream);
         }
 
         internal static void SaveGridLayout(GridControl grid, string name)
@@ -95,6 +87,16 @@ namespace Sydevan.UI
         {
             return ClientServiceManager.GetConfigurationSettingsForUser(ConfigManager.UserName)
                 .FirstOrDefault(x => x.SettingType == type && x.SettingName == name)?.Settings;
+        }
+
+        /// <summary>Hands the user's saved layout, when there is one, to the reader.</summary>
+        private static void Restore(string type, string name, Action<Stream> read)
+        {
+            string saved = GetSaved(type, name);
+            if (!string.IsNullOrEmpty(saved))
+            {
+                read(new MemoryStream(Encoding.UTF8.GetBytes(saved)));
+            }
         }
 
         /// <summary>Saves the layout that the writer gives as the user's setting, when it differs from the saved one.</summary>
