@@ -395,12 +395,20 @@ namespace DevExpress.Xpf.Grid
                 case null:
                     return null;
                 case DataRowView view:
-                    return view.Row.Table.Columns.Contains(fieldName) && !view.Row.IsNull(fieldName) ? view[fieldName] : null;
+                    return GetDataRowValue(view.Row, fieldName);
                 case IDictionary<string, object> values:
                     return values.TryGetValue(fieldName, out object value) ? value : null;
                 default:
                     return TypeDescriptor.GetProperties(row).Find(fieldName, true)?.GetValue(row);
             }
+        }
+
+        /// <summary>The value of a field of the data row; a deleted row's original value; null when it has none.</summary>
+        private static object GetDataRowValue(DataRow row, string fieldName)
+        {
+            DataRowVersion version = row.RowState == DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default;
+            DataColumn column = row.Table.Columns[fieldName];
+            return column != null && row.HasVersion(version) && !row.IsNull(column, version) ? row[column, version] : null;
         }
 
         /// <summary>
