@@ -150,6 +150,8 @@ namespace DevExpress.Xpf.Grid
                 }
             };
             ContextMenu = mMenu;
+            CanUserAddRows = false;
+            CanUserDeleteRows = false;
             LoadingRow += (sender, e) => e.Row.Visibility = Passes(e.Row.Item) ? Visibility.Visible : Visibility.Collapsed;
         }
 
