@@ -1,7 +1,7 @@
 using System;
-using System.Linq;
 using System.Windows.Data;
 using ASMS2.BO;
+using ASMS2.UI.Controls;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.LayoutControl;
 using Sydevan.Asms2;
@@ -20,8 +20,9 @@ namespace ASMS2.UI
         }
 
         /// <summary>
-        /// The field of the property over the column: a check box for a yes/no, the lookup table's items for a lookup, else a text
-        /// box of the property's type. Read only when the group is; else a change recomputes the panel's formulas and rules.
+        /// The field of the property over the column: a check box for a yes/no, the lookup table's value editor for a lookup (over
+        /// the cached items), else a text box of the property's type. Read only when the group is; else a change recomputes the
+        /// panel's formulas and rules.
         /// </summary>
         internal LayoutItem CreateElement(Property property, string column)
         {
@@ -59,13 +60,8 @@ namespace ASMS2.UI
             }
             if (property.IsLookup && property.LookupTableId.HasValue)
             {
-                return new ComboBoxEdit
-                {
-                    ItemsSource = CacheFactory.Get<LookupTableItem>().Where(x => x.LookupTableId == property.LookupTableId.Value && !x.IsDisabled).ToList(),
-                    DisplayMember = "Name",
-                    ValueMember = "Id",
-                    IsTextEditable = false
-                };
+                CacheFactory.GetCache<LookupTableItem>().EnsureAll();
+                return new LookupTableItemEdit { LookupTableId = property.LookupTableId.Value };
             }
             return new TextEdit { EditValueType = Nullable.GetUnderlyingType(property.NetType) ?? property.NetType };
         }
