@@ -194,7 +194,7 @@ namespace ASMS2.UI
                 tableView.CommitEditing();
                 tableView.FocusedRowHandle = grid.GetRowHandleByListIndex(0);
                 tableView.AddNewRow();
-                grid.CurrentColumn = grid.Columns.Where(x => x.Visible).OrderBy(x => x.VisibleIndex).Where(x => !(x.AllowEditing == DevExpress.Utils.DefaultBoolean.True)).FirstOrDefault();
+                grid.CurrentColumn = grid.Columns.Where(x => x.Visible).OrderBy(x => x.VisibleIndex).Where(x => x.AllowEditing != DevExpress.Utils.DefaultBoolean.False).FirstOrDefault();
                 tableView.ShowEditor();
             }
         }
