@@ -98,6 +98,17 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
+    /// <summary>The column whose header or cell the grid's menu was opened on; null when it was opened elsewhere.</summary>
+    public class GridMenuEventArgs : EventArgs
+    {
+        public GridMenuEventArgs(GridColumn column)
+        {
+            Column = column;
+        }
+
+        public GridColumn Column { get; }
+    }
+
     public class GridColumnDataEventArgs : EventArgs
     {
         private readonly object mRow;
@@ -546,13 +557,29 @@ namespace DevExpress.Xpf.Grid
                 e.Handled = true;
                 return;
             }
-            View.RaiseShowGridMenu();
+            View.RaiseShowGridMenu(ColumnAt(e.OriginalSource as DependencyObject));
             foreach (BarButtonItem item in items)
             {
                 var menuItem = new MenuItem { Header = item.Content };
                 menuItem.Click += (sender, args) => item.PerformClick();
                 mMenu.Items.Add(menuItem);
             }
+        }
+
+        /// <summary>The column of the header or cell that holds the element; null when there is none.</summary>
+        private static GridColumn ColumnAt(DependencyObject element)
+        {
+            for (; element is Visual; element = VisualTreeHelper.GetParent(element))
+            {
+                switch (element)
+                {
+                    case DataGridColumnHeader header:
+                        return header.Column as GridColumn;
+                    case DataGridCell cell:
+                        return cell.Column as GridColumn;
+                }
+            }
+            return null;
         }
 
         private static string LayoutName(DataGridColumn column)
@@ -866,7 +893,7 @@ namespace DevExpress.Xpf.Grid
             Commands = new TableViewCommands(this);
         }
 
-        public event EventHandler ShowGridMenu;
+        public event EventHandler<GridMenuEventArgs> ShowGridMenu;
 
         public event EventHandler ShowingEditor;
 
@@ -996,9 +1023,9 @@ namespace DevExpress.Xpf.Grid
             Apply();
         }
 
-        internal void RaiseShowGridMenu()
+        internal void RaiseShowGridMenu(GridColumn column)
         {
-            ShowGridMenu?.Invoke(this, EventArgs.Empty);
+            ShowGridMenu?.Invoke(this, new GridMenuEventArgs(column));
         }
 
         internal void RaiseShowingEditor()

@@ -133,9 +133,11 @@ namespace ASMS2.UI.Controls
                     : "Show");
             };
             var grid = GridControl;
+            GridColumn menuColumn = null;
+            tview.ShowGridMenu += (s, e) => menuColumn = e.Column;
             var valuesItem = new DevExpress.Xpf.Bars.BarButtonItem { Content = "Edit values" };
             tview.ColumnMenuCustomizations.Add(valuesItem);
-            valuesItem.ItemClick += (s, e) => EditColumnValues(grid);
+            valuesItem.ItemClick += (s, e) => EditColumnValues(grid, menuColumn);
             UIConfigurationOptions.IntializeGridOptions(GridControl);
 
             tview.ShowSearchPanelFindButton = true;
@@ -146,11 +148,11 @@ namespace ASMS2.UI.Controls
             return GridControl;
         }
 
-        /// <summary>Opens the values editor of the current column's lookup table or property set at the current row's value.</summary>
-        private static void EditColumnValues(ASMS2DataGrid grid)
+        /// <summary>Opens the values editor of the column's lookup table or property set at the current row's value.</summary>
+        private static void EditColumnValues(ASMS2DataGrid grid, GridColumn column)
         {
-            var prop = grid.Metadata?.Properties.FirstOrDefault(x => x.DBColumnName == grid.CurrentColumn?.FieldName);
-            int? value = grid.GetFocusedRowCellValue(grid.CurrentColumn?.FieldName ?? "") as int?;
+            var prop = grid.Metadata?.Properties.FirstOrDefault(x => x.DBColumnName == column?.FieldName);
+            int? value = grid.GetFocusedRowCellValue(column?.FieldName ?? "") as int?;
             if (prop?.IsLookup == true && prop.LookupTableId.HasValue)
             {
                 Forms.LookupTableValuesEditor.ShowDialog(prop.LookupTableId.Value, value);
