@@ -60,6 +60,8 @@ namespace ASMS2.UI.LayoutGroups
 
             productionOrdersGrid.AddRowCountLabel();
 
+            productionOrdersGrid.AddButton(Languages.GetLocalizedString("configuration", "Configuration"), x => { Configure(); return (UserMessage)null; }, "Settings");
+
             productionOrdersGrid.AllowGridViewsCustomization = true;
             productionOrdersGrid.GridViewLayoutsKey = "GridViews_ProductionOrders";
 
