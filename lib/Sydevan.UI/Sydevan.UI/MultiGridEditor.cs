@@ -175,8 +175,8 @@ namespace Sydevan.UI
             get => mSelectedId;
             set
             {
-                mSelectedId = value;
                 mGrid.SelectedItem = mGrid.Items.OfType<BusinessEntity>().FirstOrDefault(x => x.Id == value);
+                mSelectedId = value;
             }
         }
 
