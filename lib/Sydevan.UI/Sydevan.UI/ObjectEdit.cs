@@ -5,8 +5,8 @@ using DevExpress.Xpf.Bars;
 namespace Sydevan.UI
 {
     /// <summary>
-    /// Edits the object in EditValue (its DataContext) over a bar of buttons that act on it, beside which
-    /// printOptions holds the buttons that print it.
+    /// Edits the object in EditValue (its own DataContext, not inherited: nothing when given nothing) over a bar of
+    /// buttons that act on it, beside which printOptions holds the buttons that print it.
     /// </summary>
     public class ObjectEdit : UserControl
     {
@@ -27,6 +27,7 @@ namespace Sydevan.UI
             panel.Children.Add(printOptions);
             panel.Children.Add(mEditor);
             Content = panel;
+            DataContext = null;
         }
 
         public object EditValue
