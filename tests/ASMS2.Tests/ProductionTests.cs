@@ -4,9 +4,11 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using Sydevan.Asms2;
 using Sydevan.Asms2.Optimizer;
 using Sydevan.Asms2.Production;
 using Sydevan.Data.Business;
+using Sydevan.Data.Cache;
 using Xunit;
 
 namespace ASMS2.Tests
@@ -21,6 +23,22 @@ namespace ASMS2.Tests
             Assert.Equal(0, ComponentXProductionOrder.NewQuantity(7, 2, 3, null, true));
             Assert.Contains("Only 3 of component 7", Assert.Throws<BusinessException>(() => ComponentXProductionOrder.NewQuantity(7, 2, 3, 4, false)).Message);
             Assert.Contains("Only 2 of component 7", Assert.Throws<BusinessException>(() => ComponentXProductionOrder.NewQuantity(7, 2, 3, 3, true)).Message);
+        }
+
+        [Fact]
+        public void ANewProductionOrderIsNamedByTheNameFormulaOfItsSet()
+        {
+            var set = new PropertySetTable { Id = 4, Type = (int)LoadSourceType.ProductionOrder, NameFormula = "'PO-' + StatusId" };
+            CacheFactory.Put(new[] { set });
+            var order = new ProductionOrder { StatusId = 101 };
+
+            order.Notify(nameof(ProductionOrder.Name));
+            Assert.Equal("PO-101", order.Name);
+
+            set.NameFormula = null;
+            order.Name = "Kept";
+            order.Notify(nameof(ProductionOrder.Name));
+            Assert.Equal("Kept", order.Name);
         }
 
         [Fact]

@@ -1,7 +1,6 @@
-using System;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Globalization;
 using System.Linq;
+using ASMS2.BO.Generic;
 
 namespace Sydevan.Asms2.Production
 {
@@ -39,12 +38,17 @@ namespace Sydevan.Asms2.Production
             return Components.Any();
         }
 
-        /// <summary>Applies the rule of a changed property: an order without a name is named after the time it is made.</summary>
+        /// <summary>Applies the rule of a changed property: an order's name is the one the NameFormula of the production orders' set makes of its values.</summary>
         public void Notify(string propertyName)
         {
-            if (propertyName == nameof(Name) && string.IsNullOrWhiteSpace(Name))
+            if (propertyName != nameof(Name))
             {
-                Name = "PO " + DateTime.Now.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture);
+                return;
+            }
+            string nameFormula = PropertySetTable.GetCustomPropertySet((int)LoadSourceType.ProductionOrder).NameFormula;
+            if (!string.IsNullOrWhiteSpace(nameFormula))
+            {
+                Name = ExtendedDataSet.Evaluator(nameFormula, ToDictionary())?.ToString();
             }
         }
     }
