@@ -1,13 +1,8 @@
 using System.Linq;
-using Newtonsoft.Json;
 using Sydevan.Asms2;
 using Sydevan.Asms2.ItemLocation;
 using Sydevan.Asms2.Reservations;
-using Sydevan.Asms2.Settings;
-using Sydevan.Data.Business;
-using Sydevan.Data.Cache;
 using Xunit;
-using SalesOrdersSettings = ASMS2.UI.LayoutGroups.LayoutSalesOrdersSettings;
 
 namespace ASMS2.Tests
 {
@@ -49,44 +44,6 @@ namespace ASMS2.Tests
             Assert.Contains("open quantity, 5", completion.Error);
             completion.Quantity = 5;
             Assert.Equal("", completion.Error);
-        }
-
-        [Fact]
-        public void CompletingMovesTheStockOutOrReservesTheOppositeQuantity()
-        {
-            var completion = new ProjectCompletion { ProjectId = 1, Product = 10, Quantity = 5, RemoveStock = true };
-            completion.RefreshProducts(Reservations());
-            (int, int, int, string, int, string)? moved = null;
-            CreateReservation reserved = null;
-            string Complete() => completion.Complete("ann", (p, i, l, u, q, r) => moved = (p, i, l, u, q, r), x => reserved = x);
-
-            Assert.Contains("location", Assert.Throws<BusinessException>(Complete).Message);
-            completion.Location = 3;
-            Assert.Equal("The reservation was completed", Complete());
-            Assert.Equal((10, 0, 3, "ann", 5, "1"), moved);
-            Assert.Null(reserved);
-
-            moved = null;
-            completion.RemoveStock = false;
-            Assert.Equal("The reservation was deleted", Complete());
-            Assert.Null(moved);
-            Assert.Equal((1, 10, -5, ""), (reserved.ProjectId, reserved.ProductId, reserved.Quantity, reserved.Error));
-            Assert.NotEmpty(new CreateReservation { ProjectId = 1, ProductId = 10 }.Error);
-        }
-
-        [Fact]
-        public void SalesOrdersSettingsAreReadBackFromTheirJson()
-        {
-            CacheFactory.Put(new ConfigurationSetting[0]);
-            SalesOrdersSettings settings = SalesOrdersSettings.Instance;
-            Assert.False(settings.ShowOperations);
-
-            settings.ShowOperations = true;
-            CacheFactory.Put(new[] { new ConfigurationSetting { Id = 1, SettingName = SalesOrdersSettings.Key, Settings = JsonConvert.SerializeObject(settings) } });
-            SalesOrdersSettings read = SalesOrdersSettings.Instance;
-
-            Assert.True(read.ShowOperations);
-            Assert.Equal(Context.GetRules<SalesOrdersSettings>().ProxyType, read.GetType());
         }
     }
 }

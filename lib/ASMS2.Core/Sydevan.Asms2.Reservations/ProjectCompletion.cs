@@ -1,9 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using ASMS2.BL;
-using Sydevan.Data.Business;
 
 namespace Sydevan.Asms2.Reservations
 {
@@ -69,28 +66,6 @@ namespace Sydevan.Asms2.Reservations
         {
             mProducts = reservations.Where(x => x.ProjectId == ProjectId).ToList();
             mProductsProjectId = ProjectId;
-        }
-
-        /// <summary>Completes the quantity for the user; says which way.</summary>
-        public string Complete(string userName)
-        {
-            return Complete(userName, Movements.MoveOut, x => x.Save());
-        }
-
-        internal string Complete(string userName, Action<int, int, int, string, int, string> moveOut, Action<CreateReservation> reserve)
-        {
-            string error = Error;
-            if (error.Length > 0)
-            {
-                throw new BusinessException(error);
-            }
-            if (RemoveStock)
-            {
-                moveOut(Product, 0, Location, userName, Quantity, ProjectId.ToString());
-                return "The reservation was completed";
-            }
-            reserve(new CreateReservation { ProjectId = ProjectId, ProductId = Product, Quantity = -Quantity });
-            return "The reservation was deleted";
         }
     }
 }

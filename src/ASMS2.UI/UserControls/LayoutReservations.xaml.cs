@@ -310,7 +310,20 @@ namespace ASMS2.UI
                 {
                     throw new Exception(result);
                 }
-                result = x.Complete(ApplicationManager.UserName);
+                if (x.RemoveStock == true)
+                {
+                    ASMS2.BL.Movements.MoveOut(x.Product, 0, x.Location, ApplicationManager.UserName, x.Quantity, x.ProjectId.ToString());
+                    result = "The reservation was completed";
+                }
+                else
+                {
+                    var r = Context.Create<CreateReservation>();
+                    r.ProjectId = x.ProjectId;
+                    r.ProductId = x.Product;
+                    r.Quantity = -x.Quantity;
+                    r.Save();
+                    result = "The reservation was deleted";
+                }
                 edit.RefreshProducts();
                 edit.Product = 0;
                 edit.Location = 0;
