@@ -11,6 +11,7 @@ namespace ASMS2.UI
     public partial class MainWindow : ASMS2Window
     {
         private readonly WorkSpace mWorkSpace = new WorkSpace();
+        private LayoutGroups.LayoutProducts mLayoutProducts;
 
         public MainWindow()
         {
@@ -142,6 +143,11 @@ namespace ASMS2.UI
         private void OpenProducts(object sender, RoutedEventArgs e)
         {
             Screen.Content = new LayoutGroupProductGroupManager(mWorkSpace).LayoutGroupProduct;
+        }
+
+        private void OpenProductList(object sender, RoutedEventArgs e)
+        {
+            Screen.Content = mLayoutProducts ??= new LayoutGroups.LayoutProducts();
         }
 
         private void OpenProductGroups(object sender, RoutedEventArgs e)

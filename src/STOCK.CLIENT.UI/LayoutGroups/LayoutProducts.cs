@@ -131,6 +131,7 @@ namespace ASMS2.UI.LayoutGroups
             multigrid.AddRowCountLabel();
             multigrid.AddButton(Languages.GetLocalizedString("printButton"), LayoutPrintFunction, "Print");
             multigrid.AddButton(Languages.GetLocalizedString("previewButton"), LayoutPreviewFunction, "Preview");
+            multigrid.AddButton(Languages.GetLocalizedString("configuration", "Configuration"), x => { Configure(); return (UserMessage)null; }, "Settings");
 
             //Diagram panel
             selectorPanel = new LayoutPanel()
@@ -413,6 +414,7 @@ namespace ASMS2.UI.LayoutGroups
                     await Task.Delay(50);
                 }
                 if (e != multigrid.CurrentItem) return;
+                LoadChildren(e as Product);
 
                 if (editor != null && rightSide.AutoHidden == false)
                     editor.EditValue = e;
@@ -556,8 +558,8 @@ namespace ASMS2.UI.LayoutGroups
                     selectorPanel.Content = "...loading...";
                     await Task.Delay(100);
                     diagram = new PanelProductGroupsDiagram(this);
-                    selectorPanel.Content = diagram;
                 }
+                selectorPanel.Content = diagram;
                 simpleselectorActive = false;
             }
             catch (Exception ex)
