@@ -139,9 +139,11 @@ namespace ASMS2.UI
             Screen.Content = new LayoutLocationType();
         }
 
+        private LayoutGroupProduct mProducts;
+
         private void OpenProducts(object sender, RoutedEventArgs e)
         {
-            Screen.Content = new LayoutGroupProductGroupManager(mWorkSpace).LayoutGroupProduct;
+            Screen.Content = mProducts ??= new LayoutGroupProductGroupManager(mWorkSpace).LayoutGroupProduct;
         }
 
         private void OpenProductGroups(object sender, RoutedEventArgs e)

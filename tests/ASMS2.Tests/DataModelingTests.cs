@@ -1,79 +1,73 @@
+using System.Linq;
+using ASMS2.BL;
 using ASMS2.BO;
 using ASMS2.BO.Validation;
 using ASMS2.ClientSVC;
 using Sydevan.Asms2;
 using Sydevan.Asms2.DataModelling;
+using Sydevan.Data.Cache;
 using Xunit;
 
 namespace ASMS2.Tests
 {
     public class DataModelingTests
     {
-        private static readonly Property Width = new Property { Name = "Width" };
-
         [Fact]
-        public void ValidatorsPassGoodValuesAndRefuseBadOnes()
+        public void ANewPropertysColumnIsNamedAfterItsIdAndAddedToTheTableItsSetsRowsAreReadFrom()
         {
-            Assert.Null(new RequiredValidator(Width).Validate("5"));
-            Assert.NotNull(new RequiredValidator(Width).Validate(" "));
+            CacheFactory.Put(new[]
+            {
+                new PropertySetTable { Id = 1, Name = "Product", Type = PropertySetTable.propertySetType.Product },
+                new PropertySetTable { Id = 2, Name = "Screw", Type = PropertySetTable.propertySetType.Product, ParentId = 1 },
+                new PropertySetTable { Id = 3, Name = "Reservation", Type = PropertySetType.SalesReservation },
+                new PropertySetTable { Id = 4, Name = "Project reservation", Type = PropertySetType.SalesReservation, ParentId = 3 },
+                new PropertySetTable { Id = 5, Name = "Colors", Type = PropertySetTable.propertySetType.Entity }
+            });
+            var width = new Property { Id = 7, PropertySetId = 2, Name = "Width mm", TypeName = "System.Decimal" };
+            var project = new Property { Id = 8, PropertySetId = 4, Name = "Site", TypeName = "System.String" };
+            var code = new Property { Id = 9, PropertySetId = 5, Name = "Code", TypeName = "System.Int32" };
 
-            var range = new RangeValidator(Width) { From = "1.5", To = "10" };
-            Assert.Null(range.Validate(10m));
-            Assert.NotNull(range.Validate("1.4"));
-            Assert.Null(new RangeValidator(Width) { To = "10" }.Validate(-100));
-
-            var length = new LengthValidator(Width) { Min = 2, Max = 3 };
-            Assert.Null(length.Validate("abc"));
-            Assert.NotNull(length.Validate("abcd"));
-            Assert.NotNull(length.Validate(null));
-
-            var pattern = new PatternValidator(Width) { Pattern = "[A-Z]{2}\\d+" };
-            Assert.Null(pattern.Validate("AB12"));
-            Assert.NotNull(pattern.Validate("xAB12"));
-
-            var script = new ScriptValidator(Width) { Script = "[Value] > 3 And [Value] < 8" };
-            Assert.Null(script.Validate(5));
-            Assert.NotNull(script.Validate(9));
-        }
-
-        [Fact]
-        public void NewPropertyColumnIsAddedToItsSetsTable()
-        {
-            var productType = new PropertySetTable { Id = 5, Type = PropertySetTable.propertySetType.Product };
-            var property = new Property { PropertySetId = 5, Name = "Width mm", TypeName = "System.Decimal" };
-            new PropertySet(productType, new[] { property }, null).CheckDbColumnNames();
-
-            Assert.Equal("ALTER TABLE [Product] ADD [PS5_Width_mm] DECIMAL(18, 6) NULL", PropertySets.AddColumnSql(productType, property));
+            Assert.Equal("ALTER TABLE [Product] ADD [P7_Width mm] DECIMAL(18, 6) NULL", PropertySets.AddColumnSql(CacheFactory.Get<PropertySetTable>(2), width));
+            Assert.Equal("ALTER TABLE [Reservation] ADD [P8_Site] NVARCHAR(MAX) NULL", PropertySets.AddColumnSql(CacheFactory.Get<PropertySetTable>(4), project));
+            Assert.Equal("ALTER TABLE [Colors] ADD [P9_Code] INT NULL", PropertySets.AddColumnSql(CacheFactory.Get<PropertySetTable>(5), code));
+            Assert.True(Property.ExtractIdAndName(width.DBColumnName, out int id, out string name, out _));
+            Assert.Equal((7, "Width mm"), (id, name));
         }
 
         [Fact]
         public void StoredValidationsAndTypeReadBackIntoThePropertyEditor()
         {
-            var edit = new PropertyEdit();
-            foreach (BaseValidator validator in new BaseValidator[]
+            CacheFactory.Put(new[] { new PropertySetTable { Id = 1, Name = "Product", Type = PropertySetTable.propertySetType.Product } });
+            var width = new Property { Id = 3, PropertySetId = 1, Name = "Width", TypeName = "System.Decimal" };
+            CacheFactory.Put(new[] { width });
+            CacheFactory.Put(new Sydevan.Asms2.Translation[0]);
+            width.Validators.AddRange(new BaseValidator[]
             {
-                new RequiredValidator(Width),
-                new RangeValidator(Width) { To = "10.5" },
-                new LengthValidator(Width) { Min = 2, Max = 3 },
-                new PatternValidator(Width) { Pattern = "A;B" },
-                new ScriptValidator(Width) { Script = "[Value] > 3" }
-            })
+                new RequiredValidator(width),
+                new RangeValidator(width) { To = "10.5" },
+                new LengthValidator(width) { Min = 2, Max = 3 },
+                new PatternValidator(width) { Pattern = "A;B" },
+                new ScriptValidator(width) { Script = "[Value] > 3" }
+            });
+            CacheFactory.Put(width.Validators.Select((x, i) =>
             {
-                edit.LoadRule(validator.GetType().Name.Replace("Validator", ""), ClientServiceManager.RuleOf(validator));
-            }
+                ValidationRule rule = ClientServiceManager.RuleOf(width, x);
+                rule.Id = i + 1;
+                return rule;
+            }));
+
+            PropertyEdit edit = PropertyEdit.Get(3, 1);
 
             Assert.True(edit.Required);
             Assert.Equal((null, 10.5m), (edit.MinValue, edit.MaxValue));
             Assert.Equal((2, 3), (edit.MinLength.Value, edit.MaxLength.Value));
             Assert.Equal("A;B", edit.RegularExpression);
             Assert.Equal("[Value] > 3", edit.ValidationExpression);
+            Assert.Equal(("decimal", true), (edit.Type, width.IsNumeric));
 
-            var property = new Property { Type = "decimal" };
-            Assert.Equal(("System.Decimal", "decimal", true), (property.TypeName, property.Type, property.IsNumeric));
-
-            edit.AddInvalidName("Width");
-            edit.Name = "width";
-            Assert.NotNull(edit.Error);
+            PropertyEdit added = PropertyEdit.Get(0, 1);
+            added.Name = "width";
+            Assert.NotNull(added.Error);
         }
     }
 }

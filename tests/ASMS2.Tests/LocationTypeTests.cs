@@ -53,8 +53,8 @@ namespace ASMS2.Tests
             });
             CacheFactory.Put(new[]
             {
-                new Property { Id = 900, PropertySetId = 90, Name = "Code", DBColumnName = "PS90_Code" },
-                new Property { Id = 910, PropertySetId = 91, Name = "Levels", DBColumnName = "PS91_Levels" }
+                new Property { Id = 900, PropertySetId = 90, Name = "Code", DBColumnName = "P900_Code" },
+                new Property { Id = 910, PropertySetId = 91, Name = "Levels", DBColumnName = "P910_Levels" }
             });
             var commands = new List<string>();
             ClientServiceManager.RunCommand = (text, values) =>
@@ -64,12 +64,12 @@ namespace ASMS2.Tests
             };
 
             BindingRow created = ClientServiceManager.GetStorageTypeDefaults(91);
-            created["PS91_Levels"] = 4;
+            created["P910_Levels"] = 4;
             Assert.True(ClientServiceManager.UpdateLocation(created));
             Assert.Equal(7, created["Id"]);
             Assert.False(created.IsDirty);
 
-            var stored = new BindingRow(new Dictionary<string, object> { ["Id"] = 3, ["Name"] = "A1", ["PS90_Code"] = "X" });
+            var stored = new BindingRow(new Dictionary<string, object> { ["Id"] = 3, ["Name"] = "A1", ["P900_Code"] = "X" });
             Assert.False(stored.IsDirty);
             stored["Name"] = "A2";
             Assert.True(stored.IsDirty);
@@ -77,7 +77,7 @@ namespace ASMS2.Tests
             ClientServiceManager.SystemUpdateLocation(stored);
             Assert.Equal(new[]
             {
-                "INSERT INTO [Location] ([PS90_Code], [PS91_Levels], [TypeId]) OUTPUT INSERTED.[Id] VALUES (@p0, @p1, @p2) | ,4,91",
+                "INSERT INTO [Location] ([P900_Code], [P910_Levels], [TypeId]) OUTPUT INSERTED.[Id] VALUES (@p0, @p1, @p2) | ,4,91",
                 "UPDATE [Location] SET [Name] = @p0 WHERE [Id] = @p1 | A2,3"
             }, commands);
 

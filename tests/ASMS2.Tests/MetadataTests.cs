@@ -38,15 +38,16 @@ namespace ASMS2.Tests
         }
 
         [Fact]
-        public void CheckDbColumnNamesNamesTheMissingColumnsAfterSetAndProperty()
+        public void CheckDbColumnNamesNamesTheMissingColumnsAfterPropertyIdAndName()
         {
             Property unnamed = Prop(10, "Unit price");
+            unnamed.Id = 12;
             unnamed.DBColumnName = null;
             var set = new PropertySet(new PropertySetTable { Id = 10 }, new[] { Prop(10, "Name"), unnamed }, null);
 
             set.CheckDbColumnNames();
 
-            Assert.Equal(new[] { "Name", "PS10_Unit_price" }, set.Properties.Select(x => x.DBColumnName));
+            Assert.Equal(new[] { "Name", "P12_Unit price" }, set.Properties.Select(x => x.DBColumnName));
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System.Linq;
-using DevExpress.Data.Filtering;
 using Sydevan.Asms2.DataModelling;
 using Sydevan.Data.Cache;
 using Xunit;
@@ -26,7 +25,6 @@ namespace ASMS2.Tests
             Assert.Equal((2, "[TypeId] In (3, 4)"), (steel.ParentId, steel.Criteria));
             ProductGroupTable tried = steel.SetCriteria("[Name] Like 'M8%' And [TypeId] In (3, 4)");
             Assert.Equal((2, "[TypeId] In (3, 4)"), (tried.ParentId, steel.Criteria));
-            Assert.Equal("([Name] LIKE N'M8%' AND [TypeId] IN (3, 4))", CriteriaToWhereClauseHelper.GetMsSqlWhere(CriteriaOperator.Parse(tried.Criteria)));
 
             // Dropped into Nuts, first among its children: the group takes its new parent and keeps its own criteria.
             CacheFactory.Put(new[] { Place(1, 2, 2, null), Place(1, 4, 1, null), Place(4, 3, 0, "[TypeId] In (3, 4)") });

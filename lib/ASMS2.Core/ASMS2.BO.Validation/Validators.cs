@@ -1,11 +1,6 @@
-using System;
-using System.Globalization;
-using System.Text.RegularExpressions;
-using DevExpress.Data.Filtering;
-
 namespace ASMS2.BO.Validation
 {
-    /// <summary>A check of a property's value: Validate gives the message of a failing value, null for a passing one.</summary>
+    /// <summary>A check of a property's value, as data modelling builds, stores and reads it.</summary>
     public abstract class BaseValidator
     {
         protected BaseValidator(Property property)
@@ -14,24 +9,12 @@ namespace ASMS2.BO.Validation
         }
 
         public Property Property { get; }
-
-        public abstract string Validate(object value);
-
-        protected static bool IsEmpty(object value)
-        {
-            return value == null || value == DBNull.Value || value is string text && string.IsNullOrWhiteSpace(text);
-        }
     }
 
     public class RequiredValidator : BaseValidator
     {
         public RequiredValidator(Property property) : base(property)
         {
-        }
-
-        public override string Validate(object value)
-        {
-            return IsEmpty(value) ? $"{Property.Name} is required." : null;
         }
     }
 
@@ -45,21 +28,6 @@ namespace ASMS2.BO.Validation
         public string From { get; set; }
 
         public string To { get; set; }
-
-        public override string Validate(object value)
-        {
-            if (IsEmpty(value))
-            {
-                return null;
-            }
-            decimal number = Convert.ToDecimal(value, CultureInfo.InvariantCulture);
-            if (!string.IsNullOrEmpty(From) && number < decimal.Parse(From, CultureInfo.InvariantCulture)
-                || !string.IsNullOrEmpty(To) && number > decimal.Parse(To, CultureInfo.InvariantCulture))
-            {
-                return $"{Property.Name} must be between {From} and {To}.";
-            }
-            return null;
-        }
     }
 
     /// <summary>A text of Min to Max characters (0: no bound).</summary>
@@ -72,16 +40,6 @@ namespace ASMS2.BO.Validation
         public int Min { get; set; }
 
         public int Max { get; set; }
-
-        public override string Validate(object value)
-        {
-            int length = IsEmpty(value) ? 0 : value.ToString().Length;
-            if (length < Min || Max > 0 && length > Max)
-            {
-                return $"{Property.Name} must have {Min} to {Max} characters.";
-            }
-            return null;
-        }
     }
 
     /// <summary>A text that the regular expression Pattern matches whole.</summary>
@@ -92,15 +50,6 @@ namespace ASMS2.BO.Validation
         }
 
         public string Pattern { get; set; }
-
-        public override string Validate(object value)
-        {
-            if (IsEmpty(value) || Regex.IsMatch(value.ToString(), "^(?:" + Pattern + ")$"))
-            {
-                return null;
-            }
-            return $"{Property.Name} does not match {Pattern}.";
-        }
     }
 
     /// <summary>A value for which the criteria Script, over the value as [Value], is true.</summary>
@@ -111,11 +60,5 @@ namespace ASMS2.BO.Validation
         }
 
         public string Script { get; set; }
-
-        public override string Validate(object value)
-        {
-            object result = CriteriaOperator.Parse(Script).Evaluate(name => "Value".Equals(name, StringComparison.OrdinalIgnoreCase) ? value : null);
-            return true.Equals(result) ? null : $"{Property.Name} does not meet {Script}.";
-        }
     }
 }

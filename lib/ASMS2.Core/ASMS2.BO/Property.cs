@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using ASMS2.BL;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
 
@@ -24,7 +25,6 @@ namespace ASMS2.BO
         public string TypeName { get; set; }
 
         public int SeqNb { get; set; }
-        public bool IsLookup { get; set; }
         public int? LookupTableId { get; set; }
         public int? ReferencedPropertySetId { get; set; }
         public string DefaultValueExpression { get; set; }
@@ -38,11 +38,19 @@ namespace ASMS2.BO
         /// <summary>Expression over the row: true makes the property's field read only.</summary>
         public string ReadOnlyCondition { get; set; }
 
+        /// <summary>The column a saved property gets: P{Id}_{Name}.</summary>
+        [NotMapped]
+        public string ColumnName => "P" + Id + "_" + Name;
+
         [NotMapped]
         public Type NetType => IsPropertySet ? typeof(int) : System.Type.GetType(TypeName ?? "") ?? typeof(string);
 
         [NotMapped]
         public bool IsPropertySet => ReferencedPropertySetId.HasValue;
+
+        /// <summary>Whether the property's values are items of its look-up table.</summary>
+        [NotMapped]
+        public bool IsLookup => LookupTableId.HasValue;
 
         [NotMapped]
         public bool IsFormula => !string.IsNullOrWhiteSpace(Formula);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Sydevan.Asms2;
 
 namespace ASMS2.BO
@@ -93,12 +92,12 @@ namespace ASMS2.BO
             }
         }
 
-        /// <summary>Gives a property without a column name the column PS{set id}_{name}.</summary>
+        /// <summary>Gives a saved property without a column name its column P{Id}_{Name}.</summary>
         public void CheckDbColumnNames()
         {
-            foreach (Property property in Properties.Where(x => string.IsNullOrWhiteSpace(x.DBColumnName)))
+            foreach (Property property in Properties.Where(x => string.IsNullOrWhiteSpace(x.DBColumnName) && x.Id != 0))
             {
-                property.DBColumnName = "PS" + property.PropertySetId + "_" + Regex.Replace(property.Name, @"\W", "_");
+                property.DBColumnName = property.ColumnName;
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ASMS2.BL;
 using ASMS2.BO;
 using Sydevan.Asms2;
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using ASMS2.BL;
 using ASMS2.BO;
 using ASMS2.BO.Validation;
 using Sydevan.Asms2;
@@ -16,10 +17,7 @@ namespace ASMS2.ClientSVC
             using (Asms2DbContext context = Asms2DbContext.CreateContext())
             {
                 context.ValidationRules.RemoveRange(context.ValidationRules.Where(x => x.PropertyId == property.Id && ValidatorRules.Contains(x.Type)));
-                foreach (BaseValidator validator in property.Validators)
-                {
-                    context.ValidationRules.Add(new ValidationRule { PropertyId = property.Id, TypeId = property.PropertySetId, Type = validator.GetType().Name.Replace("Validator", ""), Rule = RuleOf(validator) });
-                }
+                context.ValidationRules.AddRange(property.Validators.Select(x => RuleOf(property, x)));
                 context.SaveChanges();
             }
             CacheFactory.Invalidate<ValidationRule>();
@@ -38,16 +36,25 @@ namespace ASMS2.ClientSVC
 
         internal static readonly string[] ValidatorRules = { "Required", "Range", "Length", "Pattern", "Script" };
 
-        /// <summary>The validator's rule text: From;To of a range, Min;Max of a length, the pattern or the script.</summary>
-        internal static string RuleOf(BaseValidator validator)
+        /// <summary>
+        /// The stored rule of the property's validator: its kind (Required, Range, …) and its text, From;To of a range,
+        /// Min;Max of a length, the pattern or the script.
+        /// </summary>
+        internal static ValidationRule RuleOf(Property property, BaseValidator validator)
         {
-            return validator switch
+            return new ValidationRule
             {
-                RangeValidator range => range.From + ";" + range.To,
-                LengthValidator length => length.Min.ToString(CultureInfo.InvariantCulture) + ";" + length.Max.ToString(CultureInfo.InvariantCulture),
-                PatternValidator pattern => pattern.Pattern,
-                ScriptValidator script => script.Script,
-                _ => ""
+                PropertyId = property.Id,
+                TypeId = property.PropertySetId,
+                Type = validator.GetType().Name.Replace("Validator", ""),
+                Rule = validator switch
+                {
+                    RangeValidator range => range.From + ";" + range.To,
+                    LengthValidator length => length.Min.ToString(CultureInfo.InvariantCulture) + ";" + length.Max.ToString(CultureInfo.InvariantCulture),
+                    PatternValidator pattern => pattern.Pattern,
+                    ScriptValidator script => script.Script,
+                    _ => ""
+                }
             };
         }
     }

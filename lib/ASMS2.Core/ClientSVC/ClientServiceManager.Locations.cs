@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using ASMS2.BL;
 using ASMS2.BO;
 using ASMS2.Common;
 using Sydevan.Asms2;
@@ -98,20 +99,7 @@ namespace ASMS2.ClientSVC
         /// </summary>
         public static void SystemUpdateLocation(BindingRow row)
         {
-            string table = DynamicDbContext.QuoteName(typeof(Location).GetTableName());
-            int id = row.GetIntOrZero("Id");
-            List<string> columns = (id == 0 ? row.Keys : row.ChangedKeys).Where(x => !x.Eq("Id")).ToList();
-            object[] values = columns.Select(x => row[x]).ToArray();
-            if (id == 0)
-            {
-                row["Id"] = Convert.ToInt32(RunCommand($"INSERT INTO {table} ({string.Join(", ", columns.Select(x => DynamicDbContext.QuoteName(x)))}) " +
-                    $"OUTPUT INSERTED.[Id] VALUES ({string.Join(", ", columns.Select((x, i) => "@p" + i))})", values));
-            }
-            else if (columns.Count > 0)
-            {
-                RunCommand($"UPDATE {table} SET {string.Join(", ", columns.Select((x, i) => $"{DynamicDbContext.QuoteName(x)} = @p{i}"))} " +
-                    $"WHERE [Id] = @p{columns.Count}", values.Append(id).ToArray());
-            }
+            WriteRow(typeof(Location).GetTableName(), row, row.GetIntOrZero("Id") == 0 ? row.Keys : row.ChangedKeys);
             row.AcceptChanges();
         }
     }

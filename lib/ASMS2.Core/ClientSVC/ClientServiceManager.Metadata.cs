@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity;
 using System.Linq;
+using ASMS2.BL;
 using ASMS2.BO;
 using Sydevan.Asms2;
 using Sydevan.Data.Cache;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using ASMS2.BL;
 using ASMS2.BO;
 using ASMS2.BO.Generic;
 using DevExpress.Data.Filtering;
@@ -34,10 +35,10 @@ namespace ASMS2.ClientSVC
         /// <summary>Saves a product row (a new product when its Id is 0, which then gets its new Id).</summary>
         public static bool UpdateProduct(BindingRow row)
         {
-            return SaveRow(Sydevan.Asms2.Product.TableName, row) > 0;
+            return SaveRow(typeof(Sydevan.Asms2.Product), row) > 0;
         }
 
-        /// <summary>Deletes the product and its property values; gives the count of products deleted.</summary>
+        /// <summary>Deletes the product with its property values; gives the count of products deleted.</summary>
         public static int DeleteProduct(int id)
         {
             return DeleteRow(Sydevan.Asms2.Product.TableName, id);
@@ -74,19 +75,10 @@ namespace ASMS2.ClientSVC
                 .FirstOrDefault(x => x.IsPropertySetSetting && x.SettingName == propertySetId.ToString())?.Settings;
         }
 
-        /// <summary>SELECT of the product table joined with the tables of the product types' sets, filtered by the T-SQL condition.</summary>
+        /// <summary>SELECT of the product table, whose columns are the products' own and their types' properties, filtered by the T-SQL condition.</summary>
         internal static string ProductsQuery(string sqlWhere)
         {
-            var columns = new List<string> { "[P].*" };
-            var joins = new List<string>();
-            foreach (PropertySetTable set in CacheFactory.Get<PropertySetTable>().Where(x => x.Type == PropertySetTable.propertySetType.Product && !x.Name.Eq(Sydevan.Asms2.Product.TableName)))
-            {
-                string table = DynamicDbContext.QuoteName(set.Name);
-                joins.Add($" LEFT JOIN {table} ON {table}.[Id] = [P].[Id]");
-                columns.AddRange(CacheFactory.Get<Property>().Where(x => x.PropertySetId == set.Id && !x.DBColumnName.Eq("Id")).Select(x => table + "." + DynamicDbContext.QuoteName(x.DBColumnName)));
-            }
-            return $"SELECT * FROM (SELECT {string.Join(", ", columns)} FROM {DynamicDbContext.QuoteName(Sydevan.Asms2.Product.TableName)} AS [P]{string.Concat(joins)}) AS [Products]"
-                + (string.IsNullOrWhiteSpace(sqlWhere) ? "" : " WHERE " + sqlWhere);
+            return $"SELECT * FROM {DynamicDbContext.QuoteName(Sydevan.Asms2.Product.TableName)}" + (string.IsNullOrWhiteSpace(sqlWhere) ? "" : " WHERE " + sqlWhere);
         }
     }
 }

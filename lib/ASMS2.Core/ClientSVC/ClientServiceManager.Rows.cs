@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ASMS2.BL;
 using ASMS2.BO;
 using Sydevan.Asms2;
-using Sydevan.Data.Cache;
+using Sydevan.Data.Business;
 using Sydevan.Data.Dynamic;
 
 namespace ASMS2.ClientSVC
@@ -13,61 +14,46 @@ namespace ASMS2.ClientSVC
         /// <summary>Saves the item's values (a new item when their Id is 0); the item row gets the Id.</summary>
         public static void UpdateItem(BindingRow row, BindingRow values)
         {
-            row["Id"] = SaveRow("Item", values);
+            row["Id"] = SaveRow(typeof(Sydevan.Asms2.ItemLocation.Item), values);
         }
 
-        /// <summary>Deletes the row of that id from the root table and from the tables of the sets that extend it; gives the count of root rows deleted.</summary>
+        /// <summary>Deletes the row of that id from the table of the entity of that name (whatever its type); gives the count of rows deleted.</summary>
         public static int DeleteRow(string table, int id)
         {
-            PropertySetTable root = CacheFactory.Get<PropertySetTable>().First(x => x.Name.Eq(table) && !x.ParentId.HasValue);
-            IEnumerable<string> deletes = SetsBelow(PropertySets.GetTree(root.Id)).Where(x => x.Id != root.Id)
-                .Select(x => $"DELETE FROM {DynamicDbContext.QuoteName(x.Name)} WHERE [Id] = @p0; ");
-            string batch = "SET XACT_ABORT ON; BEGIN TRANSACTION; " + string.Concat(deletes)
-                + $"DELETE FROM {DynamicDbContext.QuoteName(root.Name)} WHERE [Id] = @p0; SELECT @@ROWCOUNT; COMMIT TRANSACTION;";
-            return Convert.ToInt32(RunCommand(batch, new object[] { id }));
+            return Convert.ToInt32(RunCommand($"DELETE FROM {DynamicDbContext.QuoteName(table)} WHERE [Id] = @p0; SELECT @@ROWCOUNT;", new object[] { id }));
         }
 
         /// <summary>
-        /// Writes a row of a property-set type (its TypeId) in one transaction: the columns of each set of the type, up to the
-        /// root set (whose table is rootTable), into that set's table; a row with Id 0 is first inserted into the root table.
-        /// Sets the row's Id and gives it.
+        /// Writes a row into the one table of its entity: the entity's own columns and the columns of its type's properties
+        /// (TypeId, with the sets it extends) that the row holds; a row with Id 0 is inserted. Sets the row's Id and gives it.
         /// </summary>
-        internal static int SaveRow(string rootTable, BindingRow row)
+        internal static int SaveRow(Type entityType, BindingRow row)
         {
-            var values = new List<object> { row.GetIntOrZero("Id") };
-            var sql = new List<string> { "SET XACT_ABORT ON; BEGIN TRANSACTION; DECLARE @Id INT = @p0;" };
-            var sets = new List<PropertySet>();
-            for (PropertySet set = PropertySets.Get(row.GetIntOrZero("TypeId")); set != null; set = set.ParentPropertySet)
-            {
-                sets.Insert(0, set);
-            }
-            foreach (PropertySet set in sets)
-            {
-                List<string> columns = set.Properties.Select(x => x.DBColumnName).Where(x => row.ContainsKey(x) && !x.Eq("Id")).ToList();
-                string table = DynamicDbContext.QuoteName(set.Name);
-                bool isRoot = set.Name.Eq(rootTable);
-                if (columns.Count == 0 && !isRoot)
-                {
-                    continue;
-                }
-                List<string> parameters = columns.Select(x => "@p" + (values.Count + columns.IndexOf(x))).ToList();
-                values.AddRange(columns.Select(x => row[x] ?? DBNull.Value));
-                string names = string.Join(", ", columns.Select(x => DynamicDbContext.QuoteName(x)));
-                string update = columns.Count == 0 ? "" : $"UPDATE {table} SET {string.Join(", ", columns.Select((x, i) => $"{DynamicDbContext.QuoteName(x)} = {parameters[i]}"))} WHERE [Id] = @Id";
-                sql.Add(isRoot
-                    ? $"IF @Id = 0 BEGIN INSERT INTO {table} {(columns.Count == 0 ? "DEFAULT VALUES" : $"({names}) VALUES ({string.Join(", ", parameters)})")}; SET @Id = SCOPE_IDENTITY(); END"
-                        + (update.Length > 0 ? $" ELSE {update};" : ";")
-                    : $"IF EXISTS (SELECT 1 FROM {table} WHERE [Id] = @Id) {update} ELSE INSERT INTO {table} ([Id], {names}) VALUES (@Id, {string.Join(", ", parameters)});");
-            }
-            sql.Add("COMMIT TRANSACTION; SELECT @Id;");
-            int id = Convert.ToInt32(RunCommand(string.Join(" ", sql), values.ToArray()));
-            row["Id"] = id;
-            return id;
+            PropertySet type = PropertySets.Get(row.GetIntOrZero("TypeId"))?.MergedWithBase;
+            IEnumerable<string> columns = Context.GetRules(entityType).GetDefinedProperties().Select(x => x.Name)
+                .Concat(type?.Properties.Select(x => x.DBColumnName) ?? Enumerable.Empty<string>());
+            WriteRow(entityType.GetTableName(), row, columns.Where(x => row.ContainsKey(x)).Distinct(StringComparer.OrdinalIgnoreCase));
+            return row.GetIntOrZero("Id");
         }
 
-        private static IEnumerable<PropertySet> SetsBelow(TreeNode<PropertySet> node)
+        /// <summary>Writes the columns of the row (but Id) into the table: inserted when its Id is 0, which then gets the new Id, else updated.</summary>
+        internal static void WriteRow(string tableName, BindingRow row, IEnumerable<string> columnNames)
         {
-            return new[] { node.Data }.Concat(node.Children.SelectMany(SetsBelow));
+            string table = DynamicDbContext.QuoteName(tableName);
+            int id = row.GetIntOrZero("Id");
+            List<string> columns = columnNames.Where(x => !x.Eq("Id")).ToList();
+            object[] values = columns.Select(x => row[x]).ToArray();
+            if (id == 0)
+            {
+                row["Id"] = Convert.ToInt32(RunCommand(columns.Count == 0 ? $"INSERT INTO {table} OUTPUT INSERTED.[Id] DEFAULT VALUES"
+                    : $"INSERT INTO {table} ({string.Join(", ", columns.Select(x => DynamicDbContext.QuoteName(x)))}) " +
+                    $"OUTPUT INSERTED.[Id] VALUES ({string.Join(", ", columns.Select((x, i) => "@p" + i))})", values));
+            }
+            else if (columns.Count > 0)
+            {
+                RunCommand($"UPDATE {table} SET {string.Join(", ", columns.Select((x, i) => $"{DynamicDbContext.QuoteName(x)} = @p{i}"))} " +
+                    $"WHERE [Id] = @p{columns.Count}", values.Append(id).ToArray());
+            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using System.Linq;
+using ASMS2.BL;
 using ASMS2.BO;
 using Sydevan.Data.Cache;
 

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.Data.Entity;
 using System.Linq;
 using DevExpress.Data.Filtering;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
+using Sydevan.Data.Dynamic;
 
 namespace Sydevan.Asms2.DataModelling
 {
@@ -41,9 +43,10 @@ namespace Sydevan.Asms2.DataModelling
             {
                 PropertySetTable set = CacheFactory.Get<PropertySetTable>(Id);
                 CriteriaOperator formula = CriteriaOperator.Parse(NameFormula);
-                foreach (Asms2PropertySet row in CacheFactory.GetCache(set.GetEntityType()).EnsureAll().OfType<Asms2PropertySet>().Where(x => x.GetValue<int>("TypeId") == Id))
+                foreach (Asms2PropertySet row in CacheFactory.GetCache(set.Name).EnsureAll().OfType<Asms2PropertySet>().Where(x => x is PropertySetRow || x.GetValue<int>("TypeId") == Id))
                 {
-                    row.Name = formula.Evaluate(name => row.GetValue<object>(name))?.ToString();
+                    IDictionary<string, object> values = row.ToDictionary();
+                    row.Name = formula.Evaluate(name => values.TryGetValue(name, out object value) ? value : null)?.ToString();
                     row.Save();
                 }
             }
@@ -60,11 +63,21 @@ namespace Sydevan.Asms2.DataModelling
         [Browsable(false)]
         public int Type { get; set; }
 
-        /// <summary>Saves the set and gives its id.</summary>
+        /// <summary>Saves the set, with its own table [Name] (Id, Name) when no entity class holds its rows, and gives its id.</summary>
         public override int Save()
         {
             var set = new PropertySetTable { Name = Name.Trim(), Type = Type };
-            set.Save();
+            using (Asms2DbContext context = Asms2DbContext.CreateContext())
+            using (DbContextTransaction transaction = context.Database.BeginTransaction())
+            {
+                context.PropertySetTables.Add(set);
+                context.SaveChanges();
+                if (set.GetEntityType() == null)
+                {
+                    context.Database.ExecuteSqlCommand($"CREATE TABLE {DynamicDbContext.QuoteName(set.Name)} ([Id] INT IDENTITY(1, 1) NOT NULL PRIMARY KEY, [Name] NVARCHAR(MAX) NULL)");
+                }
+                transaction.Commit();
+            }
             CacheFactory.Invalidate<PropertySetTable>();
             return set.Id;
         }

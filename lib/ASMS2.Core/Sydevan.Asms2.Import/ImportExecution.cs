@@ -5,6 +5,7 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using ASMS2.BL;
 using ASMS2.BO;
 using ASMS2.Common;
 using DevExpress.Data.Filtering;

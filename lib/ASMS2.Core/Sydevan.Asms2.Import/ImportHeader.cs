@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
+using ASMS2.BL;
 using ASMS2.BO;
 using Sydevan.Asms2.ImportExport;
 

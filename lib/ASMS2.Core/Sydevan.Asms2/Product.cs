@@ -15,8 +15,8 @@ namespace Sydevan.Asms2
 {
     /// <summary>
     /// A row of the product table; TypeId is its product type (a property set). Values holds, by column
-    /// name, the columns of its type's properties, each in the table of its property set (its type or
-    /// a set it extends): read on first use, written by Save.
+    /// name, the columns of its type's properties, which are columns of the product table too: read on
+    /// first use, written by Save.
     /// </summary>
     [Table(TableName)]
     public class Product : Asms2PropertySet
@@ -24,6 +24,8 @@ namespace Sydevan.Asms2
         internal const string TableName = "Product";
 
         private Dictionary<string, object> mValues;
+        private int? mQuantity;
+        private int? mReservedQuantity;
 
         public int? TypeId { get; set; }
 
@@ -33,6 +35,20 @@ namespace Sydevan.Asms2
 
         public IDictionary<string, object> Values => mValues ?? (mValues = LoadValues());
 
+        /// <summary>The quantity of the product's items at all locations.</summary>
+        [NotMapped]
+        public int Quantity => (mQuantity ?? (mQuantity = CurrentContext().Set<ItemLocation.ItemLocation>()
+            .Where(x => x.Item.PS10_Product == Id).Sum(x => (int?)x.P37_Quantity) ?? 0)).Value;
+
+        /// <summary>The quantity of the product that reservations hold.</summary>
+        [NotMapped]
+        public int ReservedQuantity => (mReservedQuantity ?? (mReservedQuantity = CurrentContext().Set<Reservations.Reservation>()
+            .Where(x => x.ProductId == Id).Sum(x => (int?)x.Quantity) ?? 0)).Value;
+
+        /// <summary>The quantity in stock that no reservation holds.</summary>
+        [NotMapped]
+        public int AvailableQuantity => Quantity - ReservedQuantity;
+
         /// <summary>The product type's label.</summary>
         [NotMapped]
         public string TypeName => CacheFactory.Get<PropertySetTable>(TypeId)?.Translation;
@@ -40,24 +56,15 @@ namespace Sydevan.Asms2
         /// <summary>Saves the product row and its values in one transaction.</summary>
         public override int Save()
         {
-            DynamicDbContext context = DbContext ?? DynamicDbContext.GetCurrent();
+            DynamicDbContext context = CurrentContext();
             using (DbContextTransaction transaction = context.Database.BeginTransaction())
             {
                 int count = base.Save();
-                for (PropertySet set = mValues == null ? null : PropertySets.Get(TypeId.GetValueOrDefault()); set != null; set = set.ParentPropertySet)
+                List<string> columns = mValues?.Keys.ToList() ?? new List<string>();
+                if (columns.Count > 0)
                 {
-                    List<string> columns = set.Properties.Select(p => p.DBColumnName).Where(mValues.ContainsKey).ToList();
-                    if (columns.Count == 0)
-                    {
-                        continue;
-                    }
-                    string table = DynamicDbContext.QuoteName(set.Name);
-                    string assignments = string.Join(", ", columns.Select((c, i) => $"{DynamicDbContext.QuoteName(c)} = @p{i}"));
-                    string names = string.Join(", ", columns.Select(c => DynamicDbContext.QuoteName(c)));
-                    string parameters = string.Join(", ", columns.Select((c, i) => $"@p{i}"));
                     context.Database.ExecuteSqlCommand(
-                        $"IF EXISTS (SELECT 1 FROM {table} WHERE [Id] = @Id) UPDATE {table} SET {assignments} WHERE [Id] = @Id " +
-                        $"ELSE INSERT INTO {table} ([Id], {names}) VALUES (@Id, {parameters})",
+                        $"UPDATE {DynamicDbContext.QuoteName(TableName)} SET {string.Join(", ", columns.Select((c, i) => $"{DynamicDbContext.QuoteName(c)} = @p{i}"))} WHERE [Id] = @Id",
                         columns.Select((c, i) => new SqlParameter("@p" + i, mValues[c] ?? DBNull.Value))
                             .Append(new SqlParameter("@Id", Id)).ToArray<object>());
                 }
@@ -90,6 +97,12 @@ namespace Sydevan.Asms2
             return values;
         }
 
+        /// <summary>The product's context, else the current thread's.</summary>
+        private DynamicDbContext CurrentContext()
+        {
+            return DbContext ?? DynamicDbContext.GetCurrent();
+        }
+
         private Dictionary<string, object> LoadValues()
         {
             var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -98,25 +111,22 @@ namespace Sydevan.Asms2
                 return values;
             }
             var mapped = new HashSet<string>(Context.GetRules(GetType()).GetDefinedProperties().Select(p => p.Name), StringComparer.OrdinalIgnoreCase);
-            DbConnection connection = (DbContext ?? DynamicDbContext.GetCurrent()).Database.Connection;
+            DbConnection connection = CurrentContext().Database.Connection;
             return connection.WhileOpen(() =>
             {
-                for (PropertySet set = PropertySets.Get(TypeId.GetValueOrDefault()); set != null; set = set.ParentPropertySet)
+                using (DbCommand command = connection.CreateCommand())
                 {
-                    using (DbCommand command = connection.CreateCommand())
+                    command.CommandText = $"SELECT * FROM {DynamicDbContext.QuoteName(TableName)} WHERE [Id] = @Id";
+                    command.Parameters.Add(new SqlParameter("@Id", Id));
+                    using (DbDataReader reader = command.ExecuteReader())
                     {
-                        command.CommandText = $"SELECT * FROM {DynamicDbContext.QuoteName(set.Name)} WHERE [Id] = @Id";
-                        command.Parameters.Add(new SqlParameter("@Id", Id));
-                        using (DbDataReader reader = command.ExecuteReader())
+                        if (reader.Read())
                         {
-                            if (reader.Read())
+                            for (int i = 0; i < reader.FieldCount; i++)
                             {
-                                for (int i = 0; i < reader.FieldCount; i++)
+                                if (!mapped.Contains(reader.GetName(i)))
                                 {
-                                    if (!mapped.Contains(reader.GetName(i)))
-                                    {
-                                        values[reader.GetName(i)] = reader.IsDBNull(i) ? null : reader.GetValue(i);
-                                    }
+                                    values[reader.GetName(i)] = reader.IsDBNull(i) ? null : reader.GetValue(i);
                                 }
                             }
                         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Data.Entity;
 using System.Linq;
 using System.Reflection;
 using Sydevan.Data.Business;
@@ -82,19 +83,38 @@ namespace Sydevan.Asms2
             return entity;
         }
 
-        /// <summary>The entity class of the set's rows: Product for a product type, else the one named after its root set.</summary>
+        /// <summary>
+        /// The entity class of the set's rows: Product for a product type, else the model's class named after its root set
+        /// (in any namespace); null for a set without one, whose rows are in its own table.
+        /// </summary>
         public Type GetEntityType()
         {
             if (Type == propertySetType.Product)
             {
                 return typeof(Product);
             }
+            string name = GetRoot().Name;
+            return typeof(Asms2DbContext).GetProperties()
+                .Select(x => x.PropertyType)
+                .Where(x => x.IsGenericType && x.GetGenericTypeDefinition() == typeof(DbSet<>))
+                .Select(x => x.GetGenericArguments()[0])
+                .FirstOrDefault(x => x.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The table of the set's rows: its entity class's one table, else the table named after its root set.</summary>
+        public string GetTableName()
+        {
+            return GetEntityType()?.GetTableName() ?? GetRoot().Name;
+        }
+
+        private PropertySetTable GetRoot()
+        {
             PropertySetTable root = this;
             while (root.ParentId.HasValue)
             {
                 root = CacheFactory.Get<PropertySetTable>(root.ParentId.Value);
             }
-            return typeof(PropertySetTable).Assembly.GetType(typeof(PropertySetTable).Namespace + "." + root.Name, true, true);
+            return root;
         }
     }
 }

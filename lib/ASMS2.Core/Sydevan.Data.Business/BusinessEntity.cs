@@ -25,7 +25,10 @@ namespace Sydevan.Data.Business
         [Browsable(false)]
         public DynamicDbContext DbContext { get; set; }
 
-        /// <summary>Saves through its context; a detached entity is added when new, else attached as modified.</summary>
+        /// <summary>
+        /// Saves through its context; a detached entity is added when new, else its values go onto the context's entity of
+        /// the same key when the context holds one, else it is attached as modified.
+        /// </summary>
         public virtual int Save()
         {
             DynamicDbContext context = DbContext ?? DynamicDbContext.GetCurrent();
@@ -33,7 +36,16 @@ namespace Sydevan.Data.Business
             DbEntityEntry entry = context.Entry(this);
             if (entry.State == EntityState.Detached)
             {
-                entry.State = Id == 0 ? EntityState.Added : EntityState.Modified;
+                DbEntityEntry tracked = Id == 0 ? null : context.ChangeTracker.Entries()
+                    .FirstOrDefault(x => x.Entity is BusinessEntity other && other.GetType() == GetType() && other.Id == Id);
+                if (tracked != null)
+                {
+                    tracked.CurrentValues.SetValues(this);
+                }
+                else
+                {
+                    entry.State = Id == 0 ? EntityState.Added : EntityState.Modified;
+                }
             }
             return context.SaveChanges();
         }

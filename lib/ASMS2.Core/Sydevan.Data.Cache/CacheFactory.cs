@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Data;
 using System.Data.Entity;
 using System.Linq;
 using System.Reflection;
@@ -18,6 +19,7 @@ namespace Sydevan.Data.Cache
     public static class CacheFactory
     {
         private static readonly ConcurrentDictionary<Type, CachedQuery> mQueries = new ConcurrentDictionary<Type, CachedQuery>();
+        private static readonly ConcurrentDictionary<string, CachedQuery> mSetQueries = new ConcurrentDictionary<string, CachedQuery>(StringComparer.OrdinalIgnoreCase);
 
         public static IReadOnlyList<T> Get<T>() where T : BusinessEntity
         {
@@ -61,7 +63,10 @@ namespace Sydevan.Data.Cache
             return GetCache(typeof(T));
         }
 
-        /// <summary>The cache of the rows of the property set of that name: the rows of its entity type.</summary>
+        /// <summary>
+        /// The cache of the rows of the property set of that name: the rows of its entity type, or for a set without one
+        /// the rows of its own table.
+        /// </summary>
         public static CachedQuery GetCache(string propertySetName)
         {
             PropertySetTable set = Get<PropertySetTable>().FirstOrDefault(x => string.Equals(x.Name, propertySetName, StringComparison.OrdinalIgnoreCase));
@@ -69,7 +74,13 @@ namespace Sydevan.Data.Cache
             {
                 throw new ArgumentException($"There is no property set {propertySetName}", nameof(propertySetName));
             }
-            return GetCache(set.GetEntityType());
+            Type type = set.GetEntityType();
+            if (type != null)
+            {
+                return GetCache(type);
+            }
+            string table = set.GetTableName();
+            return mSetQueries.GetOrAdd(table, key => new CachedQuery(ids => LoadRows(key, ids)));
         }
 
         /// <summary>Reads the rows of the given ids of each property set, by the set's name, that are not cached yet.</summary>
@@ -129,6 +140,14 @@ namespace Sydevan.Data.Cache
             List<BusinessEntity> list = rows.ToList<BusinessEntity>();
             list.ForEach(x => x.DbContext = null);
             return list;
+        }
+
+        private static IEnumerable<BusinessEntity> LoadRows(string table, int[] ids)
+        {
+            DataTable rows = ASMS2.ClientSVC.ClientServiceManager.RunQuery($"SELECT * FROM {DynamicDbContext.QuoteName(table)}"
+                + (ids == null ? "" : $" WHERE [Id] IN ({string.Join(", ", ids.DefaultIfEmpty(0))})"), null);
+            return rows.Rows.Cast<DataRow>().Select(x => new PropertySetRow(table, rows.Columns.Cast<DataColumn>()
+                .ToDictionary(c => c.ColumnName, c => x.IsNull(c) ? null : x[c], StringComparer.OrdinalIgnoreCase))).ToList();
         }
     }
 }

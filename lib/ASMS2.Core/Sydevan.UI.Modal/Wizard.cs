@@ -1,4 +1,5 @@
 using System;
+using Sydevan.Data;
 
 namespace Sydevan.UI.Modal
 {

@@ -13,6 +13,7 @@ using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using Sydevan.Asms2.Localization;
+using Sydevan.Data;
 
 namespace Sydevan.UI
 {

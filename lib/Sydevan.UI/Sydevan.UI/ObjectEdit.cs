@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using DevExpress.Xpf.Bars;
+using Sydevan.Data;
 
 namespace Sydevan.UI
 {

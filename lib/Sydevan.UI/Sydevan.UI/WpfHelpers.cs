@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ASMS2.Common;
 using DevExpress.Xpf.Grid;
+using Sydevan.Data;
 
 namespace Sydevan.UI
 {

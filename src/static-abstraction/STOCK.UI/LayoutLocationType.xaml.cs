@@ -69,7 +69,7 @@ namespace ASMS2.UI
                     return "";
                 }, "Delete", false);
 
-                grids.AddButton(Languages.GetLocalizedString("deleteChosen", ""), new Func<object, UserMessage>(x =>
+                grids.AddButton(Languages.GetLocalizedString("deleteChosen", ""), new Func<object, Sydevan.Data.UserMessage>(x =>
                 {
                     var grid = grids.GetCurrentGrid();
                     var selIndex = grid.DataController.Selection.GetSelectedRows();
@@ -95,7 +95,7 @@ namespace ASMS2.UI
                     return "";
                 }), "Delete");
 
-                grids.AddButton(Languages.GetLocalizedString("refreshButton", ""), new Func<object, UserMessage>(x =>
+                grids.AddButton(Languages.GetLocalizedString("refreshButton", ""), new Func<object, Sydevan.Data.UserMessage>(x =>
                 {
                     RefreshData();
                     return "Refreshed!";

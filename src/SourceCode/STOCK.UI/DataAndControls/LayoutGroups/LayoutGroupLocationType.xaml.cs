@@ -465,7 +465,7 @@ namespace ASMS2.UI
 
                             workSpace.SelectedData = row;
 
-                            workSpace.MetaDataDetail = ASMS2.BO.PropertySets.Get(location.LocationTypeId).MergedWithBase;
+                            workSpace.MetaDataDetail = ASMS2.BL.PropertySets.Get(location.LocationTypeId).MergedWithBase;
 
                             if (row.ContainsKey("IsLocked"))
                                 workSpace.MetaDataDetail.AddProperty("IsLocked", "bool").DBColumnName = "IsLocked";

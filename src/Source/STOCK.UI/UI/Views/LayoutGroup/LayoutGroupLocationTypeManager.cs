@@ -126,7 +126,7 @@ namespace ASMS2.UI
                         this.WorkSpace.Entity = WorkSpace.MetadataLocationType; 
                         this.WorkSpace.InltializeSelectedData();
 
-                        var pnlEmptyDetails = ASMS2.UI.Controls.RightPanelDetailsControl.CreateDetailsPanel(this.WorkSpace, this, true, true);
+                        var pnlEmptyDetails = ASMS2.UI.Controls.RightPanelDetailsControl.CreateDetailsPanel(this.WorkSpace, this, true, false);
                         LayoutGroupLocationType.DetailsGrid.ClearAndAdd(pnlEmptyDetails);
                         LayoutGroupLocationType.PanelDetails.Caption = "Create " + locationType.Name;
                     }

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Text.RegularExpressions;
+using ASMS2.BO;
 using Sydevan.Asms2;
 using Sydevan.Data.Cache;
 using Sydevan.Data.Dynamic;
 
-namespace ASMS2.BO
+namespace ASMS2.BL
 {
     /// <summary>
     /// Builds property sets and their trees from the cached metadata.
@@ -29,26 +29,30 @@ namespace ASMS2.BO
         }
 
         /// <summary>
-        /// Saves the property of the set with its labels; a new one gets its column name and its column
-        /// in the table of the set's rows.
+        /// Saves the property of the set with its labels; a new one is saved first for its Id, then gets its column
+        /// P{Id}_{Name} in the table of the set's rows, in the same transaction.
         /// </summary>
         public static bool UpdatePropertyOfPropertySet(int propertySetId, Property property)
         {
-            bool isNew = property.Id == 0;
             property.PropertySetId = propertySetId;
             using (Asms2DbContext context = Asms2DbContext.CreateContext())
             {
-                if (isNew)
+                if (property.Id == 0)
                 {
-                    property.DBColumnName = "PS" + propertySetId + "_" + Regex.Replace(property.Name, @"\W", "_");
-                    context.Properties.Add(property);
-                    context.Database.ExecuteSqlCommand(AddColumnSql(CacheFactory.Get<PropertySetTable>(propertySetId), property));
+                    using (DbContextTransaction transaction = context.Database.BeginTransaction())
+                    {
+                        context.Properties.Add(property);
+                        context.SaveChanges();
+                        context.Database.ExecuteSqlCommand(AddColumnSql(CacheFactory.Get<PropertySetTable>(propertySetId), property));
+                        context.SaveChanges();
+                        transaction.Commit();
+                    }
                 }
                 else
                 {
                     context.Entry(property).State = EntityState.Modified;
+                    context.SaveChanges();
                 }
-                context.SaveChanges();
             }
             Sydevan.Asms2.Translation.SaveLabels(property.Id, "Property", property.UILabels);
             return true;
@@ -64,7 +68,7 @@ namespace ASMS2.BO
                 {
                     return false;
                 }
-                context.Database.ExecuteSqlCommand($"ALTER TABLE [{CacheFactory.Get<PropertySetTable>(propertySetId).GetEntityType().GetTableName()}] DROP COLUMN [{property.DBColumnName}]");
+                context.Database.ExecuteSqlCommand($"ALTER TABLE {DynamicDbContext.QuoteName(CacheFactory.Get<PropertySetTable>(propertySetId).GetTableName())} DROP COLUMN {DynamicDbContext.QuoteName(property.DBColumnName)}");
                 context.Properties.Remove(property);
                 context.Translations.RemoveRange(context.Translations.Where(x => x.FKId == propertyId && x.Type == "Property"));
                 context.ValidationRules.RemoveRange(context.ValidationRules.Where(x => x.PropertyId == propertyId));
@@ -92,9 +96,10 @@ namespace ASMS2.BO
             CacheFactory.Invalidate<Property>();
         }
 
-        /// <summary>The T-SQL that adds the property's column to the table of its set's rows.</summary>
+        /// <summary>Names the saved property's column P{Id}_{Name} and gives the T-SQL that adds it to the table of its set's rows.</summary>
         internal static string AddColumnSql(PropertySetTable set, Property property)
         {
+            property.DBColumnName = property.ColumnName;
             Type type = Nullable.GetUnderlyingType(property.NetType) ?? property.NetType;
             string sqlType = type == typeof(int) ? "INT"
                 : type == typeof(long) ? "BIGINT"
@@ -102,7 +107,7 @@ namespace ASMS2.BO
                 : type == typeof(bool) ? "BIT"
                 : type == typeof(DateTime) ? "DATETIME"
                 : "NVARCHAR(MAX)";
-            return $"ALTER TABLE [{set.GetEntityType().GetTableName()}] ADD [{property.DBColumnName}] {sqlType} NULL";
+            return $"ALTER TABLE {DynamicDbContext.QuoteName(set.GetTableName())} ADD {DynamicDbContext.QuoteName(property.DBColumnName)} {sqlType} NULL";
         }
 
         /// <summary>The set of the given id with every set that extends it, directly or not.</summary>

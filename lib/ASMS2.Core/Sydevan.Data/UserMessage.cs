@@ -1,4 +1,4 @@
-namespace Sydevan.UI
+namespace Sydevan.Data
 {
     /// <summary>
     /// A message for the user, such as the one a finished action reports.
