@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using ASMS2.BL;
 using ASMS2.BO;
@@ -10,8 +13,15 @@ using Xunit;
 
 namespace ASMS2.Tests
 {
-    public class DataModelingTests
+    public class DataModelingTests : IDisposable
     {
+        private readonly Func<string, object, DataTable> mRunQuery = ClientServiceManager.RunQuery;
+
+        public void Dispose()
+        {
+            ClientServiceManager.RunQuery = mRunQuery;
+        }
+
         [Fact]
         public void ANewPropertysColumnIsNamedAfterItsIdAndAddedToTheTableItsSetsRowsAreReadFrom()
         {
@@ -32,6 +42,30 @@ namespace ASMS2.Tests
             Assert.Equal("ALTER TABLE [Colors] ADD [P9_Code] INT NULL", PropertySets.AddColumnSql(CacheFactory.Get<PropertySetTable>(5), code));
             Assert.True(Property.ExtractIdAndName(width.DBColumnName, out int id, out string name, out _));
             Assert.Equal((7, "Width mm"), (id, name));
+        }
+
+        [Fact]
+        public void TheRowsOfAPropertySetWithoutAnEntityClassAreReadFromItsOwnTable()
+        {
+            CacheFactory.Put(new[] { new PropertySetTable { Id = 5, Name = "Colors", Type = PropertySetTable.propertySetType.Entity } });
+            var table = new DataTable();
+            table.Columns.Add("Id", typeof(int));
+            table.Columns.Add("Name", typeof(string));
+            table.Columns.Add("P9_Code", typeof(int));
+            table.Rows.Add(1, "Red", 10);
+            table.Rows.Add(2, "Blue", 20);
+            var queries = new List<string>();
+            ClientServiceManager.RunQuery = (query, value) =>
+            {
+                queries.Add(query);
+                return table;
+            };
+            CachedQuery colors = CacheFactory.GetCache("Colors");
+            colors.Invalidate();
+
+            Assert.Equal(new[] { "Red", "Blue" }, colors.EnsureAll().Cast<Asms2PropertySet>().Select(x => x.Name));
+            Assert.Equal(20, CacheFactory.Get<Asms2PropertySet>("Colors", 2).ToDictionary()["P9_Code"]);
+            Assert.Equal("SELECT * FROM [Colors]", Assert.Single(queries));
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace ASMS2.BL
 
         /// <summary>
         /// Saves the property of the set with its labels; a new one is saved first for its Id, then gets its column
-        /// P{Id}_{Name} in the table of the set's rows, in the same transaction.
+        /// P{Id}_{Name} in the table of the set's rows, in the same transaction, and the views show the column.
         /// </summary>
         public static bool UpdatePropertyOfPropertySet(int propertySetId, Property property)
         {
@@ -47,6 +47,7 @@ namespace ASMS2.BL
                         context.SaveChanges();
                         transaction.Commit();
                     }
+                    Asms2DbContext.RegenerateViews?.Invoke(context);
                 }
                 else
                 {
@@ -73,6 +74,7 @@ namespace ASMS2.BL
                 context.Translations.RemoveRange(context.Translations.Where(x => x.FKId == propertyId && x.Type == "Property"));
                 context.ValidationRules.RemoveRange(context.ValidationRules.Where(x => x.PropertyId == propertyId));
                 context.SaveChanges();
+                Asms2DbContext.RegenerateViews?.Invoke(context);
             }
             return true;
         }

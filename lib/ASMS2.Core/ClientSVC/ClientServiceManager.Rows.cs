@@ -37,22 +37,19 @@ namespace ASMS2.ClientSVC
         }
 
         /// <summary>Writes the columns of the row (but Id) into the table: inserted when its Id is 0, which then gets the new Id, else updated.</summary>
-        internal static void WriteRow(string tableName, BindingRow row, IEnumerable<string> columnNames)
+        private static void WriteRow(string tableName, BindingRow row, IEnumerable<string> columnNames)
         {
-            string table = DynamicDbContext.QuoteName(tableName);
             int id = row.GetIntOrZero("Id");
             List<string> columns = columnNames.Where(x => !x.Eq("Id")).ToList();
-            object[] values = columns.Select(x => row[x]).ToArray();
+            if (id != 0 && columns.Count == 0)
+            {
+                return;
+            }
+            (string text, object[] values) = WriteCommand(DynamicDbContext.QuoteName(tableName), columns, columns.Select(x => row[x]).ToArray(), id);
+            object result = RunCommand(text, values);
             if (id == 0)
             {
-                row["Id"] = Convert.ToInt32(RunCommand(columns.Count == 0 ? $"INSERT INTO {table} OUTPUT INSERTED.[Id] DEFAULT VALUES"
-                    : $"INSERT INTO {table} ({string.Join(", ", columns.Select(x => DynamicDbContext.QuoteName(x)))}) " +
-                    $"OUTPUT INSERTED.[Id] VALUES ({string.Join(", ", columns.Select((x, i) => "@p" + i))})", values));
-            }
-            else if (columns.Count > 0)
-            {
-                RunCommand($"UPDATE {table} SET {string.Join(", ", columns.Select((x, i) => $"{DynamicDbContext.QuoteName(x)} = @p{i}"))} " +
-                    $"WHERE [Id] = @p{columns.Count}", values.Append(id).ToArray());
+                row["Id"] = Convert.ToInt32(result);
             }
         }
     }

@@ -36,8 +36,7 @@ namespace ASMS2.ClientSVC
         /// </summary>
         public static void InvalidateCachedTable(string name)
         {
-            Type type = typeof(Asms2DbContext).GetProperties()
-                .Where(x => x.PropertyType.IsGenericType && x.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>))
+            Type type = Asms2DbContext.EntitySets
                 .Where(x => x.Name.Eq(name) || x.PropertyType.GetGenericArguments()[0].GetTableName().Eq(name))
                 .Select(x => x.PropertyType.GetGenericArguments()[0])
                 .FirstOrDefault();
@@ -101,14 +100,20 @@ namespace ASMS2.ClientSVC
             {
                 return ($"DELETE FROM {target} WHERE [Id] = @p0", new object[] { row.GetId() });
             }
-            object[] values = columns.Select(x => row[x]).ToArray();
-            if (row.IsNew())
+            return WriteCommand(target, columns, columns.Select(x => row[x]).ToArray(), row.IsNew() ? 0 : row.GetId());
+        }
+
+        /// <summary>The INSERT of a new row (id 0), which gives its new Id, or the UPDATE of the row of that id, of the columns' values.</summary>
+        private static (string Text, object[] Values) WriteCommand(string target, IList<string> columns, object[] values, int id)
+        {
+            if (id == 0)
             {
-                return ($"INSERT INTO {target} ({string.Join(", ", columns.Select(x => DynamicDbContext.QuoteName(x)))}) OUTPUT INSERTED.[Id] " +
+                return (columns.Count == 0 ? $"INSERT INTO {target} OUTPUT INSERTED.[Id] DEFAULT VALUES"
+                    : $"INSERT INTO {target} ({string.Join(", ", columns.Select(x => DynamicDbContext.QuoteName(x)))}) OUTPUT INSERTED.[Id] " +
                     $"VALUES ({string.Join(", ", columns.Select((x, i) => "@p" + i))})", values);
             }
             return ($"UPDATE {target} SET {string.Join(", ", columns.Select((x, i) => $"{DynamicDbContext.QuoteName(x)} = @p{i}"))} " +
-                $"WHERE [Id] = @p{columns.Count}", values.Append(row.GetId()).ToArray());
+                $"WHERE [Id] = @p{columns.Count}", values.Append(id).ToArray());
         }
 
         private static (object Result, Exception Error) RunSafely(string command, object[] values)

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using System.Reflection;
 using ASMS2.BO;
 using Sydevan.Data.Metadata;
 
@@ -10,6 +12,10 @@ namespace Sydevan.Asms2
         public DbSet<PropertySetTable> PropertySetTables { get; set; }
         public DbSet<Property> Properties { get; set; }
         public DbSet<Product> Products { get; set; }
+
+        /// <summary>The context's sets of entities: the model's entity classes, as DbSet&lt;T&gt; properties.</summary>
+        public static IEnumerable<PropertyInfo> EntitySets => typeof(Asms2DbContext).GetProperties()
+            .Where(x => x.PropertyType.IsGenericType && x.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>));
 
         /// <summary>Saves; a saved change of a property set or a property raises the data model's version.</summary>
         public override int SaveChanges()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Data.Entity;
 using System.Linq;
 using System.Reflection;
 using Sydevan.Data.Business;
@@ -94,10 +93,8 @@ namespace Sydevan.Asms2
                 return typeof(Product);
             }
             string name = GetRoot().Name;
-            return typeof(Asms2DbContext).GetProperties()
-                .Select(x => x.PropertyType)
-                .Where(x => x.IsGenericType && x.GetGenericTypeDefinition() == typeof(DbSet<>))
-                .Select(x => x.GetGenericArguments()[0])
+            return Asms2DbContext.EntitySets
+                .Select(x => x.PropertyType.GetGenericArguments()[0])
                 .FirstOrDefault(x => x.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
         }
 
