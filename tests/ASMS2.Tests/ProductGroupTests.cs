@@ -13,7 +13,7 @@ namespace ASMS2.Tests
         }
 
         [Fact]
-        public void GroupsFollowTheirPlacesInTheTreeAndTheirCriteriaBecomeTSql()
+        public void GroupsFollowTheirPlacesInTheTreeAndKeepTheirOwnCriteria()
         {
             CacheFactory.Put(new[] { "All", "Bolts", "Steel bolts", "Nuts" }.Select((x, i) => new ProductGroupTable { Id = i + 1, Name = x }));
             CacheFactory.Put(new[] { Place(1, 2, 2, "[Name] Like 'Bolt%'"), Place(1, 4, 1, "[Name] Like 'Nut%'"), Place(2, 3, 0, "[TypeId] In (3, 4)") });

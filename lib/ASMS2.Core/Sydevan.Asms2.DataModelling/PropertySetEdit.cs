@@ -43,7 +43,7 @@ namespace Sydevan.Asms2.DataModelling
             {
                 PropertySetTable set = CacheFactory.Get<PropertySetTable>(Id);
                 CriteriaOperator formula = CriteriaOperator.Parse(NameFormula);
-                foreach (Asms2PropertySet row in CacheFactory.GetCache(set.Name).EnsureAll().OfType<Asms2PropertySet>().Where(x => x is PropertySetRow || x.GetValue<int>("TypeId") == Id))
+                foreach (Asms2PropertySet row in CacheFactory.GetCache(set).EnsureAll().OfType<Asms2PropertySet>().Where(x => x is PropertySetRow || x.GetValue<int>("TypeId") == Id))
                 {
                     IDictionary<string, object> values = row.ToDictionary();
                     row.Name = formula.Evaluate(name => values.TryGetValue(name, out object value) ? value : null)?.ToString();
