@@ -140,9 +140,11 @@ namespace ASMS2.UI
             Screen.Content = new LayoutLocationType();
         }
 
+        private LayoutGroupProduct mProducts;
+
         private void OpenProducts(object sender, RoutedEventArgs e)
         {
-            Screen.Content = new LayoutGroupProductGroupManager(mWorkSpace).LayoutGroupProduct;
+            Screen.Content = mProducts ??= new LayoutGroupProductGroupManager(mWorkSpace).LayoutGroupProduct;
         }
 
         private void OpenProductList(object sender, RoutedEventArgs e)

@@ -82,19 +82,36 @@ namespace Sydevan.Asms2
             return entity;
         }
 
-        /// <summary>The entity class of the set's rows: Product for a product type, else the one named after its root set.</summary>
+        /// <summary>
+        /// The entity class of the set's rows: Product for a product type, else the model's class named after its root set
+        /// (in any namespace); null for a set without one, whose rows are in its own table.
+        /// </summary>
         public Type GetEntityType()
         {
             if (Type == propertySetType.Product)
             {
                 return typeof(Product);
             }
+            string name = GetRoot().Name;
+            return Asms2DbContext.EntitySets
+                .Select(x => x.PropertyType.GetGenericArguments()[0])
+                .FirstOrDefault(x => x.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The table of the set's rows: its entity class's one table, else the table named after its root set.</summary>
+        public string GetTableName()
+        {
+            return GetEntityType()?.GetTableName() ?? GetRoot().Name;
+        }
+
+        private PropertySetTable GetRoot()
+        {
             PropertySetTable root = this;
             while (root.ParentId.HasValue)
             {
                 root = CacheFactory.Get<PropertySetTable>(root.ParentId.Value);
             }
-            return typeof(PropertySetTable).Assembly.GetType(typeof(PropertySetTable).Namespace + "." + root.Name, true, true);
+            return root;
         }
     }
 }
