@@ -11,6 +11,7 @@ namespace ASMS2.UI
     public partial class MainWindow : ASMS2Window
     {
         private readonly WorkSpace mWorkSpace = new WorkSpace();
+        private LayoutGroupProduct mProducts;
         private LayoutGroups.LayoutProducts mLayoutProducts;
 
         public MainWindow()
@@ -139,8 +140,6 @@ namespace ASMS2.UI
         {
             Screen.Content = new LayoutLocationType();
         }
-
-        private LayoutGroupProduct mProducts;
 
         private void OpenProducts(object sender, RoutedEventArgs e)
         {
