@@ -56,6 +56,17 @@ namespace ASMS2.Tests
             Assert.Equal("[{\"Id\":3,\"Name\":\"Rack A\",\"TypeId\":5,\"ParentId\":null},{\"Id\":4,\"Name\":\"Shelf 1\",\"TypeId\":6,\"ParentId\":3}]", locations);
         }
 
+        [Theory]
+        [InlineData("export")]
+        [InlineData("delete")]
+        public async Task AProfileRouteIsRefusedWithoutALicenceForProfiles(string route)
+        {
+            HttpResponseMessage answer = await mClient.GetAsync($"{Address}/{route}/Stock");
+
+            Assert.Equal(HttpStatusCode.Forbidden, answer.StatusCode);
+            Assert.Equal("The licence grants no import or export profiles", await answer.Content.ReadAsStringAsync());
+        }
+
         [Fact]
         public async Task UnknownRouteOrFileIsNotFoundAndAnUnprocessedScanIsAnError()
         {

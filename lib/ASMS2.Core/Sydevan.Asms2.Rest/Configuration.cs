@@ -10,6 +10,7 @@ using ASMS2.BL;
 using ASMS2.BO.EF;
 using ASMS2.Common;
 using ASMS2.DAL;
+using ASMS2.Licensing;
 using Newtonsoft.Json;
 using Sydevan.Asms2.Delete;
 using Sydevan.Asms2.Export;
@@ -22,6 +23,7 @@ namespace Sydevan.Asms2.Rest
     /// The workstation's REST services: /barcode?scan= takes a scan forwarded by another workstation,
     /// /export/{name} and /delete/{name} run a profile with CreateServiceEndpoint, /locations lists the locations as JSON
     /// (for the warehouse diagram's page), /html/ serves the files of the html folder beside the program. Each request runs on its own thread, with its own data context.
+    /// Profiles run only under a licence that grants import or export profiles, as on the screens that run them.
     /// </summary>
     public static class Configuration
     {
@@ -103,6 +105,9 @@ namespace Sydevan.Asms2.Rest
                 case "barcode":
                     BarcodeScanResult result = ProcessBarcode(request.QueryString["scan"]);
                     return result == null ? Text(500, "The scan was not processed") : Text(200, result.Message);
+                case "export" when !HasProfileModule():
+                case "delete" when !HasProfileModule():
+                    return Text(403, "The licence grants no import or export profiles");
                 case "export":
                     return Export(name);
                 case "delete":
@@ -164,6 +169,11 @@ namespace Sydevan.Asms2.Rest
             int count = execution.GetResult().Rows.Count;
             DAL_Audit.InsertAuditEntry(Environment.UserName, AuditEntryType.ExportToFile, AuditEventSource.UserAction, execution);
             return Text(200, count.ToString());
+        }
+
+        private static bool HasProfileModule()
+        {
+            return ALX_Validator.NofModule("EXT_NOOFEXPORTPROF") > 0 || ALX_Validator.NofModule("EXT_NOOFIMPORTPROF") > 0;
         }
 
         private static ImportExportProfile FindProfile(string name, string type)
