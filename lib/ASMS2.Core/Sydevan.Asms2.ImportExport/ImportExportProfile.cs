@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using Sydevan.Asms2.Localization;
 using Sydevan.Data;
 using Sydevan.Data.Business;
+using Sydevan.Data.Dynamic;
 
 namespace Sydevan.Asms2.ImportExport
 {
@@ -197,7 +198,7 @@ namespace Sydevan.Asms2.ImportExport
 
         public List<object> SelectRows(DbContext context)
         {
-            return Enumerable.Cast<object>(CriteriaFilter.Apply(context.Set(GetEntityType()), Filter)).ToList();
+            return Enumerable.Cast<object>(CriteriaFilter.Apply(context.Set(GetEntityType()), Filter).Rewrite()).ToList();
         }
 
         /// <summary>The entities as a table of the mapped columns.</summary>
