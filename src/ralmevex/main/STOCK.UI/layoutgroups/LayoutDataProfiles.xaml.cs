@@ -110,6 +110,10 @@ namespace ASMS2.UI
 
         private void Tabs_SelectionChanged(object sender, TabControlSelectionChangedEventArgs e)
         {
+            if (e.NewSelectedItem == tabSync)
+            {
+                TabSync_GotFocus(sender, null);
+            }
         }
 
         private void TabSync_GotFocus(object sender, RoutedEventArgs e)
