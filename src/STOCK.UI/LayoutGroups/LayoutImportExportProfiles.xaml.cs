@@ -473,7 +473,7 @@ namespace ASMS2.UI
             else
             {
                 ButtonCreateImport.IsVisible = true;
-                ButtonCopyImport.IsVisible = false;
+                ButtonCopyImport.IsVisible = true;
             }
         }
 
