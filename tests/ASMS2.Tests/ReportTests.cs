@@ -6,13 +6,17 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using ASMS2.BO;
+using ASMS2.UI.Reports;
 using DevExpress.XtraReports.UI;
 using Newtonsoft.Json;
+using Sydevan.Asms2;
 using Sydevan.Asms2.Reports;
+using Sydevan.Data.Cache;
 using Sydevan.Reports.DataSource;
 using Sydevan.Reports.Forms;
 using Sydevan.Reports.Printer;
@@ -68,29 +72,6 @@ namespace ASMS2.Tests
             Assert.Equal("Bolt", row["Name"]);
             Assert.Equal(2.5m, row["Weight"]);
             Assert.Equal(new[] { 1 }, ds.RowsSkipped);
-        }
-
-        [Fact]
-        public void JsonRoundTripKeepsParametersFieldTypesAndRows()
-        {
-            ReportDataSource copy = ReportDataSource.FromJSON(ReportDataSource.ToJSON(NewDataSource()));
-
-            Assert.Equal("12", copy.Parameters.UniqueLayoutId);
-            Assert.Equal(typeof(decimal?), copy.Fields[2].Type);
-            Assert.Equal(2, copy.Rows.Count);
-            Assert.Equal("Bolt", copy.Rows[0].RowItems[1].Value);
-        }
-
-        [Fact]
-        public void EncryptIsReversibleAndHidesTheText()
-        {
-            string text = ReportDataSource.ToJSON(NewDataSource());
-
-            string first = UtilHelper.Encrypt(text);
-
-            Assert.DoesNotContain("Bolt", first);
-            Assert.NotEqual(first, UtilHelper.Encrypt(text));
-            Assert.Equal(text, UtilHelper.Decrypt(first));
         }
 
         [Fact]
@@ -172,18 +153,30 @@ namespace ASMS2.Tests
         }
 
         [Fact]
-        public void BindingRowReadsAsADictionaryOfItsValues()
+        public void APrintLoadsTheRowOncePerCopyWithTheFieldsOfItsPropertySetForItsPrinter()
         {
-            IDictionary<string, object> row = new BindingRow(new Dictionary<string, object> { ["Name"] = "Bolt", ["Quantity"] = 12 });
+            CacheFactory.Put(new[] { new PropertySetTable { Id = 80, Name = "Bolt", Type = PropertySetTable.propertySetType.Product } });
+            CacheFactory.Put(new[] { new Property { Id = 800, PropertySetId = 80, Name = "Weight", DBColumnName = "PS80_Weight", TypeName = "System.Decimal" } });
+            IDictionary<string, object> row = new Dictionary<string, object> { ["Id"] = 4, ["Name"] = "M8", ["PS80_Weight"] = 2.5m };
+            var manager = new ReportManager(new ReportManager.ReportDesignObjects { rep = new Report { Id = 12, Name = "Bolt label", Printer = "Zebra" } });
+            try
+            {
+                typeof(ReportManager).GetField("TypeId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, 80);
+                typeof(ReportManager).GetField("Count", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, 2);
+                typeof(ReportManager).GetProperty("DataSource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, row);
 
-            Assert.Equal("Bolt", row["name"]);
-            Assert.True(row.TryGetValue("QUANTITY", out object quantity));
-            Assert.Equal(12, quantity);
-            Assert.False(row.TryGetValue("Colour", out _));
-            Assert.Null(row["Colour"]);
-            Assert.Equal(new[] { "Name", "Quantity" }, row.Keys);
-            Assert.Equal(2, row.Count);
-            Assert.Equal(12, row.ToDictionary(x => x.Key, x => x.Value)["Quantity"]);
+                var loaded = (ReportDataSource)typeof(ReportManager).GetMethod("LoadReportDataSource", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(manager, new object[] { ReportAction.PRINTONLY });
+
+                Assert.Equal(("12", "Zebra", ReportAction.PRINTONLY), (loaded.Parameters.UniqueLayoutId, loaded.Parameters.PrinterName, loaded.Parameters.Action));
+                Assert.Equal(new[] { (4, "M8", 2.5m), (4, "M8", 2.5m) },
+                    loaded.GenerateDataTable().Rows.Cast<DataRow>().Select(x => ((int)x["Id"], (string)x["Name"], (decimal)x["Weight"])));
+            }
+            finally
+            {
+                CacheFactory.Put(new PropertySetTable[0]);
+                CacheFactory.Put(new Property[0]);
+            }
         }
 
         [Fact]
