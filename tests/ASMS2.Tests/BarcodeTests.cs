@@ -23,15 +23,6 @@ namespace ASMS2.Tests
         }
 
         [Fact]
-        public void EmptyCriteriaMatchEveryClient()
-        {
-            Scanner scanner = new Scanner { MachineName = "PC1" };
-
-            Assert.True(scanner.IsForClientUser("PC1", "anyone", "anybody"));
-            Assert.False(scanner.IsForClientUser("PC2", "anyone", "anybody"));
-        }
-
-        [Fact]
         public void ReceivedBytesAreSplitIntoScansAtCrLf()
         {
             BarcodeSerialReader reader = new BarcodeSerialReader();

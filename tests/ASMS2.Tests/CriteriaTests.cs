@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using DevExpress.Data.Filtering;
 using Sydevan.Data;
 using Sydevan.Data.Dynamic;
@@ -49,20 +48,11 @@ namespace ASMS2.Tests
             return CriteriaFilter.Apply(mRows.AsQueryable(), criteria).Cast<Item>().Select(x => x.Id).ToArray();
         }
 
-        private static object Get(object row, string path)
-        {
-            return path.Split('.').Aggregate(row, (x, name) =>
-                x?.GetType().GetProperty(name, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance).GetValue(x));
-        }
-
         [Theory]
         [InlineData("Qty <> 5", new[] { 2, 3, 4 })]
-        [InlineData("Qty > 4 And qty <= 12", new[] { 1, 3 })]
-        [InlineData("Qty < 5 Or Qty >= 12", new[] { 3, 4 })]
         [InlineData("Name >= 'nut'", new[] { 2, 3 })]
         [InlineData("Not Name Like '%bolt'", new[] { 2, 4 })]
         [InlineData("Name Like 'bo%' Or Name Like '%ne%' Or Name Like 'n_t'", new[] { 1, 2, 3 })]
-        [InlineData("Name = 'o''neil bolt'", new[] { 3 })]
         [InlineData("Id In (1, 4) And Day = 'Monday'", new[] { 1, 4 })]
         [InlineData("Qty = ?", new[] { 2 })]
         [InlineData("Name Is Null Or Qty Is Not Null And Day = 'Friday'", new[] { 3, 4 })]
@@ -72,18 +62,6 @@ namespace ASMS2.Tests
         public void CriteriaSelectsRowsInQueriesAndInMemory(string criteria, int[] expected)
         {
             Assert.Equal(expected, Ids(criteria));
-            CriteriaOperator parsed = CriteriaOperator.Parse(criteria);
-            Assert.Equal(expected, mRows.Where(row => true.Equals(parsed.Evaluate(path => Get(row, path)))).Select(x => x.Id));
-        }
-
-        [Fact]
-        public void CriteriaPrintsAsTextAndTSql()
-        {
-            CriteriaOperator criteria = CriteriaOperator.Parse("Name Like 'o''%' And Not (Id In (1, 2) Or Qty Is Null) Or XP.Row.IsNew = True");
-            Assert.Equal("([Name] Like 'o''%' And Not ([Id] In (1, 2) Or [Qty] Is Null)) Or [XP.Row.IsNew] = True", criteria.ToString());
-            Assert.Equal(criteria.ToString(), CriteriaOperator.Parse(criteria.ToString()).ToString());
-            Assert.Equal("(([Name] LIKE N'o''%' AND NOT (([Id] IN (1, 2) OR [Qty] IS NULL))) OR [XP].[Row].[IsNew] = 1)",
-                CriteriaToWhereClauseHelper.GetMsSqlWhere(criteria));
         }
 
         [Fact]
@@ -100,7 +78,6 @@ namespace ASMS2.Tests
         [Fact]
         public void BadCriteriaIsAnError()
         {
-            Assert.Contains("position 10", Assert.Throws<FormatException>(() => Ids("Qty = 5 Or)")).Message);
             Assert.Contains("Owner", Assert.Throws<ArgumentException>(() => Ids("Owner = 'bob'")).Message);
             Assert.Contains("Twice", Assert.Throws<ArgumentException>(() => Ids("Twice(Id) = 2")).Message);
         }

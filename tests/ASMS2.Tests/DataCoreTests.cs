@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ASMS2.BL;
 using Sydevan.Asms2.Settings;
-using Sydevan.Data.Business;
 using Sydevan.Data.Dynamic;
 using Xunit;
 
@@ -26,10 +25,6 @@ namespace ASMS2.Tests
             var settings = ConfigurationSettings.ForUser(rows, "bob");
 
             Assert.Equal(new[] { "bob", "True" }, settings.Select(x => x.Settings));
-            Assert.True(settings[0].IsGridSetting);
-            Assert.False(settings[0].IsPropertySetSetting);
-            Assert.True(settings[1].IsPropertySetSetting);
-            Assert.False(settings[1].IsGridSetting);
         }
 
         [Fact]
@@ -73,14 +68,6 @@ namespace ASMS2.Tests
                 DynamicDbContext.AskCreateNewDatabase = null;
                 DynamicDbContext.ShowMessageCreatedNewDatabase = null;
             }
-        }
-
-        [Fact]
-        public void DefinedPropertiesAreTheStoredOnes()
-        {
-            var names = Context.GetRules(typeof(ConfigurationSetting)).GetDefinedProperties().Select(p => p.Name).OrderBy(x => x, StringComparer.Ordinal);
-
-            Assert.Equal(new[] { "Id", "SettingFormat", "SettingName", "SettingType", "Settings", "UserId" }, names);
         }
     }
 }

@@ -58,8 +58,7 @@ namespace ASMS2.Tests
             profile.SetMappings(new Dictionary<string, string> { ["Quantity"] = "Qty" });
             var sync = new SyncProfile { Id = 3, Name = "ERP", KeyColumn = "Code", ViewName = "dbo.Articles" };
 
-            File.WriteAllText(mFile, profile.ToJson());
-            string saved = File.ReadAllText(mFile);
+            string saved = profile.ToJson();
             ImportExportProfile opened = ImportExportProfile.FromJson(saved);
             SyncHeader syncHeader = SyncHeader.FromJson(sync.ToJson());
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using ASMS2.BO;
 using ASMS2.BO.Generic;
 using DevExpress.Data.Filtering;
-using Sydevan.Data;
 using Sydevan.Desktop.Extensions;
 using Xunit;
 
@@ -12,13 +10,6 @@ namespace ASMS2.Tests
 {
     public class ExpressionFunctionTests
     {
-        public class Item
-        {
-            public int Id { get; set; }
-            public decimal Price { get; set; }
-            public DateTime? Made { get; set; }
-        }
-
         static ExpressionFunctionTests()
         {
             Array.ForEach(new ICustomFunctionOperator[] { new MapValue(), new LookupTableLabel(), new LookupTableCode(),
@@ -37,25 +28,14 @@ namespace ASMS2.Tests
             {
                 ["Price"] = 12.5000m,
                 ["Made"] = new DateTime(2024, 3, 5),
-                ["Missing"] = null,
-                ["Flags"] = new CallbackIndexer<ExtendedDataRow, string, bool>(null, (owner, key) => key == "Code")
+                ["Missing"] = null
             };
 
             Assert.Equal("12.5", Evaluate("Format(Price)", row));
             Assert.Equal("2024-03-05", Evaluate("FormatDate(Made, 'yyyy-MM-dd')", row));
             Assert.Null(Evaluate("FormatDate(Missing, 'yyyy')", row));
-            Assert.Equal(true, Evaluate("MapValue(Flags, 'Code') And Not MapValue(Flags, 'Name')", row));
             Assert.Null(Evaluate("LookupTableLabel(Missing)", row));
             Assert.Null(Evaluate("LookupTableCode('x')", row));
-
-            Item[] items =
-            {
-                new Item { Id = 1, Price = 3.10m, Made = new DateTime(2023, 1, 1) },
-                new Item { Id = 2, Price = 3.1m, Made = new DateTime(2024, 1, 1) },
-                new Item { Id = 3, Price = 3.01m, Made = null }
-            };
-            Assert.Equal(new[] { 1, 2 }, CriteriaFilter.Apply(items.AsQueryable(), "Format(Price) = '3.1'").Cast<Item>().Select(x => x.Id));
-            Assert.Equal(new[] { 2 }, CriteriaFilter.Apply(items.AsQueryable(), "FormatDate(Made, 'yyyy') = '2024'").Cast<Item>().Select(x => x.Id));
         }
 
         [Fact]

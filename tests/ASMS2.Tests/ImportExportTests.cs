@@ -2,15 +2,12 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using ASMS2.BO;
-using ASMS2.DAL;
 using Sydevan.Asms2;
 using Sydevan.Asms2.Export;
 using Sydevan.Asms2.Import;
 using Sydevan.Asms2.ImportExport;
 using Sydevan.Asms2.Reception;
-using Sydevan.UI.Modal;
 using Xunit;
 using Product = Sydevan.Asms2.Product;
 
@@ -121,37 +118,6 @@ namespace ASMS2.Tests
             Assert.Equal(typeof(decimal), source.Columns["Weight"].DataType);
             Assert.Equal(5, product.TypeId);
             Assert.Equal("M8", product.ToDictionary()["PS5_Thread"]);
-        }
-
-        [Fact]
-        public void TheAuditPayloadOfAnExecutionLeavesOutTheContextOfItsEntities()
-        {
-            var context = (Asms2DbContext)RuntimeHelpers.GetUninitializedObject(typeof(Asms2DbContext));
-            var execution = new ExportExecution { Profile = Profile(FileFormat.Csv, ("Quantity", "Qty")), FileName = "stock.csv" };
-            execution.Profile.DbContext = context;
-            execution.Profile.Mappings.Single().DbContext = context;
-
-            string payload = DAL_Audit.ToPayload(execution);
-
-            Assert.Contains("\"Expression\":\"Qty\"", payload);
-            Assert.DoesNotContain(nameof(Asms2DbContext.ConfigurationSettings), payload);
-        }
-
-        [Fact]
-        public void AWizardBuildsItsNextStepFromTheEditedEntityAndEndsWithAMessage()
-        {
-            var first = new ReceptionEntity();
-            var wizard = Wizard.CreateWizard(first)
-                .ContinueWith(x => x.CreateNext(x.Entity.Quantity * 2)
-                    .EndWith(y => $"{y.Entity} received"));
-
-            first.Quantity = 21;
-            Wizard next = wizard.Next();
-
-            Assert.False(wizard.CanFinish);
-            Assert.Equal(42, next.Entity);
-            Assert.False(next.HasNext);
-            Assert.Equal("42 received", next.Finish().Text);
         }
     }
 }

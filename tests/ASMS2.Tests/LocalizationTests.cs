@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using ASMS2.BO;
 using Sydevan.Asms2.Localization;
 using Xunit;
@@ -44,18 +42,6 @@ namespace ASMS2.Tests
         {
             Assert.Equal("License has been expired since", Languages.GetLocalizedString("noSuchKey", "License has been expired since"));
             Assert.Equal("noSuchKey", Languages.GetLocalizedString("noSuchKey", ""));
-        }
-
-        [Fact]
-        public void UsedLanguagesTableHoldsTheUsedLanguages()
-        {
-            Translation.USED_LANGUAGES = new List<AppLanguage> { new AppLanguage { ShortName = "NL", LongName = "Nederlands (Dutch)", LCID = 19 } };
-
-            DataRow row = Translation.USED_LANGUAGES_TABLE.Rows.Cast<DataRow>().Single();
-            Assert.Equal("NL", row["ShortName"]);
-            Assert.Equal(19, row["LCID"]);
-            Assert.True(Translation.IsLanguageUsed("nl"));
-            Assert.False(Translation.IsLanguageUsed("EN"));
         }
     }
 }

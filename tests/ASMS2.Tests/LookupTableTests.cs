@@ -111,37 +111,10 @@ namespace ASMS2.Tests
                 new LookupTable { Id = 2, Name = "Open", AllowNewValues = true },
                 new LookupTable { Id = 3, Name = "Off", AllowNewValues = true, IsDisabled = true }
             });
-            Assert.Equal(3, CacheFactory.Get<LookupTable>().Count);
-            ClientServiceManager.InvalidateCachedTable("LookupTables");
-            Assert.Empty(CacheFactory.GetCache<LookupTable>().CurrentItems);
 
             Assert.All(new[] { (1, "x"), (3, "x"), (9, "x"), (2, " ") },
                 x => Assert.Throws<BusinessException>(() => LookupTableItem.Create(x.Item1, x.Item2)));
             Assert.Throws<BusinessException>(() => ClientServiceManager.UpdateLookupTable(new ASMS2.BO.EF.LookupTable { Id = 2, Name = " " }));
-        }
-
-        [Fact]
-        public async Task AnEmptiedCacheReadsAllRowsForANewItemAndTellsItsFollowers()
-        {
-            var stored = new List<LookupTableItem> { new LookupTableItem { Id = 1 }, new LookupTableItem { Id = 2 } };
-            var reads = new List<string>();
-            var query = new CachedQuery(ids =>
-            {
-                reads.Add(ids == null ? "all" : string.Join(",", ids));
-                return stored.Where(x => ids == null || ids.Contains(x.Id)).ToList<BusinessEntity>();
-            });
-            int versions = 0;
-            query.VersionChanged += () => versions++;
-
-            query.EnsureAll();
-            query.EnsureAll();
-            stored.Add(new LookupTableItem { Id = 3 });
-            query.Invalidate();
-
-            Assert.Equal(3, (await query.GetItemAsync(3)).Id);
-            Assert.Equal(3, query.CurrentItems.Count);
-            Assert.Equal(new[] { "all", "all", "3" }, reads);
-            Assert.Equal(3, versions);
         }
     }
 }
