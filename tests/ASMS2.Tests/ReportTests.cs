@@ -156,8 +156,8 @@ namespace ASMS2.Tests
         public void APrintLoadsTheRowOncePerCopyWithTheFieldsOfItsPropertySetForItsPrinter()
         {
             CacheFactory.Put(new[] { new PropertySetTable { Id = 80, Name = "Bolt", Type = PropertySetTable.propertySetType.Product } });
-            CacheFactory.Put(new[] { new Property { Id = 800, PropertySetId = 80, Name = "Weight", DBColumnName = "PS80_Weight", TypeName = "System.Decimal" } });
-            IDictionary<string, object> row = new Dictionary<string, object> { ["Id"] = 4, ["Name"] = "M8", ["PS80_Weight"] = 2.5m };
+            CacheFactory.Put(new[] { new Property { Id = 800, PropertySetId = 80, Name = "Weight", DBColumnName = "P800_Weight", TypeName = "System.Decimal" } });
+            IDictionary<string, object> row = new Dictionary<string, object> { ["Id"] = 4, ["Name"] = "M8", ["P800_Weight"] = 2.5m };
             var manager = new ReportManager(new ReportManager.ReportDesignObjects { rep = new Report { Id = 12, Name = "Bolt label", Printer = "Zebra" } });
             try
             {
