@@ -2,8 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using ASMS2.BO;
 using ASMS2.DAL;
+using ASMS2.Licensing;
 using Sydevan.Asms2;
 using Sydevan.Asms2.Reports;
+using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
 
 namespace ASMS2.BL
@@ -30,19 +32,33 @@ namespace ASMS2.BL
         {
             using (Asms2DbContext context = Asms2DbContext.CreateContext())
             {
-                var report = context.Reports.Add(new Report { Name = name, PropSetId = typeId, IsLabel = true });
-                context.SaveChanges();
-                List<LabelSetting> labels = context.LabelSettings.Where(x => x.ProductTypeId == typeId).ToList();
-                context.LabelSettings.Add(new LabelSetting
-                {
-                    ProductTypeId = typeId,
-                    LabelId = report.Id,
-                    Position = labels.Count == 0 ? 1 : labels.Max(x => x.Position) + 1,
-                    IsDefault = labels.Count == 0 ? 1 : 0
-                });
-                context.SaveChanges();
+                AddLabel(context, new Report { Name = name, PropSetId = typeId, IsLabel = true });
             }
             CacheFactory.Invalidate<Report>();
+        }
+
+        /// <summary>
+        /// Stores the label report as a label of its type (PropSetId), placed after the type's labels, within the
+        /// number of labels the licence grants; the type's first label is its default.
+        /// </summary>
+        internal static void AddLabel(Asms2DbContext context, Report report)
+        {
+            int typeId = report.PropSetId.Value;
+            List<LabelSetting> labels = context.LabelSettings.Where(x => x.ProductTypeId == typeId).ToList();
+            if (labels.Count >= ALX_Validator.NofModule("PRD_NOOFPRDLBL"))
+            {
+                throw new BusinessException("The licence grants no more labels");
+            }
+            context.Reports.Add(report);
+            context.SaveChanges();
+            context.LabelSettings.Add(new LabelSetting
+            {
+                ProductTypeId = typeId,
+                LabelId = report.Id,
+                Position = labels.Count == 0 ? 1 : labels.Max(x => x.Position) + 1,
+                IsDefault = labels.Count == 0 ? 1 : 0
+            });
+            context.SaveChanges();
         }
 
         /// <summary>Sets the label's report name and printer (null: the default printer) and its condition.</summary>

@@ -1,5 +1,9 @@
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Globalization;
+using System.Linq;
+using ASMS2.BL;
 using Sydevan.Data.Cache;
+using Sydevan.Reports.DataAccess;
 
 namespace Sydevan.Asms2.Reports
 {
@@ -15,6 +19,39 @@ namespace Sydevan.Asms2.Reports
         public int? PropSetId { get; set; }
         public string ReportSource { get; set; }
         public bool? IsLabel { get; set; }
+
+        /// <summary>
+        /// Saves a copy of the report, named as a copy, with a copy of its stored layout; a label's copy is a label
+        /// of the same type (see ReportsLogic.AddLabel).
+        /// </summary>
+        public new Report Copy()
+        {
+            var copy = (Report)base.Copy();
+            copy.Name += " (copy)";
+            using (Asms2DbContext context = Asms2DbContext.CreateContext())
+            {
+                if (IsLabel == true)
+                {
+                    ReportsLogic.AddLabel(context, copy);
+                }
+                else
+                {
+                    context.Reports.Add(copy);
+                    context.SaveChanges();
+                }
+            }
+            using (var context = new Asms2DbContext(Sydevan.Reports.DataAccess.ASMS2.ConnectionString))
+            {
+                string id = Id.ToString(CultureInfo.InvariantCulture);
+                string layout = context.ReportLayouts.Where(x => x.UniqueLayoutId == id).Select(x => x.Layout).FirstOrDefault();
+                if (layout != null)
+                {
+                    context.ReportLayouts.Add(new ReportLayout { UniqueLayoutId = copy.Id.ToString(CultureInfo.InvariantCulture), Layout = layout });
+                    context.SaveChanges();
+                }
+            }
+            return copy;
+        }
 
         /// <summary>Whether the report's property set is a location type.</summary>
         public bool IsLocationReport()

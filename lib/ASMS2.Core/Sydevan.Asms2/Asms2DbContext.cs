@@ -23,9 +23,16 @@ namespace Sydevan.Asms2
 
         public DbSet<ConfigurationSetting> ConfigurationSettings { get; set; }
 
+        /// <summary>The context the screens of this thread read through; it first takes what other contexts stored.</summary>
         public static Asms2DbContext GetThreadContext()
         {
-            return mThreadContext ?? (mThreadContext = CreateContext());
+            if (mThreadContext == null)
+            {
+                mThreadContext = CreateContext();
+                mThreadContext.ReadStoredValues();
+            }
+            mThreadContext.TakeStoredValues();
+            return mThreadContext;
         }
 
         public static Asms2DbContext CreateContext()

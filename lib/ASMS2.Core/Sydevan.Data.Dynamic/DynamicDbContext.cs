@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.Entity;
+using System.Data.Entity.Core;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Core.Objects;
 using System.Data.Entity.Infrastructure;
@@ -44,6 +46,10 @@ namespace Sydevan.Data.Dynamic
     [DbConfigurationType(typeof(DynamicDbConfiguration))]
     public abstract class DynamicDbContext : DbContext
     {
+        private static readonly List<WeakReference<DynamicDbContext>> mReaders = new List<WeakReference<DynamicDbContext>>();
+
+        private readonly ConcurrentDictionary<EntityKey, object> mStoredElsewhere = new ConcurrentDictionary<EntityKey, object>();
+
         /// <summary>Asked with the connection string before a missing database is created.</summary>
         public static Func<string, bool> AskCreateNewDatabase { get; set; }
 
@@ -116,17 +122,73 @@ namespace Sydevan.Data.Dynamic
             return Set<T>().Find(id);
         }
 
-        /// <summary>Saves, then drops the cached rows of every entity type that changed.</summary>
+        /// <summary>
+        /// Saves, then drops the cached rows of every entity type that changed; the contexts that read for the
+        /// screens take the stored values of the entities this one changed or deleted (see TakeStoredValues).
+        /// </summary>
         public override int SaveChanges()
         {
-            List<Type> changed = ChangeTracker.Entries()
-                .Where(e => e.State != EntityState.Unchanged)
+            List<DbEntityEntry> entries = ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList();
+            List<Type> changed = entries
                 .Select(e => ObjectContext.GetObjectType(e.Entity.GetType()))
                 .Distinct()
                 .ToList();
+            ObjectStateManager states = ((IObjectContextAdapter)this).ObjectContext.ObjectStateManager;
+            List<(EntityKey Key, object Values)> stored = entries
+                .Where(e => e.State == EntityState.Modified || e.State == EntityState.Deleted)
+                .Select(e => (states.GetObjectStateEntry(e.Entity).EntityKey, e.State == EntityState.Deleted ? null : e.CurrentValues.ToObject()))
+                .ToList();
             int count = base.SaveChanges();
             changed.ForEach(CacheFactory.Invalidate);
+            lock (mReaders)
+            {
+                mReaders.RemoveAll(x => !x.TryGetTarget(out _));
+                foreach (var reader in mReaders)
+                {
+                    if (reader.TryGetTarget(out DynamicDbContext context) && context != this)
+                    {
+                        stored.ForEach(x => context.mStoredElsewhere[x.Key] = x.Values);
+                    }
+                }
+            }
             return count;
+        }
+
+        /// <summary>
+        /// Makes this context one that reads for the screens: the entities that other contexts store are kept
+        /// for it, to take at its next TakeStoredValues.
+        /// </summary>
+        protected void ReadStoredValues()
+        {
+            lock (mReaders)
+            {
+                mReaders.Add(new WeakReference<DynamicDbContext>(this));
+            }
+        }
+
+        /// <summary>
+        /// The entities this context holds take the values that other contexts stored of them since; those deleted
+        /// there leave it. Its queries, which keep the values of the entities it holds, then read what is stored.
+        /// </summary>
+        protected void TakeStoredValues()
+        {
+            foreach (EntityKey key in mStoredElsewhere.Keys)
+            {
+                mStoredElsewhere.TryRemove(key, out object values);
+                if (((IObjectContextAdapter)this).ObjectContext.ObjectStateManager.TryGetObjectStateEntry(key, out ObjectStateEntry state) && state.Entity != null)
+                {
+                    DbEntityEntry entry = Entry(state.Entity);
+                    if (values == null)
+                    {
+                        entry.State = EntityState.Detached;
+                    }
+                    else
+                    {
+                        entry.CurrentValues.SetValues(values);
+                        entry.State = EntityState.Unchanged;
+                    }
+                }
+            }
         }
 
         /// <summary>The tables of the model that exist in the database.</summary>
