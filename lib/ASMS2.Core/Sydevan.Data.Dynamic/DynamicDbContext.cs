@@ -184,6 +184,7 @@ namespace Sydevan.Data.Dynamic
                     }
                     else
                     {
+                        entry.OriginalValues.SetValues(values);
                         entry.CurrentValues.SetValues(values);
                         entry.State = EntityState.Unchanged;
                     }
