@@ -134,21 +134,24 @@ namespace Sydevan.Data.Dynamic
                 .Distinct()
                 .ToList();
             ObjectStateManager states = ((IObjectContextAdapter)this).ObjectContext.ObjectStateManager;
-            List<(EntityKey Key, object Values)> stored = entries
+            var stored = entries
                 .Where(e => e.State == EntityState.Modified || e.State == EntityState.Deleted)
-                .Select(e => (states.GetObjectStateEntry(e.Entity).EntityKey, e.State == EntityState.Deleted ? null : e.CurrentValues.ToObject()))
+                .Select(e => (states.GetObjectStateEntry(e.Entity).EntityKey, Entry: e.State == EntityState.Deleted ? null : e))
                 .ToList();
             int count = base.SaveChanges();
             changed.ForEach(CacheFactory.Invalidate);
+            List<DynamicDbContext> readers;
             lock (mReaders)
             {
                 mReaders.RemoveAll(x => !x.TryGetTarget(out _));
-                foreach (var reader in mReaders)
+                readers = mReaders.Select(x => x.TryGetTarget(out DynamicDbContext reader) ? reader : null).Where(x => x != null && x != this).ToList();
+            }
+            if (readers.Count > 0)
+            {
+                foreach (var (key, entry) in stored)
                 {
-                    if (reader.TryGetTarget(out DynamicDbContext context) && context != this)
-                    {
-                        stored.ForEach(x => context.mStoredElsewhere[x.Key] = x.Values);
-                    }
+                    object values = entry?.CurrentValues.ToObject();
+                    readers.ForEach(x => x.mStoredElsewhere[key] = values);
                 }
             }
             return count;
@@ -172,6 +175,10 @@ namespace Sydevan.Data.Dynamic
         /// </summary>
         protected void TakeStoredValues()
         {
+            if (mStoredElsewhere.IsEmpty)
+            {
+                return;
+            }
             foreach (EntityKey key in mStoredElsewhere.Keys)
             {
                 mStoredElsewhere.TryRemove(key, out object values);
