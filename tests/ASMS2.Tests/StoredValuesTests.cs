@@ -14,6 +14,8 @@ using System.Transactions;
 using ASMS2.BL;
 using ASMS2.BO;
 using Sydevan.Asms2;
+using Sydevan.Asms2.Export;
+using Sydevan.Asms2.ImportExport;
 using Sydevan.Asms2.Optimizer;
 using Sydevan.Asms2.Production;
 using Sydevan.Asms2.Reports;
@@ -91,11 +93,9 @@ namespace ASMS2.Tests
                 store.Add("Report", new { Id = 12, Name = "Small", PropSetId = 7, IsLabel = true });
                 store.Add("ReportLayout", new { Id = 1, UniqueLayoutId = "11", Layout = "[{\"Controls\":[]}]" });
                 store.Add("LabelSetting", new { Id = 5, ProductTypeId = 7, Position = 1, LabelId = 12, IsDefault = 1 });
-                Sydevan.Reports.DataAccess.ASMS2.ConnectionString = Common.ConfigManager.ConnectionStringASMS2;
                 Report report = Asms2DbContext.GetThreadContext().Set<Report>().Single(x => x.Id == 11);
 
                 store.Save(() => report.Copy());
-                Sydevan.Reports.DataAccess.ASMS2.ConnectionString = null;
 
                 var copy = store.Rows("Report").Last();
                 Assert.Equal(new object[] { "Stock (copy)", "Office", 3, false }, new[] { copy["Name"], copy["Printer"], copy["PropSetId"], copy["IsLabel"] });
@@ -107,6 +107,28 @@ namespace ASMS2.Tests
                 Assert.Throws<BusinessException>(() => store.Save(() => label.Copy()));
                 Assert.Equal(3, store.Rows("Report").Count);
                 Assert.Single(store.Rows("LabelSetting"));
+            }
+        }
+
+        [Fact]
+        public void AnEditedDataProfileIsWhatSaveAsWrites()
+        {
+            using (var store = new Store())
+            {
+                store.Add("ImportExportProfile", new { Id = 51, Name = "Stock out", Type = "E", EntityType = "Sydevan.Asms2.Reports.Report", Format = 0, PrintLabels = false, IsDisabled = false, CreateServiceEndpoint = false });
+                store.Add("ImportExportMapping", new { Id = 61, ProfileId = 51, Property = "Name", Expression = "Name" });
+                Func<string> saveAs = () => Asms2DbContext.GetThreadContext().Set<ImportExportProfile>().Single(x => x.Id == 51).ToJson();
+                Assert.Contains("\"Expression\": \"Name\"", saveAs());
+                var header = new ExportHeader { ProfileId = 51 };
+                header.Name = "Stock out 2";
+                header.Mappings.Values["Name"] = "Upper(Name)";
+
+                store.Save(header.Save);
+
+                string json = saveAs();
+                Assert.Contains("Stock out 2", json);
+                Assert.Contains("\"Expression\": \"Upper(Name)\"", json);
+                Assert.DoesNotContain("\"Expression\": \"Name\"", json);
             }
         }
 
@@ -130,8 +152,12 @@ namespace ASMS2.Tests
         {
             private readonly Dictionary<string, List<Dictionary<string, object>>> mTables = new Dictionary<string, List<Dictionary<string, object>>>();
 
+            private readonly string mReportsConnectionString = Sydevan.Reports.DataAccess.ASMS2.ConnectionString;
+
+            /// <summary>Answers in place of the database; the reports' layouts are on the program's own, as the main window sets.</summary>
             public Store()
             {
+                Sydevan.Reports.DataAccess.ASMS2.ConnectionString = Common.ConfigManager.ConnectionStringASMS2;
                 DbInterception.Add(this);
             }
 
@@ -157,6 +183,7 @@ namespace ASMS2.Tests
             public void Dispose()
             {
                 DbInterception.Remove(this);
+                Sydevan.Reports.DataAccess.ASMS2.ConnectionString = mReportsConnectionString;
             }
 
             public override void ReaderExecuting(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext)
@@ -181,11 +208,18 @@ namespace ASMS2.Tests
                 else
                 {
                     var columns = Regex.Matches(sql.Substring(0, sql.IndexOf("FROM", StringComparison.Ordinal)), @"\[\w+\]\.\[(\w+)\] AS \[(\w+)\]")
-                        .Select(x => x.Groups[1].Value).ToList();
-                    columns.ForEach(x => table.Columns.Add(x, typeof(object)));
+                        .Select(x => (Name: x.Groups[2].Value, Source: x.Groups[1].Value)).ToList();
+                    columns.ForEach(x => table.Columns.Add(x.Name, typeof(object)));
+                    Match join = Regex.Match(sql, @"JOIN \[dbo\]\.\[(\w+)\] AS \[Extent2\] ON \[\w+\]\.\[(\w+)\] = \[Extent2\]\.\[(\w+)\]");
                     foreach (var row in Rows(Regex.Match(sql, @"FROM \[dbo\]\.\[(\w+)\] AS \[Extent1\]").Groups[1].Value).Where(x => Meets(command, x)))
                     {
-                        table.Rows.Add(columns.Select(x => row.TryGetValue(x, out object value) && value != null ? value : DBNull.Value).ToArray());
+                        var joined = join.Success
+                            ? Rows(join.Groups[1].Value).Where(x => Equals(x[join.Groups[3].Value], row[join.Groups[2].Value])).DefaultIfEmpty()
+                            : new Dictionary<string, object>[] { null };
+                        foreach (var other in joined)
+                        {
+                            table.Rows.Add(columns.Select(x => Column(sql, x.Source, row, other)).ToArray());
+                        }
                     }
                 }
                 interceptionContext.Result = table.CreateDataReader();
@@ -253,6 +287,19 @@ namespace ASMS2.Tests
             public void Opened(DbConnection connection, DbConnectionInterceptionContext interceptionContext) { }
             public void ServerVersionGot(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
             public void StateGot(DbConnection connection, DbConnectionInterceptionContext<ConnectionState> interceptionContext) { }
+
+            /// <summary>A selected value: a column of the first table or, where the SQL takes it from there, of the joined row; C1 tells whether there is one.</summary>
+            private static object Column(string sql, string name, Dictionary<string, object> row, Dictionary<string, object> other)
+            {
+                if (name == "C1")
+                {
+                    return other != null || !sql.Contains("JOIN") ? 1 : (object)DBNull.Value;
+                }
+                Match source = Regex.Match(sql, @"\[(Extent\d)\]\.\[(\w+)\] AS \[" + name + @"\]");
+                Dictionary<string, object> from = source.Groups[1].Value == "Extent2" ? other : row;
+                string column = source.Success ? source.Groups[2].Value : name;
+                return from != null && from.TryGetValue(column, out object value) && value != null ? value : DBNull.Value;
+            }
 
             private static object Value(DbCommand command, string name)
             {
