@@ -4,6 +4,7 @@ using ASMS2.BO;
 using ASMS2.DAL;
 using ASMS2.Licensing;
 using Sydevan.Asms2;
+using Sydevan.Asms2.Localization;
 using Sydevan.Asms2.Reports;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
@@ -47,7 +48,7 @@ namespace ASMS2.BL
             List<LabelSetting> labels = context.LabelSettings.Where(x => x.ProductTypeId == typeId).ToList();
             if (labels.Count >= ALX_Validator.NofModule("PRD_NOOFPRDLBL"))
             {
-                throw new BusinessException("The licence grants no more labels");
+                throw new BusinessException(Languages.GetLocalizedString("errorMaxNumberOfLabels"));
             }
             context.Reports.Add(report);
             context.SaveChanges();
