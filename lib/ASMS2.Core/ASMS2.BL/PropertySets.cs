@@ -79,14 +79,21 @@ namespace ASMS2.BL
             return true;
         }
 
-        /// <summary>Deletes the set (which must have no properties left) with its labels.</summary>
+        /// <summary>Deletes the set (which must have no properties left) with its labels, and its own table when it has one.</summary>
         public static void DeletePropertySet(int id)
         {
             using (Asms2DbContext context = Asms2DbContext.CreateContext())
+            using (DbContextTransaction transaction = context.Database.BeginTransaction())
             {
-                context.PropertySetTables.Remove(context.PropertySetTables.Single(x => x.Id == id));
+                PropertySetTable set = context.PropertySetTables.Single(x => x.Id == id);
+                context.PropertySetTables.Remove(set);
                 context.Translations.RemoveRange(context.Translations.Where(x => x.FKId == id && x.Type == "PropertySet"));
                 context.SaveChanges();
+                if (!set.ParentId.HasValue && set.GetEntityType() == null)
+                {
+                    context.Database.ExecuteSqlCommand($"DROP TABLE {DynamicDbContext.QuoteName(set.Name)}");
+                }
+                transaction.Commit();
             }
             InvalidateCachedPropertySet(id);
         }

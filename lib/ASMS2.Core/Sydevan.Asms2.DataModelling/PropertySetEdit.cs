@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Data.Entity;
 using System.Linq;
-using DevExpress.Data.Filtering;
+using ASMS2.BO.Generic;
 using Sydevan.Data.Business;
 using Sydevan.Data.Cache;
 using Sydevan.Data.Dynamic;
@@ -42,11 +42,9 @@ namespace Sydevan.Asms2.DataModelling
             if (forceSaveName && !string.IsNullOrWhiteSpace(NameFormula))
             {
                 PropertySetTable set = CacheFactory.Get<PropertySetTable>(Id);
-                CriteriaOperator formula = CriteriaOperator.Parse(NameFormula);
                 foreach (Asms2PropertySet row in CacheFactory.GetCache(set).EnsureAll().OfType<Asms2PropertySet>().Where(x => x is PropertySetRow || x.GetValue<int>("TypeId") == Id))
                 {
-                    IDictionary<string, object> values = row.ToDictionary();
-                    row.Name = formula.Evaluate(name => values.TryGetValue(name, out object value) ? value : null)?.ToString();
+                    row.Name = ExtendedDataSet.Evaluator(NameFormula, row.ToDictionary())?.ToString();
                     row.Save();
                 }
             }
