@@ -32,5 +32,24 @@ namespace ASMS2.Tests
             Assert.Equal(new[] { 3 }, CacheFactory.Get<ProductGroupTable>(4).Children.Select(x => x.Id));
             Assert.Empty(CacheFactory.Get<ProductGroupTable>(2).Children);
         }
+
+        [Fact]
+        public void ADeletedGroupTakesItsSubgroupsAndTheirPlacesInTheTreeWithIt()
+        {
+            var groups = new[] { "All", "Bolts", "Steel bolts", "Nuts" }.Select((x, i) => new ProductGroupTable { Id = i + 1, Name = x }).ToList();
+            var places = new[] { Place(1, 2, 2, null), Place(1, 4, 1, null), Place(2, 3, 0, null) };
+            CacheFactory.Put(groups);
+            CacheFactory.Put(places);
+            using (var store = new Store())
+            {
+                groups.ForEach(x => store.Add("ProductGroup", new { x.Id, x.Name }));
+                places.ToList().ForEach(x => store.Add("ProductGroupTree", new { x.Id, x.ChildId, x.SeqNb, x.Criteria, x.SqlWhere }));
+
+                store.Save(() => CacheFactory.Get<ProductGroupTable>(2).Delete());
+
+                Assert.Equal(new[] { 1, 4 }, store.Rows("ProductGroup").Select(x => (int)x["Id"]));
+                Assert.Equal(new[] { (1, 4) }, store.Rows("ProductGroupTree").Select(x => ((int)x["Id"], (int)x["ChildId"])));
+            }
+        }
     }
 }
