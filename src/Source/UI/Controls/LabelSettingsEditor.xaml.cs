@@ -574,6 +574,7 @@ public partial class LabelSettingsEditor : UserControl
             if (AdvancedExpressionEditor.Edit(editor, false, true))
             {
                 ls.Condition = editor.EditValue as string;
+                ((LabelEdit)this.editor.DataContext).Condition = ls.Condition;
             }
         }
         catch (Exception ex)
