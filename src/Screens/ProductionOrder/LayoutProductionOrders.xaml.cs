@@ -273,6 +273,7 @@ namespace ASMS2.UI.LayoutGroups
                     if (po.StatusId != (int)ProductionOrder.Status.COWIN_OPTIMIZED)
                     {
                         await Task.Run(() => Cowin.OptimizeProductionOrder(po.Id));
+                        productionOrdersGrid.RefreshData();
                     }
                     else
                     {
