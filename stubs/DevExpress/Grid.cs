@@ -9,6 +9,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 using System.Globalization;
@@ -98,15 +99,25 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
-    /// <summary>The column whose header or cell the grid's menu was opened on; null when it was opened elsewhere.</summary>
     public class GridMenuEventArgs : EventArgs
     {
-        public GridMenuEventArgs(GridColumn column)
+        public GridMenuEventArgs(GridMenuInfo menuInfo)
+        {
+            MenuInfo = menuInfo;
+        }
+
+        public GridMenuInfo MenuInfo { get; }
+    }
+
+    /// <summary>The column whose header or cell the grid's menu was opened on; null when it was opened elsewhere.</summary>
+    public class GridMenuInfo
+    {
+        internal GridMenuInfo(ColumnBase column)
         {
             Column = column;
         }
 
-        public GridColumn Column { get; }
+        public ColumnBase Column { get; }
     }
 
     public class GridColumnDataEventArgs : EventArgs
@@ -225,9 +236,10 @@ namespace DevExpress.Xpf.Grid
             }
         }
 
+        /// <summary>The column of the current cell; while the grid has rows and no cell is current, its first visible column.</summary>
         public new GridColumn CurrentColumn
         {
-            get => base.CurrentColumn as GridColumn;
+            get => base.CurrentColumn as GridColumn ?? (HasItems ? Columns.Where(x => x.Visible).OrderBy(x => x.VisibleIndex).FirstOrDefault() : null);
             set => base.CurrentColumn = value;
         }
 
@@ -476,6 +488,16 @@ namespace DevExpress.Xpf.Grid
             CustomUnboundColumnData?.Invoke(this, e);
         }
 
+        /// <summary>A row that leaves the items stops being the current one.</summary>
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            if (CurrentItem != null && !Items.Contains(CurrentItem))
+            {
+                CurrentItem = null;
+            }
+        }
+
         protected override void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
         {
             base.OnItemsSourceChanged(oldValue, newValue);
@@ -698,11 +720,15 @@ namespace DevExpress.Xpf.Grid
         }
     }
 
+    public abstract class ColumnBase : DataGridBoundColumn
+    {
+    }
+
     /// <summary>
     /// A column of a field: a text cell, or a combo box of the edit settings' items; a column with neither field nor
     /// binding is unbound and shows the value that the grid's CustomUnboundColumnData gives.
     /// </summary>
-    public class GridColumn : DataGridBoundColumn
+    public class GridColumn : ColumnBase
     {
         public static readonly DependencyProperty AutoFilterValueProperty = DependencyProperty.Register(
             nameof(AutoFilterValue), typeof(string), typeof(GridColumn),
@@ -1025,7 +1051,7 @@ namespace DevExpress.Xpf.Grid
 
         internal void RaiseShowGridMenu(GridColumn column)
         {
-            ShowGridMenu?.Invoke(this, new GridMenuEventArgs(column));
+            ShowGridMenu?.Invoke(this, new GridMenuEventArgs(new GridMenuInfo(column)));
         }
 
         internal void RaiseShowingEditor()

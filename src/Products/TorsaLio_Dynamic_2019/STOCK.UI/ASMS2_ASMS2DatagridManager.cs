@@ -134,7 +134,7 @@ namespace ASMS2.UI.Controls
             };
             var grid = GridControl;
             GridColumn menuColumn = null;
-            tview.ShowGridMenu += (s, e) => menuColumn = e.Column;
+            tview.ShowGridMenu += (s, e) => menuColumn = e.MenuInfo.Column as GridColumn;
             var valuesItem = new DevExpress.Xpf.Bars.BarButtonItem { Content = "Edit values" };
             tview.ColumnMenuCustomizations.Add(valuesItem);
             valuesItem.ItemClick += (s, e) => EditColumnValues(grid, menuColumn);
