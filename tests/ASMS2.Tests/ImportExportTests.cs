@@ -87,6 +87,21 @@ namespace ASMS2.Tests
         }
 
         [Fact]
+        public void AnExportWithAFilterThatRunsInMemoryReadsTheRowsItMatches()
+        {
+            using (var store = new Store())
+            {
+                new[] { "Small", "Stock", "Signal", "Scale" }.Select((x, i) => new { Id = i + 1, Name = x, PropSetId = 9, IsLabel = false }).ToList().ForEach(x => store.Add("Report", x));
+                var profile = new ImportExportProfile { Type = "E", EntityType = typeof(Sydevan.Asms2.Reports.Report).FullName, Filter = "Name Like 'S%a%l'" };
+                profile.Mappings.Add(new ImportExportMapping { Property = "Name", Expression = "Name" });
+
+                DataTable rows = new ExportExecution { Profile = profile }.GetResult().Rows;
+
+                Assert.Equal(new[] { "Small", "Signal" }, rows.Rows.Cast<DataRow>().Select(x => x["Name"]));
+            }
+        }
+
+        [Fact]
         public void AReceptionWithoutSourceFileIsMadeOfTheParameters()
         {
             var execution = new ImportExecution { Profile = Profile(FileFormat.None) };

@@ -36,7 +36,7 @@ namespace Sydevan.Data.Dynamic
                 return source;
             }
             Expression root = source.Expression;
-            while (root is MethodCallExpression call)
+            while (root is MethodCallExpression call && call.Method.DeclaringType == typeof(Queryable))
             {
                 root = call.Arguments[0];
             }
