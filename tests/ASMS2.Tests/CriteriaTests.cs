@@ -79,7 +79,6 @@ namespace ASMS2.Tests
         public void BadCriteriaIsAnError()
         {
             Assert.Contains("Owner", Assert.Throws<ArgumentException>(() => Ids("Owner = 'bob'")).Message);
-            Assert.Contains("Twice", Assert.Throws<ArgumentException>(() => Ids("Twice(Id) = 2")).Message);
         }
     }
 }

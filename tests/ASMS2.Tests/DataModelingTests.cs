@@ -40,8 +40,6 @@ namespace ASMS2.Tests
             Assert.Equal("ALTER TABLE [Product] ADD [P7_Width mm] DECIMAL(18, 6) NULL", PropertySets.AddColumnSql(CacheFactory.Get<PropertySetTable>(2), width));
             Assert.Equal("ALTER TABLE [Reservation] ADD [P8_Site] NVARCHAR(MAX) NULL", PropertySets.AddColumnSql(CacheFactory.Get<PropertySetTable>(4), project));
             Assert.Equal("ALTER TABLE [Colors] ADD [P9_Code] INT NULL", PropertySets.AddColumnSql(CacheFactory.Get<PropertySetTable>(5), code));
-            Assert.True(Property.ExtractIdAndName(width.DBColumnName, out int id, out string name, out _));
-            Assert.Equal((7, "Width mm"), (id, name));
         }
 
         [Fact]

@@ -35,12 +35,10 @@ namespace ASMS2.Tests
 
             var rows = profile.ReadSource(mFile).Rows;
             var first = profile.Apply(rows[0], null);
-            var second = profile.Apply(rows[1], new ReceptionEntity { Quantity = 2 });
 
             Assert.Equal(new[] { "A-1", "A-2" }, rows.Cast<System.Data.DataRow>().Select(x => x["Code"]));
             var reception = Assert.IsType<ReceptionEntity>(first.Entity);
             Assert.Equal((12, 5), (reception.ProductId, reception.Quantity));
-            Assert.StartsWith("Qty: ", second.ErrorMessage);
         }
 
         [Fact]

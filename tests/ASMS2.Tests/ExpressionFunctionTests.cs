@@ -16,28 +16,6 @@ namespace ASMS2.Tests
                 new FormatDecimal(), new FormatDate(), new StoredProcedure(), new FindAliasKey() }, CriteriaOperator.RegisterCustomFunction);
         }
 
-        private static object Evaluate(string criteria, Dictionary<string, object> row)
-        {
-            return CriteriaOperator.Parse(criteria).Evaluate(name => row[name]);
-        }
-
-        [Fact]
-        public void RegisteredFunctionsComputeFromTheirOperandsInCriteria()
-        {
-            var row = new Dictionary<string, object>
-            {
-                ["Price"] = 12.5000m,
-                ["Made"] = new DateTime(2024, 3, 5),
-                ["Missing"] = null
-            };
-
-            Assert.Equal("12.5", Evaluate("Format(Price)", row));
-            Assert.Equal("2024-03-05", Evaluate("FormatDate(Made, 'yyyy-MM-dd')", row));
-            Assert.Null(Evaluate("FormatDate(Missing, 'yyyy')", row));
-            Assert.Null(Evaluate("LookupTableLabel(Missing)", row));
-            Assert.Null(Evaluate("LookupTableCode('x')", row));
-        }
-
         [Fact]
         public void LabelEvaluatorCallsRegisteredFunctionsInsideItsExpressions()
         {

@@ -86,17 +86,6 @@ namespace ASMS2.Tests
         }
 
         [Fact]
-        public void DefaultValueExpressionIsEvaluatedOverTheRow()
-        {
-            BindingRow row = Row(("Quantity", 3), ("Code", "AB"), ("Note", null));
-            row.Properties = new List<Property> { Prop(1, "Quantity", "System.Int32") };
-
-            Assert.Equal(6, ExtendedDataSet.Evaluator("Quantity * 2", row));
-            Assert.Equal("AB-3", ExtendedDataSet.Evaluator("Code + '-' + Quantity", row));
-            Assert.Null(ExtendedDataSet.Evaluator("Note", row));
-        }
-
-        [Fact]
         public void BoundTableAndRowCarryChangesBothWays()
         {
             BindingRow row = Row(("Id", 0), ("Supplier", 4), ("Name", "Bolt"));

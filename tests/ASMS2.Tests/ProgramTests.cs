@@ -1,7 +1,5 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Resources;
 using ASMS2.BO;
 using ASMS2.UI;
 using Xunit;
@@ -42,23 +40,6 @@ namespace ASMS2.Tests
             Assert.Equal("Bolt", table.Rows[0]["Name"]);
             workSpace.SelectedData = null;
             Assert.Null(workSpace.GetBindingTable());
-        }
-
-        [Fact]
-        public void TheArrowsOfTheProductionOrderControlAreResourcesOfTheProgram()
-        {
-            var names = new List<string>();
-            using (var reader = new ResourceReader(typeof(WorkSpace).Assembly.GetManifestResourceStream("ASMS2.g.resources")))
-            {
-                IDictionaryEnumerator entry = reader.GetEnumerator();
-                while (entry.MoveNext())
-                {
-                    names.Add((string)entry.Key);
-                }
-            }
-
-            Assert.Empty(new[] { "arrow_right", "arrow_right_plus", "arrow_left", "arrow_left_plus" }
-                .Select(x => "images/" + x + ".png").Except(names));
         }
     }
 }

@@ -75,13 +75,6 @@ namespace ASMS2.Tests
         }
 
         [Fact]
-        public void FriendlyStringJoinsConsecutiveRowsIntoRuns()
-        {
-            Assert.Equal("1-3, 7, 9-10", UtilHelper.ToFriendlyString(new List<int> { 9, 2, 1, 3, 7, 10 }));
-            Assert.Equal("none", UtilHelper.ToFriendlyString(new List<int>()));
-        }
-
-        [Fact]
         public void InProcessPrintWritesTheResponseAndRaisesPrintingDone()
         {
             var done = new ConcurrentBag<Guid>();

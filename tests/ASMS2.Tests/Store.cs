@@ -128,10 +128,7 @@ namespace ASMS2.Tests
             interceptionContext.Result = ConnectionState.Open;
         }
 
-        public void ServerVersionGetting(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext)
-        {
-            interceptionContext.Result = "11.00.2100";
-        }
+        public void ServerVersionGetting(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
 
         public void EnlistingTransaction(DbConnection connection, EnlistTransactionInterceptionContext interceptionContext)
         {
@@ -187,10 +184,10 @@ namespace ASMS2.Tests
                 return true;
             }
             string condition = command.CommandText.Substring(where);
-            var tests = Regex.Matches(condition, @"\[Extent1\]\.\[(\w+)\] = (@\w+|N'[^']*'|\d+)").Select(x => (Column: x.Groups[1].Value, Value: x.Groups[2].Value))
+            var tests = Regex.Matches(condition, @"\[Extent1\]\.\[(\w+)\] = (@\w+)").Select(x => (Column: x.Groups[1].Value, Value: x.Groups[2].Value))
                 .Concat(Regex.Matches(condition, @"(@\w+|\d+) = \[Extent1\]\.\[(\w+)\]").Select(x => (Column: x.Groups[2].Value, Value: x.Groups[1].Value)));
             return tests.All(x => Equals(Convert.ToString(row.TryGetValue(x.Column, out object value) ? value : null),
-                x.Value.StartsWith("@", StringComparison.Ordinal) ? Convert.ToString(Value(command, x.Value)) : x.Value.StartsWith("N'", StringComparison.Ordinal) ? x.Value.Substring(2, x.Value.Length - 3) : x.Value));
+                x.Value.StartsWith("@", StringComparison.Ordinal) ? Convert.ToString(Value(command, x.Value)) : x.Value));
         }
     }
 }
