@@ -103,5 +103,29 @@ namespace ASMS2.Tests
             added.Name = "width";
             Assert.NotNull(added.Error);
         }
+
+        [Fact]
+        public void ARenamedSetAndARenamedPropertyKeepTheirTableAndColumnUnderTheNewNames()
+        {
+            var set = new PropertySetTable { Id = 5, Name = "Colors", Type = PropertySetTable.propertySetType.Entity };
+            var code = new Property { Id = 9, PropertySetId = 5, Name = "Code", DBColumnName = "P9_Code", TypeName = "System.Int32" };
+            CacheFactory.Put(new[] { set });
+            using (var store = new Store())
+            {
+                store.Add("PropertySet", new { set.Id, set.Name, set.Type, set.AllowUsersToDeleteValues, set.AllowCustomValues, set.AllowUsersToEditValues });
+                store.Add("Property", new { code.Id, code.PropertySetId, code.Name, code.DBColumnName, code.TypeName, code.SeqNb });
+                store.Add("Colors", new { Id = 1, Name = "Red", P9_Code = 10 });
+
+                set.Name = "Colours";
+                store.Save(() => set.Save());
+                code.Name = "Number";
+                store.Save(() => PropertySets.UpdatePropertyOfPropertySet(5, code));
+
+                Assert.Equal("Colours", store.Rows("PropertySet").Single()["Name"]);
+                Assert.Equal("P9_Number", store.Rows("Property").Single()["DBColumnName"]);
+                Assert.Empty(store.Rows("Colors"));
+                Assert.Equal(10, store.Rows("Colours").Single()["P9_Number"]);
+            }
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace ASMS2.Tests
     /// Tables in memory that answer the contexts' commands while it lives: a SELECT gives the rows of its table
     /// whose columns equal the values the WHERE compares them with; INSERT, UPDATE and DELETE change the rows.
     /// </summary>
-    internal sealed class Store : DbCommandInterceptor, IDbConnectionInterceptor, IDisposable
+    internal sealed class Store : DbCommandInterceptor, IDbConnectionInterceptor, IDbTransactionInterceptor, IDisposable
     {
         private readonly Dictionary<string, List<Dictionary<string, object>>> mTables = new Dictionary<string, List<Dictionary<string, object>>>();
 
@@ -98,6 +98,12 @@ namespace ASMS2.Tests
         public override void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext)
         {
             string sql = command.CommandText;
+            if (sql.StartsWith("EXEC sp_rename", StringComparison.Ordinal))
+            {
+                Rename(Regex.Matches((string)Value(command, "@p0"), @"\[([^\]]+)\]").Select(x => x.Groups[1].Value).ToArray(), (string)Value(command, "@p1"));
+                interceptionContext.Result = -1;
+                return;
+            }
             List<Dictionary<string, object>> rows = Rows(Regex.Match(sql, @"^(UPDATE|DELETE) \[dbo\]\.\[(\w+)\]").Groups[2].Value);
             var keys = Regex.Matches(sql.Substring(sql.IndexOf("WHERE", StringComparison.Ordinal)), @"\[(\w+)\] = (@\d+)")
                 .Select(x => (Column: x.Groups[1].Value, Value: Value(command, x.Groups[2].Value))).ToList();
@@ -139,7 +145,7 @@ namespace ASMS2.Tests
         }
 
         public void BeganTransaction(DbConnection connection, BeginTransactionInterceptionContext interceptionContext) { }
-        public void BeginningTransaction(DbConnection connection, BeginTransactionInterceptionContext interceptionContext) { }
+        public void BeginningTransaction(DbConnection connection, BeginTransactionInterceptionContext interceptionContext) => interceptionContext.Result = new JobTransaction(connection);
         public void Closed(DbConnection connection, DbConnectionInterceptionContext interceptionContext) { }
         public void Closing(DbConnection connection, DbConnectionInterceptionContext interceptionContext) { }
         public void ConnectionStringGetting(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
@@ -158,6 +164,54 @@ namespace ASMS2.Tests
         public void Opened(DbConnection connection, DbConnectionInterceptionContext interceptionContext) { }
         public void ServerVersionGot(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
         public void StateGot(DbConnection connection, DbConnectionInterceptionContext<ConnectionState> interceptionContext) { }
+
+        /// <summary>A job's transaction is on no connection that commands see: they run on the store as they come.</summary>
+        public void ConnectionGetting(DbTransaction transaction, DbTransactionInterceptionContext<DbConnection> interceptionContext) => interceptionContext.Result = null;
+
+        public void ConnectionGot(DbTransaction transaction, DbTransactionInterceptionContext<DbConnection> interceptionContext) { }
+        public void IsolationLevelGetting(DbTransaction transaction, DbTransactionInterceptionContext<System.Data.IsolationLevel> interceptionContext) { }
+        public void IsolationLevelGot(DbTransaction transaction, DbTransactionInterceptionContext<System.Data.IsolationLevel> interceptionContext) { }
+        public void Committing(DbTransaction transaction, DbTransactionInterceptionContext interceptionContext) { }
+        public void Committed(DbTransaction transaction, DbTransactionInterceptionContext interceptionContext) { }
+        public void Disposing(DbTransaction transaction, DbTransactionInterceptionContext interceptionContext) { }
+        public void Disposed(DbTransaction transaction, DbTransactionInterceptionContext interceptionContext) { }
+        public void RollingBack(DbTransaction transaction, DbTransactionInterceptionContext interceptionContext) { }
+        public void RolledBack(DbTransaction transaction, DbTransactionInterceptionContext interceptionContext) { }
+
+        /// <summary>What sp_rename does: renames the table of that name, or the column of that table and name.</summary>
+        private void Rename(string[] from, string to)
+        {
+            if (from.Length == 1)
+            {
+                mTables[to] = Rows(from[0]);
+                mTables.Remove(from[0]);
+                return;
+            }
+            foreach (Dictionary<string, object> row in Rows(from[0]))
+            {
+                row[to] = row[from[1]];
+                row.Remove(from[1]);
+            }
+        }
+
+        /// <summary>A transaction that a job begins: the store has changed as each command came, so there is nothing to commit or roll back.</summary>
+        private sealed class JobTransaction : DbTransaction
+        {
+            private readonly DbConnection mConnection;
+
+            public JobTransaction(DbConnection connection)
+            {
+                mConnection = connection;
+            }
+
+            public override System.Data.IsolationLevel IsolationLevel => System.Data.IsolationLevel.ReadCommitted;
+
+            protected override DbConnection DbConnection => mConnection;
+
+            public override void Commit() { }
+
+            public override void Rollback() { }
+        }
 
         /// <summary>A selected value: a column of the first table or, where the SQL takes it from there, of the joined row; C1 tells whether there is one.</summary>
         private static object Column(string sql, string name, Dictionary<string, object> row, Dictionary<string, object> other)

@@ -30,7 +30,8 @@ namespace ASMS2.BL
 
         /// <summary>
         /// Saves the property of the set with its labels; a new one is saved first for its Id, then gets its column
-        /// P{Id}_{Name} in the table of the set's rows, in the same transaction, and the views show the column.
+        /// P{Id}_{Name} in the table of the set's rows, in the same transaction, and the views show the column;
+        /// a renamed one's column takes its new name in the same way.
         /// </summary>
         public static bool UpdatePropertyOfPropertySet(int propertySetId, Property property)
         {
@@ -51,8 +52,22 @@ namespace ASMS2.BL
                 }
                 else
                 {
-                    context.Entry(property).State = EntityState.Modified;
-                    context.SaveChanges();
+                    string column = property.DBColumnName;
+                    using (DbContextTransaction transaction = context.Database.BeginTransaction())
+                    {
+                        context.Entry(property).State = EntityState.Modified;
+                        if (Property.ExtractIdAndName(column, out _, out _, out _) && column != property.ColumnName)
+                        {
+                            context.Database.ExecuteSqlCommand("EXEC sp_rename @p0, @p1, 'COLUMN'", DynamicDbContext.QuoteName(
+                                CacheFactory.Get<PropertySetTable>(propertySetId).GetTableName(), column), property.DBColumnName = property.ColumnName);
+                        }
+                        context.SaveChanges();
+                        transaction.Commit();
+                    }
+                    if (column != property.DBColumnName)
+                    {
+                        Asms2DbContext.RegenerateViews?.Invoke(context);
+                    }
                 }
             }
             Sydevan.Asms2.Translation.SaveLabels(property.Id, "Property", property.UILabels);

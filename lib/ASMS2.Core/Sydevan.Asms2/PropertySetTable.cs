@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Data.Entity;
 using System.Linq;
 using System.Reflection;
 using Sydevan.Data.Business;
@@ -102,6 +103,24 @@ namespace Sydevan.Asms2
         public string GetTableName()
         {
             return GetEntityType()?.GetTableName() ?? GetRoot().Name;
+        }
+
+        /// <summary>Saves the set; a set with its own table, saved under a new name, renames its table in the same transaction.</summary>
+        public override int Save()
+        {
+            DynamicDbContext context = DbContext ?? DynamicDbContext.GetCurrent();
+            string stored = context.Set<PropertySetTable>().AsNoTracking().Where(x => x.Id == Id).Select(x => x.Name).FirstOrDefault();
+            if (stored == null || stored == Name || ParentId.HasValue || GetEntityType() != null)
+            {
+                return base.Save();
+            }
+            using (DbContextTransaction transaction = context.Database.BeginTransaction())
+            {
+                int count = base.Save();
+                context.Database.ExecuteSqlCommand("EXEC sp_rename @p0, @p1", DynamicDbContext.QuoteName(stored), Name);
+                transaction.Commit();
+                return count;
+            }
         }
 
         private PropertySetTable GetRoot()
