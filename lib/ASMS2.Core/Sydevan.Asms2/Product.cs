@@ -24,8 +24,7 @@ namespace Sydevan.Asms2
         internal const string TableName = "Product";
 
         private Dictionary<string, object> mValues;
-        private int? mQuantity;
-        private int? mReservedQuantity;
+        private (int Stock, int Reserved, int Available)? mAvailability;
 
         public int? TypeId { get; set; }
 
@@ -37,17 +36,17 @@ namespace Sydevan.Asms2
 
         /// <summary>The quantity of the product's items at all locations.</summary>
         [NotMapped]
-        public int Quantity => (mQuantity ?? (mQuantity = CurrentContext().Set<ItemLocation.ItemLocation>()
-            .Where(x => x.Item.PS10_Product == Id).Sum(x => (int?)x.P37_Quantity) ?? 0)).Value;
+        public int Quantity => Availability.Stock;
 
-        /// <summary>The quantity of the product that reservations hold.</summary>
+        /// <summary>The quantity of the product that open reservations still hold.</summary>
         [NotMapped]
-        public int ReservedQuantity => (mReservedQuantity ?? (mReservedQuantity = CurrentContext().Set<Reservations.Reservation>()
-            .Where(x => x.ProductId == Id).Sum(x => (int?)x.Quantity) ?? 0)).Value;
+        public int ReservedQuantity => Availability.Reserved;
 
-        /// <summary>The quantity in stock that no reservation holds.</summary>
+        /// <summary>The quantity in stock that no open reservation holds.</summary>
         [NotMapped]
-        public int AvailableQuantity => Quantity - ReservedQuantity;
+        public int AvailableQuantity => Availability.Available;
+
+        private (int Stock, int Reserved, int Available) Availability => (mAvailability ?? (mAvailability = ItemLocation.ItemLocationView.GetAvailability(Id))).Value;
 
         /// <summary>The product type's label.</summary>
         [NotMapped]
