@@ -79,7 +79,7 @@ namespace ASMS2.Tests
         }
 
         [Fact]
-        public async Task PropertySetRowsTakeTheirNameFromTheFormulaAndSaveTheSetsColumns()
+        public async Task PropertySetRowsTakeTheirNameFromTheFormulaAndSaveItWithTheSetsColumns()
         {
             ExtendedDataTable table = Table("Color", ("Id", typeof(int)), ("Name", typeof(string)), ("Code", typeof(string)), ("HasCustomName", typeof(bool)));
             table.DefaultNameExpression = "'C-' + Code";
@@ -89,7 +89,7 @@ namespace ASMS2.Tests
             table.Rows[0]["Code"] = "7";
             table.Rows[1]["Code"] = "8";
             var set = new PropertySet(new PropertySetTable { Id = 5, Name = "Color" },
-                new[] { "Name", "Code", "Missing" }.Select(x => new Property { Name = x, DBColumnName = x }), null);
+                new[] { "Code", "Missing" }.Select(x => new Property { Name = x, DBColumnName = x }), null);
             HandInCommands(0);
 
             Assert.True(await ClientServiceManager.TrySaveAsync(table, set));

@@ -55,10 +55,10 @@ namespace ASMS2.ClientSVC
             return TrySaveAsync(table, table.TableName, table.Columns.Cast<DataColumn>().Select(x => x.ColumnName).Where(x => !x.Eq("Id")));
         }
 
-        /// <summary>Saves the table's changed rows into the property set's table, with the columns of the set's properties.</summary>
+        /// <summary>Saves the table's changed rows into the property set's table, with the rows' Name and the columns of the set's properties.</summary>
         public static Task<bool> TrySaveAsync(DataTable table, PropertySet propertySet)
         {
-            return TrySaveAsync(table, propertySet.Name, propertySet.Properties.Select(x => x.DBColumnName)
+            return TrySaveAsync(table, propertySet.Name, propertySet.Properties.Select(x => x.DBColumnName).Prepend("Name")
                 .Where(x => table.Columns.Contains(x) && !x.Eq("Id")));
         }
 
