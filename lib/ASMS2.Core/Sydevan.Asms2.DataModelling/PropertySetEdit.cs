@@ -42,7 +42,7 @@ namespace Sydevan.Asms2.DataModelling
             if (forceSaveName && !string.IsNullOrWhiteSpace(NameFormula))
             {
                 PropertySetTable set = CacheFactory.Get<PropertySetTable>(Id);
-                foreach (Asms2PropertySet row in CacheFactory.GetCache(set).EnsureAll().OfType<Asms2PropertySet>().Where(x => x is PropertySetRow || x.GetValue<int>("TypeId") == Id))
+                foreach (Asms2PropertySet row in CacheFactory.GetCache(set.Name).EnsureAll().OfType<Asms2PropertySet>().Where(x => x is PropertySetRow || x.GetValue<int>("TypeId") == Id))
                 {
                     row.Name = ExtendedDataSet.Evaluator(NameFormula, row.ToDictionary())?.ToString();
                     row.Save();

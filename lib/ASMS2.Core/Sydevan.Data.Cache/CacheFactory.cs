@@ -63,7 +63,10 @@ namespace Sydevan.Data.Cache
             return GetCache(typeof(T));
         }
 
-        /// <summary>The cache of the rows of the property set of that name.</summary>
+        /// <summary>
+        /// The cache of the rows of the property set of that name: the rows of its entity type, or for a set without one
+        /// the rows of its own table.
+        /// </summary>
         public static CachedQuery GetCache(string propertySetName)
         {
             PropertySetTable set = Get<PropertySetTable>().FirstOrDefault(x => string.Equals(x.Name, propertySetName, StringComparison.OrdinalIgnoreCase));
@@ -71,12 +74,6 @@ namespace Sydevan.Data.Cache
             {
                 throw new ArgumentException($"There is no property set {propertySetName}", nameof(propertySetName));
             }
-            return GetCache(set);
-        }
-
-        /// <summary>The cache of the rows of the property set: the rows of its entity type, or for a set without one the rows of its own table.</summary>
-        internal static CachedQuery GetCache(PropertySetTable set)
-        {
             Type type = set.GetEntityType();
             if (type != null)
             {
