@@ -115,9 +115,9 @@ namespace ASMS2.Tests
                 store.Add("Colors", new { Id = 1, Name = "Red", P9_Code = 10 });
 
                 set.Name = "Colours";
-                store.Save(() => set.Save());
+                set.Save();
                 code.Name = "Number";
-                store.Save(() => PropertySets.UpdatePropertyOfPropertySet(5, code));
+                PropertySets.UpdatePropertyOfPropertySet(5, code);
 
                 Assert.Equal("Colours", store.Rows("PropertySet").Single()["Name"]);
                 Assert.Equal("P9_Number", store.Rows("Property").Single()["DBColumnName"]);

@@ -45,7 +45,7 @@ namespace ASMS2.Tests
                 groups.ForEach(x => store.Add("ProductGroup", new { x.Id, x.Name }));
                 places.ToList().ForEach(x => store.Add("ProductGroupTree", new { x.Id, x.ChildId, x.SeqNb, x.Criteria, x.SqlWhere }));
 
-                store.Save(() => CacheFactory.Get<ProductGroupTable>(2).Delete());
+                CacheFactory.Get<ProductGroupTable>(2).Delete();
 
                 Assert.Equal(new[] { 1, 4 }, store.Rows("ProductGroup").Select(x => (int)x["Id"]));
                 Assert.Equal(new[] { (1, 4) }, store.Rows("ProductGroupTree").Select(x => ((int)x["Id"], (int)x["ChildId"])));

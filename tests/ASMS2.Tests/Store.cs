@@ -6,7 +6,6 @@ using System.Data.Entity.Infrastructure.Interception;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
-using System.Transactions;
 
 namespace ASMS2.Tests
 {
@@ -39,15 +38,6 @@ namespace ASMS2.Tests
         public List<Dictionary<string, object>> Rows(string table)
         {
             return mTables.TryGetValue(table, out var rows) ? rows : mTables[table] = new List<Dictionary<string, object>>();
-        }
-
-        /// <summary>Runs a job that saves: the connection, which does not open here, takes no transaction of its own.</summary>
-        public void Save(Action job)
-        {
-            using (var scope = new TransactionScope())
-            {
-                job();
-            }
         }
 
         public void Dispose()
@@ -136,10 +126,7 @@ namespace ASMS2.Tests
 
         public void ServerVersionGetting(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
 
-        public void EnlistingTransaction(DbConnection connection, EnlistTransactionInterceptionContext interceptionContext)
-        {
-            interceptionContext.SuppressExecution();
-        }
+        public void EnlistingTransaction(DbConnection connection, EnlistTransactionInterceptionContext interceptionContext) { }
 
         public void BeganTransaction(DbConnection connection, BeginTransactionInterceptionContext interceptionContext) { }
         public void BeginningTransaction(DbConnection connection, BeginTransactionInterceptionContext interceptionContext) => interceptionContext.Result = new JobTransaction(connection);
@@ -162,7 +149,7 @@ namespace ASMS2.Tests
         public void ServerVersionGot(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
         public void StateGot(DbConnection connection, DbConnectionInterceptionContext<ConnectionState> interceptionContext) { }
 
-        /// <summary>A job's transaction is on no connection that commands see: they run on the store as they come.</summary>
+        /// <summary>A transaction begun on the store is on no connection that commands see: they run on the store as they come.</summary>
         public void ConnectionGetting(DbTransaction transaction, DbTransactionInterceptionContext<DbConnection> interceptionContext) => interceptionContext.Result = null;
 
         public void ConnectionGot(DbTransaction transaction, DbTransactionInterceptionContext<DbConnection> interceptionContext) { }
@@ -191,7 +178,7 @@ namespace ASMS2.Tests
             }
         }
 
-        /// <summary>A transaction that a job begins: the store has changed as each command came, so there is nothing to commit or roll back.</summary>
+        /// <summary>A transaction begun on the store, by EF or by a job: the store has changed as each command came, so there is nothing to commit or roll back.</summary>
         private sealed class JobTransaction : DbTransaction
         {
             private readonly DbConnection mConnection;

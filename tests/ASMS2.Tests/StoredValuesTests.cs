@@ -42,7 +42,7 @@ namespace ASMS2.Tests
                     ProductionOrder order = Asms2DbContext.GetThreadContext().Set<ProductionOrder>().ToList().Single();
                     Task cowin = Task.Run(() => Answer(listener));
 
-                    store.Save(() => Cowin.OptimizeProductionOrder(42));
+                    Cowin.OptimizeProductionOrder(42);
                     await cowin;
 
                     Assert.Equal((int)ProductionOrder.Status.COWIN_OPTIMIZED, store.Rows("ProductionOrder").Single()["StatusId"]);
@@ -69,8 +69,8 @@ namespace ASMS2.Tests
                 Func<List<LabelSetting>> editorRead = () => Asms2DbContext.GetThreadContext().Set<LabelSetting>().Where(x => x.ProductTypeId == 9).ToList().Where(x => x.Report != null).ToList();
                 Assert.Equal(new[] { "Small", "Large" }, editorRead().OrderBy(x => x.Position).Select(x => x.Name));
 
-                store.Save(() => ReportsLogic.MoveLabelSettingsUp(32));
-                store.Save(() => ReportsLogic.UpdateLabelSetting(31, "Small 2", "Zebra", "Weight > 2"));
+                ReportsLogic.MoveLabelSettingsUp(32);
+                ReportsLogic.UpdateLabelSetting(31, "Small 2", "Zebra", "Weight > 2");
 
                 List<LabelSetting> labels = editorRead().OrderBy(x => x.Position).ToList();
                 Assert.Equal(new[] { "Large", "Small 2" }, labels.Select(x => x.Name));
@@ -90,7 +90,7 @@ namespace ASMS2.Tests
                 store.Add("LabelSetting", new { Id = 5, ProductTypeId = 7, Position = 1, LabelId = 12, IsDefault = 1 });
                 Report report = Asms2DbContext.GetThreadContext().Set<Report>().Single(x => x.Id == 11);
 
-                store.Save(() => report.Copy());
+                report.Copy();
 
                 var copy = store.Rows("Report").Last();
                 Assert.Equal(new object[] { "Stock (copy)", "Office", 3, false }, new[] { copy["Name"], copy["Printer"], copy["PropSetId"], copy["IsLabel"] });
@@ -99,7 +99,7 @@ namespace ASMS2.Tests
                 Assert.Equal("[{\"Controls\":[]}]", layout["Layout"]);
 
                 Report label = Asms2DbContext.GetThreadContext().Set<Report>().Single(x => x.Id == 12);
-                Assert.Throws<BusinessException>(() => store.Save(() => label.Copy()));
+                Assert.Throws<BusinessException>(() => label.Copy());
                 Assert.Equal(3, store.Rows("Report").Count);
                 Assert.Single(store.Rows("LabelSetting"));
             }
@@ -118,7 +118,7 @@ namespace ASMS2.Tests
                 header.Name = "Stock out 2";
                 header.Mappings.Values["Name"] = "Upper(Name)";
 
-                store.Save(header.Save);
+                header.Save();
 
                 string json = saveAs();
                 Assert.Contains("Stock out 2", json);
