@@ -601,13 +601,20 @@ namespace ASMS2.UI.Custom
 				unassignedGrid.IsEnabled = false;
 				pogrid.IsEnabled = false;
 
-				await Task.Run
-				(
-					() =>
-					{
-						ComponentXProductionOrder.UnassignComponents(pogrid.SelectedId.Value, rows.OfType<AssignedComponentView>().Select(x => x.Id).ToList());
-					}
-				);
+				try
+				{
+					await Task.Run
+					(
+						() =>
+						{
+							ComponentXProductionOrder.UnassignComponents(pogrid.SelectedId.Value, rows.OfType<AssignedComponentView>().Select(x => x.Id).ToList());
+						}
+					);
+				}
+				catch (Exception ex)
+				{
+					WpfHelpers.ProcessException(ex);
+				}
 
 				assignedGrid.IsEnabled = true;
 				unassignedGrid.IsEnabled = true;
@@ -628,13 +635,20 @@ namespace ASMS2.UI.Custom
 				unassignedGrid.IsEnabled = false;
 				pogrid.IsEnabled = false;
 
-				await Task.Run
-				(
-					() =>
-					{
-						ComponentXProductionOrder.AssignComponents(pogrid.SelectedId.Value, rows.OfType<ComponentView>().Select(x => x.Id).ToList());
-					}
-				);
+				try
+				{
+					await Task.Run
+					(
+						() =>
+						{
+							ComponentXProductionOrder.AssignComponents(pogrid.SelectedId.Value, rows.OfType<ComponentView>().Select(x => x.Id).ToList());
+						}
+					);
+				}
+				catch (Exception ex)
+				{
+					WpfHelpers.ProcessException(ex);
+				}
 
 				assignedGrid.IsEnabled = true;
 				unassignedGrid.IsEnabled = true;

@@ -64,6 +64,10 @@ namespace ASMS2.Tests
             Assert.Equal(new[] { "Red", "Blue" }, colors.EnsureAll().Cast<Asms2PropertySet>().Select(x => x.Name));
             Assert.Equal(20, CacheFactory.Get<Asms2PropertySet>("Colors", 2).ToDictionary()["P9_Code"]);
             Assert.Equal("SELECT * FROM [Colors]", Assert.Single(queries));
+
+            CacheFactory.Invalidate("Colors");
+            colors.EnsureAll();
+            Assert.Equal(2, queries.Count);
         }
 
         [Fact]
@@ -71,7 +75,7 @@ namespace ASMS2.Tests
         {
             CacheFactory.Put(new[] { new PropertySetTable { Id = 1, Name = "Product", Type = PropertySetTable.propertySetType.Product } });
             var width = new Property { Id = 3, PropertySetId = 1, Name = "Width", TypeName = "System.Decimal" };
-            CacheFactory.Put(new[] { width });
+            CacheFactory.Put(new[] { width, new Property { Id = 4, PropertySetId = 1, Name = "Height", TypeName = "System.Decimal" } });
             CacheFactory.Put(new Sydevan.Asms2.Translation[0]);
             width.Validators.AddRange(new BaseValidator[]
             {
@@ -96,6 +100,9 @@ namespace ASMS2.Tests
             Assert.Equal("A;B", edit.RegularExpression);
             Assert.Equal("[Value] > 3", edit.ValidationExpression);
             Assert.Equal(("decimal", true), (edit.Type, width.IsNumeric));
+            Assert.Null(edit.Error);
+            edit.Name = "height";
+            Assert.NotNull(edit.Error);
 
             PropertyEdit added = PropertyEdit.Get(0, 1);
             added.Name = "width";

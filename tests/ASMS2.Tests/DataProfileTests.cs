@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
+using Sydevan.Asms2;
 using Sydevan.Asms2.Import;
 using Sydevan.Asms2.ImportExport;
+using Sydevan.Asms2.Production;
 using Sydevan.Asms2.Reception;
 using Sydevan.Asms2.Sync;
 using Sydevan.Data.Business;
@@ -66,6 +69,40 @@ namespace ASMS2.Tests
             Assert.True(new ImportHeader { Profile = opened }.HasParameters);
             Assert.Equal(4, new ImportExecution { Profile = opened }.Parameters.Values["LocationId"]);
             Assert.Equal((0, "ERP", "Code", "dbo.Articles"), (syncHeader.ProfileId, syncHeader.Name, syncHeader.KeyColumn, syncHeader.ViewName));
+        }
+
+        [Fact]
+        public void AFileInTheWatchFolderIsImportedOnceItsWriterHasClosedIt()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            using (var store = new Store())
+            {
+                store.Add("ImportExportProfile", new { Id = 8, Name = "Operators", Type = "I", EntityType = typeof(Operator).FullName, Format = (int)FileFormat.Csv, PrintLabels = false, IsDisabled = false, CreateServiceEndpoint = false, WatchFolder = folder });
+                store.Add("ImportExportMapping", new { Id = 9, ProfileId = 8, Property = "Name", Expression = "Who" });
+                List<Dictionary<string, object>> operators = store.Rows("Operator");
+                // The data layer's model is built beforehand, so that the importer is at the file while it is still written.
+                Asms2DbContext.GetThreadContext().Set<ImportExportMapping>().ToList();
+                var importer = new AutomaticImporter(new ImportExportProfile { Id = 8, WatchFolder = folder });
+                try
+                {
+                    using (var writer = new StreamWriter(new FileStream(Path.Combine(folder, "operators.csv"), FileMode.CreateNew, FileAccess.Write, FileShare.None)))
+                    {
+                        writer.WriteLine("Who");
+                        writer.WriteLine("Ann");
+                        writer.Flush();
+                        Thread.Sleep(1000);
+                        writer.WriteLine("Bob");
+                    }
+                    SpinWait.SpinUntil(() => operators.Count == 2, TimeSpan.FromSeconds(10));
+
+                    Assert.Equal(new[] { "Ann", "Bob" }, operators.Select(x => x["Name"]));
+                }
+                finally
+                {
+                    importer.Watcher.Dispose();
+                    Directory.Delete(folder, true);
+                }
+            }
         }
 
         [Fact]

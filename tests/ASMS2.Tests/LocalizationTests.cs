@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using ASMS2.BO;
+using ASMS2.UI;
 using Sydevan.Asms2.Localization;
+using Sydevan.Data.Cache;
 using Xunit;
 
 namespace ASMS2.Tests
@@ -35,6 +37,18 @@ namespace ASMS2.Tests
             Translation.DEFAULT_LANGUAGE = "EN";
 
             Assert.Equal("Error", Languages.GetLocalizedString("error", "fallback"));
+        }
+
+        [Fact]
+        public void AGeneralLabelIsTheTranslationOfThatLabel()
+        {
+            CacheFactory.Put(new[]
+            {
+                new Sydevan.Asms2.Translation { Id = 1, LanguageCd = "NL", Type = "Label", FKId = (int)TranslationLabel.Name + 1, Label = "Omschrijving" },
+                new Sydevan.Asms2.Translation { Id = 2, LanguageCd = "NL", Type = "Label", FKId = (int)TranslationLabel.Name, Label = "Naam" }
+            });
+
+            Assert.Equal("Naam", TranslationManager.GetTranslationGeneralLabel("Name", "NL", TranslationLabel.Name));
         }
 
         [Fact]

@@ -9,7 +9,8 @@ namespace ASMS2.BO.EF
         SaveLookupTableItems,
         PropAdd,
         PropEdit,
-        PropDelete
+        PropDelete,
+        DeleteRows
     }
 
     public enum AuditEventSource

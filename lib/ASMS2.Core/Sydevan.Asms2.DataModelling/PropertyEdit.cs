@@ -99,11 +99,11 @@ namespace Sydevan.Asms2.DataModelling
 
         public List<LabelTranslation> Translations { get; set; } = new List<LabelTranslation>();
 
-        public string Error => Id <= 0 && mInvalidNames.Contains(Name ?? "") ? $"A property {Name} already exists" : null;
+        public string Error => mInvalidNames.Contains(Name ?? "") ? $"A property {Name} already exists" : null;
 
         public string this[string columnName] => columnName == nameof(Name) ? Error : null;
 
-        /// <summary>Refuses the name for a new property from now on.</summary>
+        /// <summary>Refuses the name from now on.</summary>
         public void AddInvalidName(string name)
         {
             mInvalidNames.Add(name);

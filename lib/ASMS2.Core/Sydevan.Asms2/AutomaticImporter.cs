@@ -2,6 +2,7 @@ using System;
 using System.Data.Entity;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ASMS2.Common;
 using Sydevan.Asms2.Import;
 using Sydevan.Asms2.ImportExport;
@@ -9,8 +10,8 @@ using Sydevan.Asms2.ImportExport;
 namespace Sydevan.Asms2
 {
     /// <summary>
-    /// Imports each file that appears in an import profile's watch folder with that profile, as it then stands;
-    /// nothing once the profile is disabled or deleted.
+    /// Imports each file that appears in an import profile's watch folder with that profile, as it then stands,
+    /// once its writer has closed it; nothing once the profile is disabled or deleted.
     /// </summary>
     public class AutomaticImporter
     {
@@ -30,6 +31,10 @@ namespace Sydevan.Asms2
         {
             try
             {
+                while (!IsWritten(path))
+                {
+                    Thread.Sleep(500);
+                }
                 ImportExportProfile profile;
                 using (Asms2DbContext context = Asms2DbContext.CreateContext())
                 {
@@ -45,6 +50,22 @@ namespace Sydevan.Asms2
             catch (Exception ex)
             {
                 Logger.Error(ex);
+            }
+        }
+
+        /// <summary>Whether the file's writer has closed it: it then opens for this program alone.</summary>
+        private static bool IsWritten(string path)
+        {
+            try
+            {
+                using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    return true;
+                }
+            }
+            catch (IOException) when (File.Exists(path))
+            {
+                return false;
             }
         }
     }

@@ -106,9 +106,16 @@ namespace Sydevan.Data.Cache
             }
         }
 
-        /// <summary>Drops the cached rows of the types of that name, of that plural name (Reports: Report) or stored in the table of that name.</summary>
+        /// <summary>
+        /// Drops the cached rows of the types of that name, of that plural name (Reports: Report) or stored in the table of that name,
+        /// and those of the property set whose own table has that name.
+        /// </summary>
         public static void Invalidate(string name)
         {
+            if (mSetQueries.TryGetValue(name, out CachedQuery rows))
+            {
+                rows.Invalidate();
+            }
             foreach (Type type in mQueries.Keys.Where(t => name.Equals(t.Name, StringComparison.OrdinalIgnoreCase)
                 || name.Equals(t.Name + "s", StringComparison.OrdinalIgnoreCase)
                 || name.Equals(t.GetCustomAttribute<TableAttribute>()?.Name, StringComparison.OrdinalIgnoreCase)).ToList())

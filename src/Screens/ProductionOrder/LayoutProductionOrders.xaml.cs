@@ -323,10 +323,17 @@ namespace ASMS2.UI.LayoutGroups
             productionOrdersAvailable.IsEnabled = false;
             productionOrdersGrid.IsEnabled = false;
 
-            await Task.Run(() =>
+            try
             {
-                ComponentXProductionOrder.UnassignComponents(productionOrdersGrid.SelectedId.Value, obj.OfType<AssignedComponentView>().Select(x => x.Id).ToList());
-            });
+                await Task.Run(() =>
+                {
+                    ComponentXProductionOrder.UnassignComponents(productionOrdersGrid.SelectedId.Value, obj.OfType<AssignedComponentView>().Select(x => x.Id).ToList());
+                });
+            }
+            catch (Exception ex)
+            {
+                ApplicationManager.ManageException(ex);
+            }
 
             productionOrdersAvailable.IsEnabled = true;
             productionOrdersAssigned.IsEnabled = true;
@@ -345,10 +352,17 @@ namespace ASMS2.UI.LayoutGroups
             productionOrdersAssigned.IsEnabled = false;
             productionOrdersGrid.IsEnabled = false;
 
-            await Task.Run(() =>
+            try
             {
-                ComponentXProductionOrder.AssignComponents(productionOrdersGrid.SelectedId.Value, obj.OfType<ComponentView>().Select(x => x.Id).ToList());
-            });
+                await Task.Run(() =>
+                {
+                    ComponentXProductionOrder.AssignComponents(productionOrdersGrid.SelectedId.Value, obj.OfType<ComponentView>().Select(x => x.Id).ToList());
+                });
+            }
+            catch (Exception ex)
+            {
+                ApplicationManager.ManageException(ex);
+            }
 
             productionOrdersGrid.IsEnabled = true;
             productionOrdersAvailable.IsEnabled = true;
@@ -394,9 +408,12 @@ namespace ASMS2.UI.LayoutGroups
                     else
                     {
                         var rows = productionOrdersAssigned.GetCurrentGrid().GetSelectedRows();
-                        if (LayoutProductionOrdersSettings.Instance.ImportProfile3 != null && EditComponents(rows, LayoutProductionOrdersSettings.Instance.ImportProfile3))
+                        if (LayoutProductionOrdersSettings.Instance.ImportProfile3 != null)
                         {
-                            ProductionOrdersAvailable_HandleDrop(rows);
+                            if (EditComponents(rows, LayoutProductionOrdersSettings.Instance.ImportProfile3))
+                            {
+                                ProductionOrdersAvailable_HandleDrop(rows);
+                            }
                         }
                         else
                         {

@@ -268,8 +268,12 @@ public partial class LayoutDataModeling : UserControl
         string affectedProfileNames = "";
         foreach (var p in profiles) affectedProfileNames += "\r\n" + p.Id.ToString() + " : " + p.Name;
 
-        if (profileIds.Any() && DXMessageBox.Show("Warning: the following Import/Export Profiles will be changed: " + affectedProfileNames, Languages.GetLocalizedString("confirmation", ""), System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning) == System.Windows.MessageBoxResult.Yes)
+        if (profileIds.Any())
         {
+            if (DXMessageBox.Show("Warning: the following Import/Export Profiles will be changed: " + affectedProfileNames, Languages.GetLocalizedString("confirmation", ""), System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning) != System.Windows.MessageBoxResult.Yes)
+            {
+                return "";
+            }
             foreach (var m in matched)
             {
                 using var context = Asms2DbContext.CreateContext();
@@ -524,7 +528,7 @@ public partial class LayoutDataModeling : UserControl
         string currentname = "";
         bool allowspaces = false;
 
-        if ("Product Types".Eq(this.SelectedEntity))
+        if (this.IsCurrentEntityProductTypes)
         {
             if (ApplicationManager.HasModule("PRD_MANPRDTYPES"))
             {
@@ -538,7 +542,7 @@ public partial class LayoutDataModeling : UserControl
             }
         }
 
-        if ("Location Types".Eq(this.SelectedEntity))
+        if (this.IsCurrentEntityLocationTypes)
         {
             if (ApplicationManager.HasModule("LOC_MANLOC"))
             {
@@ -552,7 +556,7 @@ public partial class LayoutDataModeling : UserControl
             }
         }
 
-        if ("Property Sets".Eq(this.SelectedEntity))
+        if (this.IsCurrentEntityPropertySets)
         {
             if (ApplicationManager.HasModule("GEN_MANPROPSET"))
             {
@@ -608,7 +612,7 @@ public partial class LayoutDataModeling : UserControl
             string warning = "";
             string success = "";
 
-            if ("Product Types".Eq(this.SelectedEntity))
+            if (this.IsCurrentEntityProductTypes)
             {
                 if (ApplicationManager.HasModule("PRD_MANPRDTYPES"))
                 {
@@ -834,12 +838,10 @@ public partial class LayoutDataModeling : UserControl
                 throw new Exception(Languages.GetLocalizedString("errorAddPropertySetNotAllowed", ""));
             }
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            ApplicationManager.ManageException(ex);
+            throw;
         }
-
-        return 0;
     }
 
     private int ValidateNewProductType(CreateProductType createproducttype)

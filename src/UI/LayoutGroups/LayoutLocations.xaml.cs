@@ -473,7 +473,7 @@ namespace ASMS2.UI
                     TryRemoveOneItemFromLocation();
             }
 
-            panLocationDiagramLeftSide.Refresh();
+            PanLocationDiagramLeftSide.Refresh();
             PanLocationDiagramRightSide.Refresh();
         }
 
@@ -656,7 +656,7 @@ namespace ASMS2.UI
             if (TypeFrom == EditType.Location)
             {
                 GridLocationsLeft.Visibility = Visibility.Visible;
-                panLocationDiagramLeftSide.Visibility = Visibility.Visible;
+                PanLocationDiagramLeftSide.Visibility = Visibility.Visible;
 
                 WorkSpace.ProductItemFrom = null;
 
@@ -1194,7 +1194,7 @@ namespace ASMS2.UI
                     ApplicationManager.MainWindow.ShowWarning(Languages.GetLocalizedString("warningSelectItemToMove"));
             }
 
-            panLocationDiagramLeftSide.Refresh();
+            PanLocationDiagramLeftSide.Refresh();
             PanLocationDiagramRightSide.Refresh();
         }
 
@@ -1215,7 +1215,7 @@ namespace ASMS2.UI
             if (TypeTo == EditType.Container && TypeFrom == EditType.Container)
                 TryMoveItemsBetweenLocations();
 
-            panLocationDiagramLeftSide.Refresh();
+            PanLocationDiagramLeftSide.Refresh();
             PanLocationDiagramRightSide.Refresh();
         }
 
@@ -1262,7 +1262,7 @@ namespace ASMS2.UI
                     ApplicationManager.MainWindow.ShowWarning(Languages.GetLocalizedString("warningSelectItemToMove"));
             }
 
-            panLocationDiagramLeftSide.Refresh();
+            PanLocationDiagramLeftSide.Refresh();
             PanLocationDiagramRightSide.Refresh();
         }
 
@@ -1312,7 +1312,7 @@ namespace ASMS2.UI
             {
                 TryMoveItemsBetweenLocations(false);
             }
-            panLocationDiagramLeftSide.Refresh();
+            PanLocationDiagramLeftSide.Refresh();
             PanLocationDiagramRightSide.Refresh();
         }
 

@@ -374,6 +374,8 @@ public partial class LabelSettingsEditor : UserControl
         catch (Exception ex)
         {
             ApplicationManager.ManageException(ex);
+            waiter.DeferedVisibility = false;
+            LabelSettingsActionsBar.IsEnabled = true;
         }
     }
     /// <summary>

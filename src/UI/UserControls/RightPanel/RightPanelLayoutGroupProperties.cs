@@ -125,7 +125,7 @@ namespace ASMS2.UI
                     {
                         //don't display this object if the value is empty. 
                         if (CurrentObject[realName] == null) continue;
-                        if (string.IsNullOrWhiteSpace(CurrentObject[realName] as string)) continue;
+                        if (string.IsNullOrWhiteSpace(CurrentObject[realName].ToString())) continue;
                     }
 
                     atLeastOne = true;

@@ -133,7 +133,7 @@ namespace ASMS2.UI
                     }))
                 );
 
-                ASMS2.DAL.DAL_Audit.InsertAuditEntry(Environment.UserName, AuditEntryType.ExportToFile, AuditEventSource.UserAction, execution);
+                ASMS2.DAL.DAL_Audit.InsertAuditEntry(Environment.UserName, AuditEntryType.DeleteRows, AuditEventSource.UserAction, execution);
             }
             catch (Exception ex)
             {

@@ -223,7 +223,7 @@ namespace ASMS2.UI
             {
                 DisableExport();
             }
-            else
+            else if (tabs.SelectedItem == tabDelete)
             {
                 DisableDelete();
             }

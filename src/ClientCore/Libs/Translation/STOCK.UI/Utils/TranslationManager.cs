@@ -46,7 +46,7 @@ namespace ASMS2.UI
         public static string GetTranslationGeneralLabel(string originalValue, string languageCd, TranslationLabel translationLabel)
         {
             var result = CacheFactory.Get<Sydevan.Asms2.Translation>().Where(x => x.LanguageCd == Language(languageCd) &&
-                                                                            x.Type == "Label")
+                                                                            x.Type == "Label" && x.FKId == (int)translationLabel)
                 .Select(y => y.Label).FirstOrDefault();
 
 

@@ -86,7 +86,12 @@ namespace ASMS2.UI
                     {
                         
                         if (fChild == null || fChild.Name != childName)
-                            continue;
+                        {
+                            foundChild = FindChild<T>(fChild, childName);
+                            if (foundChild == null)
+                                continue;
+                            break;
+                        }
                         else
                         {
                             foundChild = (T)child;

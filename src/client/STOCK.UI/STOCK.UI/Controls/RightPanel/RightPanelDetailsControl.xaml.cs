@@ -586,7 +586,7 @@ namespace ASMS2.UI.Controls
                         if (ro is bool)
                         {
                             bool isReadOnly = (bool)ro;
-                            f.EditMode = (isReadOnly ? DevExpress.Xpf.Editors.EditMode.InplaceActive : DevExpress.Xpf.Editors.EditMode.Standalone);
+                            f.EditMode = (isReadOnly ? DevExpress.Xpf.Editors.EditMode.InplaceInactive : DevExpress.Xpf.Editors.EditMode.Standalone);
                         }
                     }
                 }
