@@ -7,6 +7,7 @@ using System.Drawing.Printing;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks.Dataflow;
 using System.Windows;
 using System.Windows.Threading;
 using Sydevan.Asms2.Reports;

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Versioning;
+using System.Threading.Tasks.Dataflow;
 using ASMS2.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
