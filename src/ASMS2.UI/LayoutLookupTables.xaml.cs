@@ -183,7 +183,7 @@ namespace ASMS2.UI
 
         private void RefreshLookupTables()
         {
-            lookupTablesSelector.ItemsSource = CacheFactory.Get<Sydevan.Asms2.LookupTable>().Select(x => new g<int, string>(x.Id, x.Name)).ToList();
+            lookupTablesSelector.ItemsSource = CacheFactory.Get<Sydevan.Asms2.LookupTable>().Select(x => new KeyValue<int, string>(x.Id, x.Name)).ToList();
         }
 
         private void buttonAddNewLookupTableItem_ItemClick(object sender, ItemClickEventArgs e)

@@ -3,9 +3,9 @@ using System;
 namespace ASMS2.BO
 {
     /// <summary>A key and the value shown for it, e.g. an id and a name in a selector.</summary>
-    public class g<TKey, TValue>
+    public class KeyValue<TKey, TValue>
     {
-        public g(TKey key, TValue value)
+        public KeyValue(TKey key, TValue value)
         {
             Key = key;
             Value = value;
