@@ -503,7 +503,7 @@ namespace ASMS2.UI.Controls
                     }
 
                     var clc = EvaluateCondition(editor.Formula);
-                    if (!SF.EqualValueOrBothEmpty(clc, WorkSpace.SelectedData[editor.DBColumnName]))
+                    if (!SafeConvert.EqualValueOrBothEmpty(clc, WorkSpace.SelectedData[editor.DBColumnName]))
                     {
                         var old_value = WorkSpace.SelectedData[editor.DBColumnName];
                         if (WorkSpace.SelectedData.IsEditing)

@@ -102,7 +102,7 @@ namespace ASMS2.UI
         {
             get
             {
-                return Common.SF.Int(CurrentObject[psprop.DBColumnName]);
+                return Common.SafeConvert.Int(CurrentObject[psprop.DBColumnName]);
             }
             private set
             {

@@ -4,7 +4,7 @@ using System.Globalization;
 namespace ASMS2.Common
 {
     /// <summary>Safe conversions of column values, where null and DBNull are empty.</summary>
-    public static class SF
+    public static class SafeConvert
     {
         /// <summary>The value as an int; 0 when empty or not a number.</summary>
         public static int Int(object value)
