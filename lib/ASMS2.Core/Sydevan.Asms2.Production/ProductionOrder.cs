@@ -45,7 +45,7 @@ namespace Sydevan.Asms2.Production
             {
                 return;
             }
-            string nameFormula = PropertySetTable.GetCustomPropertySet((int)LoadSourceType.ProductionOrder).NameFormula;
+            string nameFormula = PropertySetTable.GetCustomPropertySet(PropertySetType.ProductionOrder).NameFormula;
             if (!string.IsNullOrWhiteSpace(nameFormula))
             {
                 Name = ExtendedDataSet.Evaluator(nameFormula, ToDictionary())?.ToString();
