@@ -220,8 +220,8 @@ namespace Sydevan.Asms2.ImportExport
 
         private static bool IsValueType(Type type)
         {
-            Type t = Nullable.GetUnderlyingType(type) ?? type;
-            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime);
+            Type underlying = Nullable.GetUnderlyingType(type) ?? type;
+            return underlying.IsPrimitive || underlying.IsEnum || underlying == typeof(string) || underlying == typeof(decimal) || underlying == typeof(DateTime);
         }
     }
 }

@@ -112,12 +112,12 @@ namespace Sydevan.Data
             {
                 return Expression.Call(typeof(BinaryCriteria), nameof(BinaryCriteria.Like), null, value, Expression.Constant(pattern));
             }
-            bool any = pattern.StartsWith("%"), anyAfter = pattern.EndsWith("%");
-            if (!any && !anyAfter)
+            bool anyBefore = pattern.StartsWith("%"), anyAfter = pattern.EndsWith("%");
+            if (!anyBefore && !anyAfter)
             {
                 return Expression.Equal(value, Expression.Constant(text));
             }
-            string method = any && anyAfter ? nameof(string.Contains) : any ? nameof(string.EndsWith) : nameof(string.StartsWith);
+            string method = anyBefore && anyAfter ? nameof(string.Contains) : anyBefore ? nameof(string.EndsWith) : nameof(string.StartsWith);
             return Expression.AndAlso(Expression.NotEqual(value, Expression.Constant(null)),
                 Expression.Call(value, typeof(string).GetMethod(method, new[] { typeof(string) }), Expression.Constant(text)));
         }
