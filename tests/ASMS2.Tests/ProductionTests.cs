@@ -28,7 +28,7 @@ namespace ASMS2.Tests
         [Fact]
         public void ANewProductionOrderIsNamedByTheNameFormulaOfItsSet()
         {
-            var set = new PropertySetTable { Id = 4, Type = (int)LoadSourceType.ProductionOrder, NameFormula = "'PO-' + StatusId" };
+            var set = new PropertySetTable { Id = 4, Type = PropertySetType.ProductionOrder, NameFormula = "'PO-' + StatusId" };
             CacheFactory.Put(new[] { set });
             var order = new ProductionOrder { StatusId = 101 };
 
