@@ -287,7 +287,7 @@ namespace ASMS2.UI
                          }
                          if (importmag.Parameters.ShouldPrint() && rres.Entity is Sydevan.Asms2.Product)
                          {
-                             PreviewLabel(ClientServiceManager.GetProductById((int)rres.Id), rres.Entity.ToDictionary(), importmag.Parameters.LabelCount());
+                             PreviewLabel(ClientServiceManager.GetProductById(rres.Id), rres.Entity.ToDictionary(), importmag.Parameters.LabelCount());
                              return Languages.GetLocalizedString("productSavedOpenLabel");
                          }
                          return "Saved successfully";

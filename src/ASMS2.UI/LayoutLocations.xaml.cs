@@ -821,7 +821,7 @@ namespace ASMS2.UI
             try
             {
                 Locations = ClientServiceManager.GetLocationsNoCache();
-                WorkSpace.Locations = (BindingList)Locations.BindingList;
+                WorkSpace.Locations = Locations.BindingList;
 
                 SelectedLocationToContainer = selectedLocation;
                 var loc = SelectedLocationToContainer;
@@ -1274,7 +1274,7 @@ namespace ASMS2.UI
                 return;
             }
 
-            var loc = ((BusinessEntity)SelectedToContainer);
+            var loc = SelectedToContainer;
             loc.SetValue("ParentId", null);
             loc.Save();
             CacheFactory.Invalidate(typeof(Location).Name);
@@ -1393,7 +1393,7 @@ namespace ASMS2.UI
                     throw new Exception(Languages.GetLocalizedString("errorCantContainContainer"));
 
                 container.ParentId = destination.Id;
-                ((BusinessEntity)container).Save();
+                container.Save();
                 CacheFactory.Invalidate(typeof(Location).Name);
                 CachedLocations = CachedLocations = CacheFactory.GetCache(typeof(Location).Name).CurrentItems.Cast<Location>().ToList();
 

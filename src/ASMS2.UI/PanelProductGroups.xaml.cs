@@ -115,7 +115,7 @@ namespace ASMS2.UI
                 ((Item)item).IsSelected = false;
             }
 
-            ((Item)((lb.SelectedItem as Item))).IsSelected = true;
+            (lb.SelectedItem as Item).IsSelected = true;
         }
 
         private void itz_ItemSelected(object sender, ItemSelectedEventArgs e)

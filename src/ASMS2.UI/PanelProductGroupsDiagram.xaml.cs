@@ -73,7 +73,7 @@ namespace ASMS2.UI
             NavProducts.NavButtons.First(x => x.IsMain).Content = rootProduct.Label;
 
             Items = new List<Item>();
-            CreateItems((int)rootProduct.Id, Items);
+            CreateItems(rootProduct.Id, Items);
             NavProducts.DataContext = this;
 
             CreateProductTree(rootProduct, rootProduct.Name);
@@ -87,11 +87,11 @@ namespace ASMS2.UI
 
                 Item itm = new Item();
                 itm.Items = new List<Item>();
-                itm.ItemId = (int)l.Id;
+                itm.ItemId = l.Id;
                 itm.DisplayName = l.Label;
                 itm.ItemSelected += itz_ItemSelected;
                 items.Add(itm);
-                CreateItems((int)pg.ChildId, itm.Items);
+                CreateItems(pg.ChildId, itm.Items);
             }
         }
 
