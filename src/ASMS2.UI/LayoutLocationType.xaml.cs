@@ -101,7 +101,7 @@ namespace ASMS2.UI
                     return "Refreshed!";
                 }), "Refresh");
 
-                var sets = CacheFactory.Get<PropertySetTable>().Where(x => x.Type == 2).ToList();
+                var sets = CacheFactory.Get<PropertySetTable>().Where(x => x.Type == PropertySetType.Location).ToList();
 
                 var bSub = new DevExpress.Xpf.Bars.BarSubItem()
                 {

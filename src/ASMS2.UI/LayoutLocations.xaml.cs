@@ -831,7 +831,7 @@ namespace ASMS2.UI
                 List<int> containertypeslist = CacheFactory.Get<PropertySetTable>().Where(x => x.Id != 4
                                             && x.Id != 5
                                             && x.Id != 1
-                                            && x.Type == 2).Select(x => x.Id).ToList();
+                                            && x.Type == PropertySetType.Location).Select(x => x.Id).ToList();
 
                 DockGroupRightLocCont.Clear();
 

@@ -222,7 +222,7 @@ namespace ASMS2.UI
         {
             reportsButton.Content = "Reports";
             reportsButton.Items.Clear();
-            PropertySetTable propertySet = PropertySetTable.GetCustomPropertySet(11);
+            PropertySetTable propertySet = PropertySetTable.GetCustomPropertySet(PropertySetType.SalesReservation);
             foreach (var r in CacheFactory.Get<Sydevan.Asms2.Reports.Report>().Where(x => x.IsLabel == false && !string.IsNullOrWhiteSpace(x.ReportSource) && x.PropSetId == propertySet.Id))
             {
                 BarButtonItem bb = new BarButtonItem();
