@@ -40,7 +40,7 @@ namespace ASMS2.UI
                 gridLayout.Children.Add(grids = new MultiGridControl());
 
                 CustomViewStorageType.Caption = Languages.GetLocalizedString("storage", "");
-                _ = buttonSave = editor.AddButton(Languages.GetLocalizedString("applyButton", ""), (object x) =>
+                buttonSave = editor.AddButton(Languages.GetLocalizedString("applyButton", ""), (object x) =>
                 {
                     int id = ((Location)x).GetValue<int>("Id");
                     Context.Validate<BusinessEntity>(x).Save();
@@ -56,7 +56,7 @@ namespace ASMS2.UI
                     return Languages.GetLocalizedString("saved", "");
                 }, "Apply", false);
 
-                _ = buttonDelete = editor.AddButton(Languages.GetLocalizedString("deleteButton", ""), (object x) =>
+                buttonDelete = editor.AddButton(Languages.GetLocalizedString("deleteButton", ""), (object x) =>
                 {
                     if (Utils.PromptForConfirmation("Delete Location", "Are you sure you want to delete this location?"))
                     {
