@@ -144,7 +144,7 @@ namespace ASMS2.UI
 
                         pg.Delete();
                         CacheFactory.Invalidate("ProductGroup");
-                        d = null;
+                        reorderDialog = null;
                         ApplicationManager.MainWindow.ShowSuccess(Languages.GetLocalizedString("productGroupDeleted"));
                         ProductGroupsVersion++;
                         LayoutLocations.ProductGroupsUpToDate = false;
@@ -167,27 +167,27 @@ namespace ASMS2.UI
             {
                 ProductGroupTable pg = ProdGroupSelector.SelectedProductGroup;
 
-                if (d == null)
+                if (reorderDialog == null)
                 {
-                    d = new DXDialog(Languages.GetLocalizedString("reorderProductGroups"), DialogButtons.Ok, true);
-                    ProductGroupsReorder priceListEdit = new ProductGroupsReorder();
-                    priceListEdit.ProductGroups = CacheFactory.Get<ProductGroupTable>().ToList();
-                    d.Content = priceListEdit;
-                    d.SizeToContent = SizeToContent.Manual;
-                    d.Width = 600;
-                    d.Height = 700;
-                    d.ResizeMode = ResizeMode.CanResize;
-                    d.WindowStyle = WindowStyle.ToolWindow;
-                    d.Owner = ApplicationManager.MainWindow;
-                    d.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                    reorderDialog = new DXDialog(Languages.GetLocalizedString("reorderProductGroups"), DialogButtons.Ok, true);
+                    ProductGroupsReorder groupsReorder = new ProductGroupsReorder();
+                    groupsReorder.ProductGroups = CacheFactory.Get<ProductGroupTable>().ToList();
+                    reorderDialog.Content = groupsReorder;
+                    reorderDialog.SizeToContent = SizeToContent.Manual;
+                    reorderDialog.Width = 600;
+                    reorderDialog.Height = 700;
+                    reorderDialog.ResizeMode = ResizeMode.CanResize;
+                    reorderDialog.WindowStyle = WindowStyle.ToolWindow;
+                    reorderDialog.Owner = ApplicationManager.MainWindow;
+                    reorderDialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
-                    d.Closing += (s, f) =>
+                    reorderDialog.Closing += (s, f) =>
                     {
                         f.Cancel = true;
-                        d.Visibility = Visibility.Hidden;
+                        reorderDialog.Visibility = Visibility.Hidden;
                     };
                 }
-                d.ShowDialog();
+                reorderDialog.ShowDialog();
                 RefreshProductGroups(ButtonSelectorRefresh, null);
                 if (pg != null)
                 {
@@ -214,7 +214,7 @@ namespace ASMS2.UI
                     {
                         x.Save();
                         CacheFactory.Invalidate("ProductGroup");
-                        d = null;
+                        reorderDialog = null;
                         ProductGroupsVersion++;
                         LayoutLocations.ProductGroupsUpToDate = false;
                         RefreshProductGroups(ButtonSelectorRefresh, null);
@@ -250,7 +250,7 @@ namespace ASMS2.UI
                     gt.ChildId = g.Id;
                     gt.Save();
                     CacheFactory.Invalidate("ProductGroup");
-                    d = null;
+                    reorderDialog = null;
                     ProductGroupsVersion++;
                     LayoutLocations.ProductGroupsUpToDate = false;
                     ApplicationManager.MainWindow.ShowSuccess(Languages.GetLocalizedString("productGroupAddedSuccess"));
@@ -325,7 +325,7 @@ namespace ASMS2.UI
         }
 
 
-        static DXDialog d;
+        static DXDialog reorderDialog;
         private MultiGridEditor multigrid;
 
         private void OpenFormulaEditor(object sender, RoutedEventArgs e)
