@@ -143,7 +143,7 @@ namespace ASMS2.UI
             ListButtons = new List<ToggleButton>();
             int max = DrawTree(0, 35, types);
             this.canvCustom.Height = max;
-            this.Loaded += PanelProductGroupsDiagram_Loaded;
+            this.Loaded += PanelProductGroups_Loaded;
         }
 
         /// <summary>
@@ -151,9 +151,9 @@ namespace ASMS2.UI
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void PanelProductGroupsDiagram_Loaded(object sender, RoutedEventArgs e)
+        private void PanelProductGroups_Loaded(object sender, RoutedEventArgs e)
         {
-            this.Loaded -= PanelProductGroupsDiagram_Loaded;
+            this.Loaded -= PanelProductGroups_Loaded;
             var x = (ListButtons.FirstOrDefault(b => b.IsPressed) ?? ListButtons.First());
             ButtonProduct_Click(x, null);
         }
