@@ -171,8 +171,7 @@ namespace ASMS2.UI
         /// <returns></returns>
         internal LayoutGroup CreateLayoutGroup(ASMS2.Common.MonitoringScope ms, bool Collapsed = false)
         {
-            var column = CurrentObject;
-            if (column == null)
+            if (CurrentObject == null)
                 return null;
             if (psprop.ReferencedPropertySet.Properties == null || psprop.ReferencedPropertySet.Properties.Count == 0)
                 return null;
@@ -456,33 +455,33 @@ namespace ASMS2.UI
                 IsSelectionMode = true;
                 try
                 {
-                    string refactor = null;
-                    int idrefactor = 0;
+                    string editingColumn = null;
+                    int outerId = 0;
                     string displayTemp = null;
                     int idprop = 0;
                     foreach (var kvp in result)
                     {
-                        if (!kvp.Key.Eq("Id") && !kvp.Key.Eq("Name") && !kvp.Key.Eq("EditId") && Property.ExtractIdAndName(kvp.Key, out idprop, out displayTemp, out idrefactor))
+                        if (!kvp.Key.Eq("Id") && !kvp.Key.Eq("Name") && !kvp.Key.Eq("EditId") && Property.ExtractIdAndName(kvp.Key, out idprop, out displayTemp, out outerId))
                         {
-                            refactor = "P" + prop.Id + "x" + idprop + "_" + displayTemp;
-                            if (idrefactor > 0 && prop.Id != idrefactor)
+                            editingColumn = "P" + prop.Id + "x" + idprop + "_" + displayTemp;
+                            if (outerId > 0 && prop.Id != outerId)
                             {
                                 throw new InvalidOperationException();
                             }
-                            var edit = panel.EditControls[refactor];
+                            var edit = panel.EditControls[editingColumn];
                             if (edit != null)
                             {
                                 LayoutItem item = edit.Parent as LayoutItem;
                                 var tg = item.Tag;
                                 Property p = edit.Tag as Property;
-                                if (idrefactor > 0)
+                                if (outerId > 0)
                                 {
-                                    if ((p.InnerProperty == null || p.InnerProperty.Id != idrefactor))
+                                    if ((p.InnerProperty == null || p.InnerProperty.Id != outerId))
                                     {
                                         throw new InvalidOperationException();
                                     }
                                 }
-                                this.WorkSpace.SelectedData[refactor] = kvp.Value;
+                                this.WorkSpace.SelectedData[editingColumn] = kvp.Value;
                                 item.Foreground = UIConstants.READONLYBRUSH;
                                 edit.IsReadOnly = true;
                             }
