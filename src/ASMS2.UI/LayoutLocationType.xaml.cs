@@ -308,11 +308,11 @@ namespace ASMS2.UI
         {
             try
             {
-                var currentprodtype = (PropertySetTable)bsi.DataContext;
+                var currentloctype = (PropertySetTable)bsi.DataContext;
 
-                if (loctypes.Where(x => x.ParentId == currentprodtype.Id).Count() > 0)
+                if (loctypes.Where(x => x.ParentId == currentloctype.Id).Count() > 0)
                 {
-                    foreach (PropertySetTable p in loctypes.Where(x => x.ParentId == currentprodtype.Id))
+                    foreach (PropertySetTable p in loctypes.Where(x => x.ParentId == currentloctype.Id))
                     {
                         if (loctypes.Where(x => x.ParentId == p.Id).Count() > 0)
                         {
