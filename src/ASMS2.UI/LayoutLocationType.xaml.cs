@@ -40,7 +40,7 @@ namespace ASMS2.UI
                 gridLayout.Children.Add(grids = new MultiGridControl());
 
                 CustomViewStorageType.Caption = Languages.GetLocalizedString("storage", "");
-                _ = buttonSave = editor.AddButton(Languages.GetLocalizedString("applyButton", ""), (object x) =>
+                buttonSave = editor.AddButton(Languages.GetLocalizedString("applyButton", ""), (object x) =>
                 {
                     int id = ((Location)x).GetValue<int>("Id");
                     Context.Validate<BusinessEntity>(x).Save();
@@ -56,7 +56,7 @@ namespace ASMS2.UI
                     return Languages.GetLocalizedString("saved", "");
                 }, "Apply", false);
 
-                _ = buttonDelete = editor.AddButton(Languages.GetLocalizedString("deleteButton", ""), (object x) =>
+                buttonDelete = editor.AddButton(Languages.GetLocalizedString("deleteButton", ""), (object x) =>
                 {
                     if (Utils.PromptForConfirmation("Delete Location", "Are you sure you want to delete this location?"))
                     {
@@ -101,7 +101,7 @@ namespace ASMS2.UI
                     return "Refreshed!";
                 }), "Refresh");
 
-                var sets = CacheFactory.Get<PropertySetTable>().Where(x => x.Type == 2).ToList();
+                var sets = CacheFactory.Get<PropertySetTable>().Where(x => x.Type == PropertySetType.Location).ToList();
 
                 var bSub = new DevExpress.Xpf.Bars.BarSubItem()
                 {
@@ -308,11 +308,11 @@ namespace ASMS2.UI
         {
             try
             {
-                var currentprodtype = (PropertySetTable)bsi.DataContext;
+                var currentloctype = (PropertySetTable)bsi.DataContext;
 
-                if (loctypes.Where(x => x.ParentId == currentprodtype.Id).Count() > 0)
+                if (loctypes.Where(x => x.ParentId == currentloctype.Id).Count() > 0)
                 {
-                    foreach (PropertySetTable p in loctypes.Where(x => x.ParentId == currentprodtype.Id))
+                    foreach (PropertySetTable p in loctypes.Where(x => x.ParentId == currentloctype.Id))
                     {
                         if (loctypes.Where(x => x.ParentId == p.Id).Count() > 0)
                         {
