@@ -318,16 +318,15 @@ namespace DevExpress.Xpf.Editors
 
         public ButtonEdit()
         {
-            Button button = mButton;
-            button.Click += (sender, e) =>
+            mButton.Click += (sender, e) =>
             {
                 e.Handled = true;
                 RaiseEvent(new RoutedEventArgs(DefaultButtonClickEvent, this));
             };
-            DockPanel.SetDock(button, Dock.Right);
+            DockPanel.SetDock(mButton, Dock.Right);
             var panel = new DockPanel();
             SetEditor(panel);
-            panel.Children.Add(button);
+            panel.Children.Add(mButton);
             panel.Children.Add(EditBox);
         }
 
