@@ -444,7 +444,7 @@ namespace DevExpress.Xpf.Editors
         public string NullText { get; set; }
 
         /// <summary>Where a button that clears the value shows; null for none.</summary>
-        public Dock? NullValueButtonPlacement { get; set; }
+        public EditorPlacement? NullValueButtonPlacement { get; set; }
 
         public bool AllowSpinOnMouseWheel { get; set; } = true;
 

@@ -34,9 +34,6 @@ namespace Sydevan.UI
         /// <summary>The column that holds a row's parent row, when the rows form a tree.</summary>
         public string TreeParentColumn { get; set; }
 
-        /// <summary>Where the button that clears the value stands; null: no such button.</summary>
-        public new EditorPlacement? NullValueButtonPlacement { get; set; }
-
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
