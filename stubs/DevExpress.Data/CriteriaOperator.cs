@@ -110,7 +110,7 @@ namespace DevExpress.Data.Filtering
                 null => "?",
                 string text => "'" + text.Replace("'", "''") + "'",
                 DateTime date => "#" + date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "#",
-                bool flag => flag ? "True" : "False",
+                bool boolean => boolean ? "True" : "False",
                 _ => Convert.ToString(Value, CultureInfo.InvariantCulture)
             };
         }

@@ -116,9 +116,9 @@ namespace DevExpress.Data.Filtering
                 return new ValueCriteria(int.TryParse(token, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out int number)
                     ? number : decimal.Parse(token, CultureInfo.InvariantCulture));
             }
-            if (bool.TryParse(token, out bool flag))
+            if (bool.TryParse(token, out bool boolean))
             {
-                return new ValueCriteria(flag);
+                return new ValueCriteria(boolean);
             }
             if (char.IsLetter(token[0]) || token[0] == '_')
             {

@@ -19,7 +19,7 @@ namespace DevExpress.Data.Filtering
                         null => "NULL",
                         string text => "N'" + text.Replace("'", "''") + "'",
                         DateTime date => "'" + date.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) + "'",
-                        bool flag => flag ? "1" : "0",
+                        bool boolean => boolean ? "1" : "0",
                         _ => Convert.ToString(value.Value, CultureInfo.InvariantCulture)
                     };
                 case BinaryCriteria binary:
