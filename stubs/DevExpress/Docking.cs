@@ -42,15 +42,15 @@ namespace DevExpress.Xpf.Docking
             DockController = new DockController(this);
         }
 
-        public event EventHandler<Base.DockItemExpandedEventArgs> DockItemExpanded;
+        public event EventHandler<DockItemExpandedEventArgs> DockItemExpanded;
 
-        public event EventHandler<Base.ItemCancelEventArgs> DockItemRestoring;
+        public event EventHandler<ItemCancelEventArgs> DockItemRestoring;
 
-        public event EventHandler<Base.ItemCancelEventArgs> DockItemActivating;
+        public event EventHandler<ItemCancelEventArgs> DockItemActivating;
 
-        public event EventHandler<Base.DockItemCollapsedEventArgs> DockItemCollapsed;
+        public event EventHandler<DockItemCollapsedEventArgs> DockItemCollapsed;
 
-        public event EventHandler<Base.ItemEventArgs> DockItemHidden;
+        public event EventHandler<ItemEventArgs> DockItemHidden;
 
         public DockController DockController { get; }
 
@@ -58,12 +58,12 @@ namespace DevExpress.Xpf.Docking
 
         internal void OnHidden(BaseLayoutItem item)
         {
-            DockItemHidden?.Invoke(this, new Base.ItemEventArgs { Item = item });
+            DockItemHidden?.Invoke(this, new ItemEventArgs { Item = item });
         }
 
         internal bool OnRestoring(BaseLayoutItem item)
         {
-            var e = new Base.ItemCancelEventArgs { Item = item };
+            var e = new ItemCancelEventArgs { Item = item };
             DockItemRestoring?.Invoke(this, e);
             return !e.Cancel;
         }
@@ -368,12 +368,12 @@ namespace DevExpress.Xpf.Docking
                 {
                     panel.IsActive = panel == SelectedItem;
                 }
-                SelectedItemChanged?.Invoke(this, new Base.SelectedItemChangedEventArgs { Item = SelectedItem });
+                SelectedItemChanged?.Invoke(this, new SelectedItemChangedEventArgs { Item = SelectedItem });
             };
             Children.Add(mTabs);
         }
 
-        public event EventHandler<Base.SelectedItemChangedEventArgs> SelectedItemChanged;
+        public event EventHandler<SelectedItemChangedEventArgs> SelectedItemChanged;
 
         public new ObservableCollection<LayoutPanel> Items { get; } = new ObservableCollection<LayoutPanel>();
 
