@@ -318,16 +318,15 @@ namespace DevExpress.Xpf.Editors
 
         public ButtonEdit()
         {
-            Button button = mButton;
-            button.Click += (sender, e) =>
+            mButton.Click += (sender, e) =>
             {
                 e.Handled = true;
                 RaiseEvent(new RoutedEventArgs(DefaultButtonClickEvent, this));
             };
-            DockPanel.SetDock(button, Dock.Right);
+            DockPanel.SetDock(mButton, Dock.Right);
             var panel = new DockPanel();
             SetEditor(panel);
-            panel.Children.Add(button);
+            panel.Children.Add(mButton);
             panel.Children.Add(EditBox);
         }
 
@@ -445,7 +444,7 @@ namespace DevExpress.Xpf.Editors
         public string NullText { get; set; }
 
         /// <summary>Where a button that clears the value shows; null for none.</summary>
-        public Dock? NullValueButtonPlacement { get; set; }
+        public EditorPlacement? NullValueButtonPlacement { get; set; }
 
         public bool AllowSpinOnMouseWheel { get; set; } = true;
 
