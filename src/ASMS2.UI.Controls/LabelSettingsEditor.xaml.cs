@@ -290,7 +290,7 @@ public partial class LabelSettingsEditor : UserControl
         if (labelsettings != null)
             foreach (LabelSettings label in labelsettings)
                 if (string.IsNullOrWhiteSpace(label.Report.Printer))
-                    label.Report.Printer = "-- DEFAULT PRINTER --";
+                    label.Report.Printer = EMPTY_PRINTER_SELECTION;
 
         LabelSettingsStat.Text = string.Empty;
         ButtonResetLabelsInheritance.IsVisible = false;

@@ -79,7 +79,7 @@ namespace ASMS2.UI.Custom
 							var cur = (ProductionOrder)pogrid.CurrentItem;
 							if (cur.HasAssignedComponents())
 							{
-								if (cur.StatusId != 101)
+								if (cur.StatusId != (int)ProductionOrder.Status.COWIN_OPTIMIZED)
 								{
 									await Task.Run(() =>
 									{
@@ -117,7 +117,7 @@ namespace ASMS2.UI.Custom
 				var reportsMenu = new BarSubItem();
 				reportsMenu.Content = "Reports";
 				reportsMenu.Items.Clear();
-				var lrt = CacheFactory.Get<PropertySetTable>().Single(x => x.Type == 5);
+				var lrt = CacheFactory.Get<PropertySetTable>().Single(x => x.Type == PropertySetType.ProductionOrder);
 				foreach (var r in CacheFactory.Get<Sydevan.Asms2.Reports.Report>()
                     .Where(x => x.IsLabel == false && !string.IsNullOrWhiteSpace(x.ReportSource) && x.PropSetId == lrt.Id))
 				{

@@ -358,7 +358,7 @@ namespace ASMS2.UI.LayoutGroups
 
         private void CreateProductTypesButtons()
         {
-            prodtypes = Sydevan.Data.Cache.CacheFactory.Get<PropertySetTable>().Where(x => x.Type == 1).ToList();
+            prodtypes = Sydevan.Data.Cache.CacheFactory.Get<PropertySetTable>().Where(x => x.Type == PropertySetTable.propertySetType.Product).ToList();
             foreach (int cat in prodtypes.Select(x => x.Id).Distinct())
             {
                 CreateNewMoreSectionForProductType(cat);

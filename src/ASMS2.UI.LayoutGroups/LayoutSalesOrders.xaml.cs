@@ -46,7 +46,7 @@ namespace ASMS2.UI.LayoutGroups
             // get all property sets
             var propertySets = CacheFactory.Get<PropertySetTable>();
 
-            var fe = propertySets.Single(x => x.Type == 4);
+            var fe = propertySets.Single(x => x.Type == PropertySetType.SalesOrder);
 
             // for all reports of that property set, add to the dropdown menu
             var reports = CacheFactory.Get<Report>().Where(x => x.IsLabel == false && !string.IsNullOrWhiteSpace(x.ReportSource) && x.PropSetId == fe.Id);
@@ -127,7 +127,7 @@ namespace ASMS2.UI.LayoutGroups
             salesOrdersGrid.GridViewLayoutsKey = "GridViews_SalesOrders";
 
             // Set-up the second multi-grid
-            componentsGrid.SingleTypeId = CacheFactory.Get<PropertySetTable>().Where(x => x.Type == 6 && x.Name.Equals("Part", StringComparison.CurrentCultureIgnoreCase)).Select(x => x.Id).FirstOrDefault();
+            componentsGrid.SingleTypeId = CacheFactory.Get<PropertySetTable>().Where(x => x.Type == PropertySetType.ComponentType && x.Name.Equals("Part", StringComparison.CurrentCultureIgnoreCase)).Select(x => x.Id).FirstOrDefault();
             componentsGrid.Filter = "False";
             componentsGrid.AddRefreshButton();
             componentsGrid.AddDeleteButton();
