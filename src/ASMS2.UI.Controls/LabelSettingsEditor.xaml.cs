@@ -487,7 +487,7 @@ public partial class LabelSettingsEditor : UserControl
                 ReportManager.ReportDesignObjects result = e.Result as ReportManager.ReportDesignObjects;
                 if (result != null)
                 {
-                    ((System.Windows.Forms.Form)result.form).ShowDialog();
+                    result.form.ShowDialog();
                 }
             }
             catch (Exception err)

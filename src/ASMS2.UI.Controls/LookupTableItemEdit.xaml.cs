@@ -114,7 +114,7 @@ namespace ASMS2.UI.Controls
 			
 			var tbl = Sydevan.Data.Cache.CacheFactory.Get<LookupTable>(this.m_LookupTableId);
 
-			var grid =  (Grid)LayoutHelper.FindElement(((PopupBase)this.Popup).PopupContent as FrameworkElement, (FrameworkElement x) => x is Grid && x.Name == "theGrid") as Grid;
+			var grid =  (Grid)LayoutHelper.FindElement(((PopupBase)this.Popup).PopupContent as FrameworkElement, (FrameworkElement x) => x is Grid && x.Name == "theGrid");
 
 
 			string buf = "Label";

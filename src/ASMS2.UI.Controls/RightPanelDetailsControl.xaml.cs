@@ -338,7 +338,7 @@ namespace ASMS2.UI.Controls
 
                 if (EntityName.Item.ToString().Eq(WorkSpace.Entity.Name))
                 {
-                    ClientSVC.ClientServiceManager.UpdateItem(row, (BindingRow)row.CloneAndAccept());
+                    ClientSVC.ClientServiceManager.UpdateItem(row, row.CloneAndAccept());
                     message = "Item was changed";
                     allowUpdate = true;
                     block_except_product = true;
@@ -354,7 +354,7 @@ namespace ASMS2.UI.Controls
                     if (WorkSpace.Entity.IsProductType)
                     {
                         int productid = row.GetIntOrZero("Id");                       
-                        var row2 = (BindingRow)ClientSVC.ClientServiceManager.GetProductsByFilter("Id = " + productid.ToString(), "").Single();
+                        var row2 = ClientSVC.ClientServiceManager.GetProductsByFilter("Id = " + productid.ToString(), "").Single();
                         row.ImportRow(row2); //importam campurile de timestamp ca sa permitem apoi update fara conf lock. 
                         WorkSpace.SelectedData = row;
                         WorkSpace.SelectedData.BeginEdit();
@@ -522,7 +522,7 @@ namespace ASMS2.UI.Controls
 
         private object EvaluateCondition(string scondition)
         {
-            return (object)ExtendedDataSet.Evaluator(scondition, WorkSpace.SelectedData);
+            return ExtendedDataSet.Evaluator(scondition, WorkSpace.SelectedData);
         }
 
         internal RightPanelDetailsControl ComputeFormattingRules()

@@ -109,7 +109,7 @@ namespace ASMS2.UI.LayoutGroups
             productionOrderLayouts.GridViewLayoutsKey = "GridViews_Layouts";
             productionOrderLayouts.SingleGridCaption = Languages.GetLocalizedString("layouts", "");
             productionOrderLayouts.IsReadOnly = true;
-            productionOrderLayouts.Factory = () => ((DynamicDbContext)Asms2DbContext.GetThreadContext()).Set<Layout>().CreateProjection<LayoutView>();
+            productionOrderLayouts.Factory = () => Asms2DbContext.GetThreadContext().Set<Layout>().CreateProjection<LayoutView>();
             productionOrderLayouts.AddRefreshButton();
             productionOrderLayouts.AddRowCountLabel();
             productionOrderLayouts.AllowGridViewsCustomization = true;
@@ -156,7 +156,7 @@ namespace ASMS2.UI.LayoutGroups
             productionOrderLayoutItems.Filter = "False";
             productionOrderLayoutItems.SingleGridCaption = Languages.GetLocalizedString("layoutItems", "");
             productionOrderLayoutItems.IsReadOnly = true;
-            productionOrderLayoutItems.Factory = () => ((DynamicDbContext)Asms2DbContext.GetThreadContext()).Set<ComponentItem>().CreateProjection<ComponentItemView>();
+            productionOrderLayoutItems.Factory = () => Asms2DbContext.GetThreadContext().Set<ComponentItem>().CreateProjection<ComponentItemView>();
             productionOrderLayoutItems.AddRefreshButton();
 
             productionOrdersGrid.AddButton(Languages.GetLocalizedString("createProductionOrderButton", "") , x =>

@@ -112,7 +112,7 @@ namespace ASMS2.UI.Reports
             if (!string.IsNullOrWhiteSpace(rdo.rep.ReportSource))
             {
                 object tmpref = Activator.CreateInstance(reportDataSourceType);
-                PropertyInfo extendedprop = tmpref.GetType().GetCachedProperty(rdo.rep.ReportSource) as PropertyInfo;
+                PropertyInfo extendedprop = tmpref.GetType().GetCachedProperty(rdo.rep.ReportSource);
                 var type = ((IQueryable)extendedprop.GetValue(tmpref, null)).ElementType;
 
                 reportDataSourceType = type;
@@ -140,7 +140,7 @@ namespace ASMS2.UI.Reports
 				Logger.Info("Found no product with product type id " + ProductTypeId.ToString());
 			}
 			else
-				foreach (var p in products) ((ASMS2BusinessObject)p).BindingRow.AddToTable(dt);
+				foreach (var p in products) p.BindingRow.AddToTable(dt);
 
 			DataSource = dt;
 
