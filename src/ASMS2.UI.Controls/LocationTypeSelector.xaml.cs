@@ -29,7 +29,7 @@ namespace ASMS2.UI.Controls
                 {
                     LookUpLocationTypes.ItemsSource = loctypes; 
                 }
-                LookUpLocationTypes.SelectedIndexChanged += PropertySetsListBox_SelectedIndexChanged;
+                LookUpLocationTypes.SelectedIndexChanged += LookUpLocationTypes_SelectedIndexChanged;
             }
         }
 
@@ -44,7 +44,7 @@ namespace ASMS2.UI.Controls
 
         public event RoutedPropertyChangedEventHandler<int> SelectionChanged;
 
-        private void PropertySetsListBox_SelectedIndexChanged(object sender, RoutedEventArgs e)
+        private void LookUpLocationTypes_SelectedIndexChanged(object sender, RoutedEventArgs e)
         {
             var locType = this.SelectedLocationType;
             if (locType != null && SelectionChanged != null)

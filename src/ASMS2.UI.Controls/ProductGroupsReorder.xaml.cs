@@ -42,9 +42,9 @@ namespace ASMS2.UI.Controls
         {
             if (e.DraggedRows.Count == 1 && e.TargetNode != null)
             {
-                TreeListNode involved = (TreeListNode)e.DraggedRows[0];
-                ProductGroupTable sourceParentGroup = (ProductGroupTable)e.TargetNode.Content;
-                ProductGroupTreeTable oldParent = (involved.Content as ProductGroupTable).Parent;
+                TreeListNode draggedNode = (TreeListNode)e.DraggedRows[0];
+                ProductGroupTable targetGroup = (ProductGroupTable)e.TargetNode.Content;
+                ProductGroupTreeTable oldParent = (draggedNode.Content as ProductGroupTable).Parent;
                 var newParent = Sydevan.Data.Business.Context.Create<ProductGroupTreeTable>();
                 if (oldParent != null)
                 {
@@ -55,31 +55,31 @@ namespace ASMS2.UI.Controls
                     {
                         case DropTargetType.InsertRowsIntoNode:
                             newParent.SeqNb = oldParent.SeqNb;
-                            newParent.Id = sourceParentGroup.Id;
+                            newParent.Id = targetGroup.Id;
                             oldParent.Delete();
                             newParent.Save();
                             break;
                         case DropTargetType.InsertRowsAfter:
-                            if (sourceParentGroup.ParentId == 0)
+                            if (targetGroup.ParentId == 0)
                             {
                                 ApplicationManager.MainWindow.ShowWarning(Languages.GetLocalizedString("errorCantMoveToProductLevel"));
                             e.Handled = true;
                                 break;
                             }
-                            newParent.SeqNb = sourceParentGroup.Parent.SeqNb - 1;
-                            newParent.Id = sourceParentGroup.ParentId;
+                            newParent.SeqNb = targetGroup.Parent.SeqNb - 1;
+                            newParent.Id = targetGroup.ParentId;
                             oldParent.Delete();
                             newParent.Save();
                             break;
                         case DropTargetType.InsertRowsBefore:
-                            if (sourceParentGroup.ParentId == 0)
+                            if (targetGroup.ParentId == 0)
                             {
                                 ApplicationManager.MainWindow.ShowWarning(Languages.GetLocalizedString("errorCantMoveToProductLevel"));
                             e.Handled = true;
                                 break;
                             }
-                            newParent.SeqNb = sourceParentGroup.Parent.SeqNb + 1;
-                            newParent.Id = sourceParentGroup.ParentId;
+                            newParent.SeqNb = targetGroup.Parent.SeqNb + 1;
+                            newParent.Id = targetGroup.ParentId;
                             oldParent.Delete();
                             newParent.Save();
                             break;

@@ -87,7 +87,7 @@ namespace ASMS2.UI.Forms
         {
             this.selectedId = selectedId;
             this.lookupTableId = lookupTableId;
-            this.Loaded += PSValuesEditor_Loaded;
+            this.Loaded += LookupTableValuesEditor_Loaded;
             this.DataContext = this;
         }
 
@@ -99,7 +99,7 @@ namespace ASMS2.UI.Forms
             return editor.ShowDialog() == true ? editor.grid.GetFocusedRowCellValue("Id") as int? : null;
         }
 
-        private async void PSValuesEditor_Loaded(object sender, RoutedEventArgs e)
+        private async void LookupTableValuesEditor_Loaded(object sender, RoutedEventArgs e)
         {
             var originalContent = this.Content;
             this.Content = Languages.GetLocalizedString("loadingData");
@@ -128,15 +128,15 @@ namespace ASMS2.UI.Forms
 
             view.CancelRowEdit();
 
-            int rowHandle = (grid.ItemsSource as DataView).Table.Rows.
+            int firstChangedId = (grid.ItemsSource as DataView).Table.Rows.
                 Cast<DataRow>().
                 Where(x => x.IsNew() || x.IsDirty() || x.IsDeleted()).
                 Select(x => x.GetId()).
                 FirstOrDefault();
 
-            if (rowHandle > 0)
+            if (firstChangedId > 0)
             {
-                view.FocusedRowHandle = grid.FindRowByValue("Id", rowHandle);
+                view.FocusedRowHandle = grid.FindRowByValue("Id", firstChangedId);
                 bool decision = DXMessageBox.Show(this, GridUtils.GetChangesSummary(grid), "Lose these changes?",
                     MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
                 if (decision)
@@ -197,13 +197,13 @@ namespace ASMS2.UI.Forms
             {
                 {
                     this.IsEnabled = true;
-                    int rowHandle = (grid.ItemsSource as DataView).Table.Rows.
+                    int firstWithErrorId = (grid.ItemsSource as DataView).Table.Rows.
                     Cast<DataRow>().
                     Where(x => x.HasErrors).
                     Select(x => x.GetId()).FirstOrDefault();
-                    if (rowHandle > 0)
+                    if (firstWithErrorId > 0)
                     {
-                        view.FocusedRowHandle = grid.FindRowByValue("Id", rowHandle);
+                        view.FocusedRowHandle = grid.FindRowByValue("Id", firstWithErrorId);
                     }
                 }
             }
