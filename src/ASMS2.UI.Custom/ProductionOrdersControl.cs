@@ -56,15 +56,15 @@ namespace ASMS2.UI.Custom
 			MultiGridEditor pogrid = null;
 			if (ss.ShowGrid)
 			{
-				var g1 = new LayoutPanel()
+				var ordersPanel = new LayoutPanel()
 				{
 					AllowHide = false,
 					AllowClose = false,
 					ShowCaption = false,
 					ItemHeight = new GridLength(100, GridUnitType.Star)
 				};
-				docking.LayoutRoot.Items.Add(g1);
-				g1.Content = pogrid = new MultiGridEditor();
+				docking.LayoutRoot.Items.Add(ordersPanel);
+				ordersPanel.Content = pogrid = new MultiGridEditor();
 				pogrid.SingleGridCaption = Languages.GetLocalizedString("productionOrders");
 
 				if (ss.ShowOptimizeButton)
@@ -117,9 +117,9 @@ namespace ASMS2.UI.Custom
 				var reportsMenu = new BarSubItem();
 				reportsMenu.Content = "Reports";
 				reportsMenu.Items.Clear();
-				var lrt = CacheFactory.Get<PropertySetTable>().Single(x => x.Type == PropertySetType.ProductionOrder);
+				var productionOrderSet = CacheFactory.Get<PropertySetTable>().Single(x => x.Type == PropertySetType.ProductionOrder);
 				foreach (var r in CacheFactory.Get<Sydevan.Asms2.Reports.Report>()
-                    .Where(x => x.IsLabel == false && !string.IsNullOrWhiteSpace(x.ReportSource) && x.PropSetId == lrt.Id))
+                    .Where(x => x.IsLabel == false && !string.IsNullOrWhiteSpace(x.ReportSource) && x.PropSetId == productionOrderSet.Id))
 				{
 					var rep = r;
 					var bbi = new BarButtonItem();
@@ -130,14 +130,14 @@ namespace ASMS2.UI.Custom
 						await Task.Delay(100);
 						try
 						{
-							var selectedItems = pogrid.GetCurrentGrid();
+							var currentGrid = pogrid.GetCurrentGrid();
 							IList preview = null;
-							if (selectedItems.IsGroupRowHandle(selectedItems.View.FocusedRowHandle))
+							if (currentGrid.IsGroupRowHandle(currentGrid.View.FocusedRowHandle))
 							{
-								int row = selectedItems.GetRowVisibleIndexByHandle(selectedItems.View.FocusedRowHandle) + 1;
+								int row = currentGrid.GetRowVisibleIndexByHandle(currentGrid.View.FocusedRowHandle) + 1;
 								preview = new List<BusinessEntity>();
 
-								while (selectedItems.GetRow(selectedItems.GetRowHandleByVisibleIndex(row)) is BusinessEntity pp)
+								while (currentGrid.GetRow(currentGrid.GetRowHandleByVisibleIndex(row)) is BusinessEntity pp)
 								{
 									preview.Add(pp);
 									row++;
@@ -145,13 +145,13 @@ namespace ASMS2.UI.Custom
 							}
 							else
 							{
-								if (selectedItems.SelectedItems?.Count > 0)
+								if (currentGrid.SelectedItems?.Count > 0)
 								{
-									preview = selectedItems.SelectedItems;
+									preview = currentGrid.SelectedItems;
 								}
-								else if (selectedItems.CurrentItem != null)
+								else if (currentGrid.CurrentItem != null)
 								{
-									preview = new List<BusinessEntity> { (BusinessEntity)selectedItems.CurrentItem };
+									preview = new List<BusinessEntity> { (BusinessEntity)currentGrid.CurrentItem };
 								}
 								else
 								{
@@ -159,10 +159,10 @@ namespace ASMS2.UI.Custom
 								}
 							}
 
-							var preporest = Asms2DbContext.GetThreadContext().Set<Sydevan.Asms2.Reports.Report>().Single(x => x.Id == rep.Id);
+							var report = Asms2DbContext.GetThreadContext().Set<Sydevan.Asms2.Reports.Report>().Single(x => x.Id == rep.Id);
 							ReportManager reportManager = new ReportManager(new ReportManager.ReportDesignObjects()
 							{
-								rep = preporest
+								rep = report
 							});
 
 							reportManager.LaunchReportInPrintPreview(preview);
@@ -192,14 +192,14 @@ namespace ASMS2.UI.Custom
 
 			if (ss.ShowAssignComponentsGrids || ss.ShowLayoutsGrid)
 			{
-				var g2 = new LayoutPanel()
+				var tabsPanel = new LayoutPanel()
 				{
 					AllowHide = false,
 					AllowClose = false,
 					ShowCaption = false,
 					ItemHeight = new GridLength(100, GridUnitType.Star)
 				};
-				docking.LayoutRoot.Items.Add(g2);
+				docking.LayoutRoot.Items.Add(tabsPanel);
 
 				var tabControl = new DXTabControl()
 				{
@@ -207,7 +207,7 @@ namespace ASMS2.UI.Custom
 					Margin = new Thickness(0)
 				};
 
-				g2.Content = tabControl;
+				tabsPanel.Content = tabControl;
 
 				if (ss.ShowAssignComponentsGrids)
 				{
@@ -217,20 +217,20 @@ namespace ASMS2.UI.Custom
 					};
                     partsTab.Header = "Parts";
 					tabControl.Items.Add(partsTab);
-					var g3 = new LayoutGroup()
+					var partsGroup = new LayoutGroup()
 					{
 						Orientation = System.Windows.Controls.Orientation.Horizontal
 					};
-					partsTab.Content = g3;
+					partsTab.Content = partsGroup;
 
-					var g4 = new LayoutPanel()
+					var unassignedPanel = new LayoutPanel()
 					{
 						AllowHide = false,
 						AllowClose = false,
 						ShowCaption = false,
 						ItemWidth = new GridLength(100, GridUnitType.Star)
 					};
-					g3.Items.Add(g4);
+					partsGroup.Items.Add(unassignedPanel);
 					var unassignedGrid = new MultiGridEditor() { AllowDragDrop = true };
 					var assignedGrid = new MultiGridEditor() { AllowDragDrop = true };
 
@@ -251,7 +251,7 @@ namespace ASMS2.UI.Custom
 						return pogrid.SelectedId.HasValue && rows.OfType<AssignedComponentView>().Any();
 					};
 
-					g4.Content = unassignedGrid;
+					unassignedPanel.Content = unassignedGrid;
 
 					Button bRight = null;
 					Button bRightPlus = null;
@@ -262,7 +262,7 @@ namespace ASMS2.UI.Custom
 					{
 						var grid = new Grid();
 
-						var g6 = new LayoutPanel()
+						var buttonsPanel = new LayoutPanel()
 						{
 							AllowHide = false,
 							AllowClose = false,
@@ -270,8 +270,8 @@ namespace ASMS2.UI.Custom
 							AllowSizing = false,
 							ItemWidth = new GridLength(60)
 						};
-						g3.Items.Add(g6);
-						g6.Content = grid;
+						partsGroup.Items.Add(buttonsPanel);
+						buttonsPanel.Content = grid;
 
 						grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(100, GridUnitType.Star) });
 						grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(100, GridUnitType.Star) });
@@ -325,14 +325,14 @@ namespace ASMS2.UI.Custom
 						grid.Children.Add(buttons);
 					}
 
-					var g5 = new LayoutPanel()
+					var assignedPanel = new LayoutPanel()
 					{
 						AllowHide = false,
 						AllowClose = false,
 						ShowCaption = false,
 						ItemWidth = new GridLength(100, GridUnitType.Star)
 					};
-					g3.Items.Add(g5);
+					partsGroup.Items.Add(assignedPanel);
 					
 					
 					assignedGrid.SingleGridCaption = Languages.GetLocalizedString("assignedParts");
@@ -344,7 +344,7 @@ namespace ASMS2.UI.Custom
 					assignedGrid.AddRowCountLabel();
 					assignedGrid.AllowGridViewsCustomization = true;
 					assignedGrid.GridViewLayoutsKey = "GridViews_AssignedParts";
-					g5.Content = assignedGrid;
+					assignedPanel.Content = assignedGrid;
 
 					assignedGrid.QueryAllowDrop += rows =>
 					{
@@ -456,16 +456,16 @@ namespace ASMS2.UI.Custom
 					var layoutsTabTag = new { polg = (MultiGridEditor)null, getItem = (Func<Layout>)null };
 
 
-					LayoutGroup g7 = new LayoutGroup()
+					LayoutGroup layoutsGroup = new LayoutGroup()
 					{
 						Orientation = Orientation.Horizontal
 					};
 
 					if (pogrid == null)
 					{
-						Grid xx = new Grid();
-						xx.Children.Add(g7);
-						g2.Content = xx;
+						Grid layoutsContainer = new Grid();
+						layoutsContainer.Children.Add(layoutsGroup);
+						tabsPanel.Content = layoutsContainer;
 					}
 					else
 					{
@@ -477,31 +477,31 @@ namespace ASMS2.UI.Custom
 						layoutsTab.Header = "Layouts";
 						tabControl.Items.Add(layoutsTab);
 
-						layoutsTab.Content = g7;
+						layoutsTab.Content = layoutsGroup;
 					}
-					var g4 = new LayoutPanel()
+					var layoutGridsPanel = new LayoutPanel()
 					{
 						AllowHide = false,
 						AllowClose = false,
 						ShowCaption = false,
 						ItemWidth = new GridLength(100, GridUnitType.Star)
 					};
-					g7.Items.Add(g4);
+					layoutsGroup.Items.Add(layoutGridsPanel);
 
 					var LayoutGrid = new LayoutGroup()
 					{
 						Orientation = Orientation.Vertical
 					};
-					g4.Content = new Grid() { Children = { LayoutGrid } };
+					layoutGridsPanel.Content = new Grid() { Children = { LayoutGrid } };
 
-					var g8 = new LayoutPanel()
+					var layoutsPanel = new LayoutPanel()
 					{
 						AllowHide = false,
 						AllowClose = false,
 						ShowCaption = false,
 						ItemWidth = new GridLength(100, GridUnitType.Star)
 					};
-					LayoutGrid.Items.Add(g8);
+					LayoutGrid.Items.Add(layoutsPanel);
 
 					var polg = new MultiGridEditor();
 					layoutsTabTag = new { polg = polg, getItem = ((Func<Layout>)(() => Asms2DbContext.GetThreadContext().Set<Layout>().SingleOrDefault(x => x.Id == polg.SelectedId)))};
@@ -523,21 +523,21 @@ namespace ASMS2.UI.Custom
 					polg.AllowGridViewsCustomization = true;
 					polg.GridViewLayoutsKey = "GridViews_ProductionOrderLayouts";
 
-					g8.Content = polg;
+					layoutsPanel.Content = polg;
 
 					if (ss.ShowRightEditor)
 					{
-						var g6 = new LayoutPanel()
+						var editorPanel = new LayoutPanel()
 						{
 							AllowHide = false,
 							AllowClose = false,
 							Caption = "Layout",
 							ItemWidth = new GridLength(300)
 						};
-						g7.Items.Add(g6);
+						layoutsGroup.Items.Add(editorPanel);
 
 						var editor = new ObjectEdit();
-						g6.Content = editor;
+						editorPanel.Content = editor;
 
 						layoutsTabTag.polg.SelectionChanged += async delegate (object s, BusinessEntity e)
 						{
@@ -563,14 +563,14 @@ namespace ASMS2.UI.Custom
 
 					if (ss.ShowLayoutItemsGrid)
 					{
-						var g9 = new LayoutPanel()
+						var layoutItemsPanel = new LayoutPanel()
 						{
 							AllowHide = false,
 							AllowClose = false,
 							ShowCaption = false,
 							ItemWidth = new GridLength(100, GridUnitType.Star)
 						};
-						LayoutGrid.Items.Add(g9);
+						LayoutGrid.Items.Add(layoutItemsPanel);
 
 						var poli = new MultiGridEditor();
 						poli.Filter = "False";
@@ -586,7 +586,7 @@ namespace ASMS2.UI.Custom
 						poli.AllowGridViewsCustomization = true;
 						poli.GridViewLayoutsKey = "GridViews_ProductionOrderLayoutItems";
 
-						g9.Content = poli;
+						layoutItemsPanel.Content = poli;
 					}
 				}
 			}
