@@ -136,11 +136,11 @@ public partial class LabelSettingsEditor : UserControl
             ButtonPropEditorDesign.IsVisible = Licensing.ALX_Validator.HasModule("PRD_EDTPRDLBL");
 
             editor.EditValue = null;
-            System.Windows.Data.Binding b = new System.Windows.Data.Binding("DataContext");
-            b.FallbackValue = false;
-            b.Source = editor;
-            b.Converter = Sydevan.UI.OneWayConverters.VisibleWhenNotNull;
-            editor.SetBinding(UserControl.VisibilityProperty, b);
+            System.Windows.Data.Binding binding = new System.Windows.Data.Binding("DataContext");
+            binding.FallbackValue = false;
+            binding.Source = editor;
+            binding.Converter = Sydevan.UI.OneWayConverters.VisibleWhenNotNull;
+            editor.SetBinding(UserControl.VisibilityProperty, binding);
         }
         catch (Exception ex)
         {

@@ -58,31 +58,31 @@ namespace ASMS2.UI.Controls
 
 		protected override void OnPopupOpened()
 		{
-			var g = this.GetGridControl();
-			var tv = g.View as TableView;
+			var grid = this.GetGridControl();
+			var tv = grid.View as TableView;
 			tv.ShowIndicator = false;
 
 			var tb = this.DataTable;
 
-			g.Columns.Clear();
+			grid.Columns.Clear();
 
-            if (g.VisibleRowCount > 0)
+            if (grid.VisibleRowCount > 0)
             {
 				
-				if(g.GetCellValue(g.GetRowHandleByListIndex(0), "IsDisabled")  is bool)
+				if(grid.GetCellValue(grid.GetRowHandleByListIndex(0), "IsDisabled")  is bool)
                 {
-					g.FilterCriteria = CriteriaOperator.Parse("IsDisabled = False");
+					grid.FilterCriteria = CriteriaOperator.Parse("IsDisabled = False");
 					tv.ShowFilterPanelMode = ShowFilterPanelMode.Never;
 				}
 
-				if (g.VisibleRowCount < 10)
+				if (grid.VisibleRowCount < 10)
 				{
-					g.View.ShowSearchPanelMode = ShowSearchPanelMode.Never;
+					grid.View.ShowSearchPanelMode = ShowSearchPanelMode.Never;
 				}
 			}
 			else
 			{
-				g.View.ShowSearchPanelMode = ShowSearchPanelMode.Never;
+				grid.View.ShowSearchPanelMode = ShowSearchPanelMode.Never;
 			}
 
 
@@ -91,24 +91,24 @@ namespace ASMS2.UI.Controls
 			{
                 if (tb.Columns.Contains("Code"))
                 {
-					g.Columns.Add(new GridColumn { Header = "Code", FieldName = "Code", Width= 50 });
-					g.View.ShowColumnHeaders = true;
+					grid.Columns.Add(new GridColumn { Header = "Code", FieldName = "Code", Width= 50 });
+					grid.View.ShowColumnHeaders = true;
 				}
                 else
 				{
-					g.View.ShowColumnHeaders = false;
+					grid.View.ShowColumnHeaders = false;
 				}
 
-				g.Columns.Add(new GridColumn { Header = $"Label ({BO.Translation.CURRENT_LANGUAGE})", FieldName = "Name", SortIndex=0, });
+				grid.Columns.Add(new GridColumn { Header = $"Label ({BO.Translation.CURRENT_LANGUAGE})", FieldName = "Name", SortIndex=0, });
 			}
 			else
 			{
 				
-				g.View.ShowColumnHeaders = false;
-				g.Columns.Add(new GridColumn { Header = "Name", FieldName = "Name", SortIndex = 0, });
+				grid.View.ShowColumnHeaders = false;
+				grid.Columns.Add(new GridColumn { Header = "Name", FieldName = "Name", SortIndex = 0, });
 			}
 
-			if (!g.View.ShowColumnHeaders)
+			if (!grid.View.ShowColumnHeaders)
 			{
 				tv.AutoWidth = true;
 				tv.ShowVerticalLines = false;

@@ -117,35 +117,35 @@ namespace ASMS2.UI.Controls
 			var grid =  (Grid)LayoutHelper.FindElement(((PopupBase)this.Popup).PopupContent as FrameworkElement, (FrameworkElement x) => x is Grid && x.Name == "theGrid");
 
 
-			string buf = "Label";
+			string nameHeader = "Label";
             if (tbl.AllowTranslations)
             {
-				buf = $"Label ({BO.Translation.CURRENT_LANGUAGE})";
+				nameHeader = $"Label ({BO.Translation.CURRENT_LANGUAGE})";
 			}
 
-			var g = this.GetGridControl();
+			var gridControl = this.GetGridControl();
 
 			
 
-			g.FilterCriteria = CriteriaOperator.Parse("IsDisabled = False");
-			g.View.ShowFilterPanelMode = ShowFilterPanelMode.Never;
+			gridControl.FilterCriteria = CriteriaOperator.Parse("IsDisabled = False");
+			gridControl.View.ShowFilterPanelMode = ShowFilterPanelMode.Never;
 
-			if (g.VisibleRowCount < 10)
+			if (gridControl.VisibleRowCount < 10)
 			{
-				g.View.ShowSearchPanelMode = ShowSearchPanelMode.Never;
+				gridControl.View.ShowSearchPanelMode = ShowSearchPanelMode.Never;
 			}
 
 
-            g.Columns.Clear();
+            gridControl.Columns.Clear();
 			if (tbl.HasCode)
 			{
 				var gc = new GridColumn { Header = "Code", FieldName = "Code" };
-				g.Columns.Add(gc);
-				(g.View as TableView).BestFitColumn(gc);
+				gridControl.Columns.Add(gc);
+				(gridControl.View as TableView).BestFitColumn(gc);
 				gc.FixedWidth = true;
 			}
-			g.View.ShowColumnHeaders = tbl.HasCode;
-			g.Columns.Add(new GridColumn { Header = buf, FieldName = "Name" });
+			gridControl.View.ShowColumnHeaders = tbl.HasCode;
+			gridControl.Columns.Add(new GridColumn { Header = nameHeader, FieldName = "Name" });
 
             
 
@@ -168,12 +168,12 @@ namespace ASMS2.UI.Controls
 				textEdit.EditValue = String.Empty;
 			}
 
-			(g.View as TableView).ShowIndicator = false;
-			if (!g.View.ShowColumnHeaders)
+			(gridControl.View as TableView).ShowIndicator = false;
+			if (!gridControl.View.ShowColumnHeaders)
             {
-				(g.View as TableView).ShowVerticalLines = false;
+				(gridControl.View as TableView).ShowVerticalLines = false;
 			}
-			(g.View as TableView).AutoWidth = true;
+			(gridControl.View as TableView).AutoWidth = true;
 
 			textEdit = LayoutHelper.FindElement(((PopupBase)this.Popup).PopupContent as FrameworkElement, (FrameworkElement x) => x is TextEdit && x.Name == "textNewItem") as TextEdit;
             if (textEdit != null)

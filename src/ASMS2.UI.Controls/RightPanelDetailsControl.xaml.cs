@@ -218,9 +218,9 @@ namespace ASMS2.UI.Controls
         {
             try
             {
-                var b = sender as BarButtonItem;
+                var button = sender as BarButtonItem;
                 var data = WorkSpace.SelectedData;                                             
-                var label = b.Tag as BO.LabelSetting ?? await Task.Run(() => ReportsLogic.FindLabel(data));
+                var label = button.Tag as BO.LabelSetting ?? await Task.Run(() => ReportsLogic.FindLabel(data));
                 var repman = new ReportManager(label);
                 repman.LaunchLabelInPrintPreview(WorkSpace.MetaDataDetail.Id, WorkSpace.SelectedData, 1);
             }
@@ -234,9 +234,9 @@ namespace ASMS2.UI.Controls
         {
             try
             {
-                var b = sender as BarButtonItem;                
+                var button = sender as BarButtonItem;                
                 var data = WorkSpace.SelectedData;
-                var label = b.Tag as BO.LabelSetting ?? await Task.Run(() => ReportsLogic.FindLabel(data));
+                var label = button.Tag as BO.LabelSetting ?? await Task.Run(() => ReportsLogic.FindLabel(data));
                 var repman = new ReportManager(label);
                 repman.Print(WorkSpace.MetaDataDetail.Id, WorkSpace.SelectedData, 1);
             }
@@ -551,9 +551,9 @@ namespace ASMS2.UI.Controls
                     if ("Id".Eq(key) || "Name".Eq(key) || "TypeId".Eq(key) || "TypeName".Eq(key) || "ParentId".Eq(key) || "IsTemplate".Eq(key))
                         continue;
 
-                    var f = EditControls[key];
+                    var editControl = EditControls[key];
 
-                    p = f.Tag as BO.Property;
+                    p = editControl.Tag as BO.Property;
                     if (p is null)
                     {
                         Logger.Info("Field for " + key + " does not have an associated Property in Tag");
@@ -570,9 +570,9 @@ namespace ASMS2.UI.Controls
                         if (show is bool)
                         {
                             visible = !(bool)show;
-                            if (!(((BO.Property)f.Tag).IsPropertySet))
+                            if (!(((BO.Property)editControl.Tag).IsPropertySet))
                             {
-                                LayoutItem li = (LayoutItem)f.Parent;
+                                LayoutItem li = (LayoutItem)editControl.Parent;
                                 li.Visibility = (visible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
                             }
                         }
@@ -586,7 +586,7 @@ namespace ASMS2.UI.Controls
                         if (ro is bool)
                         {
                             bool isReadOnly = (bool)ro;
-                            f.EditMode = (isReadOnly ? DevExpress.Xpf.Editors.EditMode.InplaceInactive : DevExpress.Xpf.Editors.EditMode.Standalone);
+                            editControl.EditMode = (isReadOnly ? DevExpress.Xpf.Editors.EditMode.InplaceInactive : DevExpress.Xpf.Editors.EditMode.Standalone);
                         }
                     }
                 }

@@ -672,10 +672,10 @@ namespace ASMS2.UI.Custom
 
 		public void Configure()
         {
-			var s = ProductionOrdersControlSettings.Instance;
-			if (Dialog.ShowDialog<ProductionOrdersControlSettings>("Configuration", s, x => null, false))
+			var settings = ProductionOrdersControlSettings.Instance;
+			if (Dialog.ShowDialog<ProductionOrdersControlSettings>("Configuration", settings, x => null, false))
 			{
-				s.Save();
+				settings.Save();
 				ResetControl();
 			}
 		}

@@ -27,7 +27,7 @@ namespace ASMS2.UI.Custom
 
         void ResetControl()
         {
-            var s = SynchronizationControlSettings.Instance;
+            var settings = SynchronizationControlSettings.Instance;
             Content = docking = new DockLayoutManager();
             docking.LayoutRoot = new LayoutGroup() { Orientation = System.Windows.Controls.Orientation.Vertical };
 
@@ -41,7 +41,7 @@ namespace ASMS2.UI.Custom
             grid.Factory = () => (Asms2DbContext.GetThreadContext().Set<SyncProfile>());
             docking.LayoutRoot.Items.Add(new LayoutPanel() { ShowCaption = false, Content = grid });
 
-            if (s.ShowAliasesGrid)
+            if (settings.ShowAliasesGrid)
             {
                 aliases = new MultiGridEditor();
                 aliases.AddRowCountLabel();
@@ -146,10 +146,10 @@ namespace ASMS2.UI.Custom
 
         public void Configure()
         {
-            var s = SynchronizationControlSettings.Instance;
-            if (Dialog.ShowDialog("Configuration", s, x => null, false))
+            var settings = SynchronizationControlSettings.Instance;
+            if (Dialog.ShowDialog("Configuration", settings, x => null, false))
             {
-                s.Save();
+                settings.Save();
                 ResetControl();//show or hide aliases grid
             }
         }
@@ -205,9 +205,9 @@ namespace ASMS2.UI.Custom
             {
                 get
                 {
-                    var s = Sydevan.Data.Cache.CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).Select(x => x.Settings).FirstOrDefault();
-                    if (!String.IsNullOrWhiteSpace(s))
-                        return (SynchronizationControlSettings)Newtonsoft.Json.JsonConvert.DeserializeObject(s, Context.GetRules<SynchronizationControlSettings>().ProxyType);
+                    var json = Sydevan.Data.Cache.CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).Select(x => x.Settings).FirstOrDefault();
+                    if (!String.IsNullOrWhiteSpace(json))
+                        return (SynchronizationControlSettings)Newtonsoft.Json.JsonConvert.DeserializeObject(json, Context.GetRules<SynchronizationControlSettings>().ProxyType);
                     else
                         return Context.Create<SynchronizationControlSettings>();
                 }

@@ -53,12 +53,12 @@ namespace ASMS2.UI.Forms
 
         private void CheckIfControlIsVisible(object c)
         {
-            Type t = c.GetType();
-            PropertyInfo fi = t.GetProperty("Name");
-            PropertyInfo fi2 = t.GetProperty("Visibility");
-            if (fi != null && !string.IsNullOrWhiteSpace(fi.GetValue(c, null) as string) && fi2 != null)
+            Type type = c.GetType();
+            PropertyInfo nameProperty = type.GetProperty("Name");
+            PropertyInfo visibilityProperty = type.GetProperty("Visibility");
+            if (nameProperty != null && !string.IsNullOrWhiteSpace(nameProperty.GetValue(c, null) as string) && visibilityProperty != null)
             {
-                fi2.SetValue(c, true, null);
+                visibilityProperty.SetValue(c, true, null);
             }
         }
     }

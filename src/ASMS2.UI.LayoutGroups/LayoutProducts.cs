@@ -196,16 +196,16 @@ namespace ASMS2.UI.LayoutGroups
                     AllowRestore = true,
                     AllowMove = false
                 };
-                var g = new Grid();
-                g.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(0.5, GridUnitType.Star) });
-                g.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(0.5, GridUnitType.Star) });
+                var reservationsGrid = new Grid();
+                reservationsGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(0.5, GridUnitType.Star) });
+                reservationsGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(0.5, GridUnitType.Star) });
 
                 var bm = new BarManager() { CreateStandardLayout = true, Margin = new Thickness(3), HorizontalAlignment = HorizontalAlignment.Right };
                 Grid.SetColumn(bm, 1);
                 Bar sb = new Bar() { Caption = "Main Menu", IsMainMenu = true, BarItemHorzIndent = 10 };
                 sb.DockInfo = new BarDockInfo() { ContainerType = BarContainerType.Top, Row = 2 };
                 bm.Bars.Add(sb);
-                g.Children.Add(bm);
+                reservationsGrid.Children.Add(bm);
 
                 LoadingDetailsGrid = new BusyIndicator();
                 Grid.SetColumnSpan(LoadingDetailsGrid, 2);
@@ -213,10 +213,10 @@ namespace ASMS2.UI.LayoutGroups
                 PanelChildGrid = new Grid();
                 LoadingDetailsGrid.Content = PanelChildGrid;
 
-                g.Children.Add(LoadingDetailsGrid);
+                reservationsGrid.Children.Add(LoadingDetailsGrid);
 
 
-                reservationsPanel.Content = g;
+                reservationsPanel.Content = reservationsGrid;
                 productGridGroup.Add(reservationsPanel);
 
                 fullWidthPanel.Add(productGridGroup);
@@ -304,15 +304,15 @@ namespace ASMS2.UI.LayoutGroups
         private void PrintReport(Sydevan.Asms2.Reports.Report r)
         {
             r = Asms2DbContext.GetThreadContext().Set<Sydevan.Asms2.Reports.Report>().First(x => x.Id == r.Id);            
-            GridControl g = multigrid.GetCurrentGrid();
+            GridControl currentGrid = multigrid.GetCurrentGrid();
             if (string.IsNullOrWhiteSpace(r.ReportSource))
             {
                 List<IDictionary<string, object>> data = new List<IDictionary<string, object>>();
                 int kind = 0;
-                for (int i = 0; i < g.VisibleRowCount; i++)
+                for (int i = 0; i < currentGrid.VisibleRowCount; i++)
                 {
-                    var rh = g.GetRowHandleByVisibleIndex(i);
-                    var row = g.GetRow(rh) as Product;
+                    var rh = currentGrid.GetRowHandleByVisibleIndex(i);
+                    var row = currentGrid.GetRow(rh) as Product;
                     if (row != null)
                     {
                         if (kind == 0) kind = row.TypeId.GetValueOrDefault();
@@ -329,26 +329,26 @@ namespace ASMS2.UI.LayoutGroups
             }
 
             IList items = null;
-            if (g.IsGroupRowHandle(g.View.FocusedRowHandle))
+            if (currentGrid.IsGroupRowHandle(currentGrid.View.FocusedRowHandle))
             {
                 items = new List<BusinessEntity>();
-                var i = g.GetRowVisibleIndexByHandle(g.View.FocusedRowHandle) + 1;
+                var i = currentGrid.GetRowVisibleIndexByHandle(currentGrid.View.FocusedRowHandle) + 1;
                 while (true)
                 {
-                    var row = g.GetRow(g.GetRowHandleByVisibleIndex(i)) as BusinessEntity;
+                    var row = currentGrid.GetRow(currentGrid.GetRowHandleByVisibleIndex(i)) as BusinessEntity;
                     if (row == null)
                         break;
                     items.Add(row);
                     i++;
                 }
             }
-            else if (g.SelectedItems?.Count > 0)
+            else if (currentGrid.SelectedItems?.Count > 0)
             {
-                items = g.SelectedItems;
+                items = currentGrid.SelectedItems;
             }
-            else if (g.CurrentItem != null)
+            else if (currentGrid.CurrentItem != null)
             {
-                items = new List<BusinessEntity>() { (BusinessEntity)g.CurrentItem };
+                items = new List<BusinessEntity>() { (BusinessEntity)currentGrid.CurrentItem };
             }
             else throw new Exception("No selection");
 
@@ -695,8 +695,8 @@ namespace ASMS2.UI.LayoutGroups
             return Dispatcher.Invoke(
                 () =>
                 {
-                    var g = multigrid.GetCurrentGrid();
-                    return g?.GetFocusedRowCellValue("Id") as int?;
+                    var currentGrid = multigrid.GetCurrentGrid();
+                    return currentGrid?.GetFocusedRowCellValue("Id") as int?;
                 });
         }
 
