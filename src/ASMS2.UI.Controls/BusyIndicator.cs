@@ -74,10 +74,10 @@ namespace ASMS2.UI.Controls
                 contentGrid.Children.Add(waitMessage);
                 Grid.SetRow(waitMessage, 0);
 
-                ContentPresenter temp = new ContentPresenter();
-                temp.Content = Content;
-                contentGrid.Children.Add(temp);
-                Grid.SetRow(temp, 1);
+                ContentPresenter contentPresenter = new ContentPresenter();
+                contentPresenter.Content = Content;
+                contentGrid.Children.Add(contentPresenter);
+                Grid.SetRow(contentPresenter, 1);
                 Content = contentGrid;
             }
             catch (Exception ex)

@@ -152,10 +152,10 @@ public partial class LabelSettingsEditor : UserControl
         try
         {
 
-            var ns = editor.DataContext as LabelEdit;
-            if (ns != null)
+            var labelEdit = editor.DataContext as LabelEdit;
+            if (labelEdit != null)
             {
-                Report r = Asms2DbContext.GetThreadContext().Set<Report>().Single(x => x.Id == ns.ReportId);
+                Report r = Asms2DbContext.GetThreadContext().Set<Report>().Single(x => x.Id == labelEdit.ReportId);
                 r.Copy();
                 CacheFactory.Invalidate<Report>();
                 CacheFactory.Invalidate<LabelSettings>();
@@ -180,16 +180,16 @@ public partial class LabelSettingsEditor : UserControl
             LabelSettings label = LabelsGrid.SelectedItem as LabelSettings;
             if (label != null)
             {
-                LabelEdit ns = Context.Create<LabelEdit>();
-                ns.TypeId = label.ProductTypeId.Value;
-                ns.Condition = label.Condition;
-                ns.AvailablePrinters = availablePrinters;
-                ns.Id = label.Id;
-                ns.ReportId = label.LabelId;
-                ns.Printer = label.Report.Printer;
-                ns.Name = label.Report.Name;
-                ns.IsFallbackLabel = label.IsDefaultAsBool;
-                editor.EditValue = ns;
+                LabelEdit labelEdit = Context.Create<LabelEdit>();
+                labelEdit.TypeId = label.ProductTypeId.Value;
+                labelEdit.Condition = label.Condition;
+                labelEdit.AvailablePrinters = availablePrinters;
+                labelEdit.Id = label.Id;
+                labelEdit.ReportId = label.LabelId;
+                labelEdit.Printer = label.Report.Printer;
+                labelEdit.Name = label.Report.Name;
+                labelEdit.IsFallbackLabel = label.IsDefaultAsBool;
+                editor.EditValue = labelEdit;
                 EntityAttributes.ClearAndAdd(editor);
             }
             else

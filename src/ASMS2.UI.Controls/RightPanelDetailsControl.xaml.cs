@@ -354,8 +354,8 @@ namespace ASMS2.UI.Controls
                     if (WorkSpace.Entity.IsProductType)
                     {
                         int productid = row.GetIntOrZero("Id");                       
-                        var row2 = ClientSVC.ClientServiceManager.GetProductsByFilter("Id = " + productid.ToString(), "").Single();
-                        row.ImportRow(row2); //importam campurile de timestamp ca sa permitem apoi update fara conf lock. 
+                        var storedRow = ClientSVC.ClientServiceManager.GetProductsByFilter("Id = " + productid.ToString(), "").Single();
+                        row.ImportRow(storedRow); //importam campurile de timestamp ca sa permitem apoi update fara conf lock. 
                         WorkSpace.SelectedData = row;
                         WorkSpace.SelectedData.BeginEdit();
                         ((LayoutGroupManager as LayoutGroupProductGroupManager).LayoutGroupProduct).RefreshData(productid);

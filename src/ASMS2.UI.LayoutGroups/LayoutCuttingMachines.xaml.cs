@@ -70,15 +70,15 @@ namespace ASMS2.UI.LayoutGroups
             ButtonLayoutsMoveDown.IsEnabled = false;
             if (layoutView != null)
             {
-                var ss = Asms2DbContext.GetThreadContext().Set<Layout>().SingleOrDefault(x => x.Id == layoutView.Id);
-                ss.SaveState();
-                editor.EditValue = ss;
+                var layout = Asms2DbContext.GetThreadContext().Set<Layout>().SingleOrDefault(x => x.Id == layoutView.Id);
+                layout.SaveState();
+                editor.EditValue = layout;
 
                 var min = ((System.Collections.Generic.IEnumerable<Sydevan.Asms2.Production.LayoutView>)layoutsGrid.GetCurrentGrid().ItemsSource).Min(i => i.SeqNo);
                 var max = ((System.Collections.Generic.IEnumerable<Sydevan.Asms2.Production.LayoutView>)layoutsGrid.GetCurrentGrid().ItemsSource).Max(i => i.SeqNo);
 
-                if (ss.SeqNo > min) ButtonLayoutsMoveUp.IsEnabled = true;
-                if (ss.SeqNo < max) ButtonLayoutsMoveDown.IsEnabled = true;
+                if (layout.SeqNo > min) ButtonLayoutsMoveUp.IsEnabled = true;
+                if (layout.SeqNo < max) ButtonLayoutsMoveDown.IsEnabled = true;
             }
         }
 
@@ -100,17 +100,17 @@ namespace ASMS2.UI.LayoutGroups
                 {
                     var slid = sl.Id;
                     var db = Asms2DbContext.GetThreadContext();
-                    Layout? ss = db.Set<Layout>().Where(l => l.Id == slid).SingleOrDefault();
-                    if (ss != null)
+                    Layout? layout = db.Set<Layout>().Where(l => l.Id == slid).SingleOrDefault();
+                    if (layout != null)
                     {
-                        ss.SeqNo = otherlayout.SeqNo;
-                        ss.Save();
+                        layout.SeqNo = otherlayout.SeqNo;
+                        layout.Save();
                     }
-                    ss = db.Set<Layout>().Where(l => l.Id == otherlayout.Id).SingleOrDefault();
-                    if (ss != null)
+                    layout = db.Set<Layout>().Where(l => l.Id == otherlayout.Id).SingleOrDefault();
+                    if (layout != null)
                     {
-                        ss.SeqNo = sl.SeqNo;
-                        ss.Save();
+                        layout.SeqNo = sl.SeqNo;
+                        layout.Save();
                     }
                     ApplicationManager.MainWindow?.ShowSuccess(Languages.GetLocalizedString("prioritiesApplied!", ""));
                     layoutsGrid.RefreshData();

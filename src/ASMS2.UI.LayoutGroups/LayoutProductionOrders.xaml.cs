@@ -211,22 +211,22 @@ namespace ASMS2.UI.LayoutGroups
                     {
                         GridControl gridControl = productionOrdersGrid.GetCurrentGrid();
 
-                        IList assetViews = null;
+                        IList entities = null;
                         if (gridControl.IsGroupRowHandle(gridControl.View.FocusedRowHandle))
                         {
-                            assetViews = new List<Sydevan.Data.Business.BusinessEntity>();
+                            entities = new List<Sydevan.Data.Business.BusinessEntity>();
                             for (int rh = gridControl.GetRowVisibleIndexByHandle(gridControl.View.FocusedRowHandle) + 1; gridControl.GetRow(gridControl.GetRowHandleByVisibleIndex(rh)) is Sydevan.Data.Business.BusinessEntity; rh++)
                             {
-                                assetViews.Add((Sydevan.Data.Business.BusinessEntity)gridControl.GetRow(gridControl.GetRowHandleByVisibleIndex(rh)));
+                                entities.Add((Sydevan.Data.Business.BusinessEntity)gridControl.GetRow(gridControl.GetRowHandleByVisibleIndex(rh)));
                             }
                         }
                         else if (gridControl.SelectedItems?.Count > 0)
                         {
-                            assetViews = gridControl.SelectedItems;
+                            entities = gridControl.SelectedItems;
                         }
                         else if (gridControl.CurrentItem != null)
                         {
-                            assetViews = new List<Sydevan.Data.Business.BusinessEntity>() { (Sydevan.Data.Business.BusinessEntity)gridControl.CurrentItem };
+                            entities = new List<Sydevan.Data.Business.BusinessEntity>() { (Sydevan.Data.Business.BusinessEntity)gridControl.CurrentItem };
                         }
                         else
                         {
@@ -235,9 +235,9 @@ namespace ASMS2.UI.LayoutGroups
 
                         Report report = Asms2DbContext.GetThreadContext().Set<Report>().Single(x => x.Id == rep.Id);
 
-                        ReportManager printer = new ReportManager(new ReportManager.ReportDesignObjects { rep = report });
+                        ReportManager reportManager = new ReportManager(new ReportManager.ReportDesignObjects { rep = report });
                         
-                        printer.LaunchReportInPrintPreview(assetViews);
+                        reportManager.LaunchReportInPrintPreview(entities);
 
                     }
                     catch (Exception ex)

@@ -46,10 +46,10 @@ namespace ASMS2.UI.LayoutGroups
             // get all property sets
             var propertySets = CacheFactory.Get<PropertySetTable>();
 
-            var fe = propertySets.Single(x => x.Type == PropertySetType.SalesOrder);
+            var salesOrderSet = propertySets.Single(x => x.Type == PropertySetType.SalesOrder);
 
             // for all reports of that property set, add to the dropdown menu
-            var reports = CacheFactory.Get<Report>().Where(x => x.IsLabel == false && !string.IsNullOrWhiteSpace(x.ReportSource) && x.PropSetId == fe.Id);
+            var reports = CacheFactory.Get<Report>().Where(x => x.IsLabel == false && !string.IsNullOrWhiteSpace(x.ReportSource) && x.PropSetId == salesOrderSet.Id);
             foreach (var r in reports)
             {
                 var reportButton = new BarButtonItem();
@@ -286,11 +286,11 @@ namespace ASMS2.UI.LayoutGroups
             {
                 get
                 {
-                    var temp = CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).Select(x => x.Settings).FirstOrDefault();
+                    var json = CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).Select(x => x.Settings).FirstOrDefault();
 
-                    if (!System.String.IsNullOrWhiteSpace(temp))
+                    if (!System.String.IsNullOrWhiteSpace(json))
                     {
-                        return (LayoutSalesOrdersSettings)JsonConvert.DeserializeObject(temp, Sydevan.Data.Business.Context.GetRules<LayoutSalesOrdersSettings>().ProxyType);
+                        return (LayoutSalesOrdersSettings)JsonConvert.DeserializeObject(json, Sydevan.Data.Business.Context.GetRules<LayoutSalesOrdersSettings>().ProxyType);
                     }
 
                     return Context.Create<LayoutSalesOrdersSettings>();
