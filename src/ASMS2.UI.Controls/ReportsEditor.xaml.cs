@@ -142,8 +142,7 @@ namespace ASMS2.UI.Controls
 
         ReportManager.ReportDesignObjects rdo = new ReportManager.ReportDesignObjects();
         rdo.button = (BarButtonItem)sender;
-        Report r = this.ReportsGrid.SelectedItem as Report;
-        rdo.rep = r;
+        rdo.rep = this.ReportsGrid.SelectedItem as Report;
 
         var bw = new BackgroundWorker();
         bw.DoWork += LoadReportDesigner;

@@ -394,8 +394,7 @@ namespace ASMS2.UI.Controls
                 else if (WorkSpace.Entity.IsLocationType)
                 {
                     ClientSVC.ClientServiceManager.DeleteRow("Location", WorkSpace.SelectedData.GetInt("Id"));
-                    var lgl_mgr = LayoutGroupManager as LayoutGroupLocationTypeManager;
-                    lgl_mgr?.LayoutGroupLocationType.RefreshData(0);
+                    (LayoutGroupManager as LayoutGroupLocationTypeManager)?.LayoutGroupLocationType.RefreshData(0);
                     LayoutLocations.LocationsUpToDate = false;
                 }
                 else
@@ -505,7 +504,6 @@ namespace ASMS2.UI.Controls
                     var clc = EvaluateCondition(editor.Formula);
                     if (!SF.EqualValueOrBothEmpty(clc, WorkSpace.SelectedData[editor.DBColumnName]))
                     {
-                        var old_value = WorkSpace.SelectedData[editor.DBColumnName];
                         if (WorkSpace.SelectedData.IsEditing)
                         {
                             WorkSpace.SelectedData[editor.DBColumnName] = clc;
@@ -626,8 +624,7 @@ namespace ASMS2.UI.Controls
 
             var result = new RightPanelDetailsControl(WorkSpace, LayoutGroupManager, showCancel);
             result.Editable = isUpdateAllowed;
-            var plg = new RightPanelLayoutGroupProperties(result);
-            var lg = plg.CreateLayoutGroup(ms);
+            var lg = new RightPanelLayoutGroupProperties(result).CreateLayoutGroup(ms);
             if (lg != null)
             {
                 result.Add(lg);

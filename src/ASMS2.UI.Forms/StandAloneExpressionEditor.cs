@@ -196,8 +196,7 @@ namespace ASMS2.UI.Forms
             {
                 return;
             }
-            PropertyColumnInfo sci = new PropertyColumnInfo(prop);
-            columns.Add(sci);
+            columns.Add(new PropertyColumnInfo(prop));
         }
 
         public string Caption
@@ -274,8 +273,7 @@ namespace ASMS2.UI.Forms
             {
                 return;
             }
-            PropertyColumnInfo sci = new PropertyColumnInfo(prop);
-            columns.Add(sci);
+            columns.Add(new PropertyColumnInfo(prop));
         }
 
         //An implementation of the List of columns within a collection.

@@ -352,8 +352,7 @@ namespace ASMS2.UI.LayoutGroups
             }
             else throw new Exception("No selection");
 
-            ReportManager rm2 = new ReportManager(new ReportManager.ReportDesignObjects() { rep = r });
-            rm2.LaunchReportInPrintPreview(items);
+            new ReportManager(new ReportManager.ReportDesignObjects() { rep = r }).LaunchReportInPrintPreview(items);
         }
 
         private void CreateProductTypesButtons()
@@ -615,8 +614,7 @@ namespace ASMS2.UI.LayoutGroups
 
         private void CreateNewEntity(PropertySetTable p)
         {
-            var o = p.CreateEntity(false);
-            multigrid.AddNewEntity(o);
+            multigrid.AddNewEntity(p.CreateEntity(false));
         }
 
         public void SwitchToSimpleSelector()
@@ -728,8 +726,7 @@ namespace ASMS2.UI.LayoutGroups
                             return "";
                         }
                     }
-                    var rm2 = new ReportManager(labels.FirstOrDefault(x => x.Default));
-                    rm2.Print(multigrid.CurrentItem.GetValue<int>("TypeId"), multigrid.CurrentItem.ToDictionary(), 1);
+                    new ReportManager(labels.FirstOrDefault(x => x.Default)).Print(multigrid.CurrentItem.GetValue<int>("TypeId"), multigrid.CurrentItem.ToDictionary(), 1);
                     return "";
                 }
             }
@@ -753,8 +750,7 @@ namespace ASMS2.UI.LayoutGroups
                             return "";
                         }
                     }
-                    var rm2 = new ReportManager(labels.FirstOrDefault(x => x.Default));
-                    rm2.LaunchLabelInPrintPreview(multigrid.CurrentItem.GetValue<int>("TypeId"), dict, 1);
+                    new ReportManager(labels.FirstOrDefault(x => x.Default)).LaunchLabelInPrintPreview(multigrid.CurrentItem.GetValue<int>("TypeId"), dict, 1);
                     return "";
                 }
             }

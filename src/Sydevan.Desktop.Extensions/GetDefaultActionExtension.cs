@@ -42,8 +42,7 @@ namespace Sydevan.Desktop.Extensions
             foreach(var item in Grid.SelectedItems)
             {
                 var row = item as System.Data.DataRowView;
-                var ad_row = (ExtendedDataRow)row.Row;
-                ad_row.DoDefaultAction();
+                ((ExtendedDataRow)row.Row).DoDefaultAction();
             }
             Grid.RefreshData();
         }
