@@ -45,7 +45,7 @@ namespace ASMS2.UI.Custom
 
 		private void ResetControl()
         {
-			var ss = ProductionOrdersControlSettings.Instance;
+			var settings = ProductionOrdersControlSettings.Instance;
 
 			Content = docking = new DockLayoutManager();
 			docking.LayoutRoot = new LayoutGroup()
@@ -54,7 +54,7 @@ namespace ASMS2.UI.Custom
 			};
 
 			MultiGridEditor pogrid = null;
-			if (ss.ShowGrid)
+			if (settings.ShowGrid)
 			{
 				var ordersPanel = new LayoutPanel()
 				{
@@ -67,7 +67,7 @@ namespace ASMS2.UI.Custom
 				ordersPanel.Content = pogrid = new MultiGridEditor();
 				pogrid.SingleGridCaption = Languages.GetLocalizedString("productionOrders");
 
-				if (ss.ShowOptimizeButton)
+				if (settings.ShowOptimizeButton)
 				{
 					BarButtonItem optimizeButton = null;
 					optimizeButton = pogrid.AddButton(Languages.GetLocalizedString("optimize"), async x =>
@@ -190,7 +190,7 @@ namespace ASMS2.UI.Custom
 				pogrid.Factory = () => Asms2DbContext.GetThreadContext().Set<ProductionOrder>();
 			}
 
-			if (ss.ShowAssignComponentsGrids || ss.ShowLayoutsGrid)
+			if (settings.ShowAssignComponentsGrids || settings.ShowLayoutsGrid)
 			{
 				var tabsPanel = new LayoutPanel()
 				{
@@ -209,7 +209,7 @@ namespace ASMS2.UI.Custom
 
 				tabsPanel.Content = tabControl;
 
-				if (ss.ShowAssignComponentsGrids)
+				if (settings.ShowAssignComponentsGrids)
 				{
 					var partsTab = new DXTabItem()
 					{
@@ -258,7 +258,7 @@ namespace ASMS2.UI.Custom
 					Button bLeft = null;
 					Button bLeftPlus = null;
 
-					if (ss.ShowButtons)
+					if (settings.ShowButtons)
 					{
 						var grid = new Grid();
 
@@ -280,7 +280,7 @@ namespace ASMS2.UI.Custom
 						buttons.VerticalAlignment = VerticalAlignment.Top;
 						buttons.Orientation = System.Windows.Controls.Orientation.Vertical;
 
-						if (ss.ShowRightButton)
+						if (settings.ShowRightButton)
 						{
 							bRight = new Button();
 							bRight.Cursor = Cursors.Hand;
@@ -289,7 +289,7 @@ namespace ASMS2.UI.Custom
 							buttons.Children.Add(bRight);
 						}
 
-						if (ss.ShowRightPlusButton)
+						if (settings.ShowRightPlusButton)
 						{
 							bRightPlus = new Button();
 							bRightPlus.Cursor = Cursors.Hand;
@@ -304,7 +304,7 @@ namespace ASMS2.UI.Custom
 						buttons.VerticalAlignment = VerticalAlignment.Bottom;
 						buttons.Orientation = System.Windows.Controls.Orientation.Vertical;
 						Grid.SetRow(buttons, 1);
-						if (ss.ShowLeftButton)
+						if (settings.ShowLeftButton)
 						{
 							bLeft = new Button();
 							bLeft.Cursor = Cursors.Hand;
@@ -313,7 +313,7 @@ namespace ASMS2.UI.Custom
 							buttons.Children.Add(bLeft);
 						}
 
-						if (ss.ShowLeftPlusButton)
+						if (settings.ShowLeftPlusButton)
 						{
 							bLeftPlus = new Button();
 							bLeftPlus.Cursor = Cursors.Hand;
@@ -365,7 +365,7 @@ namespace ASMS2.UI.Custom
 							{
 								var selectedRows = WpfHelpers.GetSelectedRows(activegrid);
 
-								if (!ss.ImportProfile1.HasValue)
+								if (!settings.ImportProfile1.HasValue)
 								{
 									if (selectedRows.Count != 1)
 									{
@@ -394,7 +394,7 @@ namespace ASMS2.UI.Custom
 									return;
 								}
 
-								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, ss.ImportProfile1))
+								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, settings.ImportProfile1))
 								{
 									Assign(pogrid, assignedGrid, unassignedGrid, selectedRows);
 								}
@@ -410,7 +410,7 @@ namespace ASMS2.UI.Custom
 							if (activegrid != null)
 							{
 								var selectedRows = WpfHelpers.GetSelectedRows(activegrid);
-								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, ss.ImportProfile2))
+								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, settings.ImportProfile2))
 								{
 									Assign(pogrid, assignedGrid, unassignedGrid, selectedRows);
 								}
@@ -426,7 +426,7 @@ namespace ASMS2.UI.Custom
 							if (activegrid != null)
 							{
 								var selectedRows = WpfHelpers.GetSelectedRows(activegrid);
-								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, ss.ImportProfile3))
+								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, settings.ImportProfile3))
 								{
 									Unassign(pogrid, assignedGrid, unassignedGrid, selectedRows);
 								}
@@ -442,7 +442,7 @@ namespace ASMS2.UI.Custom
 							if (activegrid != null)
 							{
 								var selectedRows = WpfHelpers.GetSelectedRows(activegrid);
-								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, ss.ImportProfile4))
+								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, settings.ImportProfile4))
 								{
 									Unassign(pogrid, assignedGrid, unassignedGrid, selectedRows);
 								}
@@ -451,7 +451,7 @@ namespace ASMS2.UI.Custom
 					}
 				}
 
-				if (ss.ShowLayoutsGrid)
+				if (settings.ShowLayoutsGrid)
 				{
 					var layoutsTabTag = new { polg = (MultiGridEditor)null, getItem = (Func<Layout>)null };
 
@@ -525,7 +525,7 @@ namespace ASMS2.UI.Custom
 
 					layoutsPanel.Content = polg;
 
-					if (ss.ShowRightEditor)
+					if (settings.ShowRightEditor)
 					{
 						var editorPanel = new LayoutPanel()
 						{
@@ -561,7 +561,7 @@ namespace ASMS2.UI.Custom
 						}, "Apply", false);
 					}
 
-					if (ss.ShowLayoutItemsGrid)
+					if (settings.ShowLayoutItemsGrid)
 					{
 						var layoutItemsPanel = new LayoutPanel()
 						{
@@ -692,26 +692,26 @@ namespace ASMS2.UI.Custom
 
 			public override int Save()
 			{
-				var ss = CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).FirstOrDefault();
+				var setting = CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).FirstOrDefault();
 				using (var ctx = Asms2DbContext.CreateContext())
 				{
-					if (ss != null)
+					if (setting != null)
 					{
-						ss = ctx.Set<ConfigurationSetting>().FirstOrDefault(x => x.Id == ss.Id);
-						ctx.Entry(ss).State = EntityState.Modified;
+						setting = ctx.Set<ConfigurationSetting>().FirstOrDefault(x => x.Id == setting.Id);
+						ctx.Entry(setting).State = EntityState.Modified;
 					}
 					else
 					{
-						ss = ctx.AddNew<ConfigurationSetting>();
-						ss.SettingName = Key;
-						ss.SettingFormat = "JSON";
-						ss.SettingType = "UI";
+						setting = ctx.AddNew<ConfigurationSetting>();
+						setting.SettingName = Key;
+						setting.SettingFormat = "JSON";
+						setting.SettingType = "UI";
 					}
 
-					ss.Settings = JsonConvert.SerializeObject(this);
+					setting.Settings = JsonConvert.SerializeObject(this);
 
 					ctx.SaveChanges();
-					CacheFactory.Invalidate(ss);
+					CacheFactory.Invalidate(setting);
 					return 1;
 				}
 			}
