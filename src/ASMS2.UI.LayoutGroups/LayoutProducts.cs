@@ -580,19 +580,19 @@ namespace ASMS2.UI.LayoutGroups
                 {
                     if (prodtypes.Where(x => x.ParentId == p.Id).Count() > 0)
                     {
-                        var bsi2 = new BarSubItem()
+                        var childMenu = new BarSubItem()
                         {
                             Content = p.Translation,
                             BarItemDisplayMode = BarItemDisplayMode.Content,
                             DataContext = p
                         };
-                        bsi2.ItemClick += (s, e) =>
+                        childMenu.ItemClick += (s, e) =>
                         {
                             CreateNewEntity(p);
                         };
 
-                        bsi.Items.Add(bsi2);
-                        AddCreateProductBarSubItems(bsi2, prodtypes);
+                        bsi.Items.Add(childMenu);
+                        AddCreateProductBarSubItems(childMenu, prodtypes);
                     }
                     else
                     {
