@@ -218,9 +218,9 @@ namespace ASMS2.UI.Controls
         {
             try
             {
-                var b = sender as BarButtonItem;
+                var button = sender as BarButtonItem;
                 var data = WorkSpace.SelectedData;                                             
-                var label = b.Tag as BO.LabelSetting ?? await Task.Run(() => ReportsLogic.FindLabel(data));
+                var label = button.Tag as BO.LabelSetting ?? await Task.Run(() => ReportsLogic.FindLabel(data));
                 var repman = new ReportManager(label);
                 repman.LaunchLabelInPrintPreview(WorkSpace.MetaDataDetail.Id, WorkSpace.SelectedData, 1);
             }
@@ -234,9 +234,9 @@ namespace ASMS2.UI.Controls
         {
             try
             {
-                var b = sender as BarButtonItem;                
+                var button = sender as BarButtonItem;                
                 var data = WorkSpace.SelectedData;
-                var label = b.Tag as BO.LabelSetting ?? await Task.Run(() => ReportsLogic.FindLabel(data));
+                var label = button.Tag as BO.LabelSetting ?? await Task.Run(() => ReportsLogic.FindLabel(data));
                 var repman = new ReportManager(label);
                 repman.Print(WorkSpace.MetaDataDetail.Id, WorkSpace.SelectedData, 1);
             }
@@ -338,7 +338,7 @@ namespace ASMS2.UI.Controls
 
                 if (EntityName.Item.ToString().Eq(WorkSpace.Entity.Name))
                 {
-                    ClientSVC.ClientServiceManager.UpdateItem(row, (BindingRow)row.CloneAndAccept());
+                    ClientSVC.ClientServiceManager.UpdateItem(row, row.CloneAndAccept());
                     message = "Item was changed";
                     allowUpdate = true;
                     block_except_product = true;
@@ -354,8 +354,8 @@ namespace ASMS2.UI.Controls
                     if (WorkSpace.Entity.IsProductType)
                     {
                         int productid = row.GetIntOrZero("Id");                       
-                        var row2 = (BindingRow)ClientSVC.ClientServiceManager.GetProductsByFilter("Id = " + productid.ToString(), "").Single();
-                        row.ImportRow(row2); //importam campurile de timestamp ca sa permitem apoi update fara conf lock. 
+                        var storedRow = ClientSVC.ClientServiceManager.GetProductsByFilter("Id = " + productid.ToString(), "").Single();
+                        row.ImportRow(storedRow); //importam campurile de timestamp ca sa permitem apoi update fara conf lock. 
                         WorkSpace.SelectedData = row;
                         WorkSpace.SelectedData.BeginEdit();
                         ((LayoutGroupManager as LayoutGroupProductGroupManager).LayoutGroupProduct).RefreshData(productid);
@@ -394,8 +394,7 @@ namespace ASMS2.UI.Controls
                 else if (WorkSpace.Entity.IsLocationType)
                 {
                     ClientSVC.ClientServiceManager.DeleteRow("Location", WorkSpace.SelectedData.GetInt("Id"));
-                    var lgl_mgr = LayoutGroupManager as LayoutGroupLocationTypeManager;
-                    lgl_mgr?.LayoutGroupLocationType.RefreshData(0);
+                    (LayoutGroupManager as LayoutGroupLocationTypeManager)?.LayoutGroupLocationType.RefreshData(0);
                     LayoutLocations.LocationsUpToDate = false;
                 }
                 else
@@ -505,7 +504,6 @@ namespace ASMS2.UI.Controls
                     var clc = EvaluateCondition(editor.Formula);
                     if (!SafeConvert.EqualValueOrBothEmpty(clc, WorkSpace.SelectedData[editor.DBColumnName]))
                     {
-                        var old_value = WorkSpace.SelectedData[editor.DBColumnName];
                         if (WorkSpace.SelectedData.IsEditing)
                         {
                             WorkSpace.SelectedData[editor.DBColumnName] = clc;
@@ -522,7 +520,7 @@ namespace ASMS2.UI.Controls
 
         private object EvaluateCondition(string scondition)
         {
-            return (object)ExtendedDataSet.Evaluator(scondition, WorkSpace.SelectedData);
+            return ExtendedDataSet.Evaluator(scondition, WorkSpace.SelectedData);
         }
 
         internal RightPanelDetailsControl ComputeFormattingRules()
@@ -551,9 +549,9 @@ namespace ASMS2.UI.Controls
                     if ("Id".Eq(key) || "Name".Eq(key) || "TypeId".Eq(key) || "TypeName".Eq(key) || "ParentId".Eq(key) || "IsTemplate".Eq(key))
                         continue;
 
-                    var f = EditControls[key];
+                    var editControl = EditControls[key];
 
-                    p = f.Tag as BO.Property;
+                    p = editControl.Tag as BO.Property;
                     if (p is null)
                     {
                         Logger.Info("Field for " + key + " does not have an associated Property in Tag");
@@ -570,9 +568,9 @@ namespace ASMS2.UI.Controls
                         if (show is bool)
                         {
                             visible = !(bool)show;
-                            if (!(((BO.Property)f.Tag).IsPropertySet))
+                            if (!(((BO.Property)editControl.Tag).IsPropertySet))
                             {
-                                LayoutItem li = (LayoutItem)f.Parent;
+                                LayoutItem li = (LayoutItem)editControl.Parent;
                                 li.Visibility = (visible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
                             }
                         }
@@ -586,7 +584,7 @@ namespace ASMS2.UI.Controls
                         if (ro is bool)
                         {
                             bool isReadOnly = (bool)ro;
-                            f.EditMode = (isReadOnly ? DevExpress.Xpf.Editors.EditMode.InplaceInactive : DevExpress.Xpf.Editors.EditMode.Standalone);
+                            editControl.EditMode = (isReadOnly ? DevExpress.Xpf.Editors.EditMode.InplaceInactive : DevExpress.Xpf.Editors.EditMode.Standalone);
                         }
                     }
                 }
@@ -626,8 +624,7 @@ namespace ASMS2.UI.Controls
 
             var result = new RightPanelDetailsControl(WorkSpace, LayoutGroupManager, showCancel);
             result.Editable = isUpdateAllowed;
-            var plg = new RightPanelLayoutGroupProperties(result);
-            var lg = plg.CreateLayoutGroup(ms);
+            var lg = new RightPanelLayoutGroupProperties(result).CreateLayoutGroup(ms);
             if (lg != null)
             {
                 result.Add(lg);

@@ -45,7 +45,7 @@ namespace ASMS2.UI.Custom
 
 		private void ResetControl()
         {
-			var ss = ProductionOrdersControlSettings.Instance;
+			var settings = ProductionOrdersControlSettings.Instance;
 
 			Content = docking = new DockLayoutManager();
 			docking.LayoutRoot = new LayoutGroup()
@@ -54,20 +54,20 @@ namespace ASMS2.UI.Custom
 			};
 
 			MultiGridEditor pogrid = null;
-			if (ss.ShowGrid)
+			if (settings.ShowGrid)
 			{
-				var g1 = new LayoutPanel()
+				var ordersPanel = new LayoutPanel()
 				{
 					AllowHide = false,
 					AllowClose = false,
 					ShowCaption = false,
 					ItemHeight = new GridLength(100, GridUnitType.Star)
 				};
-				docking.LayoutRoot.Items.Add(g1);
-				g1.Content = pogrid = new MultiGridEditor();
+				docking.LayoutRoot.Items.Add(ordersPanel);
+				ordersPanel.Content = pogrid = new MultiGridEditor();
 				pogrid.SingleGridCaption = Languages.GetLocalizedString("productionOrders");
 
-				if (ss.ShowOptimizeButton)
+				if (settings.ShowOptimizeButton)
 				{
 					BarButtonItem optimizeButton = null;
 					optimizeButton = pogrid.AddButton(Languages.GetLocalizedString("optimize"), async x =>
@@ -79,7 +79,7 @@ namespace ASMS2.UI.Custom
 							var cur = (ProductionOrder)pogrid.CurrentItem;
 							if (cur.HasAssignedComponents())
 							{
-								if (cur.StatusId != 101)
+								if (cur.StatusId != (int)ProductionOrder.Status.COWIN_OPTIMIZED)
 								{
 									await Task.Run(() =>
 									{
@@ -117,9 +117,9 @@ namespace ASMS2.UI.Custom
 				var reportsMenu = new BarSubItem();
 				reportsMenu.Content = "Reports";
 				reportsMenu.Items.Clear();
-				var lrt = CacheFactory.Get<PropertySetTable>().Single(x => x.Type == 5);
+				var productionOrderSet = CacheFactory.Get<PropertySetTable>().Single(x => x.Type == PropertySetType.ProductionOrder);
 				foreach (var r in CacheFactory.Get<Sydevan.Asms2.Reports.Report>()
-                    .Where(x => x.IsLabel == false && !string.IsNullOrWhiteSpace(x.ReportSource) && x.PropSetId == lrt.Id))
+                    .Where(x => x.IsLabel == false && !string.IsNullOrWhiteSpace(x.ReportSource) && x.PropSetId == productionOrderSet.Id))
 				{
 					var rep = r;
 					var bbi = new BarButtonItem();
@@ -130,14 +130,14 @@ namespace ASMS2.UI.Custom
 						await Task.Delay(100);
 						try
 						{
-							var selectedItems = pogrid.GetCurrentGrid();
+							var currentGrid = pogrid.GetCurrentGrid();
 							IList preview = null;
-							if (selectedItems.IsGroupRowHandle(selectedItems.View.FocusedRowHandle))
+							if (currentGrid.IsGroupRowHandle(currentGrid.View.FocusedRowHandle))
 							{
-								int row = selectedItems.GetRowVisibleIndexByHandle(selectedItems.View.FocusedRowHandle) + 1;
+								int row = currentGrid.GetRowVisibleIndexByHandle(currentGrid.View.FocusedRowHandle) + 1;
 								preview = new List<BusinessEntity>();
 
-								while (selectedItems.GetRow(selectedItems.GetRowHandleByVisibleIndex(row)) is BusinessEntity pp)
+								while (currentGrid.GetRow(currentGrid.GetRowHandleByVisibleIndex(row)) is BusinessEntity pp)
 								{
 									preview.Add(pp);
 									row++;
@@ -145,13 +145,13 @@ namespace ASMS2.UI.Custom
 							}
 							else
 							{
-								if (selectedItems.SelectedItems?.Count > 0)
+								if (currentGrid.SelectedItems?.Count > 0)
 								{
-									preview = selectedItems.SelectedItems;
+									preview = currentGrid.SelectedItems;
 								}
-								else if (selectedItems.CurrentItem != null)
+								else if (currentGrid.CurrentItem != null)
 								{
-									preview = new List<BusinessEntity> { (BusinessEntity)selectedItems.CurrentItem };
+									preview = new List<BusinessEntity> { (BusinessEntity)currentGrid.CurrentItem };
 								}
 								else
 								{
@@ -159,10 +159,10 @@ namespace ASMS2.UI.Custom
 								}
 							}
 
-							var preporest = Asms2DbContext.GetThreadContext().Set<Sydevan.Asms2.Reports.Report>().Single(x => x.Id == rep.Id);
+							var report = Asms2DbContext.GetThreadContext().Set<Sydevan.Asms2.Reports.Report>().Single(x => x.Id == rep.Id);
 							ReportManager reportManager = new ReportManager(new ReportManager.ReportDesignObjects()
 							{
-								rep = preporest
+								rep = report
 							});
 
 							reportManager.LaunchReportInPrintPreview(preview);
@@ -190,16 +190,16 @@ namespace ASMS2.UI.Custom
 				pogrid.Factory = () => Asms2DbContext.GetThreadContext().Set<ProductionOrder>();
 			}
 
-			if (ss.ShowAssignComponentsGrids || ss.ShowLayoutsGrid)
+			if (settings.ShowAssignComponentsGrids || settings.ShowLayoutsGrid)
 			{
-				var g2 = new LayoutPanel()
+				var tabsPanel = new LayoutPanel()
 				{
 					AllowHide = false,
 					AllowClose = false,
 					ShowCaption = false,
 					ItemHeight = new GridLength(100, GridUnitType.Star)
 				};
-				docking.LayoutRoot.Items.Add(g2);
+				docking.LayoutRoot.Items.Add(tabsPanel);
 
 				var tabControl = new DXTabControl()
 				{
@@ -207,9 +207,9 @@ namespace ASMS2.UI.Custom
 					Margin = new Thickness(0)
 				};
 
-				g2.Content = tabControl;
+				tabsPanel.Content = tabControl;
 
-				if (ss.ShowAssignComponentsGrids)
+				if (settings.ShowAssignComponentsGrids)
 				{
 					var partsTab = new DXTabItem()
 					{
@@ -217,20 +217,20 @@ namespace ASMS2.UI.Custom
 					};
                     partsTab.Header = "Parts";
 					tabControl.Items.Add(partsTab);
-					var g3 = new LayoutGroup()
+					var partsGroup = new LayoutGroup()
 					{
 						Orientation = System.Windows.Controls.Orientation.Horizontal
 					};
-					partsTab.Content = g3;
+					partsTab.Content = partsGroup;
 
-					var g4 = new LayoutPanel()
+					var unassignedPanel = new LayoutPanel()
 					{
 						AllowHide = false,
 						AllowClose = false,
 						ShowCaption = false,
 						ItemWidth = new GridLength(100, GridUnitType.Star)
 					};
-					g3.Items.Add(g4);
+					partsGroup.Items.Add(unassignedPanel);
 					var unassignedGrid = new MultiGridEditor() { AllowDragDrop = true };
 					var assignedGrid = new MultiGridEditor() { AllowDragDrop = true };
 
@@ -251,18 +251,18 @@ namespace ASMS2.UI.Custom
 						return pogrid.SelectedId.HasValue && rows.OfType<AssignedComponentView>().Any();
 					};
 
-					g4.Content = unassignedGrid;
+					unassignedPanel.Content = unassignedGrid;
 
 					Button bRight = null;
 					Button bRightPlus = null;
 					Button bLeft = null;
 					Button bLeftPlus = null;
 
-					if (ss.ShowButtons)
+					if (settings.ShowButtons)
 					{
 						var grid = new Grid();
 
-						var g6 = new LayoutPanel()
+						var buttonsPanel = new LayoutPanel()
 						{
 							AllowHide = false,
 							AllowClose = false,
@@ -270,8 +270,8 @@ namespace ASMS2.UI.Custom
 							AllowSizing = false,
 							ItemWidth = new GridLength(60)
 						};
-						g3.Items.Add(g6);
-						g6.Content = grid;
+						partsGroup.Items.Add(buttonsPanel);
+						buttonsPanel.Content = grid;
 
 						grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(100, GridUnitType.Star) });
 						grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(100, GridUnitType.Star) });
@@ -280,7 +280,7 @@ namespace ASMS2.UI.Custom
 						buttons.VerticalAlignment = VerticalAlignment.Top;
 						buttons.Orientation = System.Windows.Controls.Orientation.Vertical;
 
-						if (ss.ShowRightButton)
+						if (settings.ShowRightButton)
 						{
 							bRight = new Button();
 							bRight.Cursor = Cursors.Hand;
@@ -289,7 +289,7 @@ namespace ASMS2.UI.Custom
 							buttons.Children.Add(bRight);
 						}
 
-						if (ss.ShowRightPlusButton)
+						if (settings.ShowRightPlusButton)
 						{
 							bRightPlus = new Button();
 							bRightPlus.Cursor = Cursors.Hand;
@@ -304,7 +304,7 @@ namespace ASMS2.UI.Custom
 						buttons.VerticalAlignment = VerticalAlignment.Bottom;
 						buttons.Orientation = System.Windows.Controls.Orientation.Vertical;
 						Grid.SetRow(buttons, 1);
-						if (ss.ShowLeftButton)
+						if (settings.ShowLeftButton)
 						{
 							bLeft = new Button();
 							bLeft.Cursor = Cursors.Hand;
@@ -313,7 +313,7 @@ namespace ASMS2.UI.Custom
 							buttons.Children.Add(bLeft);
 						}
 
-						if (ss.ShowLeftPlusButton)
+						if (settings.ShowLeftPlusButton)
 						{
 							bLeftPlus = new Button();
 							bLeftPlus.Cursor = Cursors.Hand;
@@ -325,14 +325,14 @@ namespace ASMS2.UI.Custom
 						grid.Children.Add(buttons);
 					}
 
-					var g5 = new LayoutPanel()
+					var assignedPanel = new LayoutPanel()
 					{
 						AllowHide = false,
 						AllowClose = false,
 						ShowCaption = false,
 						ItemWidth = new GridLength(100, GridUnitType.Star)
 					};
-					g3.Items.Add(g5);
+					partsGroup.Items.Add(assignedPanel);
 					
 					
 					assignedGrid.SingleGridCaption = Languages.GetLocalizedString("assignedParts");
@@ -344,7 +344,7 @@ namespace ASMS2.UI.Custom
 					assignedGrid.AddRowCountLabel();
 					assignedGrid.AllowGridViewsCustomization = true;
 					assignedGrid.GridViewLayoutsKey = "GridViews_AssignedParts";
-					g5.Content = assignedGrid;
+					assignedPanel.Content = assignedGrid;
 
 					assignedGrid.QueryAllowDrop += rows =>
 					{
@@ -365,7 +365,7 @@ namespace ASMS2.UI.Custom
 							{
 								var selectedRows = WpfHelpers.GetSelectedRows(activegrid);
 
-								if (!ss.ImportProfile1.HasValue)
+								if (!settings.ImportProfile1.HasValue)
 								{
 									if (selectedRows.Count != 1)
 									{
@@ -394,7 +394,7 @@ namespace ASMS2.UI.Custom
 									return;
 								}
 
-								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, ss.ImportProfile1))
+								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, settings.ImportProfile1))
 								{
 									Assign(pogrid, assignedGrid, unassignedGrid, selectedRows);
 								}
@@ -410,7 +410,7 @@ namespace ASMS2.UI.Custom
 							if (activegrid != null)
 							{
 								var selectedRows = WpfHelpers.GetSelectedRows(activegrid);
-								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, ss.ImportProfile2))
+								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, settings.ImportProfile2))
 								{
 									Assign(pogrid, assignedGrid, unassignedGrid, selectedRows);
 								}
@@ -426,7 +426,7 @@ namespace ASMS2.UI.Custom
 							if (activegrid != null)
 							{
 								var selectedRows = WpfHelpers.GetSelectedRows(activegrid);
-								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, ss.ImportProfile3))
+								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, settings.ImportProfile3))
 								{
 									Unassign(pogrid, assignedGrid, unassignedGrid, selectedRows);
 								}
@@ -442,7 +442,7 @@ namespace ASMS2.UI.Custom
 							if (activegrid != null)
 							{
 								var selectedRows = WpfHelpers.GetSelectedRows(activegrid);
-								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, ss.ImportProfile4))
+								if (LayoutGroups.LayoutProductionOrders.EditComponents(selectedRows, settings.ImportProfile4))
 								{
 									Unassign(pogrid, assignedGrid, unassignedGrid, selectedRows);
 								}
@@ -451,21 +451,21 @@ namespace ASMS2.UI.Custom
 					}
 				}
 
-				if (ss.ShowLayoutsGrid)
+				if (settings.ShowLayoutsGrid)
 				{
 					var layoutsTabTag = new { polg = (MultiGridEditor)null, getItem = (Func<Layout>)null };
 
 
-					LayoutGroup g7 = new LayoutGroup()
+					LayoutGroup layoutsGroup = new LayoutGroup()
 					{
 						Orientation = Orientation.Horizontal
 					};
 
 					if (pogrid == null)
 					{
-						Grid xx = new Grid();
-						xx.Children.Add(g7);
-						g2.Content = xx;
+						Grid layoutsContainer = new Grid();
+						layoutsContainer.Children.Add(layoutsGroup);
+						tabsPanel.Content = layoutsContainer;
 					}
 					else
 					{
@@ -477,31 +477,31 @@ namespace ASMS2.UI.Custom
 						layoutsTab.Header = "Layouts";
 						tabControl.Items.Add(layoutsTab);
 
-						layoutsTab.Content = g7;
+						layoutsTab.Content = layoutsGroup;
 					}
-					var g4 = new LayoutPanel()
+					var layoutGridsPanel = new LayoutPanel()
 					{
 						AllowHide = false,
 						AllowClose = false,
 						ShowCaption = false,
 						ItemWidth = new GridLength(100, GridUnitType.Star)
 					};
-					g7.Items.Add(g4);
+					layoutsGroup.Items.Add(layoutGridsPanel);
 
 					var LayoutGrid = new LayoutGroup()
 					{
 						Orientation = Orientation.Vertical
 					};
-					g4.Content = new Grid() { Children = { LayoutGrid } };
+					layoutGridsPanel.Content = new Grid() { Children = { LayoutGrid } };
 
-					var g8 = new LayoutPanel()
+					var layoutsPanel = new LayoutPanel()
 					{
 						AllowHide = false,
 						AllowClose = false,
 						ShowCaption = false,
 						ItemWidth = new GridLength(100, GridUnitType.Star)
 					};
-					LayoutGrid.Items.Add(g8);
+					LayoutGrid.Items.Add(layoutsPanel);
 
 					var polg = new MultiGridEditor();
 					layoutsTabTag = new { polg = polg, getItem = ((Func<Layout>)(() => Asms2DbContext.GetThreadContext().Set<Layout>().SingleOrDefault(x => x.Id == polg.SelectedId)))};
@@ -523,21 +523,21 @@ namespace ASMS2.UI.Custom
 					polg.AllowGridViewsCustomization = true;
 					polg.GridViewLayoutsKey = "GridViews_ProductionOrderLayouts";
 
-					g8.Content = polg;
+					layoutsPanel.Content = polg;
 
-					if (ss.ShowRightEditor)
+					if (settings.ShowRightEditor)
 					{
-						var g6 = new LayoutPanel()
+						var editorPanel = new LayoutPanel()
 						{
 							AllowHide = false,
 							AllowClose = false,
 							Caption = "Layout",
 							ItemWidth = new GridLength(300)
 						};
-						g7.Items.Add(g6);
+						layoutsGroup.Items.Add(editorPanel);
 
 						var editor = new ObjectEdit();
-						g6.Content = editor;
+						editorPanel.Content = editor;
 
 						layoutsTabTag.polg.SelectionChanged += async delegate (object s, BusinessEntity e)
 						{
@@ -561,16 +561,16 @@ namespace ASMS2.UI.Custom
 						}, "Apply", false);
 					}
 
-					if (ss.ShowLayoutItemsGrid)
+					if (settings.ShowLayoutItemsGrid)
 					{
-						var g9 = new LayoutPanel()
+						var layoutItemsPanel = new LayoutPanel()
 						{
 							AllowHide = false,
 							AllowClose = false,
 							ShowCaption = false,
 							ItemWidth = new GridLength(100, GridUnitType.Star)
 						};
-						LayoutGrid.Items.Add(g9);
+						LayoutGrid.Items.Add(layoutItemsPanel);
 
 						var poli = new MultiGridEditor();
 						poli.Filter = "False";
@@ -586,7 +586,7 @@ namespace ASMS2.UI.Custom
 						poli.AllowGridViewsCustomization = true;
 						poli.GridViewLayoutsKey = "GridViews_ProductionOrderLayoutItems";
 
-						g9.Content = poli;
+						layoutItemsPanel.Content = poli;
 					}
 				}
 			}
@@ -672,10 +672,10 @@ namespace ASMS2.UI.Custom
 
 		public void Configure()
         {
-			var s = ProductionOrdersControlSettings.Instance;
-			if (Dialog.ShowDialog<ProductionOrdersControlSettings>("Configuration", s, x => null, false))
+			var settings = ProductionOrdersControlSettings.Instance;
+			if (Dialog.ShowDialog<ProductionOrdersControlSettings>("Configuration", settings, x => null, false))
 			{
-				s.Save();
+				settings.Save();
 				ResetControl();
 			}
 		}
@@ -692,26 +692,26 @@ namespace ASMS2.UI.Custom
 
 			public override int Save()
 			{
-				var ss = CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).FirstOrDefault();
+				var setting = CacheFactory.Get<ConfigurationSetting>().Where(x => x.SettingName == Key).FirstOrDefault();
 				using (var ctx = Asms2DbContext.CreateContext())
 				{
-					if (ss != null)
+					if (setting != null)
 					{
-						ss = ctx.Set<ConfigurationSetting>().FirstOrDefault(x => x.Id == ss.Id);
-						ctx.Entry(ss).State = EntityState.Modified;
+						setting = ctx.Set<ConfigurationSetting>().FirstOrDefault(x => x.Id == setting.Id);
+						ctx.Entry(setting).State = EntityState.Modified;
 					}
 					else
 					{
-						ss = ctx.AddNew<ConfigurationSetting>();
-						ss.SettingName = Key;
-						ss.SettingFormat = "JSON";
-						ss.SettingType = "UI";
+						setting = ctx.AddNew<ConfigurationSetting>();
+						setting.SettingName = Key;
+						setting.SettingFormat = "JSON";
+						setting.SettingType = "UI";
 					}
 
-					ss.Settings = JsonConvert.SerializeObject(this);
+					setting.Settings = JsonConvert.SerializeObject(this);
 
 					ctx.SaveChanges();
-					CacheFactory.Invalidate(ss);
+					CacheFactory.Invalidate(setting);
 					return 1;
 				}
 			}

@@ -109,7 +109,7 @@ namespace ASMS2.UI.LayoutGroups
             productionOrderLayouts.GridViewLayoutsKey = "GridViews_Layouts";
             productionOrderLayouts.SingleGridCaption = Languages.GetLocalizedString("layouts", "");
             productionOrderLayouts.IsReadOnly = true;
-            productionOrderLayouts.Factory = () => ((DynamicDbContext)Asms2DbContext.GetThreadContext()).Set<Layout>().CreateProjection<LayoutView>();
+            productionOrderLayouts.Factory = () => Asms2DbContext.GetThreadContext().Set<Layout>().CreateProjection<LayoutView>();
             productionOrderLayouts.AddRefreshButton();
             productionOrderLayouts.AddRowCountLabel();
             productionOrderLayouts.AllowGridViewsCustomization = true;
@@ -156,7 +156,7 @@ namespace ASMS2.UI.LayoutGroups
             productionOrderLayoutItems.Filter = "False";
             productionOrderLayoutItems.SingleGridCaption = Languages.GetLocalizedString("layoutItems", "");
             productionOrderLayoutItems.IsReadOnly = true;
-            productionOrderLayoutItems.Factory = () => ((DynamicDbContext)Asms2DbContext.GetThreadContext()).Set<ComponentItem>().CreateProjection<ComponentItemView>();
+            productionOrderLayoutItems.Factory = () => Asms2DbContext.GetThreadContext().Set<ComponentItem>().CreateProjection<ComponentItemView>();
             productionOrderLayoutItems.AddRefreshButton();
 
             productionOrdersGrid.AddButton(Languages.GetLocalizedString("createProductionOrderButton", "") , x =>
@@ -211,22 +211,22 @@ namespace ASMS2.UI.LayoutGroups
                     {
                         GridControl gridControl = productionOrdersGrid.GetCurrentGrid();
 
-                        IList assetViews = null;
+                        IList entities = null;
                         if (gridControl.IsGroupRowHandle(gridControl.View.FocusedRowHandle))
                         {
-                            assetViews = new List<Sydevan.Data.Business.BusinessEntity>();
+                            entities = new List<Sydevan.Data.Business.BusinessEntity>();
                             for (int rh = gridControl.GetRowVisibleIndexByHandle(gridControl.View.FocusedRowHandle) + 1; gridControl.GetRow(gridControl.GetRowHandleByVisibleIndex(rh)) is Sydevan.Data.Business.BusinessEntity; rh++)
                             {
-                                assetViews.Add((Sydevan.Data.Business.BusinessEntity)gridControl.GetRow(gridControl.GetRowHandleByVisibleIndex(rh)));
+                                entities.Add((Sydevan.Data.Business.BusinessEntity)gridControl.GetRow(gridControl.GetRowHandleByVisibleIndex(rh)));
                             }
                         }
                         else if (gridControl.SelectedItems?.Count > 0)
                         {
-                            assetViews = gridControl.SelectedItems;
+                            entities = gridControl.SelectedItems;
                         }
                         else if (gridControl.CurrentItem != null)
                         {
-                            assetViews = new List<Sydevan.Data.Business.BusinessEntity>() { (Sydevan.Data.Business.BusinessEntity)gridControl.CurrentItem };
+                            entities = new List<Sydevan.Data.Business.BusinessEntity>() { (Sydevan.Data.Business.BusinessEntity)gridControl.CurrentItem };
                         }
                         else
                         {
@@ -235,9 +235,9 @@ namespace ASMS2.UI.LayoutGroups
 
                         Report report = Asms2DbContext.GetThreadContext().Set<Report>().Single(x => x.Id == rep.Id);
 
-                        ReportManager printer = new ReportManager(new ReportManager.ReportDesignObjects { rep = report });
+                        ReportManager reportManager = new ReportManager(new ReportManager.ReportDesignObjects { rep = report });
                         
-                        printer.LaunchReportInPrintPreview(assetViews);
+                        reportManager.LaunchReportInPrintPreview(entities);
 
                     }
                     catch (Exception ex)
