@@ -3,7 +3,7 @@ using System.Windows.Threading;
 
 namespace ASMS2.UI
 {
-    public static class Extensions45
+    public static class DispatcherExtensions
     {
         public static void Invoke(this Dispatcher d, Action action)
         {
