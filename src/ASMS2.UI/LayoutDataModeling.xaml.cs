@@ -1254,7 +1254,7 @@ public partial class LayoutDataModeling : UserControl
                 this.CompTypeSelector.AllowNullInput = false;
                 this.CompTypeSelector.DisplayMember = "Translation";
                 this.CompTypeSelector.GridColumns = new List<string> { "Id", "Name", "Translation" };
-                this.CompTypeSelector.DataSource = QueryDataSource.Get(typeof(PropertySetTable).GetTableName(), "Type = " + (int)PropertySetType.ComponentType);
+                this.CompTypeSelector.DataSource = QueryDataSource.Get(typeof(PropertySetTable).GetTableName(), "Type = " + PropertySetType.ComponentType);
                 this.CompTypeSelector.Margin = new System.Windows.Thickness(10, 5, 10, 5);
                 this.CompTypeSelector.EditValueChanged += async (o, e) =>
                 {
@@ -1319,7 +1319,7 @@ public partial class LayoutDataModeling : UserControl
                 this.OperTypeSelector.AllowNullInput = false;
                 this.OperTypeSelector.GridColumns = new List<string> { "Id", "Name", "Translation" };
                 this.OperTypeSelector.DisplayMember = "Translation";
-                this.OperTypeSelector.DataSource = QueryDataSource.Get(typeof(PropertySetTable).GetTableName(), "Type = " + (int)PropertySetType.OperationType);
+                this.OperTypeSelector.DataSource = QueryDataSource.Get(typeof(PropertySetTable).GetTableName(), "Type = " + PropertySetType.OperationType);
                 this.OperTypeSelector.EditValueChanged += async (o, e) =>
                 {
                     await Task.Delay(100);
@@ -1377,7 +1377,7 @@ public partial class LayoutDataModeling : UserControl
                 this.MachineTypeSelector.AllowNullInput = false;
                 this.MachineTypeSelector.GridColumns = new List<string> { "Id", "Name", "Translation" };
                 this.MachineTypeSelector.DisplayMember = "Translation";
-                this.MachineTypeSelector.DataSource = QueryDataSource.Get(typeof(PropertySetTable).GetTableName(), "Type = " + (int)PropertySetType.MachineType);
+                this.MachineTypeSelector.DataSource = QueryDataSource.Get(typeof(PropertySetTable).GetTableName(), "Type = " + PropertySetType.MachineType);
                 this.MachineTypeSelector.EditValueChanged += async (o, e) =>
                 {
                     await Task.Delay(100);

@@ -323,7 +323,7 @@ namespace ASMS2.UI
         {
             try
             {
-                PanelLocationTypesDiagram panel1 = new PanelLocationTypesDiagram((LayoutGroupManagerBase)this.layoutmgr, false, false);
+                PanelLocationTypesDiagram panel1 = new PanelLocationTypesDiagram(this.layoutmgr, false, false);
                 this.CustomViewStorageType.Content = panel1;
             }
 

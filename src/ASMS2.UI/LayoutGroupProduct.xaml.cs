@@ -769,7 +769,7 @@ namespace ASMS2.UI
                             var mg = new MultiGridControl();
                             mg.AddGrid(Languages.GetLocalizedString("items"),
                                 () => GetSelectedProductId() is int id
-                                    ? ItemLocationView2.CreateQuery().Where(x => x.ProductId == id && (id > 0 || x.Quantity > (double?) 0.0)).ToList()
+                                    ? ItemLocationView2.CreateQuery().Where(x => x.ProductId == id && (id > 0 || x.Quantity > 0.0)).ToList()
                                     : null,
                                 "GridProduct_ItemLocations");
 
