@@ -480,7 +480,7 @@ namespace ASMS2.UI
                             DetailsGrid.ClearAndAdd(rpdControl);
 
                             ASMS2.UI.Controls.LocationTypeEditor locationChanger = new ASMS2.UI.Controls.LocationTypeEditor(workSpace);
-                            List<PropertySetTable> types = Sydevan.Data.Cache.CacheFactory.Get<PropertySetTable>().Where(x => x.Type == 2).ToList();
+                            List<PropertySetTable> types = Sydevan.Data.Cache.CacheFactory.Get<PropertySetTable>().Where(x => x.Type == Sydevan.Asms2.PropertySetType.Location).ToList();
                             locationChanger.SetLocationTypes(types);
                             locationChanger.SetCurrentLocationType(location.LocationTypeId);
                             locationChanger.ApplyChange += LocationTypeEditor_ApplyChange;

@@ -961,7 +961,7 @@ namespace ASMS2.UI
 
                                 if (cont != null)
                                 {
-                                    var propertySets = CacheFactory.Get<PropertySetTable>().Where(x => x.Type == 1).ToList();
+                                    var propertySets = CacheFactory.Get<PropertySetTable>().Where(x => x.Type == PropertySetType.ProductForm).ToList();
                                     if (propertySets.Count == 2)
                                     {
                                         var button = cont.AddAction(Languages.GetLocalizedString("createProduct"));
