@@ -47,8 +47,7 @@ namespace ASMS2.UI
 
         public static void InvalidatePropertySetView(string name)
         {
-            var datatableCC = CacheFactory.GetCache(name);
-            datatableCC.Invalidate();
+            CacheFactory.GetCache(name).Invalidate();
         }
 
         public static string GetLookupTableDisplayValue(int lookupTableId, int value)

@@ -126,11 +126,10 @@ namespace ASMS2.UI
                             group.Items.RemoveAt(group.Items.Count - 1);
                         foreach (int typeId in types)
                         {
-                            DevExpress.Xpf.Docking.DocumentPanel doc3 = new DevExpress.Xpf.Docking.DocumentPanel();
-                            doc3.AllowActivate = true;
-                            doc3.AllowClose = false;
-                            doc3.AllowFloat = false;
-                            DevExpress.Xpf.Docking.DocumentPanel panel1 = doc3;
+                            DevExpress.Xpf.Docking.DocumentPanel panel1 = new DevExpress.Xpf.Docking.DocumentPanel();
+                            panel1.AllowActivate = true;
+                            panel1.AllowClose = false;
+                            panel1.AllowFloat = false;
                             PanelLocations locationsPanel = new PanelLocations(layoutmgr.WorkSpace, layoutmgr);
                             ASMS2.UI.Controls.GridContainerControl control1 = locationsPanel.CreateDocPanel_LocationsInLocationType(typeId);
                             if (control1 != null)
@@ -207,11 +206,10 @@ namespace ASMS2.UI
                     var types = WorkSpace.MetadataLocationTypes.GetListNodeIdOfChildren(node);
                     foreach (int typeId in types)
                     {
-                        DevExpress.Xpf.Docking.DocumentPanel doc3 = new DevExpress.Xpf.Docking.DocumentPanel();
-                        doc3.AllowActivate = true;
-                        doc3.AllowClose = false;
-                        doc3.AllowFloat = false;
-                        DevExpress.Xpf.Docking.DocumentPanel panel1 = doc3;
+                        DevExpress.Xpf.Docking.DocumentPanel panel1 = new DevExpress.Xpf.Docking.DocumentPanel();
+                        panel1.AllowActivate = true;
+                        panel1.AllowClose = false;
+                        panel1.AllowFloat = false;
                         if (!expType.Contains(typeId))
                         {
                             PanelLocations locationsPanel = new PanelLocations(layoutmgr.WorkSpace, layoutmgr);
@@ -323,8 +321,7 @@ namespace ASMS2.UI
         {
             try
             {
-                PanelLocationTypesDiagram panel1 = new PanelLocationTypesDiagram(this.layoutmgr, false, false);
-                this.CustomViewStorageType.Content = panel1;
+                this.CustomViewStorageType.Content = new PanelLocationTypesDiagram(this.layoutmgr, false, false);
             }
 
             catch (Exception ex)

@@ -707,8 +707,7 @@ namespace ASMS2.UI
 
             var ctrldet = m_editors.GetOrAdd(workSpace.SelectedData.GetIntOrZero("TypeId"), (typeId) =>
             {
-                Controls.RightPanelDetailsControl rp=  Controls.RightPanelDetailsControl.CreateDetailsPanel(workSpace, LayoutManager, true, false, false);
-                return rp;
+                return Controls.RightPanelDetailsControl.CreateDetailsPanel(workSpace, LayoutManager, true, false, false);
             });
             
             ctrldet.WorkSpace = workSpace;
