@@ -265,9 +265,9 @@ namespace ASMS2.UI
                     var productId = cont.Grid.GetFocusedRowCellValue("Id") as int?;
                     if (productId.HasValue)
                     {
-                        var prod1 = Asms2DbContext.GetThreadContext().Set<Sydevan.Asms2.Product>().First(x => x.Id == productId);
-                        prod1.RulesEnabled = true;
-                        Dialog.ShowDialog("Edit product", prod1,
+                        var product = Asms2DbContext.GetThreadContext().Set<Sydevan.Asms2.Product>().First(x => x.Id == productId);
+                        product.RulesEnabled = true;
+                        Dialog.ShowDialog("Edit product", product,
                             x =>
                             {
                                 x.Save();
@@ -455,9 +455,9 @@ namespace ASMS2.UI
                         if (grid != null)
                         {
                             var iRow = grid.FindRowByValue("Id", selectedProductId);
-                            var handle = grid.GetRow(iRow) as BindingRow;
+                            var row = grid.GetRow(iRow) as BindingRow;
                             var rows = new List<BindingRow>();
-                            rows.Add(handle);
+                            rows.Add(row);
                             grid.SelectedItems = rows;
                         }
                     }
@@ -514,9 +514,9 @@ namespace ASMS2.UI
                         if (grid != null)
                         {
                             var iRow = grid.FindRowByValue("Id", prod.Id);
-                            if (grid.GetRow(iRow + 1) is BindingRow handle)
+                            if (grid.GetRow(iRow + 1) is BindingRow nextRow)
                             {
-                                nextRowId = (int) handle["Id"];
+                                nextRowId = (int) nextRow["Id"];
                             }
                         }
                     }
@@ -586,7 +586,7 @@ namespace ASMS2.UI
                 var x = en.IsDirty;
             }
 
-            var pAbstractEntity =
+            var currentRow =
                 ctrGrid.CurrentItem as
                     BindingRow;
 
@@ -607,7 +607,7 @@ namespace ASMS2.UI
 
                         if (!ChildrenHidden)
                         {
-                            LoadChildren(pAbstractEntity);
+                            LoadChildren(currentRow);
                         }
                         
 
@@ -651,8 +651,8 @@ namespace ASMS2.UI
             var row = grid.CurrentItem as BindingRow;
             var previousWorkSpace = wsp.SelectedData;
             wsp.SelectedData = row;
-            var prod1 = new Product(row);
-            var md = PropertySets.Get(prod1.ProductTypeId);
+            var product = new Product(row);
+            var md = PropertySets.Get(product.ProductTypeId);
             if (md != null)
             {
                 wsp.MetaDataDetail = md.MergedWithBase;
@@ -675,22 +675,22 @@ namespace ASMS2.UI
                     PanelDetails.Caption = "";
                 }
                     
-                using (var sc = new MonitoringScope(prod1.ProductTypeId.ToString()))
+                using (var sc = new MonitoringScope(product.ProductTypeId.ToString()))
                 {
                     if (previousWorkSpace == null ||
                         wsp.SelectedData["TypeId"] !=
                         previousWorkSpace[
                             "TypeId"]) // changed product type. If type hasn't changed don't do anything
                     {
-                        Controls.RightPanelDetailsControl r = CreateRightPanel(wsp);
+                        Controls.RightPanelDetailsControl rightPanel = CreateRightPanel(wsp);
 
-                        if (r == null)
+                        if (rightPanel == null)
                         {
                             throw new ArgumentNullException(Languages.GetLocalizedString("errorDetailsPanel"));
                         }
                         else
                         {
-                            r.ParentGrid = grid;
+                            rightPanel.ParentGrid = grid;
                         }
                     }
                 }
@@ -832,10 +832,10 @@ namespace ASMS2.UI
         {
             if (this.IsDirty())
             {
-                MessageBoxResult ss = DXMessageBox.Show(Languages.GetLocalizedString("continueWithoutSave"),
+                MessageBoxResult result = DXMessageBox.Show(Languages.GetLocalizedString("continueWithoutSave"),
                     Languages.GetLocalizedString("attention"),
                     MessageBoxButton.YesNo);
-                if (ss == MessageBoxResult.No)
+                if (result == MessageBoxResult.No)
                     return false;
             }
 
@@ -885,10 +885,10 @@ namespace ASMS2.UI
             {
                 PanelParentGrid.Items.Clear();
                 // Clean the property bag root
-                var aa = PanelProducs.Items[0] as LayoutGroup;
-                while (aa.Items.Count > 1)
+                var group = PanelProducs.Items[0] as LayoutGroup;
+                while (group.Items.Count > 1)
                 {
-                    aa.Items.RemoveAt(aa.Items.Count - 1);
+                    group.Items.RemoveAt(group.Items.Count - 1);
                 }
 
                 this.WorkSpace.Products =
@@ -899,11 +899,11 @@ namespace ASMS2.UI
 
                 while (pgId > 1)
                 {
-                    var c = CacheFactory.Get<ProductGroupTable>().FirstOrDefault(x => x.Id == pgId);
+                    var parentGroup = CacheFactory.Get<ProductGroupTable>().FirstOrDefault(x => x.Id == pgId);
                     var list = ClientServiceManager.GetProductsByFilter(
                             DevExpress.Data.Filtering.CriteriaToWhereClauseHelper.GetMsSqlWhere(
-                                CriteriaOperator.Parse(c.Criteria)),
-                            c.Criteria)
+                                CriteriaOperator.Parse(parentGroup.Criteria)),
+                            parentGroup.Criteria)
                         .Select(x => (int) x.InitialDictionary["Id"]).ToList();
 
                     var bl = new BindingList();
@@ -919,7 +919,7 @@ namespace ASMS2.UI
 
                     this.WorkSpace.Products = bl;
 
-                    pgId = c.ParentId;
+                    pgId = parentGroup.ParentId;
                 }
 
                 var count = this.WorkSpace.Products == null ? 0 : this.WorkSpace.Products.Count;
@@ -1035,14 +1035,14 @@ namespace ASMS2.UI
         {
             if (parent != null)
             {
-                var add = parent.AddAction(Languages.GetLocalizedString("deleteChosen"));
-                add.Glyph =
+                var deleteAll = parent.AddAction(Languages.GetLocalizedString("deleteChosen"));
+                deleteAll.Glyph =
                     DXImageHelper.GetImageSource("Delete",
                         DevExpress.Utils.Design.ImageSize.Size32x32);
         
-                add.BarItemDisplayMode = BarItemDisplayMode.ContentAndGlyph;
-                add.Tag = parent;
-                add.ItemClick += DeleteAllSelectedProducts;
+                deleteAll.BarItemDisplayMode = BarItemDisplayMode.ContentAndGlyph;
+                deleteAll.Tag = parent;
+                deleteAll.ItemClick += DeleteAllSelectedProducts;
             }
         }
 
@@ -1074,9 +1074,9 @@ namespace ASMS2.UI
                 var prod = list[0] as BindingRow;
 
                 var iRow = cont.Grid.View.FocusedRowHandle;
-                if (cont.Grid.GetRow(iRow + 1) is BindingRow handle)
+                if (cont.Grid.GetRow(iRow + 1) is BindingRow nextRow)
                 {
-                    rowId = (int) handle["Id"];
+                    rowId = (int) nextRow["Id"];
                 }
 
 
@@ -1119,15 +1119,15 @@ namespace ASMS2.UI
         {
             if (parent != null)
             {
-                var edit = parent.AddAction(Languages.GetLocalizedString("saveAll"));
-                edit.Glyph =
+                var saveAll = parent.AddAction(Languages.GetLocalizedString("saveAll"));
+                saveAll.Glyph =
                     DXImageHelper.GetImageSource("Save",
                         DevExpress.Utils.Design.ImageSize.Size32x32);
                 
-                edit.GlyphAlignment = Dock.Left;
-                edit.BarItemDisplayMode = BarItemDisplayMode.ContentAndGlyph;
-                edit.DataContext = this.WorkSpace;
-                edit.ItemClick += SaveAllDirtyProducts;
+                saveAll.GlyphAlignment = Dock.Left;
+                saveAll.BarItemDisplayMode = BarItemDisplayMode.ContentAndGlyph;
+                saveAll.DataContext = this.WorkSpace;
+                saveAll.ItemClick += SaveAllDirtyProducts;
             }
         }
 
@@ -1437,22 +1437,22 @@ namespace ASMS2.UI
                     parent.SetFooterMessage(filler.Count.ToString() + " " + Languages.GetLocalizedString("productsFound"));
                     parent.SetFooterMessage(String.Empty, 1);
 
-                    var tmp = new ASMS2DatagridManager(wspGrid);
-                    tmp.ShowEditingColumn = ShowEditing;
+                    var gridManager = new ASMS2DatagridManager(wspGrid);
+                    gridManager.ShowEditingColumn = ShowEditing;
 
                     var productsGrid =
-                        tmp.CreateGridControlWithFilters(parent.Grid, "TypeId", list, "Id");
+                        gridManager.CreateGridControlWithFilters(parent.Grid, "TypeId", list, "Id");
 
                     productsGrid.DataContext = wspGrid;
 
                     productsGrid.PreviewKeyDown += Products_PreviewKeyDown;
 
-                    var barItemLocateProduct = new BarButtonItem();
-                    barItemLocateProduct.Name = "btnPreviewLabel";
-                    barItemLocateProduct.Content = Languages.GetLocalizedString("previewButton");
-                    barItemLocateProduct.ItemClick += btnPreviewLabel_ItemClick;
-                    barItemLocateProduct.Tag = productsGrid;
-                    ((TableView) productsGrid.View).RowCellMenuCustomizations.Add(barItemLocateProduct);
+                    var barItemPreviewLabel = new BarButtonItem();
+                    barItemPreviewLabel.Name = "btnPreviewLabel";
+                    barItemPreviewLabel.Content = Languages.GetLocalizedString("previewButton");
+                    barItemPreviewLabel.ItemClick += btnPreviewLabel_ItemClick;
+                    barItemPreviewLabel.Tag = productsGrid;
+                    ((TableView) productsGrid.View).RowCellMenuCustomizations.Add(barItemPreviewLabel);
 
                     var barItemNewReservation = new BarButtonItem();
                     barItemNewReservation.Name = "btnReservation";
