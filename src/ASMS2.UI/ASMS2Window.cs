@@ -21,12 +21,12 @@ namespace ASMS2.UI
 {
     public class ASMS2Window : DevExpress.Xpf.Core.DXWindow
     {
-        private ShowMessageDelegate smd;
+        private ShowMessageDelegate showMessageDelegate;
         private delegate void ShowMessageDelegate(string message, string caption);
 
         public ASMS2Window()
         {
-            smd = new ShowMessageDelegate(ShowMessage);
+            showMessageDelegate = new ShowMessageDelegate(ShowMessage);
             Sydevan.Reports.DataAccess.ASMS2.ConnectionString = Common.ConfigManager.ConnectionStringASMS2;
         }
 
@@ -67,8 +67,8 @@ namespace ASMS2.UI
                 {
                 }
             }
-            else if (smd != null)
-                this.Dispatcher.Invoke(smd, message, caption);
+            else if (showMessageDelegate != null)
+                this.Dispatcher.Invoke(showMessageDelegate, message, caption);
         }
 
         public void ShowSuccess(string message)
@@ -166,9 +166,9 @@ namespace ASMS2.UI
             Translation.DEFAULT_LANGUAGE = (CacheFactory.Get<Sydevan.Asms2.Settings.ConfigurationSetting>().Where(x => x.SettingName == "DefaultLanguage").Select(x => x.Settings).FirstOrDefault()) ?? "EN";
             Translation.CURRENT_LANGUAGE = (CacheFactory.Get<Sydevan.Asms2.Settings.ConfigurationSetting>().Where(x => x.UserId == ApplicationManager.UserName && x.SettingName == "CurrentLanguage").Select(x => x.Settings).FirstOrDefault()) ?? Translation.DEFAULT_LANGUAGE;
 
-            var c = CultureInfo.GetCultures(CultureTypes.NeutralCultures);
+            var cultures = CultureInfo.GetCultures(CultureTypes.NeutralCultures);
             Translation.APP_LANGUAGES = new List<AppLanguage>();
-            foreach (CultureInfo ci in c)
+            foreach (CultureInfo ci in cultures)
             {
                var ShortName = ci.TwoLetterISOLanguageName.ToUpper();
 

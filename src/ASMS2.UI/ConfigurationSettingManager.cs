@@ -49,10 +49,10 @@ namespace ASMS2.UI
         //returns the configuration settings of the given report type
         public static IList<ConfigurationSetting> GetReportDefs(string ReportType)
         {
-            IEnumerable<ConfigurationSetting> lcc = ConfiguratonSettings.Where(c => c.SettingType.EqualsNoCase(ReportType));
-            if (lcc == null) return null;
+            IEnumerable<ConfigurationSetting> settings = ConfiguratonSettings.Where(c => c.SettingType.EqualsNoCase(ReportType));
+            if (settings == null) return null;
             
-            return lcc.ToList();
+            return settings.ToList();
         }
 
         public static void SaveModifiedSetting(ConfigurationSetting setting)

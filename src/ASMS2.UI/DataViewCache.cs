@@ -52,9 +52,9 @@ namespace ASMS2.UI
 
         public static string GetLookupTableDisplayValue(int lookupTableId, int value)
         {
-            var ltable = CacheFactory.Get<Sydevan.Asms2.LookupTableItem>(value);
-            if (ltable != null && ltable.LookupTableId == lookupTableId)
-                return ltable.Label;
+            var item = CacheFactory.Get<Sydevan.Asms2.LookupTableItem>(value);
+            if (item != null && item.LookupTableId == lookupTableId)
+                return item.Label;
             return "*";
         }
 

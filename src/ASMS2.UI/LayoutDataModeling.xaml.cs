@@ -1477,10 +1477,10 @@ public partial class LayoutDataModeling : UserControl
                     // refresh propset attr when property set is changed
                     this.prodAttrs.EditValue = PropertySetEdit.Get(this.currentpropset.Id);
 
-                    var x = await Task.Run(() => CacheFactory.Get<PropertySetTable>().Where(x => x.Id == this.currentpropset.Id && x.Type == Sydevan.Asms2.PropertySetType.ProductForm).FirstOrDefault());
+                    var productType = await Task.Run(() => CacheFactory.Get<PropertySetTable>().Where(x => x.Id == this.currentpropset.Id && x.Type == Sydevan.Asms2.PropertySetType.ProductForm).FirstOrDefault());
                     //Update label settings
-                    this.LabelSettingsEdit.SelectedType = x;
-                    this.ReportsEdit.SelectedType = x;
+                    this.LabelSettingsEdit.SelectedType = productType;
+                    this.ReportsEdit.SelectedType = productType;
                     this.PanelModelDetails.Caption = $"{Languages.GetLocalizedString("productType", "")} - {propertySet.Translation}";
                     this.ButtonPropGridGoToParent.IsEnabled = true;
 
@@ -1493,20 +1493,20 @@ public partial class LayoutDataModeling : UserControl
                 if (this.IsCurrentEntityLocationTypes)
                 {
                     this.PanelLabels.Visibility = System.Windows.Visibility.Visible;
-                    var x = await Task.Run(() => CacheFactory.Get<PropertySetTable>().Where(x => x.Id == this.currenttypeid && x.Type == Sydevan.Asms2.PropertySetType.Location).FirstOrDefault());
-                    this.LabelSettingsEdit.SelectedType = x;
-                    this.PanelModelDetails.Caption = x.Name;
+                    var locationType = await Task.Run(() => CacheFactory.Get<PropertySetTable>().Where(x => x.Id == this.currenttypeid && x.Type == Sydevan.Asms2.PropertySetType.Location).FirstOrDefault());
+                    this.LabelSettingsEdit.SelectedType = locationType;
+                    this.PanelModelDetails.Caption = locationType.Name;
                     //Rename Selector is not enabled for containers       
                     this.ButtonSelectorRename.IsEnabled = true;
                     this.ButtonSelectorDelete.IsEnabled = false;
-                    if (x.Name.Eq("Container"))
+                    if (locationType.Name.Eq("Container"))
                     {
                         this.ButtonSelectorRename.IsEnabled = false;
                         this.ButtonAddContainerType.IsVisible = true;
                     }
 
                     //Delete Selector button is enabled for container types
-                    if (x.ParentId.GetValueOrDefault() == 6)
+                    if (locationType.ParentId.GetValueOrDefault() == 6)
                     {
                         this.ButtonSelectorDelete.IsEnabled = true;
                     }
@@ -1539,9 +1539,9 @@ public partial class LayoutDataModeling : UserControl
                 {
                     this.PanelModelDetails.Caption = $"{Languages.GetLocalizedString("componentType", "Component Type")} - {propertySet.Translation}";
                     var componetTypePropSet = PropertySets.Get(this.currenttypeid);
-                    var x = await Task.Run(() => CacheFactory.Get<PropertySetTable>().Where(x => x.Id == this.currenttypeid && x.Type == Sydevan.Asms2.PropertySetType.ComponentType).FirstOrDefault());
+                    var componentType = await Task.Run(() => CacheFactory.Get<PropertySetTable>().Where(x => x.Id == this.currenttypeid && x.Type == Sydevan.Asms2.PropertySetType.ComponentType).FirstOrDefault());
                     this.PanelLabels.Visibility = System.Windows.Visibility.Visible;
-                    this.LabelSettingsEdit.SelectedType = x;
+                    this.LabelSettingsEdit.SelectedType = componentType;
                     var gridEditor = this.tabComponentOperations.Content as MultiGridEditor;
                     if (this.currenttypeid > 0)
                         gridEditor.Filter = "IdComponentType = " + this.currenttypeid;

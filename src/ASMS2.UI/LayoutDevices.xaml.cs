@@ -40,8 +40,8 @@ namespace ASMS2.UI
                 x => 
                 {
                     ((BusinessEntity)x).GetValue<int>("Id");
-                    var collectionO = Context.Validate<BusinessEntity>(x);
-                    collectionO.Save();
+                    var entity = Context.Validate<BusinessEntity>(x);
+                    entity.Save();
                     RefreshDevices();
                     DocumentPanel activeGroup = grids.documentGroup.Items.OfType<DocumentPanel>().Where(y => y.IsActive == true).FirstOrDefault();
                     SignalEdit signalEdit = x as SignalEdit;
@@ -89,8 +89,8 @@ namespace ASMS2.UI
                 }, "Apply", false);
             buttonDelete =editor.AddButton(Languages.GetLocalizedString("deleteButton", ""), x =>
              {
-                 var c = Context.Validate<Asms2PersistentEntity>(x);
-                 c.Delete(); RefreshDevices();
+                 var entity = Context.Validate<Asms2PersistentEntity>(x);
+                 entity.Delete(); RefreshDevices();
                  ValidateAmountOfDevices();
                  return Languages.GetLocalizedString("deleted", "");
              }, "Delete", false
@@ -336,8 +336,8 @@ namespace ASMS2.UI
             
                 try
             {
-                var collectionO = Context.Validate<BusinessEntity>(editor.DataContext);
-                collectionO.Save();
+                var entity = Context.Validate<BusinessEntity>(editor.DataContext);
+                entity.Save();
                 ApplicationManager.MainWindow.ShowSuccess(Languages.GetLocalizedString("successSave", ""));
                 RefreshDevices();
             }

@@ -529,9 +529,9 @@ namespace ASMS2.UI
                 ApplicationManager.MainWindow.ShowSuccess(message);
                 LayoutLocations.LocationsUpToDate = false;
             }
-            catch (Exception f)
+            catch (Exception ex)
             {
-                ApplicationManager.ManageException(f);
+                ApplicationManager.ManageException(ex);
             }
         }
     }
