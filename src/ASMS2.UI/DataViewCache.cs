@@ -47,15 +47,14 @@ namespace ASMS2.UI
 
         public static void InvalidatePropertySetView(string name)
         {
-            var datatableCC = CacheFactory.GetCache(name);
-            datatableCC.Invalidate();
+            CacheFactory.GetCache(name).Invalidate();
         }
 
         public static string GetLookupTableDisplayValue(int lookupTableId, int value)
         {
-            var ltable = CacheFactory.Get<Sydevan.Asms2.LookupTableItem>(value);
-            if (ltable != null && ltable.LookupTableId == lookupTableId)
-                return ltable.Label;
+            var item = CacheFactory.Get<Sydevan.Asms2.LookupTableItem>(value);
+            if (item != null && item.LookupTableId == lookupTableId)
+                return item.Label;
             return "*";
         }
 

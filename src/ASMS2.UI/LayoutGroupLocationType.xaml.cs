@@ -126,11 +126,10 @@ namespace ASMS2.UI
                             group.Items.RemoveAt(group.Items.Count - 1);
                         foreach (int typeId in types)
                         {
-                            DevExpress.Xpf.Docking.DocumentPanel doc3 = new DevExpress.Xpf.Docking.DocumentPanel();
-                            doc3.AllowActivate = true;
-                            doc3.AllowClose = false;
-                            doc3.AllowFloat = false;
-                            DevExpress.Xpf.Docking.DocumentPanel panel1 = doc3;
+                            DevExpress.Xpf.Docking.DocumentPanel panel1 = new DevExpress.Xpf.Docking.DocumentPanel();
+                            panel1.AllowActivate = true;
+                            panel1.AllowClose = false;
+                            panel1.AllowFloat = false;
                             PanelLocations locationsPanel = new PanelLocations(layoutmgr.WorkSpace, layoutmgr);
                             ASMS2.UI.Controls.GridContainerControl control1 = locationsPanel.CreateDocPanel_LocationsInLocationType(typeId);
                             if (control1 != null)
@@ -207,11 +206,10 @@ namespace ASMS2.UI
                     var types = WorkSpace.MetadataLocationTypes.GetListNodeIdOfChildren(node);
                     foreach (int typeId in types)
                     {
-                        DevExpress.Xpf.Docking.DocumentPanel doc3 = new DevExpress.Xpf.Docking.DocumentPanel();
-                        doc3.AllowActivate = true;
-                        doc3.AllowClose = false;
-                        doc3.AllowFloat = false;
-                        DevExpress.Xpf.Docking.DocumentPanel panel1 = doc3;
+                        DevExpress.Xpf.Docking.DocumentPanel panel1 = new DevExpress.Xpf.Docking.DocumentPanel();
+                        panel1.AllowActivate = true;
+                        panel1.AllowClose = false;
+                        panel1.AllowFloat = false;
                         if (!expType.Contains(typeId))
                         {
                             PanelLocations locationsPanel = new PanelLocations(layoutmgr.WorkSpace, layoutmgr);
@@ -323,8 +321,7 @@ namespace ASMS2.UI
         {
             try
             {
-                PanelLocationTypesDiagram panel1 = new PanelLocationTypesDiagram((LayoutGroupManagerBase)this.layoutmgr, false, false);
-                this.CustomViewStorageType.Content = panel1;
+                this.CustomViewStorageType.Content = new PanelLocationTypesDiagram(this.layoutmgr, false, false);
             }
 
             catch (Exception ex)
@@ -480,7 +477,7 @@ namespace ASMS2.UI
                             DetailsGrid.ClearAndAdd(rpdControl);
 
                             ASMS2.UI.Controls.LocationTypeEditor locationChanger = new ASMS2.UI.Controls.LocationTypeEditor(workSpace);
-                            List<PropertySetTable> types = Sydevan.Data.Cache.CacheFactory.Get<PropertySetTable>().Where(x => x.Type == 2).ToList();
+                            List<PropertySetTable> types = Sydevan.Data.Cache.CacheFactory.Get<PropertySetTable>().Where(x => x.Type == Sydevan.Asms2.PropertySetType.Location).ToList();
                             locationChanger.SetLocationTypes(types);
                             locationChanger.SetCurrentLocationType(location.LocationTypeId);
                             locationChanger.ApplyChange += LocationTypeEditor_ApplyChange;
@@ -532,9 +529,9 @@ namespace ASMS2.UI
                 ApplicationManager.MainWindow.ShowSuccess(message);
                 LayoutLocations.LocationsUpToDate = false;
             }
-            catch (Exception f)
+            catch (Exception ex)
             {
-                ApplicationManager.ManageException(f);
+                ApplicationManager.ManageException(ex);
             }
         }
     }
