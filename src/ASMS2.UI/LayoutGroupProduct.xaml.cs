@@ -960,7 +960,7 @@ namespace ASMS2.UI
 
                                 if (cont != null)
                                 {
-                                    var propertySets = CacheFactory.Get<PropertySetTable>().Where(x => x.Type == PropertySetType.ProductForm).ToList();
+                                    var propertySets = CacheFactory.Get<PropertySetTable>().Where(x => x.Type == PropertySetTable.propertySetType.Product).ToList();
                                     if (propertySets.Count == 2)
                                     {
                                         var button = cont.AddAction(Languages.GetLocalizedString("createProduct"));
