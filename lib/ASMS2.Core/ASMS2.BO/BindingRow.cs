@@ -306,7 +306,7 @@ namespace ASMS2.BO
         /// <summary>Takes the other row's values (as stored: the initial ones) over its own.</summary>
         public void ImportRow(BindingRow row)
         {
-            foreach (KeyValuePair<string, object> value in row)
+            foreach (KeyValuePair<string, object> value in row.InitialDictionary)
             {
                 this[value.Key] = value.Value;
             }

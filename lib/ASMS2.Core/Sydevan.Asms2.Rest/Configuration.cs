@@ -52,6 +52,8 @@ namespace Sydevan.Asms2.Rest
             }
             catch (Exception ex)
             {
+                mListener.Close();
+                mListener = null;
                 Logger.Error(ex);
             }
         }
@@ -167,7 +169,7 @@ namespace Sydevan.Asms2.Rest
             }
             var execution = new DeleteExecution { Profile = profile };
             int count = execution.GetResult().Rows.Count;
-            DAL_Audit.InsertAuditEntry(Environment.UserName, AuditEntryType.ExportToFile, AuditEventSource.UserAction, execution);
+            DAL_Audit.InsertAuditEntry(Environment.UserName, AuditEntryType.DeleteRows, AuditEventSource.UserAction, execution);
             return Text(200, count.ToString());
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Data.Entity;
@@ -33,7 +34,7 @@ namespace Sydevan.Asms2
 
         public override int Save()
         {
-            TEntity entity = Id == 0 ? new TEntity() : Entities.Find(Id);
+            TEntity entity = Id == 0 ? new TEntity() : Entities.Find(Id) ?? throw new InvalidOperationException($"{typeof(TEntity).Name} {Id} no longer exists");
             Copy(this, entity);
             return entity.Save();
         }

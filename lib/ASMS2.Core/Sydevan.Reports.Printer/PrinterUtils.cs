@@ -74,7 +74,8 @@ namespace Sydevan.Reports.Printer
             try
             {
                 response.ResponseGeneratedAt = DateTime.Now;
-                File.WriteAllText(ResponseFile(requestId), JsonConvert.SerializeObject(response));
+                File.WriteAllText(ResponseFile(requestId) + ".tmp", JsonConvert.SerializeObject(response));
+                File.Move(ResponseFile(requestId) + ".tmp", ResponseFile(requestId));
                 File.Delete(RequestFile(requestId));
                 PrintingDone?.Invoke(null, requestId);
             }
