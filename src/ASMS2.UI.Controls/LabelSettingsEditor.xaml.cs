@@ -390,7 +390,7 @@ public partial class LabelSettingsEditor : UserControl
             LabelSettings label = (LabelSettings)PropVGrid.DataContext;
             if (label == null)
             {
-                ApplicationManager.MainWindow.ShowWarning("noLabelSelected");
+                ApplicationManager.MainWindow.ShowWarning(Languages.GetLocalizedString("noLabelSelected"));
             }
             else
             {

@@ -29,6 +29,7 @@ namespace ASMS2.UI.Controls
                 {
                     LookUpLocationTypes.ItemsSource = loctypes; 
                 }
+                LookUpLocationTypes.SelectedIndexChanged -= LookUpLocationTypes_SelectedIndexChanged;
                 LookUpLocationTypes.SelectedIndexChanged += LookUpLocationTypes_SelectedIndexChanged;
             }
         }

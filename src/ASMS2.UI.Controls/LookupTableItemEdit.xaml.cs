@@ -49,7 +49,7 @@ namespace ASMS2.UI.Controls
 				this.ItemsSource = view.CurrentItems;
 
 				Unloaded += (object s, RoutedEventArgs e) => { view.VersionChanged -= view_VersionChanged; };
-				Loaded += (object s, RoutedEventArgs e) => { view.VersionChanged += view_VersionChanged; };
+				Loaded += (object s, RoutedEventArgs e) => { view.VersionChanged -= view_VersionChanged; view.VersionChanged += view_VersionChanged; };
 
 			}
 		}

@@ -73,9 +73,9 @@ namespace ASMS2.UI.Custom
 					optimizeButton = pogrid.AddButton(Languages.GetLocalizedString("optimize"), async x =>
 					{
 						optimizeButton.IsEnabled = false;
-						await pogrid.Save(false);
 						try
 						{
+							await pogrid.Save(false);
 							var cur = (ProductionOrder)pogrid.CurrentItem;
 							if (cur.HasAssignedComponents())
 							{

@@ -161,7 +161,7 @@ namespace ASMS2.UI.Descriptors
         public override void SetValue(object component, object value)
         {
             PropertyUILabelsDictionaryWrapper wrapper = component as PropertyUILabelsDictionaryWrapper;
-            _oldValue = wrapper.Property.UILabels[Name];
+            _oldValue ??= wrapper.Property.UILabels[Name];
             wrapper.Property.UILabels[Name] = value as string;
         }
 

@@ -158,12 +158,12 @@ namespace ASMS2.UI.Forms
                 if (dt.GetChanges() != null)
                 {
                     this.IsEnabled = false;
-                    int newlyInserted = -1;
+                    DataRow newlyInserted = null;
                     foreach (DataRow dr in dt.Rows)
                     {
                         if (dr.IsNew())
                         {
-                            newlyInserted = dt.Rows.IndexOf(dr);
+                            newlyInserted = dr;
                         }
                     }
                     bool allok = await ClientServiceManager.TrySaveAsync(dt);
@@ -175,9 +175,9 @@ namespace ASMS2.UI.Forms
                     }
                     else
                     {
-                        if (newlyInserted != -1)
+                        if (newlyInserted != null)
                         {
-                            grid.SelectedItem = (grid.ItemsSource as DataView)[newlyInserted];
+                            grid.SelectedItem = (grid.ItemsSource as DataView).Cast<DataRowView>().FirstOrDefault(x => x.Row == newlyInserted);
                         }
 
                         ApplicationManager.MainWindow.ShowSuccess(dt.GetSummary());

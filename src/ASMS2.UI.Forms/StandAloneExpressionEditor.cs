@@ -36,7 +36,7 @@ namespace ASMS2.UI.Forms
             // Hide stuff
             foreach (var ctrl in this.Controls)
             {
-                if (ctrl is System.Windows.Controls.Control c)
+                if (ctrl is System.Windows.Forms.Control c)
                 {
                     CheckIfControlIsVisible(c);
                 }

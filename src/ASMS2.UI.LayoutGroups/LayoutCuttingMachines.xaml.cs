@@ -71,14 +71,14 @@ namespace ASMS2.UI.LayoutGroups
             if (layoutView != null)
             {
                 var layout = Asms2DbContext.GetThreadContext().Set<Layout>().SingleOrDefault(x => x.Id == layoutView.Id);
-                layout.SaveState();
+                layout?.SaveState();
                 editor.EditValue = layout;
 
                 var min = ((System.Collections.Generic.IEnumerable<Sydevan.Asms2.Production.LayoutView>)layoutsGrid.GetCurrentGrid().ItemsSource).Min(i => i.SeqNo);
                 var max = ((System.Collections.Generic.IEnumerable<Sydevan.Asms2.Production.LayoutView>)layoutsGrid.GetCurrentGrid().ItemsSource).Max(i => i.SeqNo);
 
-                if (layout.SeqNo > min) ButtonLayoutsMoveUp.IsEnabled = true;
-                if (layout.SeqNo < max) ButtonLayoutsMoveDown.IsEnabled = true;
+                if (layout?.SeqNo > min) ButtonLayoutsMoveUp.IsEnabled = true;
+                if (layout?.SeqNo < max) ButtonLayoutsMoveDown.IsEnabled = true;
             }
         }
 

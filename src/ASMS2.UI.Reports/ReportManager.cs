@@ -47,7 +47,17 @@ namespace ASMS2.UI.Reports
         private int TypeId;
         private int Count;
 
-        private static readonly ActionBlock<Guid> sentRequestsQueue = new ActionBlock<Guid>(FollowOnPrintRequest);
+        private static readonly ActionBlock<Guid> sentRequestsQueue = new ActionBlock<Guid>(requestid =>
+        {
+            try
+            {
+                FollowOnPrintRequest(requestid);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+            }
+        });
         private static bool registeredpiphandler = false;
 
         private static Sydevan.Reports.Printer.PrinterProxy _serviceproxy;
@@ -160,7 +170,7 @@ namespace ASMS2.UI.Reports
                     this.TypeId = rdo.rep.PropSetId.Value;
                     var resultset = entity.GetType().GetCachedProperty(rdo.rep.ReportSource).GetValue(entity, null) as IQueryable;
                     var type = resultset.ElementType;
-                    if (DataSource == null)
+                    if (DataSource != dataSource)
                     {
                         foreach (var p in Sydevan.Data.Business.Context.GetRules(type).GetDefinedProperties().Where(x => !typeof(Sydevan.Data.Business.BusinessEntity).IsAssignableFrom(x.PropertyType)))
                         {

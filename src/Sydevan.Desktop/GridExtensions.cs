@@ -118,15 +118,15 @@ namespace Sydevan.Desktop
             {
                 grid.CurrentColumnChanged += (s, e) => RefreshCurrentGridCell(grid);
                 grid.CurrentItemChanged += (s, e) => RefreshCurrentGridCell(grid);
+                view.ShowingEditor += (s, evt)=>{
+                    grid.ClearSorting();
+                };
                 grid.Tag = true;
                 grid.RefreshCurrentGridCell();
             }
 
             grid.SetValue(GridControlBehaviors.CurrentItemIdProperty, selectedId);
 
-            view.ShowingEditor += (s, evt)=>{
-                grid.ClearSorting();
-            };
             return grid;
         }
 
