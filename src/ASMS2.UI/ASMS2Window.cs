@@ -109,7 +109,7 @@ namespace ASMS2.UI
                     if (connectedCOMPorts.Contains(scanner.COMSettings))
                     {
                         //multiple scanners on the same port
-                        BarcodeSerialReader bcrSerial = serialreaders.First(x => x.ComSettings == scanner.COMSettings);
+                        BarcodeSerialReader bcrSerial = serialreaders.First(x => x.ComSettings.Eq(scanner.COMSettings));
                         bcrSerial.Add(scanner);
                         continue;
                     }
@@ -155,6 +155,8 @@ namespace ASMS2.UI
             }
             catch (Exception ex)
             {
+                bcr?.DeInit();
+                bcr = null;
                 ApplicationManager.ManageException(ex);
             }
 
@@ -291,7 +293,7 @@ namespace ASMS2.UI
                     {
                         if ((bcres.EditArticleAction && bcres.ArticleId.HasValue) || bcres.NewArticleAction)
                         {
-                            if (displayingDialog)
+                            if (Interlocked.Exchange(ref displayingDialog, 1) == 1)
                             {
                                 Logger.Info("Failed to display dialog for: " + szData);
                                 bcres = new BarcodeScanResult { Error = true, Message = "Already Opened", ScannerMessage = "Already Opened" };
@@ -299,7 +301,6 @@ namespace ASMS2.UI
                             else
                             {
 
-                                displayingDialog = true;
                                 this.Dispatcher.BeginInvoke(() =>
                                 {
                                     if (!ApplicationManager.MainWindow.IsActive)
@@ -335,7 +336,7 @@ namespace ASMS2.UI
                                         }
                                     }
 
-                                    displayingDialog = false;
+                                    displayingDialog = 0;
                                 });
                             }
                         }
@@ -361,7 +362,7 @@ namespace ASMS2.UI
             return bcres;
         }
 
-        private static bool displayingDialog = false;
+        private static int displayingDialog = 0;
         public virtual void ProcessBarcodeError(BarcodeReader bcr, string szError)
         {
             try

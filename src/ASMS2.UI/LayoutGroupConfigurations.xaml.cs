@@ -282,7 +282,7 @@ namespace ASMS2.UI
         private void AvailablePrinters_TextChanged(
             object sender, TextChangedEventArgs e)
         {
-            string defPrinter = this.defaultPrinter.SelectedText;
+            string defPrinter = (string)this.defaultPrinter.SelectedItem;
             this.ReloadDefaultPrinterItems(defPrinter);
         }
 
@@ -295,7 +295,7 @@ namespace ASMS2.UI
                     Languages.GetLocalizedString("noPrintersFound"));
                 return;
             }
-            string defPrinter = this.defaultPrinter.SelectedText;
+            string defPrinter = (string)this.defaultPrinter.SelectedItem;
 
             List<string> list = new List<string>();
             foreach (string printer in PrinterSettings.InstalledPrinters)
@@ -429,7 +429,7 @@ namespace ASMS2.UI
 
         private void TestPrinterService(object sender, RoutedEventArgs e)
         {
-            if (this.printerAddress.Text == null)
+            if (string.IsNullOrWhiteSpace(this.printerAddress.Text))
             {
                 ApplicationManager.MainWindow.ShowError(
                 Languages.GetLocalizedString("errorPrinterAddressEmpty"));
@@ -628,7 +628,7 @@ namespace ASMS2.UI
                     {
                         ofd.InitialDirectory = Path.GetDirectoryName((string)beCowinPath.EditValue);
                     }
-                    if (File.Exists(Path.GetFileName((string)beCowinPath.EditValue)))
+                    if (File.Exists((string)beCowinPath.EditValue))
                     {
                         ofd.FileName = Path.GetFileName((string)beCowinPath.EditValue);
                     }
@@ -813,7 +813,6 @@ select @newValue", (Convert.ToInt32(textCurrentProductId.EditValue ?? 0)) - 1).S
             {
                 Stopwatch sw = Stopwatch.StartNew();
                 WpfHelpers.ProcessMessage(UserMessage.OK("Started database reindexing. This can take a few minutes."));
-                int days = int.Parse((string)cleanupDays.EditValue);
                 await Task.Run(() => Asms2DbContext.ReindexDatabase());
                 WpfHelpers.ProcessMessage(UserMessage.OK("Database reindexed in " + sw.Elapsed.ToString()));
             }

@@ -49,7 +49,7 @@ namespace ASMS2.UI
                     //Check if it is a new item
                     if (id == 0)
                     {
-                        Location newLoc = Asms2DbContext.GetThreadContext().Set<Location>().ToList().LastOrDefault();
+                        Location newLoc = (Location)x;
                         grids.lastAddedValue = newLoc.Id;
                         grids.newItemAdded = true;
                     }

@@ -1787,6 +1787,11 @@ namespace ASMS2.UI
         {
             try
             {
+                if (WorkSpace.Product == null)
+                {
+                    ApplicationManager.MainWindow.ShowWarning(Languages.GetLocalizedString("warningSelectProduct"));
+                    return;
+                }
                 if (TypeTo == EditType.Location)
                 {
                     if (SelectedLocationTo == null)

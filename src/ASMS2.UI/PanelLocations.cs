@@ -161,7 +161,7 @@ namespace ASMS2.UI
                 // ADD COLS AND INFO TO TABLE IF THERE IS ANY ROWS
                 if (dataforgrid == null || dataforgrid.Count == 0)
                 {
-                    ContainerTablePanel = GetEmptyContainersPanel(locationTObj.Translation);
+                    ContainerTablePanel = GetEmptyContainersPanel(locationTypeName);
                 }
                 else
                 {

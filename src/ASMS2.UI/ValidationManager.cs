@@ -76,7 +76,7 @@ namespace ASMS2.UI
                     if (ranges.Count() != 2) return null;
                     if (!float.TryParse(ranges[0], out minFRow)) return null;
                     if (!float.TryParse(ranges[1], out maxFRow)) return null;
-                    if (value == null) return null;
+                    if (value == null) return GetMessageDescription(validation, minFRow.ToString(), maxFRow.ToString());
                     if (!float.TryParse(value.ToString(), out floatValue)) return GetMessageDescription(validation, minFRow.ToString(), maxFRow.ToString());
                     if (floatValue >= minFRow && floatValue <= maxFRow) return null;
                     return GetMessageDescription(validation, minFRow.ToString(), maxFRow.ToString());

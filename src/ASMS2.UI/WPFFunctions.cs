@@ -37,6 +37,8 @@ namespace ASMS2.UI
                         foundChild = (T)child;
                         break;
                     }
+                    foundChild = FindChild<T>(child, childName);
+                    if (foundChild != null) break;
                 }
                 else
                 {
