@@ -46,6 +46,7 @@ namespace ASMS2.UI
 
     void LayoutAudit_Loaded(object sender, RoutedEventArgs e)
     {
+      (auditGrid.ItemsSource as IDisposable)?.Dispose();
       auditGrid.ItemsSource = new EntityInstantFeedbackSource(x =>
       {
         x.KeyExpression = "Id";

@@ -74,8 +74,8 @@ public partial class LayoutDataModeling : UserControl
                 this.PropsGrid.SelectedItemChanged += this.PropsGrid_SelectedItemChanged;
                 this.ButtonSelectorRefresh.Content = Languages.GetLocalizedString("refreshSelector", "");
                 this.ButtonSelectorRefresh.ToolTip = Languages.GetLocalizedString("refreshSelector", "");
-                this.ButtonSelectorRefresh.Content = Languages.GetLocalizedString("refreshPropGrid", "");
-                this.ButtonSelectorRefresh.ToolTip = Languages.GetLocalizedString("refreshPropGrid", "");
+                this.ButtonPropGridRefresh.Content = Languages.GetLocalizedString("refreshPropGrid", "");
+                this.ButtonPropGridRefresh.ToolTip = Languages.GetLocalizedString("refreshPropGrid", "");
                 this.ButtonSelectorAdd.IsVisible = ApplicationManager.HasModule("PRD_ADDPRDTYPE");
                 this.ButtonSelectorAdd.Content = Languages.GetLocalizedString("addNewProductType", "");
                 this.ButtonSelectorAdd.ToolTip = Languages.GetLocalizedString("addNewProductType", "");
@@ -229,7 +229,7 @@ public partial class LayoutDataModeling : UserControl
                                 }
                                 else
                                 {
-                                    throw new Exception("Property Set " + propd.Id + " Was Not Found");
+                                    throw new Exception("Property Set Was Not Found");
                                 }
 
                                 return "";

@@ -72,13 +72,13 @@ namespace ASMS2.UI
                             grids.lastAddedValue = signal.Id;
                         }
                     }
-                    else if (enkeyEdit != null && activeGroup.Caption.ToString() == Languages.GetLocalizedString("enkeys", ""))
+                    else if (enkeyEdit != null && enkeyEdit.Id == 0 && activeGroup.Caption.ToString() == Languages.GetLocalizedString("enkeys", ""))
                     {
                         EnkeyDevice device = Asms2DbContext.GetThreadContext().Set<EnkeyDevice>().ToList().LastOrDefault();
                         grids.newItemAdded = true;
                         grids.lastAddedValue = device.Id;
                     }
-                    else if (scannerEdit != null && activeGroup.Caption.ToString() == Languages.GetLocalizedString("scanners", ""))
+                    else if (scannerEdit != null && scannerEdit.Id == 0 && activeGroup.Caption.ToString() == Languages.GetLocalizedString("scanners", ""))
                     {
                         Scanner scanner = Asms2DbContext.GetThreadContext().Set<Scanner>().ToList().LastOrDefault();
                         grids.newItemAdded = true;

@@ -216,6 +216,10 @@ namespace ASMS2.UI
                             ASMS2.UI.Controls.GridContainerControl control1 = locationsPanel.CreateDocPanel_LocationsInLocationType(typeId);
                             if (control1 != null)
                             {
+                                if (control1.Grid != null)
+                                {
+                                    control1.Grid.SelectedItemChanged += new DevExpress.Xpf.Grid.SelectedItemChangedEventHandler(grid_SelectedItemChanged);
+                                }
                                 panel1.Content = control1;
                                 panel1.Caption = control1.Caption;
                                 this.PanelParentGridLocationType.Add(panel1);

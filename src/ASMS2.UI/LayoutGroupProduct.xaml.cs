@@ -76,7 +76,7 @@ namespace ASMS2.UI
                 PanelChildren.MinHeight = 200;
                 DockManagerLayoutGroupProducts.DockController.Hide(PanelChildren, Dock.Bottom);
                 PanelParentGrid.ShowTabForSinglePage = false;
-                PanelParentGrid.SelectedItemChanged += (s, e) =>
+                PanelParentGrid.SelectedItemChanged += async (s, e) =>
                 {
                     var item = e.Item as DocumentPanel;
                     GridContainerControl cont = null;
@@ -95,7 +95,7 @@ namespace ASMS2.UI
                             cont.Grid.View.FocusedRowHandle = cont.Grid.FindRowByValue("Id", id);
                             if (cont.Grid.CurrentItem == null)
                             {
-                                LoadDetails(cont.Grid);
+                                await LoadDetails(cont.Grid);
                             }
 
                         }
@@ -105,7 +105,7 @@ namespace ASMS2.UI
                         if (cont != null && cont.Grid != null)
                         {
                             cont.Grid.View.FocusedRowHandle = cont.Grid.FindRowByValue("Id", -1);
-                            LoadDetails(cont.Grid);
+                            await LoadDetails(cont.Grid);
                         }
                     }
                 };
@@ -317,7 +317,7 @@ namespace ASMS2.UI
             statusBar.Items.Add(showbutton);
         }
 
-        private void DockMgr_DockItemActivating(object sender, ItemCancelEventArgs e)
+        private async void DockMgr_DockItemActivating(object sender, ItemCancelEventArgs e)
         {
             try
             {
@@ -331,7 +331,7 @@ namespace ASMS2.UI
                         var cont = dp.Content as GridContainerControl;
                         if (cont.Grid.CurrentItem != null)
                         {
-                            LoadDetails(cont.Grid);
+                            await LoadDetails(cont.Grid);
                         }
                     }
                 }
@@ -602,7 +602,7 @@ namespace ASMS2.UI
                     {
                         if (!DetailsHidden)
                         {
-                            LoadDetails(ctrGrid);
+                            await LoadDetails(ctrGrid);
                         }
 
                         if (!ChildrenHidden)
@@ -623,7 +623,7 @@ namespace ASMS2.UI
             }
         }
 
-        private async void LoadDetails(GridControl grid)
+        private async Task LoadDetails(GridControl grid)
         {
             await Task.Delay(50);
 
@@ -1027,7 +1027,7 @@ namespace ASMS2.UI
         private void Grid_FilterChanged(object sender, RoutedEventArgs e)
         {
             var gr = sender as ASMS2DataGrid;
-            var cont = (((PanelParentGrid.Items[0] as DocumentPanel)?.Content) as GridContainerControl);
+            var cont = gr.FindElementByTypeInParents<GridContainerControl>(null);
             cont.SetFooterMessage(gr.VisibleRowCount.ToString() + " " + Languages.GetLocalizedString("productsFound"));
         }
 

@@ -296,8 +296,8 @@ namespace ASMS2.UI
                 {
                     pgtree.SaveState();
 
-                    pgtree.Criteria = condition;
                     CriteriaOperator crit = CriteriaOperator.Parse(condition);
+                    pgtree.Criteria = condition;
                     try
                     {
                         string where = CriteriaToWhereClauseHelper.GetMsSqlWhere(crit);

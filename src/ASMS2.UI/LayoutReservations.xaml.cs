@@ -135,7 +135,10 @@ namespace ASMS2.UI
                         Context.Validate<Asms2PersistentEntity>(o).Delete();
 
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        WpfHelpers.ProcessException(ex);
+                    }
                 }
                 RefreshProjects();
                 return "";

@@ -70,6 +70,7 @@ namespace ASMS2.UI
             }
 
             SelectedLocation = location;
+            SelectedProduct = null;
             IsToLocation = isToLocation;
 
             if (WorkSpace.ItemLocations == null || WorkSpace.ItemLocations.Count == 0)

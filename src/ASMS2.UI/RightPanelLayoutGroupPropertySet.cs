@@ -78,7 +78,7 @@ namespace ASMS2.UI
         {
             get
             {
-                return !string.IsNullOrEmpty(CurrentObject[this.psprop.DBColumnName] as string);
+                return CurrentObject.GetIntOrZero(this.psprop.DBColumnName) > 0;
             }
         }
 
