@@ -55,10 +55,10 @@ namespace ASMS2.UI.Forms
         {
             Type type = c.GetType();
             PropertyInfo nameProperty = type.GetProperty("Name");
-            PropertyInfo visibilityProperty = type.GetProperty("Visibility");
+            PropertyInfo visibilityProperty = type.GetProperty("Visible");
             if (nameProperty != null && !string.IsNullOrWhiteSpace(nameProperty.GetValue(c, null) as string) && visibilityProperty != null)
             {
-                visibilityProperty.SetValue(c, true, null);
+                visibilityProperty.SetValue(c, namesToShow.Contains(nameProperty.GetValue(c, null) as string), null);
             }
         }
     }

@@ -813,6 +813,7 @@ select @newValue", (Convert.ToInt32(textCurrentProductId.EditValue ?? 0)) - 1).S
             {
                 Stopwatch sw = Stopwatch.StartNew();
                 WpfHelpers.ProcessMessage(UserMessage.OK("Started database reindexing. This can take a few minutes."));
+                int.TryParse((string)cleanupDays.EditValue, out int days);
                 await Task.Run(() => Asms2DbContext.ReindexDatabase());
                 WpfHelpers.ProcessMessage(UserMessage.OK("Database reindexed in " + sw.Elapsed.ToString()));
             }

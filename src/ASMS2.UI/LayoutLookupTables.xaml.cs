@@ -223,6 +223,8 @@ namespace ASMS2.UI
 
                     RefreshGrid(false);
                     ApplicationManager.MainWindow.ShowSuccess("Lookuptable properties & items updated : " + DataUtils.GetSummary(t));
+                    this.buttonSaveLookupTable_ItemClick(null, null);
+                    return;
 
                 }
                 this.buttonSaveLookupTable_ItemClick(null, null);
