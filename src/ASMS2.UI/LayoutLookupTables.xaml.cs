@@ -215,11 +215,10 @@ namespace ASMS2.UI
 
                     ASMS2.BO.EF.LookupTable lkTable = this.DataContext as ASMS2.BO.EF.LookupTable;
                     DataViewCache.InvalidateLookupTableView(lkTable.Id);
-                    if (success)
-                        DAL_Audit.InsertAuditEntry(Environment.UserName, ASMS2.BO.EF.AuditEntryType.SaveLookupTableItems, ASMS2.BO.EF.AuditEventSource.LookupTableUI, lkTable);
 
                     if (!success)
                         throw new Exception(Languages.GetLocalizedString("errorSavingData") + "\r\n" + DataUtils.GetSummary(t));
+                    DAL_Audit.InsertAuditEntry(Environment.UserName, ASMS2.BO.EF.AuditEntryType.SaveLookupTableItems, ASMS2.BO.EF.AuditEventSource.LookupTableUI, lkTable);
 
                     RefreshGrid(false);
                     ApplicationManager.MainWindow.ShowSuccess("Lookuptable properties & items updated : " + DataUtils.GetSummary(t));
